@@ -1,0 +1,6 @@
+namespace Garvovex.JaldaRex.Common.Messages
+{
+    public abstract class EngineOutputMessage : EngineMessage
+    {
+    }
+}

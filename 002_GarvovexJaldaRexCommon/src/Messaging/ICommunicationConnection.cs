@@ -1,0 +1,9 @@
+namespace Garvovex.JaldaRex.Common.Messaging
+{
+    public interface ICommunicationConnection
+    {
+        void Connect();
+
+        void Disconnect();
+    }
+}

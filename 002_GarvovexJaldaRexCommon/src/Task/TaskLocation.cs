@@ -1,0 +1,11 @@
+namespace Garvovex.JaldaRex.Common.Task
+{
+    /// <summary>
+    /// Records where a task runs.
+    /// </summary>
+    public enum TaskLocation
+    {
+        Scheduler,
+        Engine
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Public key token suffix appended to assembly names.
+/// </summary>
+internal class KeyTokens
+{
+    public const string Global = ", PublicKeyToken=XxxxxYysakf";
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Configuration;
+using System.Linq;
+using Garvovex.JaldaRex.Common.Configuration;
+using Garvovex.JaldaRex.Common.Utils;
+using Garvovex.JaldaRex.Repo.Service;
+using Garvovex.JaldaRex.Repo.Utils;
+
+namespace Garvovex.JaldaRex.Repo.EmptyDb
+{
+    public class Launcher
+    {
+        private static readonly NPLog _log = NPLogManager.GetLogger(typeof(Launcher));
+
+        private static void Main(string[] args)
+        {
+            // configure logger engine
+            log4net.Config.XmlConfigurator.Configure();
+
+            var argsList = args.ToList();
+
+            foreach (string key in ConfigurationManager.AppSettings)
+            {
+                // The match is a substring test on every raw argument, values included, so a
+                // command-line value that happens to contain a setting's name also suppresses that
+                // setting's default.
+                if (!args.Any(s => s.Contains(key)))
+                {
+                    // Each missing setting is appended as a "--key value" pair, so command-line
+                    // values win and settings only fill the gaps.
+                    argsList.Add("--" + key);
+                    argsList.Add($"{ConfigurationManager.AppSettings.Get(key)}");
+                }
+            }
+
+            var argumentOptions = new Options();
+            // A parse failure is only logged; Launch still runs with whatever the options object
+            // holds.
+            if (!CommandLine.Parser.Default.ParseArguments(argsList.ToArray(), argumentOptions))
+            {
+                _log.Info("Some arguments could not be parsed.", null);
+                _log.Info("Use --help for help with the command line arguments.", null);
+            }
+        
+            /* run */
+            Launch(argumentOptions.PgHost, argumentOptions.PgPort, argumentOptions.PgUsername,
+                argumentOptions.PgPassword, argumentOptions.PgDatabase, argumentOptions.AdminUsername, argumentOptions.AdminEmail, argumentOptions.AdminPassword);
+        }
+
+        public static void Launch(string pgHost, int pgPort, string pgUsername, string pgPassword, string pgDatabase, string adminUser, string adminEmail, string adminPassword)
+        {
+            // Only validates the existing schema; it does not create one, so the tables must
+            // already exist.
+            var sessionFactory = NHibernateUtils.CreateNHibernateSessionFactory(pgHost, pgPort, pgUsername, pgPassword, pgDatabase, NHibernateUtils.DbAction.ValidateSchema, out _, out _);
+            ISessionManager sessionManager = new SessionManager(sessionFactory);
+            try
+            {
+                sessionManager.OpenConversation(System.Data.IsolationLevel.ReadCommitted, false);
+
+                var emptyDb = new EmptyDb(sessionManager);
+                emptyDb.Fill(adminUser, adminEmail, adminPassword);
+            }
+            finally
+            {
+                sessionManager.EndConversation();
+            }
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using AutoMapper;
+using NodaTime;
+using System;
+
+namespace Garvovex.JaldaRex.WebEngine
+{
+    /// <summary>
+    /// In <see cref="ApiLocalDateTime"/> DateTime are in UTC.
+    /// In <see cref="LocalDateTime"/> DateTime are in the user Time Zone.
+    /// </summary>
+    public class LocalDateTimeTypeConverter : ITypeConverter<LocalDateTime, DateTime>
+    {
+        private readonly IDateTimeZoneResolver _dateTimeZoneResolver;
+
+        public LocalDateTimeTypeConverter(IDateTimeZoneResolver dateTimeZoneResolver) 
+        {
+            _dateTimeZoneResolver = dateTimeZoneResolver;
+        }
+
+        public DateTime Convert(ResolutionContext context)
+        {
+            DateTimeZone dateTimeZone = _dateTimeZoneResolver.GetCurrentDateTimeZone();
+            // Leniently resolves gaps and overlaps: a time skipped by a clock change is moved
+            // forward, and an ambiguous time takes the earlier offset, so no exception is thrown.
+            var instant = dateTimeZone.AtLeniently((LocalDateTime)context.SourceValue);
+            
+            // The result has DateTimeKind.Utc; for example, 14:00 local in UTC+2 becomes 12:00.
+            return instant.ToDateTimeUtc();
+        }
+    }
+}

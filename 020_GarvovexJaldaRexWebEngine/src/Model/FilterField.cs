@@ -1,0 +1,11 @@
+namespace Garvovex.JaldaRex.WebEngine.Model
+{
+    /// <summary>
+    /// Filter field bound to an ordinary data connection.
+    /// </summary>
+    public class FilterField : BaseFilterField
+    {
+        public DataConnection DataConnection { get; set; }
+    }
+
+}

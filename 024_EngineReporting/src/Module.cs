@@ -1,0 +1,45 @@
+namespace Engine.Reporting
+{
+	using Autofac;
+	using global::Garvovex.Reporting.Engine.Messages;
+	using JaldaRex.Reporting.Engine;
+	using JaldaRex.Reporting.Interfaces;
+	using Garvovex.Printing;
+	using Garvovex.Printing.Producer;
+	using System.Reflection;
+	using Garvovex.Reporting.Reports.Tree.Template;
+	using Garvovex.Reporting.Reports.Tree.Interfaces;
+
+	/// <summary>
+	/// Registers Engine.Reporting component
+	/// </summary>
+	public class Module : Autofac.Module
+	{
+        protected override void Load(ContainerBuilder builder)
+		{
+			base.Load(builder);
+
+			// Modules from the IReportingEngine assembly are registered first so the keyed entries
+			// below join that set.
+			builder.RegisterAssemblyModules(typeof(IReportingEngine).Assembly);
+
+
+			// Composers are shared singletons keyed by report node type, so resolving by node type
+			// picks the matching composer.
+			builder.RegisterType<OfficeReportComposer>()
+				.SingleInstance()
+				.Keyed(typeof(OfficeReportNode), typeof(IComposer));
+
+			builder.RegisterType<SomethingReportComposer>()
+				.SingleInstance()
+				.Keyed(typeof(SomethingReportNode), typeof(IComposer));
+
+			// Output settings have no lifetime set, so each resolve gives a new instance.
+			builder.RegisterType<OfficeReportOutputSettings>()
+				.Keyed(typeof(OfficeReportNode), typeof(ReportOutputSettings));
+
+			builder.RegisterType<SomethingReportOutputSettings>()
+				.Keyed(typeof(SomethingReportNode), typeof(ReportOutputSettings));
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using Garvovex.IxroRa11;
+
+namespace Engine.Navigator.IxroRa.QV11.Cache.Definitions
+{
+    /// <remarks/>
+    internal class DocLayoutAllPropertiesVariablePropertiesIArrayOfVariableDescription : CacheArrayOf<DocLayoutAllPropertiesVariableProperties, IVariableDescription>, IArrayOfVariableDescription
+    {
+    }
+}

@@ -1,0 +1,15 @@
+namespace Engine.Navigator.IxroRa.QV11
+{
+	/// <summary>Specifies the location of the ixroRa object</summary>
+	public enum IxroRaObjectLocation
+	{
+		/// <summary>User location</summary>
+		User,
+
+		/// <summary>Document location</summary>
+		Document,
+
+		/// <summary>Server location</summary>
+		Server
+	}
+}

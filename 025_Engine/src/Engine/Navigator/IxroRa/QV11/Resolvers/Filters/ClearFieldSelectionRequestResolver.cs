@@ -1,0 +1,12 @@
+using Garvovex.Printing;
+
+namespace Engine.Navigator.IxroRa.QV11.Resolvers.Filters
+{
+	/// <summary>
+	/// No Resolve override, so this request type falls through to whatever the base resolver does
+	/// by default.
+	/// </summary>
+	internal class ClearFieldSelectionRequestResolver : BaseFilterRequestResolver<ClearFieldSelectionRequest>
+	{
+	}
+}

@@ -1,0 +1,12 @@
+#pragma warning disable 1591
+
+namespace Garvovex.IxroRa11
+{
+    /// <summary>
+    /// Holds the layouts of all table box columns.
+    /// </summary>
+    internal interface INPTableBoxLayout
+    {
+        IReadOnlyArrayOf<INPLTableColLayout> ColLayouts { get;  }
+    }
+}

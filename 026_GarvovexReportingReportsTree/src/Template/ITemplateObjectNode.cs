@@ -1,0 +1,7 @@
+namespace Garvovex.Reporting.Reports.Tree.Template
+{
+    public interface ITemplateObjectNode : ITemplateNode
+    {
+        string ObjectId { get; }
+    }
+}

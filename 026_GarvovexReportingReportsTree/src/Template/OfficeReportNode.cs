@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using Autofac;
+using Autofac.Core;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Garvovex.Printing.Trees.Template;
+using Garvovex.Reporting.Common;
+using Garvovex.Reporting.Reports.Tree.Template.Settings;
+using Garvovex.Reporting.Reports.Tree.TemplateSerializationInformation;
+
+namespace Garvovex.Reporting.Reports.Tree.Template
+{
+	/// <summary>
+	/// Root of an office report template branch.
+	/// </summary>
+	public class OfficeReportNode : BranchRootNode
+    {
+	    /// <summary>
+		/// JSON constructor.
+		/// </summary>
+		[JsonConstructor]
+		protected OfficeReportNode(IEnumerable<TemplateNode> children)
+			: base(children)
+		{
+		}
+
+		public OfficeReportNode()
+			: this(null)
+		{
+		}
+
+		public string ReportFormat { get; set; }
+
+        public Guid TemplateFileId { get; set; }
+
+    }
+}

@@ -1,0 +1,13 @@
+namespace Garvovex.Reporting.Reports.Tree.Template.Settings
+{
+    /// <summary>
+    /// Adds nothing to the object settings base.
+    /// </summary>
+    public class ImageNodeSettings : TemplateObjectNodeSettings
+    {
+        public ImageNodeSettings()
+            : base()
+        {
+        }
+    }
+}

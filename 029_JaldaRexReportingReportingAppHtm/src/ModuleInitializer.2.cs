@@ -1,0 +1,6 @@
+/// <summary>
+/// This initializer is for Garvovex.Cells.Wrapper which is not strong-named
+/// </summary>
+public class ModuleInitializer : JaldaRex.Reporting.ReportingApp.Html.ModuleInitializer
+{
+}

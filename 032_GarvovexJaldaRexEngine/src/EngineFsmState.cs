@@ -1,0 +1,13 @@
+namespace Garvovex.JaldaRex.Engine
+{
+    /// <summary>
+    /// States of the engine's state machine.
+    /// </summary>
+    internal enum EngineFsmState
+    {
+        Inactive,
+        Starting,
+        Disconnected,
+        Online
+    }
+}

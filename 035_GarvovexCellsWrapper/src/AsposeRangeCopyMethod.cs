@@ -1,0 +1,12 @@
+namespace Garvovex.Cells.Wrapper
+{
+    /// <summary>
+    /// Selects whether a copy works on a cell range, whole rows or whole columns.
+    /// </summary>
+    public enum AsposeRangeCopyMethod
+    { 
+        Range,
+        Rows,
+        Columns
+    }
+}

@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+
+namespace Garvovex.Cells.Wrapper
+{
+    /// <summary>
+    /// Wrappers are built once from the tables present at construction, so tables added later
+    /// appear in Count but not in the indexers.
+    /// </summary>
+    internal class WrappedListObjectCollection : IWrappedListObjectCollection
+    {
+        private Aspose.Cells.Tables.ListObjectCollection AsposeListObjColl;
+        public WrappedWorksheet _WrappedWorksheet;
+        private List<WrappedListObject> Listobjs;
+
+        public WrappedListObjectCollection(WrappedWorksheet wrappedsht, Aspose.Cells.Tables.ListObjectCollection listobjcol)
+        {
+            _WrappedWorksheet = wrappedsht;
+            AsposeListObjColl = listobjcol;
+            Listobjs = new List<WrappedListObject>();
+            foreach (Aspose.Cells.Tables.ListObject listobj in AsposeListObjColl)
+            {
+                Listobjs.Add(new WrappedListObject(_WrappedWorksheet, listobj));
+            }
+        }
+
+        public IWrappedListObject this[int index] => Listobjs[index];
+
+        /// <summary>
+        /// Returns the first table whose DisplayName matches exactly, or null when none does.
+        /// </summary>
+        public IWrappedListObject this[string tableName] { 
+            get
+            {
+                WrappedListObject Retval = null;
+                foreach(var obj in Listobjs)
+                {
+                    if (obj.DisplayName == tableName)
+                    {
+                        Retval = obj;
+                        break;
+                    }
+                }
+                return Retval;
+            }
+        }
+
+        public int Count() => AsposeListObjColl.Count;
+    }
+}

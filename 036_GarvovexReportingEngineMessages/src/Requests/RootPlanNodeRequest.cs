@@ -1,0 +1,13 @@
+using System;
+using Garvovex.Printing;
+
+namespace Garvovex.Reporting.Engine.Messages.Requests {
+    public class RootPlanNodeRequest : BaseContentNodeRequest {
+        /// <summary>
+        /// Uses an empty connection id and connection string; only the execution id identifies it.
+        /// </summary>
+        public RootPlanNodeRequest(Guid executionId) :
+            base(Guid.Empty, string.Empty, executionId) {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Garvovex.Reporting.Engine.Messages.Requests
+{
+    /// <summary>
+    /// Output file format for exported tables.
+    /// </summary>
+    public enum TableExportedFormat
+    {
+        Xlsx,
+        Csv
+    }
+}
