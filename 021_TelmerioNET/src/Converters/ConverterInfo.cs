@@ -507,6 +507,7 @@ namespace Telmerio.NET.Converters
                 {
                     var newMonths = new string[13];
                     months.CopyTo(newMonths, 0);
+                    newMonths[12] = "";
                     months = newMonths;
                 }
                 if (months.Length != 13)
@@ -640,6 +641,7 @@ namespace Telmerio.NET.Converters
                 {
                     var newMonths = new string[13];
                     months.CopyTo(newMonths, 0);
+                    newMonths[12] = "";
                     months = newMonths;
                 }
                 if (months.Length != 13)

@@ -76,6 +76,7 @@ namespace Telmerio.NET.Converters
                 {
                     var newArr = new string[13];
                     arr.CopyTo(newArr, 0);
+                    newArr[12] = "";
                     arr = newArr;
                 }
                 else if (arr.Length != 13)
@@ -194,6 +195,7 @@ namespace Telmerio.NET.Converters
                 {
                     var newArr = new string[13];
                     arr.CopyTo(newArr, 0);
+                    newArr[12] = "";
                     arr = newArr;
                 }
                 else if (arr.Length != 13)
@@ -236,5 +238,24 @@ namespace Telmerio.NET.Converters
         /// </summary>
         public IDateTimeConverterInfo Clone()
             => new DateTimeConverterInfo((System.Globalization.DateTimeFormatInfo)datetimeInfo.Clone());
+
+        public void CloneTo(IDateTimeConverterInfo Destination)
+        {
+            Destination.AbbreviatedDayNames = AbbreviatedDayNames;
+            Destination.AbbreviatedMonthNames = AbbreviatedMonthNames;
+            Destination.AMPMDesignators = AMPMDesignators;
+            Destination.DateSeparator = DateSeparator;
+            Destination.DayNames = DayNames;
+            Destination.FirstDayOfWeek = FirstDayOfWeek;
+            Destination.FullDateTimePattern = FullDateTimePattern;
+            Destination.LongDatePattern = LongDatePattern;
+            Destination.LongTimePattern = LongTimePattern;
+            Destination.MonthDayPattern = MonthDayPattern;
+            Destination.MonthNames = MonthNames;
+            Destination.ShortDatePattern = ShortDatePattern;
+            Destination.ShortTimePattern = ShortTimePattern;
+            Destination.TimeSeparator = TimeSeparator;
+            Destination.YearMonthPattern = YearMonthPattern;
+        }
     }
 }

@@ -296,6 +296,7 @@ namespace Telmerio.NET.Converters
                 }
             }
 
+            Result = default(I);
             resultCache.AddResult(cacheKey, new Tuple<bool, object>(false, default(I)));
             return false;
         }
