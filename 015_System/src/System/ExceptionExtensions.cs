@@ -656,6 +656,19 @@ namespace System
         }
 
         /// <summary>
+        ///     Runs the specified action, discarding only exceptions of type <typeparamref name="TException" /> (and of
+        ///     types derived from it when <paramref name="includeDerivedTypes" /> is true); any other exception goes on.
+        /// </summary>
+        /// <param name="code">The action to run.</param>
+        /// <param name="includeDerivedTypes">Whether exceptions derived from <typeparamref name="TException" /> are discarded too.</param>
+        public static void SwallowExceptions<TException>([NotNull] this Action code, bool includeDerivedTypes)
+            where TException : Exception
+        {
+            try { code(); }
+            catch (Exception e) when (includeDerivedTypes ? e is TException : e.GetType() == typeof(TException)) {}
+        }
+
+        /// <summary>
         ///     Runs the specified function without throwing any exceptions and capturing the result.
         /// </summary>
         /// <param name="code">The function to run.</param>

@@ -107,7 +107,7 @@ namespace System
 				throw new ArgumentException("genericTypeDefinition must be a generic type definition", nameof(genericTypeDefinition));
 
 			Type match = @this
-				.AsEnumerable() // Handle argument being pure generic
+				.ToEnumerable() // Handle argument being pure generic
 				.Union(@this.GetAllBaseAndGenericTypes())
 				.FirstOrDefault(t => t.IsGenericType && t.GetGenericTypeDefinition() == genericTypeDefinition);
 			// Nothing matched, so this returns nulls sized to the definition's arity, e.g. two for
@@ -127,7 +127,7 @@ namespace System
 				throw new ArgumentException("genericTypeDefinition must be a generic type definition", nameof(genericTypeDefinition));
 
 			Type match = @this
-				.AsEnumerable() // Handle argument being pure generic
+				.ToEnumerable() // Handle argument being pure generic
 				.Union(@this.GetAllBaseAndGenericTypes())
 				.FirstOrDefault(t => t.IsGenericType && t.GetGenericTypeDefinition() == genericTypeDefinition);
 			// Null when nothing matches.
@@ -174,7 +174,7 @@ namespace System
 				return innerGenericParam.IsReplacebleWith(otherType);
 
 			Type[] right = otherType
-				.AsEnumerable()
+				.ToEnumerable()
 				.Union(otherType.GetAllBaseAndGenericTypes())
 				.Where(t => t != typeof(object))
 				.ToArray();
@@ -385,7 +385,7 @@ namespace System
 					.Where(t => t.IsGenericType)
 					.Select(t => t.GetGenericTypeDefinition())
 					.Except(except)
-					.SelectMany(gtd => gtd.AsEnumerable().Concat(gtd.GetAllBaseAndGenericTypes(except)))
+					.SelectMany(gtd => gtd.ToEnumerable().Concat(gtd.GetAllBaseAndGenericTypes(except)))
 					.Except(except)
 					.Distinct())
 			{

@@ -328,7 +328,7 @@ namespace System.Diagnostics
                     .All(pt => pt == currentProcessorTime)) // all times entries are equals
                 {
                     var mp = timePoints.Where(tp => tp.ProcessorTime < currentProcessorTime)
-                        .DefaultIfEmpty(null).Aggregate((tpa, tpb) => tpa.ElapsedTime > tpb.ElapsedTime ? tpa : tpb);
+                        .DefaultIfEmpty(default(ProcessCpuInfo.Times)).Aggregate((tpa, tpb) => tpa.ElapsedTime > tpb.ElapsedTime ? tpa : tpb);
 
                     if (mp != null)
                         eligTps = new[] {mp};

@@ -1876,7 +1876,7 @@ namespace System.Linq
 		/// <summary>
 		/// Creates a HashSet from "this"
 		/// </summary>
-		public static HashSet<TSource> ToHashSet<TSource>(this IEnumerable<TSource> @this)
+		public static HashSet<TSource> ToHashSet<TSource>(IEnumerable<TSource> @this)
 		{
 			if (@this == null)
 				throw new ArgumentNullException(nameof(@this));
@@ -1887,7 +1887,7 @@ namespace System.Linq
 		/// <summary>
 		/// Creates a HashSet from "this" using the specified comparer
 		/// </summary>
-		public static HashSet<TSource> ToHashSet<TSource>(this IEnumerable<TSource> @this, IEqualityComparer<TSource> comparer)
+		public static HashSet<TSource> ToHashSet<TSource>(IEnumerable<TSource> @this, IEqualityComparer<TSource> comparer)
 		{
 			if (@this == null)
 				throw new ArgumentNullException(nameof(@this));

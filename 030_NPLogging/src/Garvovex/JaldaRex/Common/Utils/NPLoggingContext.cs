@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Garvovex.JaldaRex.Common.Utils
 {
@@ -53,5 +54,13 @@ namespace Garvovex.JaldaRex.Common.Utils
             set;
         }
 
+        /// <summary>
+        /// The logger's methods take the ids as a dictionary; a context passed there turns into one.
+        /// </summary>
+        public static implicit operator Dictionary<IdType, string>(NPLoggingContext context)
+        {
+            return context == null ? null : NPLog.MultiGuidsDict(context.ConnectionId, context.TaskId, context.ExecutionId, context.ReportId,
+                context.RequestId, context.TransformationId, context.UserId, context.WebEngineRequestId);
+        }
     }
 }
