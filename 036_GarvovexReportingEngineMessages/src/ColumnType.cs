@@ -7,6 +7,16 @@ namespace Garvovex.Reporting.Engine.Messages
     {
         Text,
         Double,    
-        Datetime
+        Datetime,
+        Unknown,
+        Dimension,
+        Measure,
+        MasterMeasure,
+
+        // Other names callers use for the same kinds.
+        String = Text,
+        Numeric = Double,
+        DateTime = Datetime,
+        Undefined = Unknown
     }
 }

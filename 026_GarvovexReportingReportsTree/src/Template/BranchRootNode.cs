@@ -89,6 +89,15 @@ namespace Garvovex.Reporting.Reports.Tree.Template
 
 		}
 
+		/// <summary>
+		/// Keeps settings for the node under its TemplateId, replacing what was kept for it.
+		/// </summary>
+		internal void SetSettings(ITemplateNode node, TemplateNodeSettings settings)
+		{
+			((ITemplateNodeSettingsInternals)settings).SetRootNode(this);
+			_templateNodeSettings[node.TemplateId] = settings;
+		}
+
 		public TemplateNodeSettings[] TemplateNodeSettings
 		{
 			get { return _templateNodeSettings.Values.ToArray(); }

@@ -127,7 +127,7 @@ namespace Garvovex.Reporting.Reports.Tree.Template
 			var fieldNames = datasetFieldNodeSettings.Select(dfns => dfns.ObjectId).Distinct().ToArray();
 			// Walks all descendants and keeps the ObjectId of each field node whose settings are
 			// among the matched ones; duplicates are kept here.
-			var objectIds = this.Y(n => n.HasChildren ? n.Children : null).OfType<DatasetFieldNode>().Where(dfn => datasetFieldNodeSettings.Contains(dfn.Settings)).Select(dfn => dfn.ObjectId).ToArray();
+			var objectIds = this.Y<TemplateNode>(n => n.HasChildren ? n.Children : null).OfType<DatasetFieldNode>().Where(dfn => datasetFieldNodeSettings.Contains(dfn.Settings)).Select(dfn => dfn.ObjectId).ToArray();
 			// Indexing ConnectionStrings by ConnectionId throws if the configuration has no entry
 			// for that id.
 			return new CustomDatasetNodeRequest(ConnectionId, transformationCtx.Configuration.ConnectionStrings[ConnectionId], page, fieldNames, objectIds, null, transformationCtx.Configuration.ExecutionId);

@@ -53,6 +53,47 @@ namespace Garvovex.Reporting.Reports.Tree.Template
         }
 
         /// <summary>
+        /// One content node for the answered page, with an item node per row. Each item selects its
+        /// row's dataset field values on top of the parent's filters and refers to the template
+        /// children that are not this node's own dataset fields (the item makes those from its
+        /// row). A NextPage reference is added for every page after the first; re-applied pages
+        /// drop them again (see NextPage).
+        /// </summary>
+        public TContentNode ApplyResponse(TResponse response, TcTransformationContext transformationCtx)
+        {
+            var fieldIds = response.DatasetFieldIds;
+            var fieldValues = response.DatasetFieldValues;
+            var contentNode = Content.CycleNode<TTemplateNode, TResponse, TContentNode, TItemContentNode>.New((TTemplateNode)this, response.FieldIds);
+            contentNode.TemplateNode = this;
+            var parentFilter = transformationCtx.ParentContentNode?.Filter ?? new FilterSequence();
+            contentNode.Filter = parentFilter;
+            InitializeContentNode(contentNode, response, transformationCtx);
+
+            var templateId = (this as ITemplateNode)?.TemplateId;
+            var childTemplates = HasChildren
+                ? Children.Where(c => !(c is DatasetFieldNode datasetFieldNode && datasetFieldNode.TemplateParentId == templateId)).ToArray()
+                : new TemplateNode[0];
+
+            for (var rowIndex = 0; rowIndex < response.FieldValues.Length; rowIndex++)
+            {
+                var rowValues = rowIndex < fieldValues.Length ? fieldValues[rowIndex] : new FilterFieldValue[0];
+                var rowFilter = new Filter(fieldIds
+                    .Select((fieldId, index) => new { fieldId, value = index < rowValues.Length ? rowValues[index] : null })
+                    .Where(fv => fv.value != null)
+                    .Select(fv => new FilterField(fv.fieldId, ConnectionId, true, new[] { fv.value })));
+                var itemNode = Content.CycleItemNode<TTemplateNode, TResponse, TContentNode, TItemContentNode>.New(
+                    (TTemplateNode)this, parentFilter.AddFilters(rowFilter), fieldIds, rowValues, rowIndex, response, transformationCtx);
+                itemNode.AddChildRangeAsRef(childTemplates);
+                contentNode.AddChild(itemNode);
+            }
+
+            for (var page = 1; page < (response.TotalPages ?? 1); page++)
+                contentNode.AddChildAsRef(new NextPage(this, page));
+
+            return contentNode;
+        }
+
+        /// <summary>
         /// Placeholder for the next page of a cycle. Its request asks the owning cycle for page
         /// _page, and its response becomes more item nodes of that cycle.
         /// </summary>

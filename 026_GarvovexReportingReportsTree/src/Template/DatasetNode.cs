@@ -140,9 +140,9 @@ namespace Garvovex.Reporting.Reports.Tree.Template
             // Collects the object ids of field nodes that point to this template id and whose
             // nearest dataset ancestor is this node, so fields of a nested dataset with the same
             // template id are left out.
-            var fieldObjectNodes = this.Traverse<TemplateNode>(n => n.HasChildren ? n.Children : null)
+            var fieldObjectNodes = this.Y<TemplateNode>(n => n.HasChildren ? n.Children : null)
                     .OfType<DatasetFieldNode>()
-                    .Where(dfn => dfn.TemplateParentId == TemplateId && dfn.Traverse<TemplateNode>(p => p.Parent.Yield()).OfType<DatasetNode>().FirstOrDefault() == this)
+                    .Where(dfn => dfn.TemplateParentId == TemplateId && dfn.Y<TemplateNode>(p => p.Parent.E()).OfType<DatasetNode>().FirstOrDefault() == this)
                     .Select(dfn => dfn.ObjectId)
                     .ToArray();
 

@@ -11,7 +11,6 @@ using Garvovex.Reporting.Engine.Messages.Requests;
 using Garvovex.Reporting.Engine.Messages.Responses;
 using Garvovex.Reporting.Reports.Tree.Content;
 using Garvovex.Reporting.Reports.Tree.Template.Settings;
-using Garvovex.Utils;
 using Content = Garvovex.Reporting.Reports.Tree.Content;
 
 namespace Garvovex.Reporting.Reports.Tree.Template

@@ -7,7 +7,6 @@ using Newtonsoft.Json.Linq;
 using Garvovex.Printing.Trees.Template;
 using Garvovex.Reporting.Common;
 using Garvovex.Reporting.Reports.Tree.Template.Settings;
-using Garvovex.Reporting.Reports.Tree.TemplateSerializationInformation;
 
 namespace Garvovex.Reporting.Reports.Tree.Template
 {

@@ -1,3 +1,4 @@
+using Garvovex.Printing;
 using Garvovex.Printing.Trees.Content;
 using Garvovex.Reporting.Engine.Messages.Requests;
 using Garvovex.Reporting.Engine.Messages.Responses;

@@ -1,5 +1,6 @@
 using System;
 using Garvovex.Printing;
+using Garvovex.Printing.Trees;
 using Garvovex.Printing.Trees.Content;
 using Garvovex.Reporting.Reports.Tree.Content;
 using Garvovex.Reporting.Reports.Tree.Template.Settings;

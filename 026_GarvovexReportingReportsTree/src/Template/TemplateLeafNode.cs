@@ -5,8 +5,6 @@ using Garvovex.Printing;
 using Garvovex.Printing.Trees;
 using Garvovex.Printing.Trees.Content;
 using Garvovex.Printing.Trees.Template;
-using Garvovex.Printing.Zip;
-using Garvovex.Reporting.Reports.Tree.Template.Common;
 using Garvovex.Reporting.Reports.Tree.Template.Settings;
 
 namespace Garvovex.Reporting.Reports.Tree.Template
@@ -17,7 +15,7 @@ namespace Garvovex.Reporting.Reports.Tree.Template
     /// back to their exact template type.
     /// </summary>
     public abstract class TemplateLeafNode<TTemplateNode, TOfficeTemplateNodeSettings, TContentNode, TContentRequest,
-        TContentRespose> : OnlineTemplateNode, ITemplateNode<TOfficeTemplateNodeSettings>
+        TContentRespose> : OnlineTemplateNode, ITemplateNode<TOfficeTemplateNodeSettings>, ITemplateNodeInternals
         where TTemplateNode : TemplateLeafNode<TTemplateNode, TOfficeTemplateNodeSettings, TContentNode, TContentRequest, TContentRespose>
         where TOfficeTemplateNodeSettings : TemplateNodeSettings, new()
         where TContentNode : ContentNode, Content.IContentNode<TTemplateNode>

@@ -1,4 +1,5 @@
 using Garvovex.Printing;
+using Garvovex.Printing.Trees;
 using Garvovex.Printing.Trees.Content;
 using Garvovex.Reporting.Reports.Tree.Content;
 using Garvovex.Reporting.Reports.Tree.Template.Settings;

@@ -6,6 +6,10 @@ namespace Garvovex.Reporting.Engine.Messages.Requests
         /// The values are explicit, so they stay stable on the wire.
         /// </summary>
         HasNoValues = 0,
-        HasValues = 1
+        HasValues = 1,
+
+        // Other names callers use for the same options.
+        NoValues = HasNoValues,
+        WithValue = HasValues
     }
 }

@@ -6,6 +6,12 @@ namespace Garvovex.Reporting.Engine.Messages.Requests
     public enum FallbackStrategy
     {
         KeepOriginalSize,
-        Resize
+        Resize,
+        FallbackToZoom,
+        ReturnDefaultRenderError,
+
+        // Other names callers use for the same strategies.
+        ReturnActualSizeRender = KeepOriginalSize,
+        FallbackToBestFit = Resize
     }
 }

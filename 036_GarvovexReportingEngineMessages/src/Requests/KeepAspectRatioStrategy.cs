@@ -12,5 +12,16 @@ namespace Garvovex.Reporting.Engine.Messages.Requests
         /// Fit is both flags combined, with the value 3.
         /// </summary>
         Fit = FitWidth | FitHeight,
+        CropToFit = 4,
+
+        // Other names callers use for the same strategies.
+        KeepWidth = FitWidth,
+        KeepHeight = FitHeight,
+        Width = FitWidth,
+        Height = FitHeight,
+        WidthAndHeight = Fit,
+        WidthResizeHeight = FitWidth,
+        HeightResizeWidth = FitHeight,
+        LetterBox = Fit,
     }
 }

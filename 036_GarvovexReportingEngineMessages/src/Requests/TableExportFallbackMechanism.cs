@@ -6,6 +6,7 @@ namespace Garvovex.Reporting.Engine.Messages.Requests
     public enum TableExportFallbackMechanism
     {
         OnSupportsFailure,
-        OnSupportOrExportFailure
+        OnSupportOrExportFailure,
+        Sequence
     }
 }

@@ -6,6 +6,10 @@ namespace Garvovex.Reporting.Engine.Messages.Requests
     public enum TableExportedFormat
     {
         Xlsx,
-        Csv
+        Csv,
+        Biff,
+        Pivot,
+        Straight,
+        Unknown
     }
 }

@@ -117,6 +117,15 @@ namespace Garvovex.Reporting.Engine.Messages.UnifiedCache
         }
 
         /// <summary>
+        /// The flattened form written to JSON: at most one of the typed values is set, and it is
+        /// the value.
+        /// </summary>
+        protected CustomPropertyValue(string description, bool? @bool, double? @double, int? @int, string @string, PropertyType? valueType)
+            : this(description, (object)@bool ?? (object)@double ?? (object)@int ?? @string, valueType)
+        {
+        }
+
+        /// <summary>
         /// Serialised only when it is not null. In typed subclasses it is set only when the value
         /// is null, so a null value still carries its type.
         /// </summary>
@@ -192,6 +201,7 @@ namespace Garvovex.Reporting.Engine.Messages.UnifiedCache
         /// Sealed so that a null Value still yields the type taken from T. A non-null Value leaves
         /// the type to be inferred from the value itself.
         /// </summary>
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         protected sealed override PropertyType? ValueType => Value == null ? ToPropertyType<T>() : null;
 
         public new T Value => (T) base.Value;

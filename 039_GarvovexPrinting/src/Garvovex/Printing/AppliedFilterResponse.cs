@@ -1,0 +1,9 @@
+namespace Garvovex.Printing
+{
+    /// <summary>
+    /// The selections were made.
+    /// </summary>
+    public partial class AppliedFilterResponse : IFilterResponse
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Garvovex.Printing
+{
+    /// <summary>
+    /// Change nothing.
+    /// </summary>
+    public partial class ApplyVoidRequest : IFilterRequest
+    {
+    }
+}
