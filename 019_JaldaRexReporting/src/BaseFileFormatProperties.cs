@@ -18,9 +18,10 @@ namespace JaldaRex.Reporting {
 			IntPtr punkStub = _baseProps.GetPropertiesStub(typeof(T).GUID);
 			if (punkStub == IntPtr.Zero) { return default(T); }
 
-			// Release always runs, dropping the reference GetPropertiesStub handed out even when
-			// the cast throws.
-			try { return (T)Marshal.GetTypedObjectForIUnknown(punkStub, typeof(T)); }
+			// GetObjectForIUnknown gives back the managed object behind a managed stub (Mono cannot
+			// type one with GetTypedObjectForIUnknown). Release always runs, dropping the reference
+			// GetPropertiesStub handed out even when the cast throws.
+			try { return (T)Marshal.GetObjectForIUnknown(punkStub); }
 			finally { Marshal.Release(punkStub); }
 		}
 

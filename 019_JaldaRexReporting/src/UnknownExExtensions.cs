@@ -7,7 +7,6 @@ namespace JaldaRex.Reporting
     using System.Linq;
     using System.Reflection;
     using System.Runtime.InteropServices;
-    using Garvovex.Reporting.Common;
     using JaldaRex.Reporting.Interfaces;
     public static class UnknownExExtensions
     {

@@ -70,6 +70,8 @@ Namespace JaldaRex.Reporting.Interfaces
     <ComImport, Guid("085EDD17-404D-4117-A4FC-147B4F0DF042"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
     Public Interface IFileFormatEx
         Inherits IFileFormat
+        Shadows ReadOnly Property Extension As String
+        Shadows ReadOnly Property Name As String
         ReadOnly Property GroupName As String
         ReadOnly Property HasIconStream As Boolean
         Function GetIconStream() As Object
@@ -80,6 +82,13 @@ Namespace JaldaRex.Reporting.Interfaces
     <ComImport, Guid("E2B01C89-4DD4-4C48-9AC3-9439EF590D54"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
     Public Interface IFileFormatEx2
         Inherits IFileFormatEx
+        Shadows ReadOnly Property Extension As String
+        Shadows ReadOnly Property Name As String
+        Shadows ReadOnly Property GroupName As String
+        Shadows ReadOnly Property HasIconStream As Boolean
+        Shadows Function GetIconStream() As Object
+        Shadows ReadOnly Property TemplateIsFile As Boolean
+        Shadows ReadOnly Property Kind As FileFormatKind
         ReadOnly Property CustomShortName As String
         ReadOnly Property SortName As String
     End Interface
@@ -172,7 +181,7 @@ Namespace JaldaRex.Reporting.Interfaces
     <ComImport, Guid("1CBB5AE2-D6F8-4429-9EEF-53D3E16A0C6C"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
     Public Interface ITagList
         Sub Add(Tag As ITag)
-        ReadOnly Property Count As Integer
+        Shadows ReadOnly Property Count As Integer
         Default ReadOnly Property Items(IndexOrID As Object) As ITag
     End Interface
 
@@ -224,6 +233,7 @@ Namespace JaldaRex.Reporting.Interfaces
     <ComImport, Guid("56E71A2F-265B-4635-8827-8147612F6D4E"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
     Public Interface ITemplate
         ReadOnly Property Template As IReportingFile
+        Property TemplateFile As String
         ReadOnly Property Format As IFileFormat
         ReadOnly Property Entities As ITemplateEntityList
         Function GetBands() As TagList
@@ -265,13 +275,13 @@ Namespace JaldaRex.Reporting.Interfaces
     Public Interface ITemplateDataset
         Inherits ITemplateEntity
         ReadOnly Property DataDataset As IDataDataset
-        ReadOnly Property Fields As ITemplateEntityList
+        ReadOnly Property Fields As ITemplateFieldList
     End Interface
 
     <ComImport, Guid("DAB3B181-5565-4396-B0B7-CB9CEC1555E8"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
     Public Interface ITemplateField
         Inherits ITemplateEntity
-        ReadOnly Property DataField As IDataSingleValue
+        ReadOnly Property DataField As IDataField
         ReadOnly Property DataObj As IDataObj
         ReadOnly Property Format As String
         ReadOnly Property KeepSourceFormats As Boolean
@@ -312,12 +322,17 @@ Namespace JaldaRex.Reporting.Interfaces
 
     <ComImport, Guid("A60FB6D3-9EF3-4679-9AE6-29B930E5F116"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
     Public Interface IDataObj
+        ReadOnly Property DataDoc As IDataDoc
     End Interface
 
     <ComImport, Guid("1BDB3828-E480-4518-95F1-BBA96AE9724A"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
     Public Interface IDataEntity
         Inherits IDataObj
+        Shadows ReadOnly Property DataDoc As IDataDoc
         ReadOnly Property ID As String
+        ReadOnly Property Name As String
+        ReadOnly Property Label As String
+        ReadOnly Property IsSystem As Boolean
     End Interface
 
     <ComImport, Guid("F42B6544-CEB7-437C-8D49-D6C1626C55DC"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
@@ -328,7 +343,9 @@ Namespace JaldaRex.Reporting.Interfaces
 
     <ComImport, Guid("0F94DC45-CE18-4360-A088-110BFF3A9B7E"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
     Public Interface IDataDataset
-        Function HasFields() As Boolean
+        Inherits IDataFieldList
+        Function HasFields(Optional NumberOfFields As Integer = 1, Optional AtLeast As Boolean = True) As Boolean
+        ReadOnly Property Fields As IDataFieldList
         Function GetCursor() As IDataDatasetCursor
     End Interface
 
@@ -341,14 +358,31 @@ Namespace JaldaRex.Reporting.Interfaces
         ReadOnly Property RowCount As Integer
         Sub AddChildDataset(ChildCursor As IDataDatasetCursor)
         Function TryOptimizeTag(Tag As ITag, <Out> ByRef OptimizedSingleValue As IDataSingleValue) As Boolean
+        Function TryOptimizeSingleValue(DataField As IDataField, <Out> ByRef DataSingleValue As IDataSingleValue) As Boolean
     End Interface
 
     <ComImport, Guid("87CA4930-0F55-406E-82E4-B4D1C81217FF"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
     Public Interface IDataTable
+        Inherits IDataColumnList
+        ReadOnly Property Columns As IDataColumnList
+        Function HasColumns(NumberOfColumns As Integer, AtLeast As Boolean) As Boolean
+        ReadOnly Property IsEmpty As Boolean
+        Property KeepSourceFormats As Boolean
+    End Interface
+
+    <ComImport, Guid("E9BC3FF9-CDD5-4B82-813F-11ACC31EDA01"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
+    Public Interface IDataColumnList
+        Inherits IDataEntityList
+        Shadows ReadOnly Property Count As Integer
+        Shadows Default ReadOnly Property Items(Index As Object) As IDataColumn
     End Interface
 
     <ComImport, Guid("6BFEE13E-05A5-47B4-BF12-9C734C5F1047"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
     Public Interface IDataColumn
+        Inherits IReadEntity, IExportToBiff, IExportToCsv
+        Shadows ReadOnly Property ID As String
+        Property Format As String
+        Property KeepSourceFormats As Boolean
         ReadOnly Property DataTable As IDataTable
         ReadOnly Property Index As Integer
     End Interface
@@ -360,6 +394,9 @@ Namespace JaldaRex.Reporting.Interfaces
 
     <ComImport, Guid("9F4DC721-AA0B-42CB-9F1F-26678593B2A1"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
     Public Interface IDataCell
+        ReadOnly Property ID As String
+        Property Format As String
+        Property KeepSourceFormats As Boolean
         ReadOnly Property Row As Integer
         ReadOnly Property Column As Integer
         ReadOnly Property DataCells As IDataCells

@@ -35,6 +35,22 @@ Namespace JaldaRex.Reporting.Interfaces
             list.Integers(key) = value
         End Sub
 
+        ''' <summary>Stores the value under the list of its type (Boolean, Integer, Double or String).</summary>
+        <Extension>
+        Public Sub SetValue(list As IPropertyValueList, key As String, value As Object)
+            If TypeOf value Is Boolean Then
+                list.Bools(key) = DirectCast(value, Boolean)
+            ElseIf TypeOf value Is Integer Then
+                list.Integers(key) = DirectCast(value, Integer)
+            ElseIf TypeOf value Is Double Then
+                list.Floats(key) = DirectCast(value, Double)
+            ElseIf value Is Nothing OrElse TypeOf value Is String Then
+                list.Strings(key) = DirectCast(value, String)
+            Else
+                Throw New ArgumentException("Unsupported property value type " & value.GetType().FullName, NameOf(value))
+            End If
+        End Sub
+
         <Extension>
         Public Sub SetString(list As IPropertyValueList, key As String, value As String)
             list.Strings(key) = value

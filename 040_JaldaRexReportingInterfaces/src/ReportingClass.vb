@@ -1,5 +1,4 @@
 Imports System.Collections.Generic
-Imports System.IO
 Imports System.Runtime.InteropServices
 
 Namespace JaldaRex.Reporting.Interfaces
@@ -46,14 +45,14 @@ Namespace JaldaRex.Reporting.Interfaces
         End Function
 
         ''' <summary>
-        ''' A plain extension registered after its format object or display info keeps the richer
-        ''' entry; an extension without a name is named after itself.
+        ''' An extension registered again keeps its first entry unless the new one is richer (display
+        ''' info over a plain extension, a format object over both); a nameless one is named after its extension.
         ''' </summary>
         Private Shared Function Register(format As RegisteredFileFormat) As IFileFormat
             If format.Extension = "" Then Throw New ArgumentException("A file format needs an extension.")
             SyncLock SyncRoot
                 Dim existing As RegisteredFileFormat = Nothing
-                If Formats.TryGetValue(format.Extension, existing) AndAlso existing.Rank > format.Rank Then Return existing
+                If Formats.TryGetValue(format.Extension, existing) AndAlso existing.Rank >= format.Rank Then Return existing
                 Formats(format.Extension) = format
                 Return format
             End SyncLock
@@ -80,9 +79,7 @@ Namespace JaldaRex.Reporting.Interfaces
         End Function
 
         Public Function OpenFile(Filename As String, Format As IFileFormat) As IReportingFile Implements IReporting.OpenFile
-            Dim app = GetApp(Format)
-            If Not File.Exists(Filename) Then Throw New FileNotFoundException("Template file not found.", Filename)
-            Return app.OpenFile(Filename)
+            Return GetApp(Format).OpenFile(Filename)
         End Function
 
         ''' <summary>
