@@ -41,9 +41,8 @@ namespace JaldaRex.Reporting.ReportingApp.Html
         {
             // Instantiate the application and get the reporting service
             var reportingApp = new HtmlApp.HtmlApp(app);
-            // This stores a second, separate instance rather than the one registered below, so any
-            // state on the two is not shared.
-            Commons.Constants.ReportingApp = new HtmlApp.HtmlApp(app);
+            // The registered instance is the one the files read their temporary path from.
+            Commons.Constants.ReportingApp = reportingApp;
             var reporting = app.GetReporting();
 
             // Register the app with the reporting service

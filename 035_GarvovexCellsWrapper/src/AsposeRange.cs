@@ -259,6 +259,10 @@ namespace Garvovex.Cells.Wrapper
                     // This copies whole columns. The number of columns is taken from the source.
                     Cells.CopyColumns(SourceRange.Worksheet.Cells, SourceRange.Column, Column, SourceRange.ColumnCount);
                     break;
+                case AsposeRangeCopyMethod.Values:
+                case AsposeRangeCopyMethod.NpfAsposeRangeCopyMethodFormattingOnly:
+                    Range.Copy(SourceRange.Range, new PasteOptions { PasteType = Method == AsposeRangeCopyMethod.Values ? PasteType.Values : PasteType.Formats });
+                    break;
             }
             // The copy may have replaced the cells behind the stored references, so they are
             // re-fetched.

@@ -7,6 +7,10 @@ namespace Garvovex.Cells.Wrapper
     { 
         Range,
         Rows,
-        Columns
+        Columns,
+        Values,
+        NpfAsposeRangeCopyMethodFormattingOnly,
+        NpfAsposeRangeCopyMethodNormal = Range,
+        Idioms = Rows
     }
 }

@@ -125,6 +125,10 @@ namespace Garvovex.Cells.Wrapper
                 RelinkCells();
             }
         }
+        public void Save(Stream stream, FileFormatType fileFormatType)
+        {
+            Save(stream, FileFormatUtil.FileFormatTypeToSaveFormat(fileFormatType));
+        }
         public string FileName {
             get
             {

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using JaldaRex.Reporting.Interfaces;
 using JaldaRex.Reporting.ReportingApp.Html.BaseTags;
-using Garvovex.Cells.Interfaces;
 using Garvovex.Cells.Wrapper;
 
 namespace JaldaRex.Reporting.ReportingApp.Html.Tags

@@ -8,6 +8,14 @@ namespace JaldaRex.Reporting.ReportingApp.Html.Tags
         #region Fields
 
         private int _RowCount; private int RowNo;
+
+        /// <summary>
+        /// The tags found between this dataset's opening and closing tags.
+        /// </summary>
+        private JaldaRex.Reporting.Interfaces.TagList HTMLTags
+        {
+            get { return Tags; }
+        }
         #endregion
         #region Methods
 

@@ -27,7 +27,7 @@ namespace JaldaRex.Reporting.ReportingApp.Html.Tags
 
             // The value is HTML-encoded first and line breaks are converted afterwards, so the
             // markup the conversion inserts is not escaped.
-            WriteHtml(Constants.HTMLEscapeCarrigeReturn(System.Net.WebUtility.HtmlEncode(ToWrite)));
+            WriteHtml(Constants.HTMLEscapeCarrigeReturn(ToWrite));
         }
 
         override protected void PrepareOutput()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 
-using Hpdi.DelphiInterop.Types;
 
 using JaldaRex.Reporting.Interfaces;
 

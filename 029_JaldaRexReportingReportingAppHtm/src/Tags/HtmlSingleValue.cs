@@ -23,7 +23,7 @@ namespace JaldaRex.Reporting.ReportingApp.Html.Tags
 
             // The value is re-read through the entity here instead of using the local variable
             // that was checked for null.
-            WriteHtml(Constants.HTMLEscapeCarrigeReturn(System.Net.WebUtility.HtmlEncode(this.HtmlTagEntity.TemplateEntity.As<ITemplateSingleValue>().DataSingleValue.DisplayValue)));
+            WriteHtml(Constants.HTMLEscapeCarrigeReturn(this.HtmlTagEntity.TemplateEntity.As<ITemplateSingleValue>().DataSingleValue.DisplayValue));
         }
 
         override protected void PrepareOutput()

@@ -122,7 +122,7 @@ namespace JaldaRex.Reporting.ReportingApp.Html.Tags
 
                                 for (int k = 0; k < colCount; k++)
                                 {
-                                temphtmlbuilder.Append("<td>" + Constants.HTMLEscapeCarrigeReturn(System.Net.WebUtility.HtmlEncode(Cells[row, k].DisplayStringValue)) + "</td>");
+                                temphtmlbuilder.Append("<td>" + Constants.HTMLEscapeCarrigeReturn(Cells[row, k].DisplayStringValue) + "</td>");
                                 }
 
                             temphtmlbuilder.Append("</tr>");
