@@ -15,7 +15,7 @@ namespace Garvovex.JaldaRex.Common
             builder
                 .Register(c => new AESStringCipher("<PASSPHRASE_PLACEHOLDER>"))
                 .As<IStringCipher>()
-                .As<Engine.Navigator.IxroRa.IIxroRaStringCipher>()
+                .As<global::Engine.Navigator.IxroRa.IIxroRaStringCipher>()
                 .SingleInstance();
 
             // Connect runs once on first resolution; as a singleton, every consumer shares that

@@ -43,8 +43,8 @@ namespace Garvovex.JaldaRex.Scheduler
 
 		public void PublishBroadcast<T>(T message, int ttl) where T : class
 		{
-			// The ttl argument is not passed to the bus.
-			_bus.Publish(message);
+			// The ttl (ms) becomes the message expiration, so a broadcast nobody reads in time is dropped.
+			_bus.Publish(message, c => c.WithExpires(ttl));
 			_log.DebugFormat("Published BROADCAST outbound message. Message:\n{0}", JsonConvert.SerializeObject(message));
 		}
 

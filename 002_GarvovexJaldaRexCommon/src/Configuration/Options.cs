@@ -17,13 +17,13 @@ namespace Garvovex.JaldaRex.Common.Configuration
         private string _adminEmail;
         private string _adminUsername;
         private int? _qrsPort;
-        [Option("filestorage-rootfolderpath", Required = false, DefaultValue = "%PROGRAMDATA%\\JaldaRex", HelpText = "The path to the nsq file folder.")]
+        [Option("filestorage-rootfolderpath", Required = false, Default = "%PROGRAMDATA%\\JaldaRex", HelpText = "The path to the nsq file folder.")]
         public string RootFolderPath { get { return _rootFolderPath; } set { _rootFolderPath = Environment.ExpandEnvironmentVariables(CommandLineUtils.Unquote(value)); ; } }
 
-        [Option("pg-host", Required = false, DefaultValue = "localhost", HelpText = "The Postgres server host name")]
+        [Option("pg-host", Required = false, Default = "localhost", HelpText = "The Postgres server host name")]
         public string PgHost { get; set; }
 
-        [Option("pg-port", Required = false, DefaultValue = 4992, HelpText = "The Postgres port")]
+        [Option("pg-port", Required = false, Default = 4992, HelpText = "The Postgres port")]
         public int PgPort { get; set; }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace Garvovex.JaldaRex.Common.Configuration
         [Option("pg-password", Required = false, HelpText = "The Postgres password")]
         public string PgPassword { get { return _pgPassword ?? "s3cr3t"; } set { _pgPassword = value; } }
 
-        [Option("pg-database", Required = false, DefaultValue = "jaldarex", HelpText = "The Postgres database")]
+        [Option("pg-database", Required = false, Default = "jaldarex", HelpText = "The Postgres database")]
         public string PgDatabase { get; set; }
 
         [Option("ad-user", Required = false, HelpText = "Administrator username")]
@@ -65,38 +65,38 @@ namespace Garvovex.JaldaRex.Common.Configuration
         /// Declared as double, so fractional days are accepted even though the default is the
         /// integer 30.
         /// </summary>
-        [Option("executions-dtk", Required = false, DefaultValue = 30, HelpText = "Days that an execution must be kept in database, including logs")]
+        [Option("executions-dtk", Required = false, Default = 30, HelpText = "Days that an execution must be kept in database, including logs")]
         public double ExecutionsDaysToKeep { get; set; }
 
-        [Option("scheduler-task-maxretry-default", DefaultValue = 3, Required = false, HelpText = "Number of times a task should retry execution before failing")]
+        [Option("scheduler-task-maxretry-default", Default = 3, Required = false, HelpText = "Number of times a task should retry execution before failing")]
         public int SchedulerTaskMaxRetryDefault { get; set; }
 
         /// <summary>
         /// Every "-off" switch defaults to false, so its check or template upload stays enabled
         /// unless the flag is passed.
         /// </summary>
-        [Option("report-title-validation-off", Required = false, DefaultValue = false, HelpText = "Disable duplicate title check for reports")]
+        [Option("report-title-validation-off", Required = false, Default = false, HelpText = "Disable duplicate title check for reports")]
         public bool ReportTitleValidationOff { get; set; }
 
-        [Option("smtp-address-validation-off", Required = false, DefaultValue = false, HelpText = "Disable SMTP address formal validation (DNS name or IP address)")]
+        [Option("smtp-address-validation-off", Required = false, Default = false, HelpText = "Disable SMTP address formal validation (DNS name or IP address)")]
         public bool SmtpAddressValidationOff { get; set; }
 
-        [Option("include-user-filters", Required = false, DefaultValue = false, HelpText = "Adds filters already associated to users to the lists retrieved for filter matching")]
+        [Option("include-user-filters", Required = false, Default = false, HelpText = "Adds filters already associated to users to the lists retrieved for filter matching")]
         public bool IncludeUserFiltersInLists { get; set; }
 
-        [Option("custom-html-template-off", Required = false, DefaultValue = false, HelpText = "Disable the upload of html template files")]
+        [Option("custom-html-template-off", Required = false, Default = false, HelpText = "Disable the upload of html template files")]
         public bool DisableHtmlTemplate { get; set; }
 
-        [Option("custom-excel-template-off", Required = false, DefaultValue = false, HelpText = "Disable the upload of Excel template files")]
+        [Option("custom-excel-template-off", Required = false, Default = false, HelpText = "Disable the upload of Excel template files")]
         public bool DisableExcelTemplate { get; set; }
 
-        [Option("custom-powerpoint-template-off", Required = false, DefaultValue = false, HelpText = "Disable the upload of PowerPoint template files")]
+        [Option("custom-powerpoint-template-off", Required = false, Default = false, HelpText = "Disable the upload of PowerPoint template files")]
         public bool DisablePowerPointTemplate { get; set; }
 
-        [Option("custom-word-template-off", Required = false, DefaultValue = false, HelpText = "Disable the upload of Word template files")]
+        [Option("custom-word-template-off", Required = false, Default = false, HelpText = "Disable the upload of Word template files")]
         public bool DisableWordTemplate { get; set; }
 
-        [Option("custom-pixelperfect-template-off", Required = false, DefaultValue = false, HelpText = "Disable the upload of PixelPerfect template files")]
+        [Option("custom-pixelperfect-template-off", Required = false, Default = false, HelpText = "Disable the upload of PixelPerfect template files")]
         public bool DisablePixelPerfectTemplate { get; set; }
     }
 }

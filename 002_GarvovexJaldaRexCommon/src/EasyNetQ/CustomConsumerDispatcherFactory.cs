@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EasyNetQ;
 using EasyNetQ.Consumer;
-using Garvovex.JaldaRex.Common.Messages.EasyNetqTreeJsonSerializer;
 
 namespace Garvovex.JaldaRex.Common.EasyNetQ
 {

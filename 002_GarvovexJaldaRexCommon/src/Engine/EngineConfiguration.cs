@@ -1,5 +1,4 @@
 using System;
-using static Garvovex.JaldaRex.Common.Validation.PreconditionHelper;
 
 namespace Garvovex.JaldaRex.Common.Engine
 {

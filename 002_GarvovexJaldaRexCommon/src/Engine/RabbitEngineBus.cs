@@ -3,11 +3,7 @@ using System.Collections.Concurrent;
 using System.Net.NetworkInformation;
 using Garvovex.JaldaRex.Common.Configuration;
 using Garvovex.JaldaRex.Common.Messages;
-using Garvovex.JaldaRex.Common.Notifications;
 using Garvovex.JaldaRex.Common.Utils;
-using Garvovex.JaldaRex.Common.Web;
-using static Garvovex.JaldaRex.Common.Validation.PreconditionHelper;
-using Garvovex.JaldaRex.Common.Messages.Commands;
 using EasyNetQ;
 using Newtonsoft.Json;
 
@@ -46,7 +42,7 @@ namespace Garvovex.JaldaRex.Common.Engine
         public void Publish<T>(T message, int ttl) where T : EngineOutputMessage
         {
             message.EngineId = EngineId;
-            _bus.Publish(message, _topic);
+            _bus.Publish(message, c => c.WithTopic(_topic).WithExpires(ttl));
             _log.DebugFormat("Published TOPIC outbound message with TTL for topic {0}. Message:\n{1}", _topic, JsonConvert.SerializeObject(message), null);
         }
 

@@ -105,7 +105,7 @@ namespace Garvovex.JaldaRex.Common.Messages
                 }
             }
 
-            Task.Delay(TimeSpan.FromSeconds(90), _tokenSource.Token)
+            System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(90), _tokenSource.Token)
                 .ContinueWith(t => RequeueLostMessagesLoop(), _tokenSource.Token, TaskContinuationOptions.LongRunning, TaskScheduler.Current)
                 .ContinueWith(t => _tokenSource.Dispose(), TaskContinuationOptions.OnlyOnCanceled);
         }

@@ -505,7 +505,7 @@ namespace Garvovex.JaldaRex.Common.Messages
 
             // Schedules the next pass 90 s later; once the token is cancelled, neither the delay
             // nor the continuation runs, which ends the cycle.
-            Task.Delay(TimeSpan.FromSeconds(90), _tokenSource.Token).ContinueWith(t => RequeueLostMessagesLoop(), _tokenSource.Token);
+            System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(90), _tokenSource.Token).ContinueWith(t => RequeueLostMessagesLoop(), _tokenSource.Token);
         }
 
         #endregion Engine Request and Response Resolution to/from Content Nodes

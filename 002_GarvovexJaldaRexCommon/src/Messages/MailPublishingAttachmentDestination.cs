@@ -1,6 +1,5 @@
 using System;
 using Garvovex.Printing;
-using Garvovex.Reporting.Common.Utils;
 
 namespace Garvovex.JaldaRex.Common.Messages
 {

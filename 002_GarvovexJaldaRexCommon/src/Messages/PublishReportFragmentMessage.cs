@@ -1,6 +1,5 @@
 using System;
 using Garvovex.Printing;
-using Garvovex.Reporting.Common.AutomatedTask;
 
 namespace Garvovex.JaldaRex.Common.Messages
 {

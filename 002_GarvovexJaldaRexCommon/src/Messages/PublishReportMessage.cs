@@ -1,5 +1,4 @@
 using Garvovex.Printing;
-using Garvovex.Reporting.Common.AutomatedTask;
 
 namespace Garvovex.JaldaRex.Common.Messages
 {

@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using EasyNetQ;
 using EasyNetQ.Topology;
 using Garvovex.JaldaRex.Common.Utils;
-using Garvovex.JaldaRex.Common.Resilience;
 
 namespace Garvovex.JaldaRex.Common.Messages
 {

@@ -18,6 +18,6 @@ namespace Garvovex.JaldaRex.Common.Messaging
         /// </summary>
         TProducer GetProducer<TProducer>(Action<TProducer> initializeProducer) where TProducer : class, IMultipleQueueProducer;
 
-        TProducer GetProducer<TProducer>(IQueue queue, Action<TProducer> initializeProducer) where TProducer : class, ISingleQueueProducer;
+        TProducer GetProducer<TProducer>(IQueue queue, Action<TProducer> initializeProducer = null) where TProducer : class, ISingleQueueProducer;
     }
 }

@@ -23,7 +23,13 @@ namespace Garvovex.JaldaRex.Common.Model
         BMP,
         SKV,
         TAB,
-        CSV
+        CSV,
+        Excel,
+        MsWord,
+        IxroRa,
+        Qvw,
+        Text,
+        App,
     }
 
     public enum ReportFileExtensionId
@@ -45,6 +51,14 @@ namespace Garvovex.JaldaRex.Common.Model
         TAB,
         CSV,
         ZIP,
+        HTML,
+        MHT,
+        TXT,
+        QVD,
+        EMF,
+        SVG,
+        TIF,
+        TSV,
     }
 
     public enum ReportTypeId
@@ -55,12 +69,30 @@ namespace Garvovex.JaldaRex.Common.Model
         GarvovexEntity,
         Word,
         PixelPerfect,
+        Document,
+        ExTable,
+        Inline,
+        IxroRa,
+        IxroRaLayout,
+        Object,
+        Publisher,
+        Qvf,
+        Report2,
+        TabularReport,
+        Pivot,
+        Qvw,
+        WordEngine,
     }
 
     public enum RequestSourceType
     {
         OnDemand,
         Preview,
+        UI,
+        API,
+        WebApp,
+        WebApi,
+        WebEngineNest,
     }
 
     /// <summary>
@@ -79,6 +111,18 @@ namespace Garvovex.JaldaRex.Common.Model
         Pptx,
         Xls,
         Xlsx,
-        Xlsm
+        Xlsm,
+        DocxTemplate,
+        DotmTemplate,
+        DotxTemplate,
+        XlsxTemplate,
+        XlsmTemplate,
+        PivotTemplate,
+        PtpTemplate,
+        PrintTable,
+        QubeView,
+        QvLayout,
+        QvdTemplate,
+        QvwTemplate,
     }
 }

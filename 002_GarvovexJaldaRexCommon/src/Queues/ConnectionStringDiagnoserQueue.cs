@@ -59,7 +59,7 @@ namespace Garvovex.JaldaRex.Common.Queues
             {
                 // Handling is moved off the consumer callback thread so a slow diagnosis does not
                 // block delivery of further messages.
-                Task.Factory.StartNew(() =>
+                System.Threading.Tasks.Task.Factory.StartNew(() =>
                 {
                     DoOnRequest(sender, args);
                 }, TaskCreationOptions.LongRunning);
@@ -113,7 +113,7 @@ namespace Garvovex.JaldaRex.Common.Queues
             // interleaved and handlers must correlate them themselves.
             _responseConsumer = _communication.GetConsumer<IEventingConsumer>(responseQueue, c => c.Received += (sender, args) =>
             {
-                Task.Factory.StartNew(() =>
+                System.Threading.Tasks.Task.Factory.StartNew(() =>
                 {
                     DoOnResponse(sender, args);
                 }, TaskCreationOptions.LongRunning);

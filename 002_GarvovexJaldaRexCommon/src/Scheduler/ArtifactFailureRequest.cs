@@ -9,6 +9,11 @@ namespace Garvovex.JaldaRex.Common.Scheduler
     /// </summary>
     public class ArtifactFailureRequest : BaseContentNodeRequest
     {
+        public ArtifactFailureRequest(Guid? executionId)
+            : base(Guid.Empty, string.Empty, executionId ?? Guid.Empty)
+        {
+        }
+
         public Exception GenerationException { get; set; }
 
         public string DynamicNamingResolvedFileName { get; set; }

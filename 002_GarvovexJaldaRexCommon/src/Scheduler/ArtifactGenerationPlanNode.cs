@@ -10,7 +10,6 @@ using Garvovex.Reporting.Reports.Tree.Content;
 using Garvovex.Reporting.Engine.Messages;
 using Garvovex.Utils;
 using Garvovex.Printing.Trees.Template;
-using Garvovex.Reporting.Reports.Tree.Template;
 using Garvovex.Printing.Trees;
 
 namespace Garvovex.JaldaRex.Common.Scheduler
@@ -257,7 +256,7 @@ namespace Garvovex.JaldaRex.Common.Scheduler
             {
                 if (isCycled)
                 {
-                    string extension = OutputSettings.OutputFormat.ToLowerInvariant();
+                    string extension = ((ReportOutputSettings)OutputSettings).OutputFormat.ToLowerInvariant();
                     if (extension == "htm" || extension == "html")
                     {
                         extension = "zip";

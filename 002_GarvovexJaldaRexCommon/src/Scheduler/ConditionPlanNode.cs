@@ -8,7 +8,6 @@ namespace Garvovex.JaldaRex.Common.Scheduler
     using System.Collections.Generic;
     using System.Collections.Immutable;
     using System.Linq;
-    using Garvovex.JaldaRex.Common.Exceptions;
 
     /// <summary>
     /// Evaluates conditions before a task or report runs. Requests are merged per connection, and
@@ -178,7 +177,7 @@ namespace Garvovex.JaldaRex.Common.Scheduler
 
             foreach (var aggregatedConditionalPlanNodeRequest in aggregatedPlanNodeRequests)
             {
-                aggregatedConditionalPlanNodeRequest.Filter = Filters;
+                ((BaseContentRequest)aggregatedConditionalPlanNodeRequest).Filter = Filters;
             }
 
             // ApplyResponse and Accepts read this list, so GenerateRequests must run before either

@@ -5,7 +5,6 @@ using Garvovex.Printing;
 using Garvovex.Printing.Filters;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.Reporting.Common;
-using Garvovex.Reporting.Common.Utils;
 using Garvovex.Reporting.Engine.Messages.Requests;
 using Garvovex.Reporting.Engine.Messages.Responses;
 using Newtonsoft.Json;

@@ -1,6 +1,5 @@
 namespace Garvovex.JaldaRex.Common.Scheduler
 {
-    using Garvovex.JaldaRex.Common.Exceptions;
     using Garvovex.JaldaRex.Common.Model;
     using Garvovex.Printing;
     using System;

@@ -6,6 +6,9 @@ namespace Garvovex.JaldaRex.Common.Task
     public enum TaskLocation
     {
         Scheduler,
-        Engine
+        Engine,
+        Default,
+        Local,
+        SchedulerMaster
     }
 }

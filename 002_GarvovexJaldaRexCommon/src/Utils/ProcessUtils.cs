@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using NPLog = NPLogging.NPLog;
 
 namespace Garvovex.JaldaRex.Common.Utils
 {

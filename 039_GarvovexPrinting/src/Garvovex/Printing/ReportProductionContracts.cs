@@ -19,7 +19,7 @@ namespace Garvovex.Printing
     /// <summary>
     /// A request to generate a report from a template and its content tree.
     /// </summary>
-    public partial interface IReportRequest
+    public partial interface IReportRequest : IContentNodeRequest
     {
     }
 

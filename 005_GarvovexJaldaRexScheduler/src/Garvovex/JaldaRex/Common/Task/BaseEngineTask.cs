@@ -333,7 +333,7 @@ namespace Garvovex.JaldaRex.Common.Task
             System.Threading.Tasks.Task.Delay(5000, cancToken)
                 .ContinueWith((t) => 
                 {
-                    _progressMonitor.AddCompletionPercentage(ExecutionId, 0);
+                    _progressMonitor.AddCompletionPercentage(ExecutionId, 0, null);
                     SendExecutionHeartbeat(cancToken);
                 }, cancToken);
         }

@@ -1,0 +1,9 @@
+namespace Garvovex.JaldaRex.Common.Messaging
+{
+    /// <summary>
+    /// Receives the messages of one queue.
+    /// </summary>
+    public interface IConsumer
+    {
+    }
+}

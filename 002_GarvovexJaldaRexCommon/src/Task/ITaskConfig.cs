@@ -1,0 +1,9 @@
+namespace Garvovex.JaldaRex.Common.Task
+{
+    /// <summary>
+    /// Marks the input of an engine task.
+    /// </summary>
+    public interface ITaskConfig
+    {
+    }
+}
