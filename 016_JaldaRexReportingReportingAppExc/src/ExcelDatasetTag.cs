@@ -134,7 +134,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
                         FBackupRng.Copy(FBackupRng.Clone(OutputRange.Worksheet, OutputRange.Row + 1, OutputRange.Column, -1, -1), AsposeRangeCopyMethod.NpfAsposeRangeCopyMethodNormal);
                     }
                 }
-                ExcelEntityRangeGroup OutputSheet = ExcelEntityHelper.ParentSheetEx(this);
+                ExcelEntitySheet OutputSheet = ExcelEntityHelper.ParentSheetEx(this);
                 // BeginExpand and EndExpand bracket the row growth, and the finally block keeps
                 // them paired even if expansion throws.
                 OutputSheet.BeginExpand();

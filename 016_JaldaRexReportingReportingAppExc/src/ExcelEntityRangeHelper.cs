@@ -12,7 +12,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 			Area = MCellArea.Add();
 			// Starts a one-row area just below Index across the tag's output columns; the parent
 			// widens it to everything the deletion affects.
-			Area.CopyFrom(new CellRect(RefersToR1C1: true, Index + 1, obj.OutputRange.StartColumn, Index, obj.OutputRange.EndColumn));
+			Area.CopyFrom(new CellRect(AbsoluteValues: true, Index + 1, obj.OutputRange.StartColumn, Index, obj.OutputRange.EndColumn));
 			Sheet = obj.ParentSheetEx();
 			result = obj.Parent.GetDeletionEffectedArea(ref MCellArea, ref Area.EndRow, ref Area.StartColumn, ref Area.EndColumn);
 			if (result)
@@ -84,12 +84,12 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 			var Area = MultipleCellArea.Add();
 			// The area to push right is the single column just past the range, over its rows;
 			// parents may add areas around it before the push.
-			Area.CopyFrom(new CellRect(RefersToR1C1: true, OutRange.StartRow, OutRange.EndColumn + 1, OutRange.EndRow, OutRange.EndColumn + 1));
+			Area.CopyFrom(new CellRect(AbsoluteValues: true, OutRange.StartRow, OutRange.EndColumn + 1, OutRange.EndRow, OutRange.EndColumn + 1));
 			obj.Parent.ExpandColumnsAround(ColsToExpand, ref MultipleCellArea, ref Area.StartRow, ref Area.EndRow);
-			MultipleCellArea.PushRightBy(OutRange.Worksheet, ColsToExpand, ShiftPageBreaks: true);
+			MultipleCellArea.PushRightBy(OutRange.Worksheet, ColsToExpand, IfJustOneAreaUseColumnExpansion: true);
 		}
 
-		public static void StandardExpandRows(this ExcelEntityRange<IWrappedWorksheet, AsposeRange> obj, int Index, int RowCount, bool ReplaceRowWithParentRow)
+		public static void StandardExpandRows(this ExcelEntityRange<IWrappedWorksheet, AsposeRange> obj, int Index, int RowCount, bool ReplaceRowWithParentRow = false)
 		{
 			// The problem: This function pushes the rows down which has been added above by its parent.
 			//              e.g. a subtotal group might begin with a chart, it will only work correct if the child line table has more lines than the chart has.
@@ -101,7 +101,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 			// the row after its end.
 			var ColStart = Max(OutRange.StartRow, Min(OutRange.EndRow + 1, Index));
 			var Area = MultipleCellArea.Add();
-			Area.CopyFrom(new CellRect(RefersToR1C1: true, ColStart, OutRange.Column, ColStart, OutRange.EndColumn));
+			Area.CopyFrom(new CellRect(AbsoluteValues: true, ColStart, OutRange.Column, ColStart, OutRange.EndColumn));
 			var ExpansionRow = ColStart;
 			obj.Parent.ExpandRowsAround(RowsToExpand, ref MultipleCellArea, ref ExpansionRow, ref Area.StartColumn, ref Area.EndColumn);
 			// If a parent moved the expansion row, the pushed area starts at the later of that row
@@ -111,7 +111,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 				Area.StartRow = Max(Max(OutRange.StartRow, Index), ExpansionRow);
 				Area.EndRow = Area.StartRow;
 			}
-			MultipleCellArea.PushDownBy(OutRange.Worksheet, RowsToExpand, ShiftPageBreaks: true);
+			MultipleCellArea.PushDownBy(OutRange.Worksheet, RowsToExpand, IfJustOneAreaUseRowExpansion: true);
 		}
 
 		public static void StandardExpandColumnsAround(this ExcelEntityRange<IWrappedWorksheet, AsposeRange> obj, int ColCount, ref MultipleCellArea MCellArea, ref int ChildStartRow, ref int ChildEndRow)
@@ -122,8 +122,8 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 			var Area = MCellArea.Add();
 			var Area2 = MCellArea.Add();
 			// Insert data to ColumnArea
-			Area.CopyFrom(new CellRect(RefersToR1C1: true, 0, obj.OutputRange.EndColumn + 1, ChildStartRow - 1, obj.OutputRange.EndColumn + 1));
-			Area2.CopyFrom(new CellRect(RefersToR1C1: true, ChildEndRow + 1, obj.OutputRange.EndColumn + 1, UsedOutputRange.EndRow, obj.OutputRange.EndColumn + 1));
+			Area.CopyFrom(new CellRect(AbsoluteValues: true, 0, obj.OutputRange.EndColumn + 1, ChildStartRow - 1, obj.OutputRange.EndColumn + 1));
+			Area2.CopyFrom(new CellRect(AbsoluteValues: true, ChildEndRow + 1, obj.OutputRange.EndColumn + 1, UsedOutputRange.EndRow, obj.OutputRange.EndColumn + 1));
 
 			obj.Parent.ExpandColumnsAround(ColsToExpand, ref MCellArea, ref Area.StartRow, ref Area2.EndRow);
 		}

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Garvovex.Cells.Wrapper;
 using JaldaRex.Reporting.ReportingApp.Excel.Commons;
 using JaldaRex.Reporting.Interfaces;
-using GarvovexNPComWrapper;
 
 namespace JaldaRex.Reporting.ReportingApp.Excel {
 	public class ExcelEntityRow : ExcelEntityChildrenRange, ITag, ITagGroup {

@@ -5,7 +5,6 @@ using System.Threading;
 using Aspose.Cells;
 using Garvovex.Cells.Wrapper;
 using JaldaRex.Reporting.Interfaces;
-using JaldaRex.Reporting.Interfaces.Charts;
 using JaldaRex.Reporting.ReportingApp.Excel.Commons;
 
 namespace JaldaRex.Reporting.ReportingApp.Excel {

@@ -54,7 +54,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
                 OutputRange.TopLeft.Value = null;
                 if (DataRange != null)
                 {
-                    RangeCopyOp.FormatConditions = default(FormatConditionCollection);
+                    RangeCopyOp.FormatConditions = default(FormatConditionCollection[]);
                     RangeCopyOp.JustFirstRow = PasteOnAboveRow();
                     // Styling happens on a copy of the workbook, so the source data's formatting
                     // is never changed.

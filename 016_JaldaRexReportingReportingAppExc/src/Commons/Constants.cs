@@ -16,6 +16,10 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Commons
 
         public const string CustomTemplateEntityDeleteRow = "deleterow";
 
+        public const char TAG_LT = '<';
+        public const char TAG_GT = '>';
+        public const char TAG_END_FORWARDSLASH = '/';
+
         /// <summary>
         /// Extensions keep their leading dot and are compared as written, so a caller passing
         /// "xlsx" or ".XLSX" will not match.

@@ -409,6 +409,70 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Commons
                 return this.GetParentSheet();
             }
         }
+
+        /// <summary>
+        /// A child grows by ColCount columns: every entity around it adds the cells that move
+        /// right with it. By default the request passes up to the parent; the sheet ends it.
+        /// </summary>
+        internal virtual void ExpandColumnsAround(int ColCount, ref MultipleCellArea MCellArea, ref int ChildStartRow, ref int ChildEndRow)
+        {
+            this.Parent?.ExpandColumnsAround(ColCount, ref MCellArea, ref ChildStartRow, ref ChildEndRow);
+        }
+
+        /// <summary>
+        /// A child grows by RowCount rows: every entity around it adds the cells that move down
+        /// with it. By default the request passes up to the parent; the sheet ends it.
+        /// </summary>
+        internal virtual void ExpandRowsAround(int RowCount, ref MultipleCellArea MCellArea, ref int StartRow, ref int ChildStartColumn, ref int ChildEndColumn)
+        {
+            this.Parent?.ExpandRowsAround(RowCount, ref MCellArea, ref StartRow, ref ChildStartColumn, ref ChildEndColumn);
+        }
+
+        /// <summary>
+        /// The row at which this entity inserts rows when it grows; -1 when it never does.
+        /// </summary>
+        internal virtual int GetExpandRowIndex()
+        {
+            return -1;
+        }
+
+        /// <summary>
+        /// Whether whole sheet rows may be deleted for a child. Only the sheet, which has no
+        /// parent, allows it; entities that contain the child restrict the area instead.
+        /// </summary>
+        internal virtual bool GetDeletionEffectedArea(ref MultipleCellArea MCellArea, ref int LastEffectedRow, ref int ChildStartColumn, ref int ChildEndColumn)
+        {
+            return this.Parent == null;
+        }
+
+        /// <summary>
+        /// Removes RowCount rows ending at Index from this entity's output; a range does it the
+        /// standard way, asking its parents whether whole rows may go.
+        /// </summary>
+        internal virtual void DeleteRows(ExcelEntity Entity, int Index, int RowCount)
+        {
+            if (this.Parent != null && this is ExcelEntityRange<IWrappedWorksheet, AsposeRange> range)
+                ExcelEntityRangeHelper.StandardDeleteRows(range, Index, RowCount);
+        }
+
+        /// <summary>
+        /// Deletes the rows this entity left unused and returns the last row it still uses; an
+        /// entity without such rows deletes nothing.
+        /// </summary>
+        internal virtual int DeleteUndeletedRows(out int MovedRows, out bool RowsHasBeenDeleted)
+        {
+            MovedRows = 0;
+            RowsHasBeenDeleted = false;
+            return -1;
+        }
+
+        /// <summary>
+        /// The first row this entity left unused, or -1 when it has none to delete.
+        /// </summary>
+        internal virtual int GetDeleteRowIndex()
+        {
+            return -1;
+        }
     }
 
     public abstract class ExcelEntityRange<S, R>

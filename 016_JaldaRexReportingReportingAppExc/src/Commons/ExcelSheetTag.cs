@@ -17,7 +17,13 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Commons
         /// <summary>
         /// A row to remove from the sheet.
         /// </summary>
-        kDeleteRow
+        kDeleteRow,
+
+        /// <summary>
+        /// Template tag, by the names the tag factory and the sheet entity use.
+        /// </summary>
+        kReplaceValue = kTemplateEntity,
+        Custom = kTemplateEntity
     }
 
     /// <summary>

@@ -87,7 +87,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Commons
         private static bool GetEntitiyByName(ITemplateEntityList TemplateEntities, string Name, out ITemplateEntity Entity, out ExcelSheetEntityKind Kind)
 		{
             Kind = ExcelSheetEntityKind.kTemplateEntity;
-            Entity = TemplateEntities.Items[Name];
+            Entity = TemplateEntities[Name];
             if (Entity == null)
             {
                 foreach (var i in CustomTemplateEntities)
@@ -123,7 +123,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Commons
 		/// </summary>
 		private bool SupportsOpeningAndClosing(ITemplateEntityList TemplateEntities, string EntityName)
 		{
-			return TemplateEntities.Items[EntityName] is ITemplateDataset;
+			return TemplateEntities[EntityName] is ITemplateDataset;
 		}
 
 		/// <summary>
@@ -554,7 +554,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Commons
             string MatchedText;
             if (TryGetEntityName(SheetName, out EntityName, out MatchedText, out Entity.MatchedIndex))
             {
-                Entity.TemplateEntity = TemplateEntities.Items[EntityName];
+                Entity.TemplateEntity = TemplateEntities[EntityName];
                 Entity.MatchedText = MatchedText;
                 return Entity.TemplateEntity != null && CanBeSheetDataset(Entity.TemplateEntity, true);
 

@@ -1,5 +1,6 @@
 // Stands in for Aspose.Cells.Pivot and Aspose.Cells.Tables (a paid spreadsheet library): the pivot
-// tables and list objects (Excel tables) of a sheet, over ClosedXML's.
+// tables and list objects (Excel tables) of a sheet, over ClosedXML's. A refreshed pivot table is
+// marked to refresh on open, so LibreOffice lays it out anew when it converts the file (pdf, html).
 using System;
 using System.Linq;
 using ClosedXML.Excel;

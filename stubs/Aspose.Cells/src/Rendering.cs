@@ -32,7 +32,7 @@ namespace Aspose.Cells.Rendering
             {
                 _book.Save(pdf, new PdfSaveOptions());
                 var args = (string.IsNullOrEmpty(printerName) ? "" : "-d " + Office.Quote(printerName) + " ") + Office.Quote(pdf);
-                Office.Run(Environment.GetEnvironmentVariable("ASPOSE_CELLS_LP") ?? "lp", args, 120000);
+                Office.Run("lp", args, 120000);
             }
             finally { if (File.Exists(pdf)) File.Delete(pdf); }
         }
@@ -87,7 +87,7 @@ namespace Aspose.Cells
             }
         }
 
-        static string Soffice => Environment.GetEnvironmentVariable("ASPOSE_CELLS_SOFFICE") ?? "soffice";
+        const string Soffice = "soffice";
 
         static string J(string name, string type, string value) => "\"" + name + "\":{\"type\":\"" + type + "\",\"value\":\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"}";
 
@@ -148,7 +148,7 @@ namespace Aspose.Cells
                 if (format == SaveFormat.Tiff)
                 {
                     var tif = Path.Combine(dir, "pages.tif");
-                    Run(Environment.GetEnvironmentVariable("ASPOSE_CELLS_GS") ?? "gs", "-q -dNOPAUSE -dBATCH -sDEVICE=tiff24nc -r96 -sOutputFile=" + Quote(tif) + " " + Quote(produced), 300000);
+                    Run("gs", "-q -dNOPAUSE -dBATCH -sDEVICE=tiff24nc -r96 -sOutputFile=" + Quote(tif) + " " + Quote(produced), 300000);
                     File.Copy(tif, target, true);
                     return;
                 }

@@ -59,8 +59,8 @@ namespace Aspose.Cells
         public BackgroundType Pattern { get; set; } = BackgroundType.None;
         /// <summary>Built-in number format id.</summary>
         public int Number { get; set; }
-        /// <summary>Custom number format text; takes precedence over Number when set.</summary>
-        public string Custom { get; set; }
+        /// <summary>Custom number format text ("" when none); takes precedence over Number when set.</summary>
+        public string Custom { get; set; } = "";
         public TextAlignmentType HorizontalAlignment { get; set; } = TextAlignmentType.General;
         public TextAlignmentType VerticalAlignment { get; set; } = TextAlignmentType.Bottom;
         public bool IsTextWrapped { get; set; }
@@ -125,7 +125,7 @@ namespace Aspose.Cells
             B(BorderType.TopBorder, x.Border.TopBorder, x.Border.TopBorderColor);
             B(BorderType.BottomBorder, x.Border.BottomBorder, x.Border.BottomBorderColor);
             s.Number = x.NumberFormat.NumberFormatId;
-            s.Custom = string.IsNullOrEmpty(x.NumberFormat.Format) ? null : x.NumberFormat.Format;
+            s.Custom = x.NumberFormat.Format ?? "";
             s.HorizontalAlignment = FromXL(x.Alignment.Horizontal);
             s.VerticalAlignment = x.Alignment.Vertical == XLAlignmentVerticalValues.Top ? TextAlignmentType.Top
                 : x.Alignment.Vertical == XLAlignmentVerticalValues.Center ? TextAlignmentType.Center
@@ -260,7 +260,7 @@ namespace Aspose.Cells
             if (all || flag.NumberFormat)
             {
                 if (!string.IsNullOrEmpty(Custom)) x.NumberFormat.Format = Custom;
-                else x.NumberFormat.NumberFormatId = Number;
+                else if (Number >= 0) x.NumberFormat.NumberFormatId = Number;
             }
             if (all || flag.HorizontalAlignment) x.Alignment.Horizontal = ToXLH(HorizontalAlignment);
             if (all || flag.VerticalAlignment) x.Alignment.Vertical = ToXLV(VerticalAlignment);

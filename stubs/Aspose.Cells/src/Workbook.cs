@@ -1,6 +1,7 @@
 // Stands in for Aspose.Cells.Workbook, WorkbookSettings and WorksheetCollection (a paid spreadsheet
-// library). xlsx/xlsm are read and written with ClosedXML, BIFF .xls with NPOI (Biff.cs), open
-// passwords with NPOI's agile encryption; pdf, html and tiff go through LibreOffice (Office.cs).
+// library). xlsx/xlsm are read and written with ClosedXML, BIFF .xls with NPOI (Biff.cs); open
+// passwords encrypt the file (Helpers.cs, Biff.cs); pdf, html and tiff go through LibreOffice
+// (Rendering.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
