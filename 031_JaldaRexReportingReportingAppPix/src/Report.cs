@@ -92,7 +92,7 @@ namespace JaldaRex.Reporting.ReportingApp.PixelPerfect
 
                         // Only the last id names the dataset. A path whose last id is not an
                         // ITemplateDataset is marked unknown and is never tried again.
-                        var dataset = templateEntities.Items[tag].UnknownAs<ITemplateDataset>();
+                        var dataset = templateEntities[tag].UnknownAs<ITemplateDataset>();
                         if (dataset == null)
                         {
                             // unknown level path
@@ -237,7 +237,7 @@ namespace JaldaRex.Reporting.ReportingApp.PixelPerfect
         {
             ReportTagStore tagStore = new ReportTagStore();
 
-            Support.TagList tags = new Support.TagList();
+            JaldaRex.Reporting.Support.TagList tags = new JaldaRex.Reporting.Support.TagList();
 
             ReportTagReport reportTag = new ReportTagReport(this);
             tags.Add(reportTag);
@@ -541,7 +541,7 @@ namespace JaldaRex.Reporting.ReportingApp.PixelPerfect
                     if (!dataMember.Any())
                         return null;
 
-                    return templateEntities.Items[dataMember.Last()];
+                    return templateEntities[dataMember.Last()];
                 }
             }
 

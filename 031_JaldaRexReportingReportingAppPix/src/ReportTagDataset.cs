@@ -5,7 +5,7 @@ using JaldaRex.Reporting.Interfaces;
 
 namespace JaldaRex.Reporting.ReportingApp.PixelPerfect
 {
-    internal class ReportTagDataset : ReportTagRecordGroup, ITagDataset, IReportTagTemplateEntity<ITemplateDataset>
+    internal class ReportTagDataset : ReportTagRecordGroup, ITagDataset, ITagTemplateEntity, IReportTagTemplateEntity<ITemplateDataset>
     {
         readonly ITemplateDataset dataset;
 

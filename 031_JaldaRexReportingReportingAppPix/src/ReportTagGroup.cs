@@ -39,7 +39,7 @@ namespace JaldaRex.Reporting.ReportingApp.PixelPerfect
         {
             int count = ((ITagList)Tags).Count;
             for (int i = 0; i < count; i++)
-                ((ReportTag)((ITagList)Tags).get_Items(i)).ResetProduction();
+                ((ReportTag)((ITagList)Tags)[i]).ResetProduction();
         }
 
         void ITagGroup.FinalizeOutput()

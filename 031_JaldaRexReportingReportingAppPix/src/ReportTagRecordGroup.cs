@@ -1,7 +1,7 @@
 using DevExpress.XtraReports.UI;
 using System;
 using JaldaRex.Reporting.ReportingApp.PixelPerfect.Support;
-using SimpleDataSource;
+using static JaldaRex.Reporting.ReportingApp.PixelPerfect.SimpleDataSource;
 
 
 namespace JaldaRex.Reporting.ReportingApp.PixelPerfect

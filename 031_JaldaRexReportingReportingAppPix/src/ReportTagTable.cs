@@ -1,7 +1,7 @@
 using JaldaRex.Reporting.ReportingApp.PixelPerfect.Support;
 using JaldaRex.Reporting.Interfaces;
 using DevExpress.XtraReports.UI;
-using SimpleDataSource;
+using static JaldaRex.Reporting.ReportingApp.PixelPerfect.SimpleDataSource;
 using JaldaRex.Reporting.ReportingApp.PixelPerfect.Base;
 
 

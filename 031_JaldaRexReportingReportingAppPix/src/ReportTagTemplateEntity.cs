@@ -4,7 +4,7 @@ using DevExpress.XtraReports.UI;
 
 namespace JaldaRex.Reporting.ReportingApp.PixelPerfect
 {
-    internal abstract class ReportTagTemplateEntity<T> : ReportTag, IReportTagTemplateEntity<T>
+    internal abstract class ReportTagTemplateEntity<T> : ReportTag, ITagTemplateEntity, IReportTagTemplateEntity<T>
         where T : ITemplateEntity
     {
         /// <summary>
@@ -22,17 +22,17 @@ namespace JaldaRex.Reporting.ReportingApp.PixelPerfect
             {
                 switch (dataType)
                 {
-                    case DataType.Text:
+                    case Interfaces.DataType.Text:
                         DataSource.AddField<string>(this.DataMember, typeof(T), cacheKey);
                         DataType = typeof(string);
                         return;
-                    case DataType.Number:
+                    case Interfaces.DataType.Number:
                         // Numbers and times are added as nullable so empty cells can be null,
                         // while DataType reports the non-nullable type.
                         DataSource.AddField<double?>(this.DataMember, typeof(T), cacheKey);
                         DataType = typeof(double);
                         return;
-                    case DataType.Time:
+                    case Interfaces.DataType.Time:
                         DataSource.AddField<DateTime?>(this.DataMember, typeof(T), cacheKey);
                         DataType = typeof(DateTime);
                         return;

@@ -2,6 +2,7 @@ using System;
 using JaldaRex.Reporting.ReportingApp.PixelPerfect.Base;
 using JaldaRex.Reporting.ReportingApp.PixelPerfect.Support;
 using JaldaRex.Reporting.Interfaces;
+using App = JaldaRex.Reporting.ReportingApp.PixelPerfect.Base.App;
 using System.IO;
 
 using System.Linq;
@@ -96,9 +97,11 @@ namespace JaldaRex.Reporting.ReportingApp.PixelPerfect
 
                 try
                 {
-                    // GetTypedObjectForIUnknown holds its own reference on the object, so the raw
-                    // pointer is released in finally even when the cast throws.
-                    return (T)System.Runtime.InteropServices.Marshal.GetTypedObjectForIUnknown(props, typeof(T));
+                    // GetObjectForIUnknown holds its own reference on the object, so the raw
+                    // pointer is released in finally even when the cast throws. It gives back the
+                    // managed object behind a managed stub (Mono cannot type one with
+                    // GetTypedObjectForIUnknown).
+                    return (T)System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(props);
                 }
                 finally
                 {

@@ -6,7 +6,7 @@ using App = JaldaRex.Reporting.ReportingApp.PixelPerfect.Base.App;
 
 namespace JaldaRex.Reporting.ReportingApp.PixelPerfect.Support
 {
-    partial class FileFormatList<A> : Base.BaseList<A, Interfaces.IFileFormat>, Interfaces.IFileFormatList where A : App
+    partial class FileFormatList<A> : BaseList<A, Interfaces.IFileFormat>, Interfaces.IFileFormatList where A : App
     {
         #region Constructors
         public FileFormatList(A app) : base(app) { }

@@ -1,5 +1,6 @@
 using JaldaRex.Reporting.Interfaces;
 using JaldaRex.Reporting.ReportingApp.PixelPerfect.Base;
+using App = JaldaRex.Reporting.ReportingApp.PixelPerfect.Base.App;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -48,10 +49,10 @@ namespace JaldaRex.Reporting.ReportingApp.PixelPerfect.Support
                 Add(Tag);
         }
 
-        ITag ITagList.get_Items(object IndexOrID)
+        ITag ITagList.this[object IndexOrID]
         {
             // Only integer indexes work; any other key type fails the cast.
-            return this[(int)IndexOrID];
+            get { return this[(int)IndexOrID]; }
         }
     }
 }
