@@ -578,7 +578,7 @@ namespace JaldaRex.Reporting.ReportingApp.Word
 
 		#region regex methods
 
-		public static string RemoveDoubleAngleBrackets(string TagName)
+		public static string RemoveDoubleAngleBrackets(this string TagName)
 		{
 			return Regex.Replace(TagName, ">>", ">");
 		}

@@ -35,13 +35,19 @@ namespace JaldaRex.Reporting.ReportingApp.Word
 			reporting.RegisterApp(wordApp);
 
 			var docxfm = new WordFormatDOCX();
-			reporting.RegisterFileFormatEx(docxfm, enableFilter: true);
+			reporting.RegisterFileFormatEx(docxfm, EnableFilter: true);
 
 			// Template formats are registered with opening disabled; only the DOCX format object
 			// above is registered with filtering.
 			foreach (string extension in Constants.SupportedTemplateFormats)
 			{
-				reporting.RegisterFileFormat(extension, "", openEnabled: false);
+				reporting.RegisterFileFormat(extension, "", EnableFilter: false);
+			}
+
+			// The output formats that GetOutputFormats looks up in the registry.
+			foreach (string extension in Constants.SupportedOutputFormats)
+			{
+				reporting.RegisterFileFormat(extension, "", EnableFilter: false);
 			}
 		}
 	}

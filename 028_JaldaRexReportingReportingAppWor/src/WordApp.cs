@@ -3,11 +3,8 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Policy;
 
-using Telmerio.NET.DelphiInterop.Core;
-
 using JaldaRex.Reporting.Interfaces;
 using Aspose.Words.Drawing;
-using Aspose.Words.WordML;
 using System.Security;
 
 namespace JaldaRex.Reporting.ReportingApp.Word

@@ -6,7 +6,6 @@ using JaldaRex.Reporting.Interfaces;
 using JaldaRex.Reporting.ReportingApp.Word.BaseTags;
 using JaldaRex.Reporting.ReportingApp.Word.Tags;
 using JaldaRex.Reporting.Support;
-using csDelphiInterop;
 using System;
 using System.Collections.Generic;
 using System.IO;

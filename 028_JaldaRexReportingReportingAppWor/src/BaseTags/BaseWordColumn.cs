@@ -8,6 +8,10 @@ using JaldaRex.Reporting.ReportingApp.Word.Tags;
 
 namespace JaldaRex.Reporting.ReportingApp.Word.BaseTags
 {
+	using Cell = Aspose.Words.Tables.Cell;
+	using Row = Aspose.Words.Tables.Row;
+	using LoadFormat = Aspose.Words.LoadFormat;
+
 	/// <summary>
 	/// Writes one data column from a BIFF spreadsheet export into a table column or a list.
 	/// </summary>

@@ -5,7 +5,6 @@ using JaldaRex.Reporting.CustomProperties;
 using JaldaRex.Reporting.Interfaces;
 using JaldaRex.Reporting.ReportingApp.Word.BaseTags;
 using JaldaRex.Reporting.ReportingApp.Word.Properties;
-using Syntesis.NETDelphiInterop;
 
 namespace JaldaRex.Reporting.ReportingApp.Word.Tags
 {

@@ -1,12 +1,10 @@
 using Aspose.Words;
 using Aspose.Words.Replacing;
-using JaldaRex.Reporting.Entities;
 using JaldaRex.Reporting.ReportingApp.Word.BaseTags;
 using JaldaRex.Reporting.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JaldaRex.Reporting.ReportingApp.Word.BaseTags.Collections;
 
 namespace JaldaRex.Reporting.ReportingApp.Word.Tags
 {

@@ -12,6 +12,11 @@ using Telmerio.NET.DelphiInterop;
 
 namespace JaldaRex.Reporting.ReportingApp.Word.Tags
 {
+	using Cell = Aspose.Words.Tables.Cell;
+	using Row = Aspose.Words.Tables.Row;
+	using LoadFormat = Aspose.Words.LoadFormat;
+	using SaveFormat = Aspose.Words.SaveFormat;
+
 	/// <summary>
 	/// Defines the WordTable to get the object of the design class Table
 	/// </summary>
