@@ -51,6 +51,8 @@ namespace Garvovex.Reporting.Engine.Messages.Diagnostics
         /// <summary>
         /// The final marker, reached after all the steps.
         /// </summary>
-        Completed
+        Completed,
+        DecryptionOfPasswords,
+        Any
     }
 }

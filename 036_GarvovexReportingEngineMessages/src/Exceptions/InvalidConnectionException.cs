@@ -11,5 +11,9 @@ namespace Garvovex.Reporting.Engine.Messages.Exceptions {
         public InvalidConnectionException(Exception innerException)
             : base(innerException, "{0}{1}", innerException.Message, string.Join("\r\n", ((FileNotFoundException)innerException).FusionLog.Split('\r').Where(s => !s.ToLowerInvariant().Contains("password")))) {
         }
+
+        public InvalidConnectionException(string connectionString, Exception innerException)
+            : base(innerException, "Unable to open connection {0}: {1}", connectionString, innerException.Message) {
+        }
     }
 }

@@ -36,6 +36,18 @@ namespace Garvovex.Printing
                 return ctx.ResolveNamed<ConnectionString>(navigator.ToLowerInvariant(),
                     new NamedParameter("connectionString", text));
             }).As<ConnectionString>();
+
+            // An unnamed IContentNavigator (and so Func<string, IContentNavigator> and
+            // Func<string, CancellationToken, IContentNavigator>): the navigator registered under the
+            // connection string's Navigator name, given the parsed connection string as a typed
+            // parameter ahead of the caller's parameters.
+            builder.Register((ctx, parameters) =>
+            {
+                var p = parameters.ToArray();
+                var connectionString = ctx.Resolve<ConnectionString>(p);
+                return ctx.ResolveNamed<IContentNavigator>(connectionString.Navigator,
+                    new Parameter[] { new TypedParameter(connectionString.GetType(), connectionString) }.Concat(p));
+            }).As<IContentNavigator>();
         }
     }
 }

@@ -34,9 +34,30 @@ namespace System.Linq.Expressions
                     return VisitConstant(expectedReturnType, (ConstantExpression)exp);
                 case ExpressionType.Lambda:
                     return VisitLambda(expectedReturnType, (LambdaExpression)exp);
+                case ExpressionType.Call:
+                    return VisitMethodCall(expectedReturnType, (MethodCallExpression)exp);
                 default:
+                    if (exp is UnaryExpression unary)
+                        return VisitUnary(expectedReturnType, unary);
+                    if (exp is BinaryExpression binary)
+                        return VisitBinary(expectedReturnType, binary);
                     return _walker.VisitChildren(exp);
             }
+        }
+
+        protected virtual Expression VisitUnary(Type expectedReturnType, UnaryExpression u)
+        {
+            return _walker.VisitChildren(u);
+        }
+
+        protected virtual Expression VisitBinary(Type expectedReturnType, BinaryExpression b)
+        {
+            return _walker.VisitChildren(b);
+        }
+
+        protected virtual Expression VisitMethodCall(Type expectedReturnType, MethodCallExpression m)
+        {
+            return _walker.VisitChildren(m);
         }
 
         protected virtual Expression VisitConstant(Type expectedReturnType, ConstantExpression c)
