@@ -4,9 +4,7 @@ using System.Drawing;
 using System.Linq;
 using Aspose.Cells;
 using Aspose.Slides;
-using JaldaRex.Reporting.Base;
 using JaldaRex.Reporting.Interfaces;
-using JaldaRex.Reporting.ReportingApp.Common;
 
 namespace JaldaRex.Reporting.ReportingApp.Powerpoint
 {

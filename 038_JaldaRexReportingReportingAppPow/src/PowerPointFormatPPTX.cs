@@ -8,7 +8,6 @@ using Aspose.Cells;
 using JaldaRex.Reporting.CustomProperties;
 using System.Windows.Forms;
 using JaldaRex.Reporting.ReportingApp.Powerpoint.Properties;
-using JaldaRex.Reporting.ReportingApp.Common;
 
 
 namespace JaldaRex.Reporting.ReportingApp.Powerpoint

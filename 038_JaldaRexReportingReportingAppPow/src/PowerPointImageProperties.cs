@@ -1,7 +1,6 @@
 using Aspose.Slides;
-using JaldaRex.Reporting.Base;
+using JaldaRex.Reporting.CustomProperties;
 using JaldaRex.Reporting.Interfaces;
-using JaldaRex.Reporting.ReportingApp.Common;
 using JaldaRex.Reporting.ReportingApp.Powerpoint.Properties;
 using Telmerio.NET.DelphiInterop;
 using System.CodeDom.Compiler;

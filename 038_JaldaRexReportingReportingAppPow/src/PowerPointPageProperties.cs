@@ -1,6 +1,5 @@
 using JaldaRex.Reporting.CustomProperties;
 using JaldaRex.Reporting.Interfaces;
-using JaldaRex.Reporting.ReportingApp.Common;
 using JaldaRex.Reporting.ReportingApp.Powerpoint.Properties;
 using Telmerio.NET.DelphiInterop;
 using System;

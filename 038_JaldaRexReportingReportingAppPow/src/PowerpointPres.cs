@@ -3,7 +3,6 @@ using Aspose.Cells;
 using Aspose.Slides;
 using Aspose.Slides.Charts;
 using Aspose.Slides.Export;
-using Telmerio.DelphiInterop;
 using Telmerio.NET.DelphiInterop;
 using JaldaRex.Reporting.Interfaces;
 using JaldaRex.Reporting.Support;
