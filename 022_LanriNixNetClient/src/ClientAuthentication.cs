@@ -314,7 +314,7 @@ namespace LanriNix.NetClient
             // Any and Kerberos use the enum member name as the package name and pass the host user
             // as principal; every other protocol value falls back to NTLM with the current user's
             // default credentials.
-            if (m_Prot == QvClient.AuthenticationProt.Any || m_Prot == QvClient.AuthenticationProt.Kerberos)
+            if (m_Prot == QvClient.AuthenticationProt.Negotiate || m_Prot == QvClient.AuthenticationProt.Kerberos)
             {
                 string packetName = m_Prot.ToString();
                 Trace.WriteLine("AcquireCredentialsHandle(" + packetName + ")");

@@ -7,7 +7,8 @@ namespace Garvovex.Reporting.Printers
         /// </summary>
         cmColor = 0,
         cmGrayScale = 1,
-        cmBlackAndWhite = 2
+        cmBlackAndWhite = 2,
+        Auto = 3
     }
 
     /// <summary>
