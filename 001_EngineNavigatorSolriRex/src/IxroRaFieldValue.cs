@@ -61,7 +61,7 @@ namespace Engine.Navigator.SolriRex
 
         public FilterFieldValue ToFilterFieldValue()
         {
-            return new FilterFieldValue(this);
+            return new FilterFieldValue((FilterFieldValue)this);
         }
 
         public DescriptiveFilterFieldValue ToDescriptiveFilterFieldValue()

@@ -2,7 +2,7 @@ using System.Text;
 
 namespace Engine.Navigator.SolriRex
 {
-  public abstract class SolriRexBase
+  public abstract partial class SolriRexBase
   {
     #region Protected Types
 
@@ -11,7 +11,7 @@ namespace Engine.Navigator.SolriRex
     /// chaining. This must not be used when the string builder instance will be passed as a reference to some code
     /// to allow the code to change the string builder instance and keep the docgles instance immutable.
     /// </summary>
-    protected class LimitedExpressionWriter
+    protected partial class LimitedExpressionWriter
     {
       #region Fields
 

@@ -312,7 +312,7 @@ namespace Engine.Navigator.SolriRex.Cache
 
             // Rethrowing happens only after every removal and deletion has been attempted, so the
             // maps are already consistent when the exception escapes.
-            switch (deleteExceptions.InnerExceptions.Count)
+            switch (deleteExceptions.Flatten().InnerExceptions.Count)
             {
                 case 0: break;
                 // A single failure is rethrown as the original exception instead of an aggregate.
@@ -346,7 +346,7 @@ namespace Engine.Navigator.SolriRex.Cache
                 }
             }
 
-            switch (deleteExceptions.InnerExceptions.Count) {
+            switch (deleteExceptions.Flatten().InnerExceptions.Count) {
                 case 0: break;
                 case 1: throw deleteExceptions.RethrowInnerException(false, true, true);
                 default: throw deleteExceptions.Rethrow();

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
 using Engine.Navigator.SolriRex;
-using Engine.Reporting.Common;
 using Newtonsoft.Json;
 
 namespace Engine.Navigator.SolriRex.Expressions

@@ -6,8 +6,6 @@ namespace Engine.Navigator.SolriRex.Expressions {
     using System.Reflection;
 
     using Engine.Navigator.SolriRex;
-    using Engine.Navigator.SolriRex.Constants;
-    using Engine.Navigator.SolriRex.Extensions;
 
     using Garvovex;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Reflection;
-using Engine.Core.Utils;
 using Garvovex.Reporting.Common;
 
 namespace Engine.Navigator.SolriRex.Expressions

@@ -137,10 +137,10 @@ namespace Engine.Navigator.SolriRex.Expressions
                 typeof(Dual).GetMethod("op_False", new Type[]{typeof(Dual)});
 
             private static readonly System.Reflection.MethodInfo DualIsMethodInfo =
-                typeof(Dual).GetMethod(nameof(Dual.Is), new Type[]{});
+                typeof(IDual).GetMethod(nameof(IDual.Is), new Type[]{typeof(bool)});
 
             private static readonly System.Reflection.MethodInfo RuntimeLogicalEvaluateInfo =
-                typeof(GarvovexExpressions).GetMethod(nameof(GarvovexExpressions.RuntimeLogicalEvaluate), new Type[]{typeof(Dual)});
+                typeof(RuntimeLogical).GetMethod(nameof(RuntimeLogical.Evaluate), new Type[]{typeof(Dual), typeof(System.Linq.Expressions.ExpressionType), typeof(Dual)});
 
             private static Repository _localRepository;
 

@@ -380,7 +380,7 @@ namespace Engine.Navigator.SolriRex.Expressions
         /// Deserializable dual value; Json.NET calls the protected constructor and passes it the
         /// text and number properties.
         /// </summary>
-        public class DualValueEx : Dual, DualJsonConverter.IJsonDualValueEx
+        public partial class DualValueEx : Dual, DualJsonConverter.IJsonDualValueEx
         {
             #region Constructors
 
@@ -485,7 +485,7 @@ namespace Engine.Navigator.SolriRex.Expressions
             #endregion
         }
 
-        private sealed class RuntimeDualJson<T> : DualJson<T> where T : class
+        private sealed partial class RuntimeDualJson<T> : DualJson<T> where T : class
         {
             #region Constructors
 

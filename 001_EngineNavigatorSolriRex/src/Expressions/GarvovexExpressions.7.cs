@@ -2,11 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using NodaTime;
 using NodaTime.TimeZones;
-using NP.Utilities;
-using Garvovex.Printing.Engine.Navigator.SolriRex;
 using Newtonsoft.Json;
-using Contracts.Helper;
-using Garvovex.Reporting.Common.Interfaces;
 
 namespace Engine.Navigator.SolriRex.Expressions {
     public partial class GarvovexExpressions<TGarvovexExpressionContext,TGarvovexSetAnalysis,TGarvovexDocument,TGarvovexField,TGarvovexVariable,TGarvovexHelper> : GarvovexExpressions, IGarvovexExpressions<TGarvovexExpressionContext>

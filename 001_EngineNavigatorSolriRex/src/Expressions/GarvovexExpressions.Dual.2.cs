@@ -96,7 +96,7 @@ namespace Engine.Navigator.SolriRex.Expressions
             }
         }
 
-        private class Const<T> : Value<T>
+        private partial class Const<T> : Value<T>
         {
             private readonly T _const2;
 
@@ -297,7 +297,7 @@ namespace Engine.Navigator.SolriRex.Expressions
             }
         }
 
-        private sealed class RuntimeMathDual : MathDual
+        private sealed partial class RuntimeMathDual : MathDual
         {
             private readonly IDual _x;
             private readonly IDual _y;

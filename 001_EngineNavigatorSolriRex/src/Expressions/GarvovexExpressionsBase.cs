@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Garvovex.JaldaRex.Common.Utils;
-using Garvovex.Reporting.Common.Extensions;
 using Engine.Navigator.SolriRex.Expressions;
 
 namespace Engine.Navigator.SolriRex.Expressions

@@ -36,7 +36,7 @@ namespace Garvovex
             };
 
             // When the setup key is missing, the running runtime version is the only answer.
-            using (var ndpKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (var ndpKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
                 if(ndpKey == null)
                 {

@@ -538,7 +538,7 @@ namespace System
             // With zero or one inner exception, or when asked for the first one, that single
             // exception is unwrapped.
             if (firstException || single.InnerExceptions.Count <= 1)
-                return InnerRethrowInnerException(single, ifInnerExceptionIsNullRethrowThis);
+                return InnerRethrowInnerException((Exception)single, ifInnerExceptionIsNullRethrowThis);
 
             // With two or more inner exceptions, the whole aggregate is rethrown so that none of
             // them are lost.

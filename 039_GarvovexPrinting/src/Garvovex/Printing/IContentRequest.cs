@@ -17,7 +17,7 @@ namespace Garvovex.Printing
 
         Guid ExecutionId { get; }
 
-        int Priority { get; }
+        int Priority { get; set; }
 
         string StatsCorrelationId { get; }
 

@@ -44,7 +44,7 @@ namespace Garvovex.Printing.Filters
         /// This filter split by connection: one filter per connection id, holding that connection's
         /// fields in their order.
         /// </summary>
-        public IEnumerable<Filter> GroupedByConnId()
+        public List<Filter> GroupedByConnId()
         {
             return _fields.GroupBy(f => f.QvDataConnectionId).Select(g => new Filter(g)).ToList();
         }
