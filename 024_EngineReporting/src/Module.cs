@@ -6,9 +6,10 @@ namespace Engine.Reporting
 	using JaldaRex.Reporting.Interfaces;
 	using Garvovex.Printing;
 	using Garvovex.Printing.Producer;
+	using System.IO;
+	using System.Linq;
 	using System.Reflection;
 	using Garvovex.Reporting.Reports.Tree.Template;
-	using Garvovex.Reporting.Reports.Tree.Interfaces;
 
 	/// <summary>
 	/// Registers Engine.Reporting component
@@ -23,6 +24,17 @@ namespace Engine.Reporting
 			// below join that set.
 			builder.RegisterAssemblyModules(typeof(IReportingEngine).Assembly);
 
+
+			// The host App the composer and the reporting apps share; its Func<Reporting> gives the
+			// process registry. When the App is made, each reporting app plug-in beside this assembly
+			// registers itself through its ModuleInitializer.Run(App).
+			builder.RegisterType<Support.ComposingContext>();
+			builder.RegisterType<ReportingClass>().As<JaldaRex.Reporting.Interfaces.Reporting>();
+			builder.RegisterType<Support.App>().AsImplementedInterfaces().SingleInstance()
+				.OnActivated(e => Directory.GetFiles(ThisAssembly.GetLocalFolder(), "JaldaRex.Reporting.ReportingApp.*.dll")
+					.Select(file => Assembly.LoadFrom(file).GetType("ModuleInitializer"))
+					.Where(type => type != null).ToList()
+					.ForEach(type => type.GetMethod("Run", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).Invoke(null, new object[] { e.Instance })));
 
 			// Composers are shared singletons keyed by report node type, so resolving by node type
 			// picks the matching composer.

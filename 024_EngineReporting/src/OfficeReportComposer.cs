@@ -14,6 +14,8 @@ using System.IO;
 using System.Linq;
 using Engine.Reporting.Support;
 using Garvovex.JaldaRex.Common.Utils;
+using Garvovex.Printing;
+using App = JaldaRex.Reporting.Interfaces.App;
 
 namespace Engine.Reporting
 {

@@ -1,4 +1,5 @@
 using System.IO;
+using Garvovex.Printing;
 using Garvovex.Printing.Producer;
 using Garvovex.Printing.Trees;
 using Garvovex.Printing.Trees.Content;

@@ -1,5 +1,6 @@
 namespace Engine.Reporting.Legacy
 {
+	using System;
 	using System.Dynamic;
 	using System.Linq;
 	using System.Reflection;

@@ -11,12 +11,12 @@ namespace Engine.Reporting.Legacy.DataAdapters
     // Needed by autofac (will autowire these into constructors)
     // Delegates are auto generated from Autofac
 
-    internal delegate IDataApps DataAppsFactory(OfficeReportNode officeReportNode, ComposingContext composingContext);
+    internal delegate IDataApps IDataAppsFactory(OfficeReportNode officeReportNode, ComposingContext composingContext);
 
     /// <summary>
     /// Takes a sequence of data nodes, so one data app may serve several nodes at once.
     /// </summary>
-    internal delegate IDataApp DataAppFactory(System.Collections.Generic.IEnumerable<DataNode> nodes, ComposingContext composingContext);
+    internal delegate IDataApp IDataAppFactory(System.Collections.Generic.IEnumerable<IContentNode> contentNodes, ComposingContext composingContext);
 
     #region DataObjs
 

@@ -171,7 +171,7 @@ namespace Engine.Reporting.Legacy.DataAdapters
             }
         }
 
-        IDataApp IDataAppList.this[int Index]
+        IDataApp this[int Index]
         {
             get
             {

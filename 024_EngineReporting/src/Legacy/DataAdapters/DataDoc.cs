@@ -8,6 +8,8 @@ using JaldaRex.Reporting;
 using JaldaRex.Reporting.Interfaces;
 using Garvovex.Reporting.Reports.Tree.Template;
 using Engine.Reporting.Support;
+using CustomDatasetNode = Garvovex.Reporting.Reports.Tree.Content.CustomDatasetNode;
+using FormulaNode = Garvovex.Reporting.Reports.Tree.Content.FormulaNode;
 
 namespace Engine.Reporting.Legacy.DataAdapters
 {
@@ -247,7 +249,7 @@ namespace Engine.Reporting.Legacy.DataAdapters
 			set { throw new NotImplementedException(); }
 		}
 
-		IPropertyValueList IDataDocInfo.Properties
+		IPropertyValueList Properties
 		{
 			get { throw new NotImplementedException(); }
 		}

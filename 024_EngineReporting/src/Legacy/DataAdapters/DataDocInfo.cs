@@ -80,7 +80,7 @@ namespace Engine.Reporting.Legacy.DataAdapters
             }
         }
 
-        IPropertyValueList IDataDocInfo.Properties
+        IPropertyValueList Properties
         {
             get { throw new NotImplementedException(); }
         }

@@ -4,8 +4,6 @@ using System.Linq;
 using Autofac;
 using JaldaRex.Reporting;
 using JaldaRex.Reporting.Interfaces;
-using Garvovex.Reporting.Engine.Reports;
-using Garvovex.Reporting.Engine.Reports.Legacy;
 using Garvovex.Reporting.Reports.Tree.Content;
 using Garvovex.Reporting.Reports.Tree.Template;
 

@@ -5,6 +5,7 @@ using Garvovex.Printing.Trees.Content;
 using Garvovex.Printing.Trees.Template;
 using Garvovex.Reporting.Reports.Tree.Content;
 using Garvovex.Reporting.Reports.Tree.Template;
+using OfficeReportNode = Garvovex.Reporting.Reports.Tree.Content.OfficeReportNode;
 
 namespace Engine.Reporting.Legacy.DataAdapters
 {

@@ -2,8 +2,6 @@ using Autofac;
 using Autofac.Core;
 using JaldaRex.Reporting;
 using JaldaRex.Reporting.Interfaces;
-using Garvovex.Reporting.Engine.Reports;
-using Garvovex.Reporting.Engine.Reports.Legacy;
 using Garvovex.Reporting.Reports.Tree.Content;
 using Garvovex.Reporting.Reports.Tree.Template;
 using System;

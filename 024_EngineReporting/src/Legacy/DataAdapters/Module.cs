@@ -19,7 +19,7 @@ namespace Engine.Reporting.Legacy.DataAdapters
             builder.RegisterType<DataApps>().AsImplementedInterfaces().InstancePerOwned<Support.ComposingContext>();
 
             builder.RegisterType<DataApp>().AsImplementedInterfaces();
-            builder.RegisterType<DataDoc>().AsImplementedInterfaces();
+            builder.RegisterType<DataDoc>().AsSelf().AsImplementedInterfaces();
 
             builder.RegisterType<DataObj>().As<IDataObj>();
             builder.RegisterType<DataEntity>().As<IDataEntity>();

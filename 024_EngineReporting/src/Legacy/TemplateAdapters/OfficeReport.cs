@@ -9,6 +9,7 @@ using JaldaRex.Reporting.Interfaces;
 using Garvovex.Printing.Trees.Content;
 using Garvovex.Reporting.Reports.Tree.Content;
 using Garvovex.Reporting.Reports.Tree.Template;
+using OfficeReportNode = Garvovex.Reporting.Reports.Tree.Content.OfficeReportNode;
 
 namespace Engine.Reporting.Legacy.TemplateAdapters
 {
@@ -16,7 +17,7 @@ namespace Engine.Reporting.Legacy.TemplateAdapters
     /// Adapts one office report node to the legacy template interfaces; entities are built once in
     /// the constructor and are read-only afterwards, so every list mutator throws.
     /// </summary>
-    internal class OfficeReport : ITemplate, ITemplateEntityList, ITemplateEntityArray, IBaseList
+    internal partial class OfficeReport : ITemplate, ITemplateEntityList, ITemplateEntityArray, IBaseList
     {
         private readonly OfficeReportNode _officeReportNode;
         private readonly IApplication _app;
@@ -49,7 +50,7 @@ namespace Engine.Reporting.Legacy.TemplateAdapters
                 .TemplateNodeSettings
                 .Union(                    
                     _officeReportNode
-                    .Y(n => n.Children)
+                    .Y<ContentNode>(n => n.Children)
                     .OfType<IContentNode>()
                     .NotNull(c => c.TemplateNode)
                     .Select(tn => tn.Settings)
@@ -85,7 +86,7 @@ namespace Engine.Reporting.Legacy.TemplateAdapters
             {
                 // Add throws on a duplicate id, and ids differing only in case count as
                 // duplicates.
-                _entities.Add(entity.ID.ToLowerInvariant(), entity);
+                _entities.Add(entity.Name.ToLowerInvariant(), entity);
             }
             
             // Resolved last, after the entities, because the Template getter needs its extension.
@@ -175,7 +176,7 @@ namespace Engine.Reporting.Legacy.TemplateAdapters
             get { return _producingLock > 0; }
         }
 
-        void ITemplateEntityList.Clear()
+        void Clear()
         {
             throw new NotSupportedException();
         }
@@ -185,52 +186,52 @@ namespace Engine.Reporting.Legacy.TemplateAdapters
             get { return _entities.Count; }
         }
 
-        ITemplateCell ITemplateEntityList.NewDataCell(IDataCell DataCell)
+        ITemplateCell NewDataCell(IDataCell DataCell)
         {
             throw new NotSupportedException();
         }
 
-        ITemplateColumn ITemplateEntityList.NewDataColumn(IDataColumn DataColumn)
+        ITemplateColumn NewDataColumn(IDataColumn DataColumn)
         {
             throw new NotSupportedException();
         }
 
-        ITemplateDataset ITemplateEntityList.NewDataDataset(IDataDataset DataDataset)
+        ITemplateDataset NewDataDataset(IDataDataset DataDataset)
         {
             throw new NotSupportedException();
         }
 
-        ITemplateField ITemplateEntityList.NewDataField(ITemplateDataset Dataset, IDataField DataField)
+        ITemplateField NewDataField(ITemplateDataset Dataset, IDataField DataField)
         {
             throw new NotSupportedException();
         }
 
-        ITemplateImage ITemplateEntityList.NewDataImage(IDataImage DataImage)
+        ITemplateImage NewDataImage(IDataImage DataImage)
         {
             throw new NotSupportedException();
         }
 
-        ITemplateDataObjEntity ITemplateEntityList.NewDataObj(Guid IID, IDataObj DataObj)
+        ITemplateDataObjEntity NewDataObj(Guid IID, IDataObj DataObj)
         {
             throw new NotSupportedException();
         }
 
-        ITemplateSingleValue ITemplateEntityList.NewDataSingleValue(IDataSingleValue DataSingleValue)
+        ITemplateSingleValue NewDataSingleValue(IDataSingleValue DataSingleValue)
         {
             throw new NotSupportedException();
         }
 
-        ITemplateSomething ITemplateEntityList.NewDataSomething(IDataSomething DataSomething)
+        ITemplateSomething NewDataSomething(IDataSomething DataSomething)
         {
             throw new NotSupportedException();
         }
 
-        ITemplateTable ITemplateEntityList.NewDataTable(IDataTable DataTable)
+        ITemplateTable NewDataTable(IDataTable DataTable)
         {
             throw new NotSupportedException();
         }
 
-        void ITemplateEntityList.Remove(ITemplateEntity TemplateEntity)
+        void Remove(ITemplateEntity TemplateEntity)
         {
             throw new NotSupportedException();
         }

@@ -4,7 +4,6 @@ namespace Engine.Reporting.Legacy.TemplateAdapters
 	using JaldaRex.Reporting.Interfaces;
 	using Garvovex.Reporting.Reports.Tree.Template;
 	using Garvovex.Reporting.Reports.Tree.Template.Settings;
-	using TemplateObjectNode = Garvovex.Reporting.Reports.Tree.Template.ObjectNode;
 	using ContentCellNode = Garvovex.Reporting.Reports.Tree.Content.CellNode;
 	using TemplateCellNode = Garvovex.Reporting.Reports.Tree.Template.CellNode;
 

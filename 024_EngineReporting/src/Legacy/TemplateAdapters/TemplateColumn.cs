@@ -6,7 +6,6 @@ using IDataColumn=JaldaRex.Reporting.Interfaces.IDataColumn;
 using IDataObj=JaldaRex.Reporting.Interfaces.IDataObj;
 using IDataTable=JaldaRex.Reporting.Interfaces.IDataTable;
 using ITemplateTable=JaldaRex.Reporting.Interfaces.ITemplateTable;
-using OfficeReport=JaldaRex.Reporting.Interfaces.OfficeReport;
 
 namespace Engine.Reporting.Legacy.TemplateAdapters
 {

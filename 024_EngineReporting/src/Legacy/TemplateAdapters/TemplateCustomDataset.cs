@@ -105,7 +105,7 @@ namespace Engine.Reporting.Legacy.TemplateAdapters
             get { return _fieldEntities.Length; }
         }
 
-        ITemplateField ITemplateCustomFieldList.this[object IndexOrID]
+        ITemplateField this[object IndexOrID]
         {
             // Only integer positions are accepted here; a string id fails the cast, unlike the
             // report-level indexer.

@@ -5,6 +5,7 @@ namespace Engine.Reporting.Legacy.TemplateAdapters
 	
 	using Garvovex.Reporting.Reports.Tree.Template;
 	using Garvovex.Reporting.Reports.Tree.Template.Settings;
+	using JaldaRex.Reporting;
 	using JaldaRex.Reporting.Interfaces;
 	using global::Engine.Reporting.Legacy.DataAdapters;
 

@@ -4,7 +4,6 @@ namespace Engine.Reporting.Legacy.TemplateAdapters
 	using Garvovex.Reporting.Reports.Tree.Template;
 	using Garvovex.Reporting.Reports.Tree.Template.Settings;
 	using JaldaRex.Reporting.Interfaces;
-	using TemplateObjectNode = Garvovex.Reporting.Reports.Tree.Template.ObjectNode;
 	using ContentTitleNode = Garvovex.Reporting.Reports.Tree.Content.TitleNode;
 	using TemplateTitleNode = Garvovex.Reporting.Reports.Tree.Template.TitleNode;
 

@@ -7,6 +7,7 @@ using Garvovex.Reporting.Common;
 using Garvovex.Reporting.Reports.Tree.Content;
 using Garvovex.Reporting.Reports.Tree.Template;
 using Garvovex.Reporting.Reports.Tree.Template.Settings;
+using CellNode = Garvovex.Reporting.Reports.Tree.Content.CellNode;
 
 namespace Engine.Reporting.Legacy.DataAdapters.Specialized
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Drawing;
 using JaldaRex.Reporting.Interfaces;
-using Garvovex.Reporting.Engine.Reports.Legacy;
 
 namespace Engine.Reporting.Legacy.DataAdapters.Specialized
 {
