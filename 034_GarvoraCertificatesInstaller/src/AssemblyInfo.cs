@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Security.Permissions;
@@ -15,3 +16,4 @@ using System.Security.Permissions;
 [assembly: AssemblyVersion("18.9.5.0")]
 [assembly: AssemblyFileVersion("17.4.3.0")]
 [assembly: AssemblyConfiguration("")]
+[assembly: InternalsVisibleTo("GarvoraCertificatesInstaller.Tests")]

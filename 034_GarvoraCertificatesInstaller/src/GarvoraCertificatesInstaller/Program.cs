@@ -16,7 +16,7 @@ namespace GarvoraCertificatesInstaller
         /// apartment, which is why Main carries STAThread.
         /// </summary>
         [STAThread]
-        static void Main(string[] args)
+        internal static void Main(string[] args)
         {
 
             Console.BackgroundColor = ConsoleColor.Black;
@@ -52,7 +52,7 @@ namespace GarvoraCertificatesInstaller
                 my.Open(OpenFlags.ReadWrite);
                 // Every certificate named GarvovexClient in the current user's personal store is
                 // removed first, so only the newly imported one keeps that name.
-                foreach (X509Certificate2 certificate in my.Certificates)
+                foreach (X509Certificate2 certificate in new X509Certificate2Collection(my.Certificates))
                 {
                     if (certificate.FriendlyName == "GarvovexClient")
                         my.Remove(certificate);
@@ -177,7 +177,7 @@ namespace GarvoraCertificatesInstaller
         {
             X509Store x509Store = new X509Store(storeName, storeLocation);
             x509Store.Open(OpenFlags.ReadWrite);
-            foreach (X509Certificate2 certificate in x509Store.Certificates)
+            foreach (X509Certificate2 certificate in new X509Certificate2Collection(x509Store.Certificates))
             {
                 foreach (X509Extension extension in certificate.Extensions)
                 {
