@@ -5,9 +5,7 @@ using Engine.Navigator.IxroRa.Services;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.Printing;
 using Garvovex.Reporting.Engine.Messages.Exceptions;
-using Garvovex.System.Runtime.Extensions;
 using Garvovex.Windows;
-using Garvovex.Windows.IxroRa.Drm;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -18,7 +16,7 @@ namespace Engine.Navigator.IxroRa
 	/// Wraps one pooled navigator for a single connection and returns it through the pool on Close
 	/// or Dispose.
 	/// </summary>
-	internal class IxroRaContentNavigator : IIxroRaNavigator, IContentNavigator
+	internal class IxroRaContentNavigator : IIxroRaNavigator, IContentNavigator, IDisposable
 	{
 		private readonly IxroRaConnectionString _connectionString;
 		private readonly IIxroRaPool _pool;

@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using Garvovex.Offloading;
 using Garvovex.Printing;
 using Garvovex.Reporting.Engine.Messages.Exceptions;
-using Garvovex.Serialization.Bencode;
 using Garvovex.Windows;
 using Garvovex.Windows.COM;
 using Garvovex.Windows.Win32;
@@ -44,6 +43,7 @@ namespace Engine.Navigator.IxroRa
 
 			//register the content navigator, note that this registration uses the lowercase provider name as key
 			builder.RegisterType<IxroRaContentNavigator>().Named<IContentNavigator>(providerName);
+			builder.RegisterType<IxroRaContentNavigatorFactory>().Named<IContentNavigatorFactory>(providerName).SingleInstance();
 
 			//register the diagnoser, note that this registration uses the lowercase provider name as key
 			builder.RegisterType<IxroRaConnectionStringDiagnoser>().Named<IConnectionStringDiagnoser>(providerName);

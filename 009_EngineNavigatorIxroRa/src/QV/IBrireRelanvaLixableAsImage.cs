@@ -3,7 +3,7 @@ using System.IO;
 
 namespace Engine.Navigator.IxroRa.QV
 {
-    public interface IBrireRelanvaLixableAsImage
+    public interface IIxroRaExportableAsImage
     {
         /// <summary>
         /// Returns a stream of the rendered object; the overload picks the image format.

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.Offloading;
 using Garvovex.Windows;
-using IxroRaWindowMonitorForm = Engine.Navigator.IxroRa.Common.IxroRaWindowMonitorForm;
+using IxroRaWindowMonitorForm = Engine.Navigator.IxroRa.Services.IxroRaWindowMonitorForm;
 
 namespace Engine.Navigator.IxroRa.Services
 {
