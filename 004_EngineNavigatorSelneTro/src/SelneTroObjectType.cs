@@ -39,5 +39,16 @@ namespace Engine.Navigator.SelneTro
         SenseWidget = 115,
 
         SenseTreemap = 116,
+
+        // The object type names the repository's condition filters list.
+        Chart = 117,
+        Table = 118,
+        FilterPane = 119,
+        DataViewer = 120,
+        Image = 121,
+        TextImage = 122,
+        BookmarkList = 123,
+        KPI = 124,
+        Annotation = 125,
     }
 }

@@ -23,7 +23,7 @@ namespace Garvovex.JaldaRex.Repo
     /// because the registrations below read that property when they are resolved, and the license
     /// service is started at build time.
     /// </summary>
-    public class RepoServiceModule : Module
+    public class RepoServiceModule : Autofac.Module
     {
         private readonly bool _fromScheduler;
 

@@ -11,7 +11,7 @@ using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.JaldaRex.Repo.Utils;
 using Action = Garvovex.JaldaRex.Repo.Model.Action;
 using Condition = Garvovex.JaldaRex.Repo.Model.Condition;
-using Settings = Garvovex.JaldaRex.Repo.Model.Settings;
+using Settings = Garvovex.JaldaRex.Repo.Settings;
 
 namespace Garvovex.JaldaRex.Repo.EmptyDb
 {
@@ -204,74 +204,77 @@ namespace Garvovex.JaldaRex.Repo.EmptyDb
             var sections = new List<ActionSection>
                            {
                                ActionSection.App,
-                               ActionSection.Contact,
-                               ActionSection.Event,
-                               ActionSection.Request,
-                               ActionSection.Report,
-                               ActionSection.Distribution,
-                               ActionSection.NewsStand,
-                               ActionSection.Order,
+                               ActionSection.Connection,
                                ActionSection.Filter,
-                               ActionSection.OneDriveDestination,
-                               ActionSection.DropboxDestination,
-                               ActionSection.Reportency,
+                               ActionSection.Condition,
+                               ActionSection.Report,
+                               ActionSection.PublishReportTask,
+                               ActionSection.UserImportTask,
+                               ActionSection.User,
+                               ActionSection.Group,
+                               ActionSection.Security,
+                               ActionSection.Settings,
+                               ActionSection.Engine,
+                               ActionSection.Destination,
                            };
 
             var actions = new List<Action>();
             
             // Every listed section gets the four basic actions with order values 0 to 3. Extra
-            // actions below continue that numbering per section: Report runs from 4 to 8, and
-            // Contact, Distribution and NewsStand use 4.
+            // actions below continue that numbering per section.
             sections.ForEach(x =>
             {
                 actions.Add(new Action (x, Garvovex.JaldaRex.Repo.Model.ActionName.Create, false, 0));
-                actions.Add(new Action (x, Garvovex.JaldaRex.Repo.Model.ActionName.Update, false, 1));
+                actions.Add(new Action (x, Garvovex.JaldaRex.Repo.Model.ActionName.Edit, false, 1));
                 actions.Add(new Action (x, Garvovex.JaldaRex.Repo.Model.ActionName.Delete, false, 2));
                 actions.Add(new Action (x, Garvovex.JaldaRex.Repo.Model.ActionName.View, false, 3));
             });
 
-            actions.Add(new Action (ActionSection.Contact, Garvovex.JaldaRex.Repo.Model.ActionName.CreateUserGroup, false, 4));
-            actions.Add(new Action(ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Generate, false, 4));
-            actions.Add(new Action(ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.ApplyFilter, false, 5));
-            actions.Add(new Action(ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Preview, false, 6));
-            actions.Add(new Action (ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Delete2, false, 7));
-            actions.Add(new Action(ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Update2, false, 8));
+            actions.Add(new Action(ActionSection.Connection, Garvovex.JaldaRex.Repo.Model.ActionName.ReloadMetadata, false, 4));
+            actions.Add(new Action(ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.EditTemplate, false, 4));
+            actions.Add(new Action(ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Preview, false, 5));
+            actions.Add(new Action(ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Subscribe, false, 6));
+            actions.Add(new Action(ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Export, false, 7));
+            actions.Add(new Action(ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Import, false, 8));
+            actions.Add(new Action(ActionSection.PublishReportTask, Garvovex.JaldaRex.Repo.Model.ActionName.RunNow, false, 4));
+            actions.Add(new Action(ActionSection.UserImportTask, Garvovex.JaldaRex.Repo.Model.ActionName.RunNow, false, 4));
 
-            // Ticket is not in the section list, so it gets only these three actions. View keeps
-            // order 3 even though no action uses order 2.
-            actions.Add(new Action(ActionSection.Ticket, Garvovex.JaldaRex.Repo.Model.ActionName.Generate, false, 0));
-            actions.Add(new Action(ActionSection.Ticket, Garvovex.JaldaRex.Repo.Model.ActionName.UpdateTicketStatus, false, 1));
-            actions.Add(new Action(ActionSection.Ticket, Garvovex.JaldaRex.Repo.Model.ActionName.View, false, 3));
-
-            actions.Add(new Action(ActionSection.Distribution, Garvovex.JaldaRex.Repo.Model.ActionName.Distribute, false, 4));
-            actions.Add(new Action(ActionSection.NewsStand, Garvovex.JaldaRex.Repo.Model.ActionName.Distribute, false, 4));
-
-            // OneDriveConnection and Cache are also outside the section list and get only the
-            // actions added here. Cache Delete keeps order 2, matching the Delete slot of listed
-            // sections.
-            actions.Add(new Action(ActionSection.OneDriveConnection, Garvovex.JaldaRex.Repo.Model.ActionName.Create, false, 0));
-            actions.Add(new Action(ActionSection.OneDriveConnection, Garvovex.JaldaRex.Repo.Model.ActionName.Update, false, 1));
-            actions.Add(new Action(ActionSection.Cache, Garvovex.JaldaRex.Repo.Model.ActionName.Delete, false, 2));
+            // Sections outside the list get only the actions added here.
+            actions.Add(new Action(ActionSection.PublishedReport, Garvovex.JaldaRex.Repo.Model.ActionName.Create, false, 0));
+            actions.Add(new Action(ActionSection.PublishedReport, Garvovex.JaldaRex.Repo.Model.ActionName.Edit, false, 1));
+            actions.Add(new Action(ActionSection.PublishedReport, Garvovex.JaldaRex.Repo.Model.ActionName.Delete, false, 2));
+            actions.Add(new Action(ActionSection.PublishedReport, Garvovex.JaldaRex.Repo.Model.ActionName.Preview, false, 3));
+            actions.Add(new Action(ActionSection.PublishedReport, Garvovex.JaldaRex.Repo.Model.ActionName.Download, false, 4));
+            actions.Add(new Action(ActionSection.OnDemand, Garvovex.JaldaRex.Repo.Model.ActionName.Create, false, 0));
+            actions.Add(new Action(ActionSection.OnDemand, Garvovex.JaldaRex.Repo.Model.ActionName.Download, false, 1));
+            actions.Add(new Action(ActionSection.OnDemand, Garvovex.JaldaRex.Repo.Model.ActionName.GetInfo, false, 2));
+            actions.Add(new Action(ActionSection.TaskManager, Garvovex.JaldaRex.Repo.Model.ActionName.Edit, false, 1));
+            actions.Add(new Action(ActionSection.TaskManager, Garvovex.JaldaRex.Repo.Model.ActionName.View, false, 3));
+            actions.Add(new Action(ActionSection.Apps, Garvovex.JaldaRex.Repo.Model.ActionName.ReadReports, false, 0));
+            actions.Add(new Action(ActionSection.Reports, Garvovex.JaldaRex.Repo.Model.ActionName.Preview, false, 0));
+            actions.Add(new Action(ActionSection.Reports, Garvovex.JaldaRex.Repo.Model.ActionName.Download, false, 1));
 
             var appActions = new[]
                              {
                                  ActionSection.App,
+                                 ActionSection.Connection,
+                                 ActionSection.Filter,
+                                 ActionSection.Condition,
                                  ActionSection.Report,
-                                 ActionSection.Distribution,
-                                 ActionSection.Ticket,
-                                 ActionSection.Contact,
-                                 ActionSection.Event,
-                                 ActionSection.Request,
-                                 ActionSection.Reportency,
-                                 ActionSection.Cache
+                                 ActionSection.PublishReportTask,
+                                 ActionSection.PublishedReport,
+                                 ActionSection.Destination,
+                                 ActionSection.OnDemand,
+                                 ActionSection.Apps,
+                                 ActionSection.Reports
                              };
 
             actions.ForEach(action =>
             {
-                // App Delete is kept out of the app-action set even though App is listed in
-                // appActions; this check must stay ahead of the general rule, or App Delete would
+                // App Create is kept out of the app-action set even though App is listed in
+                // appActions; this check must stay ahead of the general rule, or App Create would
                 // be flagged as an app action.
-                if (action.Section == ActionSection.App && action.Name == Garvovex.JaldaRex.Repo.Model.ActionName.Delete)
+                if (action.Section == ActionSection.App && action.Name == Garvovex.JaldaRex.Repo.Model.ActionName.Create)
                 {
                     action.IsAppAction = false;
                     return;
@@ -281,7 +284,7 @@ namespace Garvovex.JaldaRex.Repo.EmptyDb
             });
 
             actions.ForEach(r => _session.Save(r));
-            // The key is the section name followed by the action name, e.g. "Report" + "Generate".
+            // The key is the section name followed by the action name, e.g. "Report" + "Preview".
             // ToDictionary throws on a duplicate key, so each section and name pair may be seeded
             // only once.
             return actions.ToDictionary(x => x.Section.ToString() + x.Name);
@@ -290,8 +293,7 @@ namespace Garvovex.JaldaRex.Repo.EmptyDb
         private void AddActionToRole(Role role, ActionSection section, Garvovex.JaldaRex.Repo.Model.ActionName name)
         {
             // First throws when no matching action exists, so every section and name pair used by
-            // the roles must be seeded in CreateActions beforehand. Pairs added there twice, such
-            // as Ticket View, resolve to whichever row the query returns first.
+            // the roles must be seeded in CreateActions beforehand.
             var action = _session.Query<Action>().First(a => a.Section == section && a.Name == name);
             role.AddAction(action);
         }
@@ -310,9 +312,11 @@ namespace Garvovex.JaldaRex.Repo.EmptyDb
                 Description = "Users with view rights",
                 HasAllApps = true
             };
-            AddActionToRole(userRole, ActionSection.Ticket, Garvovex.JaldaRex.Repo.Model.ActionName.Generate);
-            AddActionToRole(userRole, ActionSection.Ticket, Garvovex.JaldaRex.Repo.Model.ActionName.View);
-            AddActionToRole(userRole, ActionSection.Ticket, Garvovex.JaldaRex.Repo.Model.ActionName.UpdateTicketStatus);
+            AddActionToRole(userRole, ActionSection.App, Garvovex.JaldaRex.Repo.Model.ActionName.View);
+            AddActionToRole(userRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.View);
+            AddActionToRole(userRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Preview);
+            AddActionToRole(userRole, ActionSection.PublishedReport, Garvovex.JaldaRex.Repo.Model.ActionName.Preview);
+            AddActionToRole(userRole, ActionSection.PublishedReport, Garvovex.JaldaRex.Repo.Model.ActionName.Download);
 
             roles.Add(userRole);
 
@@ -337,37 +341,39 @@ namespace Garvovex.JaldaRex.Repo.EmptyDb
                                     IsSystemRole = true
                                 };
             AddActionToRole(developerRole, ActionSection.App, Garvovex.JaldaRex.Repo.Model.ActionName.Delete);
-            AddActionToRole(developerRole, ActionSection.App, Garvovex.JaldaRex.Repo.Model.ActionName.Update);
+            AddActionToRole(developerRole, ActionSection.App, Garvovex.JaldaRex.Repo.Model.ActionName.Edit);
             AddActionToRole(developerRole, ActionSection.App, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
             AddActionToRole(developerRole, ActionSection.App, Garvovex.JaldaRex.Repo.Model.ActionName.View);
-            AddActionToRole(developerRole, ActionSection.Contact, Garvovex.JaldaRex.Repo.Model.ActionName.Delete);
-            AddActionToRole(developerRole, ActionSection.Contact, Garvovex.JaldaRex.Repo.Model.ActionName.Update);
-            AddActionToRole(developerRole, ActionSection.Contact, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
-            AddActionToRole(developerRole, ActionSection.Contact, Garvovex.JaldaRex.Repo.Model.ActionName.View);
-            AddActionToRole(developerRole, ActionSection.Contact, Garvovex.JaldaRex.Repo.Model.ActionName.CreateUserGroup);
-            AddActionToRole(developerRole, ActionSection.Reportency, Garvovex.JaldaRex.Repo.Model.ActionName.Delete);
-            AddActionToRole(developerRole, ActionSection.Reportency, Garvovex.JaldaRex.Repo.Model.ActionName.Update);
-            AddActionToRole(developerRole, ActionSection.Reportency, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
-            AddActionToRole(developerRole, ActionSection.Reportency, Garvovex.JaldaRex.Repo.Model.ActionName.View);
-            AddActionToRole(developerRole, ActionSection.Event, Garvovex.JaldaRex.Repo.Model.ActionName.Delete);
-            AddActionToRole(developerRole, ActionSection.Event, Garvovex.JaldaRex.Repo.Model.ActionName.Update);
-            AddActionToRole(developerRole, ActionSection.Event, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
-            AddActionToRole(developerRole, ActionSection.Event, Garvovex.JaldaRex.Repo.Model.ActionName.View);
-            AddActionToRole(developerRole, ActionSection.Request, Garvovex.JaldaRex.Repo.Model.ActionName.Delete);
-            AddActionToRole(developerRole, ActionSection.Request, Garvovex.JaldaRex.Repo.Model.ActionName.Update);
-            AddActionToRole(developerRole, ActionSection.Request, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
-            AddActionToRole(developerRole, ActionSection.Request, Garvovex.JaldaRex.Repo.Model.ActionName.View);
+            AddActionToRole(developerRole, ActionSection.Connection, Garvovex.JaldaRex.Repo.Model.ActionName.Delete);
+            AddActionToRole(developerRole, ActionSection.Connection, Garvovex.JaldaRex.Repo.Model.ActionName.Edit);
+            AddActionToRole(developerRole, ActionSection.Connection, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
+            AddActionToRole(developerRole, ActionSection.Connection, Garvovex.JaldaRex.Repo.Model.ActionName.View);
+            AddActionToRole(developerRole, ActionSection.Connection, Garvovex.JaldaRex.Repo.Model.ActionName.ReloadMetadata);
+            AddActionToRole(developerRole, ActionSection.Filter, Garvovex.JaldaRex.Repo.Model.ActionName.Delete);
+            AddActionToRole(developerRole, ActionSection.Filter, Garvovex.JaldaRex.Repo.Model.ActionName.Edit);
+            AddActionToRole(developerRole, ActionSection.Filter, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
+            AddActionToRole(developerRole, ActionSection.Filter, Garvovex.JaldaRex.Repo.Model.ActionName.View);
+            AddActionToRole(developerRole, ActionSection.Condition, Garvovex.JaldaRex.Repo.Model.ActionName.Delete);
+            AddActionToRole(developerRole, ActionSection.Condition, Garvovex.JaldaRex.Repo.Model.ActionName.Edit);
+            AddActionToRole(developerRole, ActionSection.Condition, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
+            AddActionToRole(developerRole, ActionSection.Condition, Garvovex.JaldaRex.Repo.Model.ActionName.View);
             AddActionToRole(developerRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Delete);
-            AddActionToRole(developerRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Update);
-            AddActionToRole(developerRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.ApplyFilter);
+            AddActionToRole(developerRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Edit);
             AddActionToRole(developerRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
-            AddActionToRole(developerRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Generate);
             AddActionToRole(developerRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.View);
-            AddActionToRole(developerRole, ActionSection.Distribution, Garvovex.JaldaRex.Repo.Model.ActionName.Delete);
-            AddActionToRole(developerRole, ActionSection.Distribution, Garvovex.JaldaRex.Repo.Model.ActionName.Update);
-            AddActionToRole(developerRole, ActionSection.Distribution, Garvovex.JaldaRex.Repo.Model.ActionName.View);
-            AddActionToRole(developerRole, ActionSection.Distribution, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
-            AddActionToRole(developerRole, ActionSection.Cache, Garvovex.JaldaRex.Repo.Model.ActionName.Delete);
+            AddActionToRole(developerRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.EditTemplate);
+            AddActionToRole(developerRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Preview);
+            AddActionToRole(developerRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Export);
+            AddActionToRole(developerRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Import);
+            AddActionToRole(developerRole, ActionSection.PublishReportTask, Garvovex.JaldaRex.Repo.Model.ActionName.Delete);
+            AddActionToRole(developerRole, ActionSection.PublishReportTask, Garvovex.JaldaRex.Repo.Model.ActionName.Edit);
+            AddActionToRole(developerRole, ActionSection.PublishReportTask, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
+            AddActionToRole(developerRole, ActionSection.PublishReportTask, Garvovex.JaldaRex.Repo.Model.ActionName.View);
+            AddActionToRole(developerRole, ActionSection.PublishReportTask, Garvovex.JaldaRex.Repo.Model.ActionName.RunNow);
+            AddActionToRole(developerRole, ActionSection.Destination, Garvovex.JaldaRex.Repo.Model.ActionName.Delete);
+            AddActionToRole(developerRole, ActionSection.Destination, Garvovex.JaldaRex.Repo.Model.ActionName.Edit);
+            AddActionToRole(developerRole, ActionSection.Destination, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
+            AddActionToRole(developerRole, ActionSection.Destination, Garvovex.JaldaRex.Repo.Model.ActionName.View);
 
             var newStandUserRole = new Role
                                 {
@@ -377,12 +383,15 @@ namespace Garvovex.JaldaRex.Repo.EmptyDb
                                     IsSystemRole = true,
                                     HasAllApps = true
                                 };
-            AddActionToRole(newStandUserRole, ActionSection.App, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
-            AddActionToRole(newStandUserRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
+            AddActionToRole(newStandUserRole, ActionSection.App, Garvovex.JaldaRex.Repo.Model.ActionName.View);
+            AddActionToRole(newStandUserRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.View);
             AddActionToRole(newStandUserRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Preview);
-            AddActionToRole(newStandUserRole, ActionSection.Ticket, Garvovex.JaldaRex.Repo.Model.ActionName.Generate);
-            AddActionToRole(newStandUserRole, ActionSection.Ticket, Garvovex.JaldaRex.Repo.Model.ActionName.View);
-            AddActionToRole(newStandUserRole, ActionSection.Ticket, Garvovex.JaldaRex.Repo.Model.ActionName.UpdateTicketStatus);
+            AddActionToRole(newStandUserRole, ActionSection.Report, Garvovex.JaldaRex.Repo.Model.ActionName.Subscribe);
+            AddActionToRole(newStandUserRole, ActionSection.PublishedReport, Garvovex.JaldaRex.Repo.Model.ActionName.Preview);
+            AddActionToRole(newStandUserRole, ActionSection.PublishedReport, Garvovex.JaldaRex.Repo.Model.ActionName.Download);
+            AddActionToRole(newStandUserRole, ActionSection.OnDemand, Garvovex.JaldaRex.Repo.Model.ActionName.Create);
+            AddActionToRole(newStandUserRole, ActionSection.OnDemand, Garvovex.JaldaRex.Repo.Model.ActionName.Download);
+            AddActionToRole(newStandUserRole, ActionSection.OnDemand, Garvovex.JaldaRex.Repo.Model.ActionName.GetInfo);
 
             // Only users with a non-empty name become administrator recipients. An empty admin
             // username leaves the Administrator role with no members.
@@ -405,20 +414,25 @@ namespace Garvovex.JaldaRex.Repo.EmptyDb
             var appActions = new[]
             {
                  ActionSection.App,
+                 ActionSection.Connection,
+                 ActionSection.Filter,
+                 ActionSection.Condition,
                  ActionSection.Report,
-                 ActionSection.Distribution,
-                 ActionSection.Ticket
+                 ActionSection.PublishReportTask,
+                 ActionSection.PublishedReport,
+                 ActionSection.Destination,
+                 ActionSection.OnDemand,
+                 ActionSection.Apps,
+                 ActionSection.Reports
              };
 
             // This pass only sees actions that are already persisted, so CreateActions must run
-            // before this method. It re-evaluates IsAppAction with a narrower list than
-            // CreateActions. Contact, Event, Request, Reportency and Cache actions end up false
-            // here, while App, Report, Distribution and Ticket stay true. App Delete is skipped
-            // and keeps the false it was given earlier.
+            // before this method. It re-evaluates IsAppAction with the same list as CreateActions.
+            // App Create is skipped and keeps the false it was given earlier.
             _session.Query<Action>()
                     .ForEach(action =>
             {
-                if (action.Section == ActionSection.App && action.Name == Garvovex.JaldaRex.Repo.Model.ActionName.Delete)
+                if (action.Section == ActionSection.App && action.Name == Garvovex.JaldaRex.Repo.Model.ActionName.Create)
                 {
                     return;
                 }

@@ -33,10 +33,11 @@ namespace Garvovex.JaldaRex.Repo.EmptyDb
                 }
             }
 
-            var argumentOptions = new Options();
+            var parsed = CommandLine.Parser.Default.ParseArguments<Options>(argsList.ToArray());
+            var argumentOptions = (parsed as CommandLine.Parsed<Options>)?.Value ?? new Options();
             // A parse failure is only logged; Launch still runs with whatever the options object
             // holds.
-            if (!CommandLine.Parser.Default.ParseArguments(argsList.ToArray(), argumentOptions))
+            if (parsed.Tag != CommandLine.ParserResultType.Parsed)
             {
                 _log.Info("Some arguments could not be parsed.", null);
                 _log.Info("Use --help for help with the command line arguments.", null);
@@ -49,8 +50,7 @@ namespace Garvovex.JaldaRex.Repo.EmptyDb
 
         public static void Launch(string pgHost, int pgPort, string pgUsername, string pgPassword, string pgDatabase, string adminUser, string adminEmail, string adminPassword)
         {
-            // Only validates the existing schema; it does not create one, so the tables must
-            // already exist.
+            // Creates a missing database with its schema; an existing schema is only validated.
             var sessionFactory = NHibernateUtils.CreateNHibernateSessionFactory(pgHost, pgPort, pgUsername, pgPassword, pgDatabase, NHibernateUtils.DbAction.ValidateSchema, out _, out _);
             ISessionManager sessionManager = new SessionManager(sessionFactory);
             try

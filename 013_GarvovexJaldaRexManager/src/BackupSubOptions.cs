@@ -12,6 +12,7 @@ namespace Garvovex.JaldaRex.Manager
     /// Options for the backup verb. The file path defaults to a timestamped zip in the working
     /// folder, and the PostgreSQL bin folder is required.
     /// </summary>
+    [Verb("backup", HelpText = "Creates a backup of the database and file system resources into a zip archive.")]
     public class BackupSubOptions : Options
     {
         /// <summary>
@@ -37,13 +38,12 @@ namespace Garvovex.JaldaRex.Manager
             set { _pgFolder = Environment.ExpandEnvironmentVariables(CommandLineUtils.Unquote(value)); }
         }
         
-        [HelpOption]
         public string GetUsage()
         {
             var help = new HelpText { AdditionalNewLineAfterOption = true, AddDashesToOption = true };
             // MainModule formats as the module object, not necessarily a bare file name.
             help.AddPreOptionsLine(string.Format("Usage: {0} backup", Process.GetCurrentProcess().MainModule));
-            help.AddOptions(this);
+            help.AddOptions(new Parser().ParseArguments<BackupSubOptions>(new string[0]));
 
             return help;
         }

@@ -15,17 +15,19 @@ namespace Garvovex.JaldaRex.Manager
             RestoreVerb = new RestoreSubOptions();
         }
         
-        [VerbOption("restore", HelpText = "Restores the database and file system resources from a zip archive.")]
         public RestoreSubOptions RestoreVerb { get; set; }
         
-        [VerbOption("backup", HelpText = "Creates a backup of the database and file system resources into a zip archive.")]
         public BackupSubOptions BackupVerb { get; set; }
+
+        /// <summary>
+        /// The verb classes the parser chooses from; each carries its verb name and help text.
+        /// </summary>
+        public System.Type[] VerbTypes => new[] { RestoreVerb.GetType(), BackupVerb.GetType() };
         
-        [HelpVerbOption]
         public string GetUsage(string verb)
         {
             // The verb may be null, in which case general help is built.
-            return HelpText.AutoBuild(this, verb);
+            return HelpText.AutoBuild(new Parser().ParseArguments(verb == null ? new string[0] : new[] { verb, "--help" }, VerbTypes));
         }
     }
 }

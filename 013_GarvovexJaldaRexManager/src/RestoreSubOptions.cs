@@ -5,6 +5,7 @@ using Garvovex.JaldaRex.Common.Configuration;
 
 namespace Garvovex.JaldaRex.Manager
 {
+    [Verb("restore", HelpText = "Restores the database and file system resources from a zip archive.")]
     public class RestoreSubOptions : Options
     {
         private string _backupFilePath;
@@ -33,7 +34,6 @@ namespace Garvovex.JaldaRex.Manager
             }
         }
 
-        [HelpOption]
         public string GetUsage()
         {
             var helpText = new HelpText
@@ -42,7 +42,7 @@ namespace Garvovex.JaldaRex.Manager
                 AddDashesToOption = true
             };
             helpText.AddPreOptionsLine($@"Usage: {Process.GetCurrentProcess().MainModule} restore");
-            helpText.AddOptions(this);
+            helpText.AddOptions(new Parser().ParseArguments<RestoreSubOptions>(new string[0]));
             return helpText;
         }
 

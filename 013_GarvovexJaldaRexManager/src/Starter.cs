@@ -50,12 +50,13 @@ namespace Garvovex.JaldaRex.Manager
 
             var options = new CommandLineOptions();
             var opts = argsList.ToArray();
-            if (!Parser.Default.ParseArguments(opts, options,
-                (verb, subOptions) =>
+            var parsed = Parser.Default.ParseArguments(opts, options.VerbTypes);
+            parsed.WithParsed(subOptions =>
                 {
-                    invokedVerb = verb;
+                    invokedVerb = subOptions.GetType().GetCustomAttributes(typeof(VerbAttribute), false).Cast<VerbAttribute>().First().Name;
                     invokedVerbInstance = subOptions;
-                }))
+                });
+            if (parsed.Tag != ParserResultType.Parsed)
             {
                 _log.Error(@"Some arguments could not be parsed.");
                 _log.Info(@"Use --help for help with the command line arguments.");
@@ -83,9 +84,9 @@ namespace Garvovex.JaldaRex.Manager
             NHibernate.Cfg.Configuration configuration = null;
             // options1 stays null if the verb is neither backup nor restore, and this line then
             // throws NullReferenceException.
-            var isNewDb = NHibernateUtils.DatabaseExists(options1.PgHost, options1.PgPort,options1.PgUsername, options1.PgPassword, options1.PgDatabase);
+            var isNewDb = !NHibernateUtils.DatabaseExists(options1.PgHost, options1.PgPort,options1.PgUsername, options1.PgPassword, options1.PgDatabase);
             var factory = NHibernateUtils.CreateNHibernateSessionFactory(options1.PgHost, options1.PgPort, 
-                options1.PgUsername, options1.PgPassword, options1.PgDatabase, NHibernateUtils.DbAction.None, ref configuration, ref isNewDb);
+                options1.PgUsername, options1.PgPassword, options1.PgDatabase, NHibernateUtils.DbAction.None, out configuration, out isNewDb);
             builder.RegisterInstance(options1);
             var sessionManager = new SessionManager(factory);
             builder.RegisterModule(new ManagerModule()
@@ -111,7 +112,7 @@ namespace Garvovex.JaldaRex.Manager
                     {
                         var strategy = scope.Resolve<BackupStrategy>();
                         var context = new BackupCommandContext(
-                            ((BackupSubOptions)invokedVerbInstance).BackupFilePath, ((BackupSubOptions)invokedVerbInstance).PgFolder, undoPending: false);
+                            ((BackupSubOptions)invokedVerbInstance).BackupFilePath, ((BackupSubOptions)invokedVerbInstance).PgFolder, skipDatabaseErrors: false);
                         strategy.Launch(context);
                         break;
                     }

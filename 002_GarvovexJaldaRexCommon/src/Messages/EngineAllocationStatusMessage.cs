@@ -41,6 +41,8 @@ namespace Garvovex.JaldaRex.Common.Messages
             public DateTime? LastDocumentReloadTimestamp { get; set; }
 
             public DateTime? LastMetadataReloadTimestamp { get; set; }
+
+            public bool IsDiagnosticMessage { get; set; }
         }
 
         public enum ConnectionStatus
@@ -49,7 +51,9 @@ namespace Garvovex.JaldaRex.Common.Messages
             Connected,
             Disconnecting,
             Disconnected,
-            Error
+            Error,
+            Ok,
+            ResourceDown
         }
     }
 }

@@ -98,7 +98,7 @@ namespace Garvovex.JaldaRex.Common.Utils
         {
             // Quotes are stripped only from the two ends, so a whole argument string wrapped in
             // quotes is passed unquoted, while inner quotes stay.
-            exeArgs = exeArgs != null ? exeArgs.Trim(new[] { '\"' }) : string.Empty;
+            exeArgs = exeArgs != null ? (exeArgs.Length > 1 && exeArgs[0] == '\"' && exeArgs[exeArgs.Length - 1] == '\"' ? exeArgs.Substring(1, exeArgs.Length - 2) : exeArgs) : string.Empty;
             var fi = new FileInfo(exePath);
             if (!fi.Exists)
             {

@@ -40,6 +40,16 @@ namespace Garvovex.JaldaRex.Repo.Mappings
 
         }
 
+        public System.Threading.Tasks.Task<bool> OnPreInsertAsync(PreInsertEvent @event, System.Threading.CancellationToken cancellationToken)
+        {
+            return System.Threading.Tasks.Task.FromResult(OnPreInsert(@event));
+        }
+
+        public System.Threading.Tasks.Task<bool> OnPreUpdateAsync(PreUpdateEvent @event, System.Threading.CancellationToken cancellationToken)
+        {
+            return System.Threading.Tasks.Task.FromResult(OnPreUpdate(@event));
+        }
+
         /// <summary>
         /// Silently does nothing when the persister has no property of that name, such as when it
         /// is unmapped.

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using FluentNHibernate.Mapping;
-using Garvovex.JaldaRex.Common.Json;
 
 namespace Garvovex.JaldaRex.Repo.Model
 {

@@ -20,6 +20,8 @@ namespace Garvovex.JaldaRex.Repo.Model
         Share,
         Receive,
         Import,
-        Export
+        Export,
+        GetInfo,
+        ReadReports
     }
 }

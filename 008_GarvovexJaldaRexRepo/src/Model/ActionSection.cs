@@ -22,6 +22,8 @@ namespace Garvovex.JaldaRex.Repo.Model
         Engine,
         Destination,
         OnDemand,
-        TaskExecution
+        TaskExecution,
+        Apps,
+        Reports
     }
 }

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Garvovex.JaldaRex.Common;
-using Garvovex.JaldaRex.Common.Json;
-using Garvovex.JaldaRex.Repo.Api.Events;
-using Garvovex.JaldaRex.Repo.Events.Api;
 
 namespace Garvovex.JaldaRex.Repo.Model
 {

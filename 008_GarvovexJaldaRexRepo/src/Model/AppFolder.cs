@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Castle.Core.Internal;
 using FluentNHibernate.Mapping;
+using Garvovex.Linq;
 
 namespace Garvovex.JaldaRex.Repo.Model
 {

@@ -1,10 +1,8 @@
 using System;
 using FluentNHibernate.Mapping;
-using Garvovex.JaldaRex.Repo.Model.Expressions;
 using Garvovex.JaldaRex.Common;
 using NHibernate;
 using NHibernate.Criterion;
-using QV;
 using NHibernate.SqlCommand;
 using IProjection = NHibernate.Criterion.IProjection;
 using NHibernate.SqlTypes;

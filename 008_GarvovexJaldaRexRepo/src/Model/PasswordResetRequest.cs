@@ -1,5 +1,4 @@
 using System;
-using Garvovex.JaldaRex.Repo.Model.User;
 
 namespace Garvovex.JaldaRex.Repo.Model
 {
@@ -10,7 +9,7 @@ namespace Garvovex.JaldaRex.Repo.Model
         public virtual string Token { get; set; }
         public virtual string NewPassword { get; set; }
 
-        public virtual User.User User { get; set; }
+        public virtual User User { get; set; }
 
         /// <summary>
         /// Is this request expired?

@@ -1,5 +1,4 @@
 using System;
-using Garvovex.JaldaRex.Repo.Model.User;
 using static Garvovex.JaldaRex.Repo.Model.TaskExecution;
 
 namespace Garvovex.JaldaRex.Repo.Model
@@ -24,7 +23,7 @@ namespace Garvovex.JaldaRex.Repo.Model
 
         public TaskExecutionStatus? Status { get; set; }
 
-        public User.User Owner { get; set; }
+        public User Owner { get; set; }
 
         public virtual float Progress { get; set; }
     }

@@ -43,6 +43,10 @@ namespace Garvovex.JaldaRex.Repo.Model
         public virtual Guid Id { get; set; }
         public virtual int Version { get; set; }
         public virtual string Title { get; set; }
+        /// <summary>
+        /// The report's name, which is its title.
+        /// </summary>
+        public virtual string Name => Title;
         public virtual string Description { get; set; }
         public virtual string OriginalRef { get; set; }
         public virtual App App { get; set; }

@@ -1,7 +1,6 @@
 using FluentNHibernate.Mapping;
 using System;
 using Garvovex.JaldaRex.Common.Model;
-using Garvovex.JaldaRex.Common.Model.V1;
 using System.Linq.Expressions;
 using Garvovex.Printing;
 

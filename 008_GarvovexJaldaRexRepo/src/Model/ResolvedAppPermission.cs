@@ -10,7 +10,7 @@ namespace Garvovex.JaldaRex.Repo.Model
     public class ResolvedAppPermission
     {
         public virtual App App { get; set; }
-        public virtual User.User User { get; set; }
+        public virtual User User { get; set; }
         public virtual ActionSection ActionSection { get; set; }
         public virtual ActionName ActionName { get; set; }
 
@@ -92,10 +92,10 @@ namespace Garvovex.JaldaRex.Repo.Model
                 .KeyProperty(x => x.ActionSection, "action_section")
                 .KeyProperty(x => x.ActionName, "action_name");
 
-            this.References(x => x.App).Column("app_id").Not.Nullable();
-            this.References(x => x.User).Column("user_id").Not.Nullable();
-            this.Map(x => x.ActionSection).Column("action_section").CustomSqlType("text").CustomType<GenericEnumMapper<ActionSection>>().Not.Nullable();
-            this.Map(x => x.ActionName).Column("action_name").CustomSqlType("text").CustomType<GenericEnumMapper<ActionName>>().Not.Nullable();
+            this.References(x => x.App).Column("app_id").Not.Nullable().ReadOnly();
+            this.References(x => x.User).Column("user_id").Not.Nullable().ReadOnly();
+            this.Map(x => x.ActionSection).Column("action_section").CustomSqlType("text").CustomType<GenericEnumMapper<ActionSection>>().Not.Nullable().ReadOnly();
+            this.Map(x => x.ActionName).Column("action_name").CustomSqlType("text").CustomType<GenericEnumMapper<ActionName>>().Not.Nullable().ReadOnly();
 
         }
     }

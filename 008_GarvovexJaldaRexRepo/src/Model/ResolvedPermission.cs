@@ -8,7 +8,7 @@ namespace Garvovex.JaldaRex.Repo.Model
     /// </summary>
     public class ResolvedPermission
     {
-        public virtual User.User User { get; set; }
+        public virtual User User { get; set; }
 
         public virtual ActionSection ActionSection { get; set; }
 
@@ -78,9 +78,9 @@ namespace Garvovex.JaldaRex.Repo.Model
                 .KeyProperty(x => x.ActionSection, "action_section")
                 .KeyProperty(x => x.ActionName, "action_name");
 
-            this.References(x => x.User).Column("user_id").Not.Nullable();
-            this.Map(x => x.ActionSection).Column("action_section").CustomSqlType("text").CustomType<GenericEnumMapper<ActionSection>>().Not.Nullable();
-            this.Map(x => x.ActionName).Column("action_name").CustomSqlType("text").CustomType<GenericEnumMapper<ActionName>>().Not.Nullable();
+            this.References(x => x.User).Column("user_id").Not.Nullable().ReadOnly();
+            this.Map(x => x.ActionSection).Column("action_section").CustomSqlType("text").CustomType<GenericEnumMapper<ActionSection>>().Not.Nullable().ReadOnly();
+            this.Map(x => x.ActionName).Column("action_name").CustomSqlType("text").CustomType<GenericEnumMapper<ActionName>>().Not.Nullable().ReadOnly();
 
         }
     }

@@ -107,12 +107,12 @@ namespace Garvovex.JaldaRex.Repo.Model
                 result.Add(new ValidationResult("Missing Email Attribute"));
             }
 
-            if (Strategy == SamlAuthMatchBy.UserIdAndUserDirectory && string.IsNullOrEmpty(UserIdAttribute))
+            if (Strategy == SamlAuthMatchBy.DomainName && string.IsNullOrEmpty(UserIdAttribute))
             {
                 result.Add(new ValidationResult("Missing User Id Attribute"));
             }
 
-            if (Strategy == SamlAuthMatchBy.UserIdAndUserDirectory && string.IsNullOrEmpty(UserDirectoryAttribute))
+            if (Strategy == SamlAuthMatchBy.DomainName && string.IsNullOrEmpty(UserDirectoryAttribute))
             {
                 result.Add(new ValidationResult("Missing User Directory Attribute"));
             }

@@ -10,7 +10,7 @@ namespace Garvovex.JaldaRex.Repo.Model
 
         public virtual Report Report { get; set; }
 
-        public virtual User.User User { get; set; }
+        public virtual User User { get; set; }
 
         public virtual Guid TaskId { get; set; }
 

@@ -1,6 +1,5 @@
 using System;
 using FluentNHibernate.Mapping;
-using Garvovex.JaldaRex.Repo.Model.Expressions;
 using Garvovex.JaldaRex.Common;
 using NHibernate;
 using NHibernate.Criterion;

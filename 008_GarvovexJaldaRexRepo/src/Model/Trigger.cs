@@ -150,7 +150,7 @@ namespace Garvovex.JaldaRex.Repo.Model
 
                     // ISO day numbers run Monday = 1 to Sunday = 7, so this lands on the Monday of
                     // the start date's week.
-                    var week0Sunday = start + Period.FromDays(1 - start.DayOfWeek);
+                    var week0Sunday = start + Period.FromDays(1 - (int)start.DayOfWeek);
                     var weekelapsed = Period.Between(week0Sunday, notBeforeOf, PeriodUnits.Days).Days / 7;
                     var notBeforeOfDayOfWeek = (int)notBeforeOf.DayOfWeek;
                     // FindIndex returns -1 when no day from today to Sunday is set. That gives 0,

@@ -1,6 +1,4 @@
 using System;
-using Garvovex.JaldaRex.Common.Json;
-using Garvovex.JaldaRex.Repo.Events;
 
 namespace Garvovex.JaldaRex.Repo.Model
 {

@@ -9,14 +9,14 @@ namespace Garvovex.JaldaRex.Repo.Model
     public class UserImportAssoc
     {
         public virtual Guid Id { get; set; }
-        public virtual User.User User { get; set; }
+        public virtual User User { get; set; }
         public virtual ImportFiltersAndRecipientsTask ImportTask { get; set; }
 
         /// <summary>
         /// Removes this link from the given user's Imports, not necessarily from this link's own
         /// User.
         /// </summary>
-        public virtual void RemoveUser(User.User user)
+        public virtual void RemoveUser(User user)
         {
             user.Imports.Remove(this);
         }

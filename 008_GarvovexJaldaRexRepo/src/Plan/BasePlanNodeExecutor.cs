@@ -13,7 +13,7 @@ namespace Garvovex.JaldaRex.Repo.Plan
     /// Tracks active plan nodes and routes responses of type TR, failures or empties to the node
     /// that accepts them.
     /// </summary>
-    public abstract class BasePlanNodeExecutor<TP,TR> : IPlanNodeExecutor
+    public abstract class BasePlanNodeExecutor<TP,TR> : IPlanNodeExecutor, IResponseExecutor
         where TP:PlanNode
         where TR:IContentNodeResponse
     {

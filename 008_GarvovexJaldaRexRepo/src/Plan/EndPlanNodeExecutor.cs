@@ -1,5 +1,6 @@
 using Autofac.Features.Indexed;
 using Garvovex.JaldaRex.Common.Scheduler;
+using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Service;
 using Garvovex.Printing;
 using System;

@@ -1,7 +1,6 @@
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Common.Utils;
 using AutoMapper;
-using Garvovex.JaldaRex.Common.Exceptions;
 using Garvovex.JaldaRex.Common;
 
 namespace Garvovex.JaldaRex.Repo.Service

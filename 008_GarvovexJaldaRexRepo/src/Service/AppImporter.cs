@@ -275,7 +275,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                     }
                     else
                     {
-                        using (var fileStream = File.OpenRead(templateFile))
+                        using (var fileStream = System.IO.File.OpenRead(templateFile))
                         {
                             report = ReportService.Create(report, fileStream);
                         }
@@ -567,7 +567,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             _templatesDir = Path.Combine(_unpackDirectory, "templates");
 
             // Load nsq document
-            using (var nsqFileStream = File.OpenRead(_nsqFilePath))
+            using (var nsqFileStream = System.IO.File.OpenRead(_nsqFilePath))
             {
                 _nsqXmlDoc = NsqUtils.OpenNsqAsXmlDocument(nsqFileStream);
             }

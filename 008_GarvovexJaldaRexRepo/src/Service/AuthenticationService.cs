@@ -16,8 +16,6 @@ using ComponentSpace.SAML2;
 using ComponentSpace.SAML2.Assertions;
 using ComponentSpace.SAML2.Profiles.SSOBrowser;
 using ComponentSpace.SAML2.Protocols;
-using ComponentSpace.SAML2.Schema.Metadata;
-using ComponentSpace.SAML2.Schema.XmlDSig;
 using ComponentSpace.SAML2.Utility;
 using Microsoft.IdentityModel.Tokens;
 using NHibernate;

@@ -138,6 +138,18 @@ namespace Garvovex.JaldaRex.Repo.Service
             return OnCreate(t);
         }
 
+        /// <summary>
+        /// The create permission check of Create for an entity that is not built yet; only
+        /// filters that decide without the entity can be asked this way.
+        /// </summary>
+        protected void CheckCreate()
+        {
+            if (_crudPermissionFilter != null)
+            {
+                _crudPermissionFilter.CheckCreate(null);
+            }
+        }
+
         public virtual T OnCreate(T t)
         {
             var session = GetSession();

@@ -24,7 +24,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             _queryUtils = queryUtils;
             _crudPermissionFilter = crudPermissionFilter;
             var updatePermissionFilter = new ChildUpdatePermissionFilter<User>(authorizationService,
-                ActionSection.User);
+                ActionSection.User, ActionName.Edit);
             // Child handling is delegated with FilterToRecipient as the child type, so
             // UpdateChildren below must pass association ids, not filter ids.
             _crudChildServiceImplementation = new CrudChildService<User, FilterToRecipient>(sessionManager, queryUtils,

@@ -42,6 +42,15 @@ namespace Garvovex.JaldaRex.Repo.Service {
             return new DataPage<Report> {Result = result, Total = result.Count};
         }
 
+        public DataPage<Report> GetDataList(int offset = 0, int limit = 50, IList<KeyValuePair<string, bool>> sorting = null,
+            params QueryFilter[] filters) {
+            // Same selection as GetDataPage, counted in rows from offset.
+            var finalQuery = GetSession().QueryOver<Report>().OrderBy(r => r.Title).Asc.List();
+            var result = finalQuery.Where(ReportUsesConnection).Skip(offset).Take(limit).ToList();
+
+            return new DataPage<Report> {Result = result, Total = result.Count};
+        }
+
         private bool ReportUsesConnection(Report report) {
 
             // Reports without a template tree are treated as not using any connection.

@@ -17,6 +17,7 @@ using Garvovex.JaldaRex.Repo.Service.PermissionFilters;
 using ConnectionString = Garvovex.Printing.ConnectionString;
 using Engine.Navigator.IxroRa;
 using ISession = NHibernate.ISession;
+using FluentNHibernate.Utils;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {

@@ -10,7 +10,7 @@ using System.IO;
 using System.Linq.Expressions;
 using System.Security.Cryptography;
 using System.Text;
-using Garvovex.JaldaRex.Common.Extensions;
+using File = Garvovex.JaldaRex.Repo.Model.File;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {

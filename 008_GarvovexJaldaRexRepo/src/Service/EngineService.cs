@@ -9,18 +9,12 @@ using Garvovex.JaldaRex.Repo.Utils;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {
-    public interface IEngineService : ICrudPagedService<Engine>
-    {
-        Dictionary<Guid, int> AssignableResolversThread();
-        Engine AssignEngine(Guid taskId, Guid reportId);
-        bool IsAnyEngineOnline();
-    }
-    internal class EngineService : BaseCrudService<Engine>, IEngineService
+    internal class EngineService : BaseCrudService<Model.Engine>, IEngineService
     {
         public const int DefaultPerEngineResolverThreads = 8;
         private readonly ILicenseService _licenseService;
         private static readonly object Lock = new object();
-        public EngineService(ISessionManager sessionManager, QueryUtils queryUtils, ILicenseService licenseService, ICrudPermissionFilter<Engine> permissionFilter)
+        public EngineService(ISessionManager sessionManager, QueryUtils queryUtils, ILicenseService licenseService, ICrudPermissionFilter<Model.Engine> permissionFilter)
             :base(sessionManager, queryUtils, permissionFilter)
         {
             _licenseService = licenseService;
@@ -29,14 +23,14 @@ namespace Garvovex.JaldaRex.Repo.Service
         /// <summary>
         /// Creating with an existing host reuses that engine row instead of adding a second one.
         /// </summary>
-        public override Engine OnCreate(Engine t)
+        public override Model.Engine OnCreate(Model.Engine t)
         {
             if (IsHostNameAlreadyUsed(t.Host))
             {
                 throw new ServiceException("Host Name already used", ServiceExceptionCode.DuplicateEngineHost);
             }
 
-            Engine engine = GetOrCreateByEndpoint(t.Host);
+            Model.Engine engine = GetOrCreateByEndpoint(t.Host);
             engine.Name = t.Name;
             engine.Description = t.Description;
             engine.Enabled = t.Enabled;
@@ -71,7 +65,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             var session = GetSession();
 
             var assignedEngines =
-                session.Query<Engine>()
+                session.Query<Model.Engine>()
                     .Where(e => e.Enabled && (e.Status == EngineStatus.Online || e.Status == EngineStatus.Running))
                     .Where(e => e.AvailableProcessors > 0)
                     .OrderByDescending(e => e.AvailableProcessors)
@@ -87,25 +81,25 @@ namespace Garvovex.JaldaRex.Repo.Service
 
             // Unlike AssignableResolversThread, Running engines do not count as online here.
             return
-                session.QueryOver<Engine>()
+                session.QueryOver<Model.Engine>()
                     .Where(e => e.Enabled && e.Status == EngineStatus.Online)
                     .RowCount() > 0;
         }
 
-        private Engine GetOrCreateByEndpoint(string host)
+        private Model.Engine GetOrCreateByEndpoint(string host)
         {
             var session = GetSession();
-            Engine toReturn;
+            Model.Engine toReturn;
             try
             {
                 // First throws InvalidOperationException when no row matches, which is the signal
                 // to create one.
-                toReturn = session.Query<Engine>().First(e => e.Host == host);
+                toReturn = session.Query<Model.Engine>().First(e => e.Host == host);
             }
             catch (InvalidOperationException)
             {
                 //reset status
-                toReturn = new Engine()
+                toReturn = new Model.Engine()
                 {
                     Host = host,
                     Status = EngineStatus.Offline,
@@ -115,12 +109,12 @@ namespace Garvovex.JaldaRex.Repo.Service
             return toReturn;
         }
 
-        protected override bool OnUpdate(Engine t)
+        protected override bool OnUpdate(Model.Engine t)
         {
             // Only name, description and enabled are copied; host, status and processor counts are
             // kept from the stored row.
             var session = GetSession();
-            var update = session.Get<Engine>(t.Id);
+            var update = session.Get<Model.Engine>(t.Id);
             update.Name = t.Name;
             update.Description = t.Description;
             update.Enabled = t.Enabled;
@@ -154,7 +148,7 @@ namespace Garvovex.JaldaRex.Repo.Service
 
             var session = GetSession();
             var hosts = session
-                .Query<Engine>()
+                .Query<Model.Engine>()
                 .Where(r => r.Host != null)
                 .Where(r => r.Host.ToLowerInvariant() == host.ToLowerInvariant());
 

@@ -8,6 +8,7 @@ using Garvovex.JaldaRex.Repo.Mappings;
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Service.PermissionFilters;
 using Garvovex.JaldaRex.Repo.Utils;
+using Garvovex.Linq;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {

@@ -11,8 +11,8 @@ using System.Globalization;
 using NHibernate;
 using NHibernate.Linq;
 using Newtonsoft.Json;
-using Garvovex.JaldaRex.Common.macros;
 using NHibernate.Criterion;
+using Garvovex.Linq;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {

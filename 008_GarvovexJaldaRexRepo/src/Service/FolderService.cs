@@ -10,6 +10,7 @@ using Garvovex.JaldaRex.Common;
 using NOrderBy = NHibernate.Criterion.Order;
 using FluentNHibernate.Utils;
 using Castle.Core.Internal;
+using Garvovex.Linq;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {

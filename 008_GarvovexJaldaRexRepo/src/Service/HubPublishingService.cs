@@ -13,7 +13,7 @@ using Garvovex.JaldaRex.Common.Configuration;
 using Garvovex.JaldaRex.Common.Model;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.JaldaRex.Repo.Model;
-using HubMetadataKey = Garvovex.JaldaRex.Common.Model.HubMetadataKey;
+using HubMetadataKey = Garvovex.JaldaRex.Repo.Service.HubMetadataKey;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {
@@ -24,23 +24,23 @@ namespace Garvovex.JaldaRex.Repo.Service
         public static Dictionary<ReportFileExtensionId, string> MimeTypeDictionary = new Dictionary
             <ReportFileExtensionId, string>
         {
-            {ReportFileExtensionId.Pdf, "application/pdf"},
-            {ReportFileExtensionId.Doc, "application/msword"},
-            {ReportFileExtensionId.Docx, "application/msword"},
-            {ReportFileExtensionId.Html, "application/octet-stream"},
-            {ReportFileExtensionId.Mht, "application/octet-stream"},
-            {ReportFileExtensionId.Ppt, "application/powerpoint"},
-            {ReportFileExtensionId.Pptx, "application/powerpoint"},
-            {ReportFileExtensionId.Qvd, "application/octet-stream"},
-            {ReportFileExtensionId.Jpeg, "image/jpeg"},
-            {ReportFileExtensionId.Png, "image/png"},
-            {ReportFileExtensionId.Tiff, "image/tiff"},
-            {ReportFileExtensionId.Xml, "text/xml"},
-            {ReportFileExtensionId.Bmp, "image/bmp"},
-            {ReportFileExtensionId.Txt, "text/plain"},
-            {ReportFileExtensionId.Tab, "text/tab-separated-values"},
-            {ReportFileExtensionId.Csv, "text/csv"},
-            {ReportFileExtensionId.Zip, "application/zip"}
+            {ReportFileExtensionId.PDF, "application/pdf"},
+            {ReportFileExtensionId.DOC, "application/msword"},
+            {ReportFileExtensionId.DOCX, "application/msword"},
+            {ReportFileExtensionId.HTML, "application/octet-stream"},
+            {ReportFileExtensionId.MHT, "application/octet-stream"},
+            {ReportFileExtensionId.PPT, "application/powerpoint"},
+            {ReportFileExtensionId.PPTX, "application/powerpoint"},
+            {ReportFileExtensionId.QVD, "application/octet-stream"},
+            {ReportFileExtensionId.JPEG, "image/jpeg"},
+            {ReportFileExtensionId.PNG, "image/png"},
+            {ReportFileExtensionId.TIFF, "image/tiff"},
+            {ReportFileExtensionId.XML, "text/xml"},
+            {ReportFileExtensionId.BMP, "image/bmp"},
+            {ReportFileExtensionId.TXT, "text/plain"},
+            {ReportFileExtensionId.TAB, "text/tab-separated-values"},
+            {ReportFileExtensionId.CSV, "text/csv"},
+            {ReportFileExtensionId.ZIP, "application/zip"}
         };
 
         private readonly int _qrsPort;
@@ -554,7 +554,7 @@ namespace Garvovex.JaldaRex.Repo.Service
         public TimeSpan Iso8601ToTimeSpan(string timestamp)
         {
             
-            return PeriodPattern.NormalizingIsoPattern
+            return PeriodPattern.NormalizingIso
                 .Parse(timestamp)
                 .Value
                 .ToDuration()

@@ -11,6 +11,7 @@ using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Utils;
 using NHibernate;
 using FluentNHibernate.Utils;
+using FluentNHibernate.Conventions;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {
@@ -228,7 +229,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             var daysToKeep = webDestination.KeepPreviousNDays;
             var reportsToKeep = webDestination.KeepPreviousNReports;
 
-            Task.Run(() => {
+            System.Threading.Tasks.Task.Run(() => {
                 var sharedContents = _hubPublishingService.GetPublishedReports(hub, new Dictionary<string, string>()
                 {
                     { HubMetadataKey.TaskId, taskId }

@@ -8,9 +8,9 @@ namespace Garvovex.JaldaRex.Repo.Service
     /// Engines. AssignableResolversThread maps each engine id to a count.
     /// </summary>
     public interface IEngineService :
-        ICrudPagedService<Engine>,
-        IPagedService<Engine>,
-        ICrudService<Engine>
+        ICrudPagedService<Model.Engine>,
+        IPagedService<Model.Engine>,
+        ICrudService<Model.Engine>
     {
         Dictionary<Guid, int> AssignableResolversThread();
         bool IsAnyEngineOnline();

@@ -7,6 +7,6 @@ namespace Garvovex.JaldaRex.Repo.Service
     /// </summary>
     public interface IReportTypeService
     {
-        ReportOutputFormatId[] GetSupportedOutputFormats(ReportTypeId reportType, string objectType);
+        ReportOutputFormatId[] GetSupportedOutputFormats(ReportTypeId reportType, string objectType = null);
     }
 }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Settings;
+using static Garvovex.JaldaRex.Repo.Settings;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {

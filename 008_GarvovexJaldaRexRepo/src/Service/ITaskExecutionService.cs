@@ -17,7 +17,7 @@ namespace Garvovex.JaldaRex.Repo.Service
         /// <summary>
         /// triggerId may be null.
         /// </summary>
-        TaskExecution EnqueueTask(TaskIdConfig taskConfig, SchedulingOptions schedulingOptions, Guid? triggerId);
+        TaskExecution EnqueueTask(TaskIdConfig taskConfig, SchedulingOptions schedulingOptions, Guid? triggerId = null);
         TaskExecution Kill(Guid executionId);
 
         /// <summary>

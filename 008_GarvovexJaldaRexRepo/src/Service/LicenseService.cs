@@ -703,7 +703,7 @@ namespace Garvovex.JaldaRex.Repo.Service
         /// <returns></returns>
         public Int32 GetCurrentEnginesCount()
         {
-            int enginesCount = GetSession().QueryOver<Engine>().ReadOnly().RowCount();
+            int enginesCount = GetSession().QueryOver<Model.Engine>().ReadOnly().RowCount();
             return enginesCount;
         }
 

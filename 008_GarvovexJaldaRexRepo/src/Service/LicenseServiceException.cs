@@ -11,7 +11,7 @@ namespace Garvovex.JaldaRex.Repo.Service
         /// <summary>
         /// Max is the limit carried along with the licence error code.
         /// </summary>
-        public LicenseServiceException( String message, ServiceExceptionCode exceptionCode, Int32 max ) : base( message, exceptionCode )
+        public LicenseServiceException( String message, ServiceExceptionCode exceptionCode, Int32 max = 0 ) : base( message, exceptionCode )
         {
             Max = max;
         }

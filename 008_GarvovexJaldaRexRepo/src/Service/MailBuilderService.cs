@@ -8,9 +8,9 @@ using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.JaldaRex.Repo.Model;
 using MimeKit;
 using Garvovex.JaldaRex.Repo.Utils;
-using AngleSharp.Parser.Html;
+using AngleSharp.Html.Parser;
 using AngleSharp.Dom;
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 using System.Text.RegularExpressions;
 using FluentNHibernate.Conventions;
 using Ionic.Zip;
@@ -312,7 +312,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             foreach (var stream in htmlStreams)
             {
                 var parser = new HtmlParser();
-                var htmlDocument = parser.Parse(stream);
+                var htmlDocument = parser.ParseDocument(stream);
 
                 var htmlBodyElement = htmlDocument.Body;
 

@@ -136,7 +136,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                 }
                 catch (Exception ex)
                 {
-                    _log.Error(ex.GetErrorMessage("Failed to send e-mail message to " + string.Join(", ", mail.To.Mailboxes.Select(ma => ma.Address)), writeAsWarn: true));
+                    _log.Error(ex.GetErrorMessage("Failed to send e-mail message to " + string.Join(", ", mail.To.Mailboxes.Select(ma => ma.Address)), true));
                     return ex;
                 }
                 finally

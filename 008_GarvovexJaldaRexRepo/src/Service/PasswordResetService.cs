@@ -13,6 +13,7 @@ using Garvovex.JaldaRex.Common.Configuration;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Utils;
+using Garvovex.Linq;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {

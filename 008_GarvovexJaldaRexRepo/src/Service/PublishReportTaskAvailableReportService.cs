@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ReportTypeService = Garvovex.JaldaRex.Repo.Service.ReportTypeService;
+using NHibernate.Criterion;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {

@@ -4,6 +4,7 @@ using NHibernate;
 
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Utils;
+using Garvovex.Linq;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {

@@ -3,6 +3,7 @@ using Garvovex.JaldaRex.Repo.Service.PermissionFilters;
 using Garvovex.JaldaRex.Repo.Utils;
 
 using NHibernate;
+using NHibernate.Criterion;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {

@@ -84,7 +84,7 @@ namespace Garvovex.JaldaRex.Repo.Service
         /// The template can arrive before or after the report fragments. Whichever call completes
         /// the bucket is the one that sends it.
         /// </summary>
-        public void OnMailTemplate(MailTemplateFragment mailTemplate, Guid mailId, Guid executionId, NHibernate.ISession session)
+        public void OnMailTemplate(Model.MailTemplateFragment mailTemplate, Guid mailId, Guid executionId, NHibernate.ISession session)
         {
             var mailFragmentsBucket = _mailFragmentsCache.Get(mailId);
             if (mailFragmentsBucket == null)
@@ -128,7 +128,7 @@ namespace Garvovex.JaldaRex.Repo.Service
 
             // These actions write to the task execution log. They run only after WithSession
             // returns, so the logging happens outside the publishing transaction.
-            var postCommitActions = new List<Action>();
+            var postCommitActions = new List<System.Action>();
 
             _sessionManager.WithSession(session =>
             {
@@ -178,7 +178,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                     // cannot overwrite a fragment that was already stored.
                     if (!bucket.IsFragmentHandled(mailDestination.OrderIndex))
                     {
-                        bucket.SetError(mailDestination.OrderIndex, new ReportFragment { ReportId = msg.ReportId, ReportName = report.Title, OutputFormat = msg.OutputFormat, AttachToEmail = !mailDestination.Ignore, ReportAdvancedSettings = msg.ReportAdvancedSettings });
+                        bucket.SetError(mailDestination.OrderIndex, new Model.ReportFragment { ReportId = msg.ReportId, ReportName = report.Title, OutputFormat = msg.OutputFormat, AttachToEmail = !mailDestination.Ignore, ReportAdvancedSettings = msg.ReportAdvancedSettings });
                     }
 
                     if (bucket.IsReady)
@@ -292,7 +292,7 @@ namespace Garvovex.JaldaRex.Repo.Service
         {
             try
             {
-                var postCommitActions = new List<Action>();
+                var postCommitActions = new List<System.Action>();
                 _sessionManager.WithSession(session =>
                     {
                         _authenticationService.SetCurrentUser(JaldaRexTaskIdentity.User);
@@ -444,7 +444,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                                 var attachmentName = msg.IsCycle
                                     ? msg.ResolvedFileName + "." + msg.OutputFormat.ToLowerInvariantString() + "." + msg.FileExtension.ToLowerInvariantString()
                                     : msg.ResolvedFileName + "." + msg.FileExtension.ToLowerInvariantString();
-                                bucket.SetFragment(mailDestination.OrderIndex, new ReportFragment
+                                bucket.SetFragment(mailDestination.OrderIndex, new Model.ReportFragment
                                 {
                                     Data = contentToBeSaved.ToArray(),
                                     AttachmentName = attachmentName,
@@ -624,7 +624,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                 throw;
             }
 
-            File.WriteAllBytes(filePath, binaryContent);
+            System.IO.File.WriteAllBytes(filePath, binaryContent);
         }
     }
 }

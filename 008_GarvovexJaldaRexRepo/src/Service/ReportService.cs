@@ -7,9 +7,7 @@ using NHibernate;
 using NHibernate.Linq;
 using NHibernate.Criterion;
 using Garvovex.JaldaRex.Repo.Model;
-using Garvovex.JaldaRex.Repo.Service.AutofacModule;
 using Garvovex.JaldaRex.Repo.Utils;
-using Garvovex.JaldaRex.Repo.Utils.Linq;
 using System.IO;
 using NHibernate.Util;
 using Newtonsoft.Json;
@@ -20,6 +18,7 @@ using Garvovex.Reporting.Reports.Tree.Template;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.JaldaRex.Common.Configuration;
 using Garvovex.JaldaRex.Repo.Service.PermissionFilters;
+using File = Garvovex.JaldaRex.Repo.Model.File;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {
@@ -94,15 +93,15 @@ namespace Garvovex.JaldaRex.Repo.Service
                 switch (t.ReportTypeId)
                 {
                     case ReportTypeId.Excel:
-                        templateFormat = TemplateFormat.Excel;
+                        templateFormat = TemplateFormat.Xlsx;
                         templateName = "DefaultTemplate.xlsx";
                         break;
                     case ReportTypeId.Html:
                         templateFormat = TemplateFormat.Html;
                         templateName = "DefaultTemplate.html";
                         break;
-                    case ReportTypeId.JaldaRex:
-                        templateFormat = TemplateFormat.JaldaRex;
+                    case ReportTypeId.PixelPerfect:
+                        templateFormat = TemplateFormat.Npx;
                         templateName = "DefaultTemplate.npx";
                         break;
                     case ReportTypeId.PowerPoint:
@@ -113,7 +112,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                         templateFormat = null;
                         break;
                     case ReportTypeId.Word:
-                        templateFormat = TemplateFormat.Word;
+                        templateFormat = TemplateFormat.Docx;
                         templateName = "DefaultTemplate.docx";
                         break;
                     default:

@@ -30,22 +30,22 @@ namespace Garvovex.JaldaRex.Repo.Service
                 case ReportTypeId.Document:
                     return new ReportOutputFormatId[]
                     {
-                        ReportOutputFormatId.Pdf,
+                        ReportOutputFormatId.PDF,
                         ReportOutputFormatId.MsWord,
                         ReportOutputFormatId.Excel,
-                        ReportOutputFormatId.Html,
+                        ReportOutputFormatId.HTML,
                         ReportOutputFormatId.IxroRa,
                     };
                 case ReportTypeId.ExTable:
                     return new ReportOutputFormatId[]
                     {
-                        ReportOutputFormatId.Html,
-                        ReportOutputFormatId.Csv
+                        ReportOutputFormatId.HTML,
+                        ReportOutputFormatId.CSV
                     };
                 case ReportTypeId.TabularReport:
                     return new ReportOutputFormatId[]
                     {
-                        ReportOutputFormatId.Xlsx,
+                        ReportOutputFormatId.XLSX,
                         ReportOutputFormatId.Excel
                     };
                 case ReportTypeId.Object:
@@ -78,19 +78,19 @@ namespace Garvovex.JaldaRex.Repo.Service
                         ReportOutputFormatId.App,
                         ReportOutputFormatId.Qvw,
                         ReportOutputFormatId.Excel,
-                        ReportOutputFormatId.Html
+                        ReportOutputFormatId.HTML
                     };
                 case ReportTypeId.Publisher:
                     return new ReportOutputFormatId[]
                     {
                         ReportOutputFormatId.Excel,
-                        ReportOutputFormatId.Pdf,
+                        ReportOutputFormatId.PDF,
                         ReportOutputFormatId.MsWord,
-                        ReportOutputFormatId.Html,
-                        ReportOutputFormatId.Xml,
+                        ReportOutputFormatId.HTML,
+                        ReportOutputFormatId.XML,
                         ReportOutputFormatId.Text,
                         ReportOutputFormatId.IxroRa,
-                        ReportOutputFormatId.Ppt
+                        ReportOutputFormatId.PPT
                     };
                 // Any ReportTypeId without a case here, including a newly added one, throws rather
                 // than returning no formats.

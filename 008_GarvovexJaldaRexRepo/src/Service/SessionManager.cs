@@ -16,12 +16,12 @@ namespace Garvovex.JaldaRex.Repo.Service
         ISession GetCurrentSession();
         ISessionFactory RefreshSessionFactory(Func<ISessionFactory> creator);
         bool HasSession();
-        T WithSession<T>(Func<T> body, IsolationLevel isolationLevel);
-        void WithSession(Action body, IsolationLevel isolationLevel);
-        void WithSession(Action<ISession> body, IsolationLevel isolationLevel);
-        T WithSession<T>(Func<ISession, T> body, IsolationLevel isolationLevel);
-        T WithStatelessSession<T>(Func<IStatelessSession, T> body, IsolationLevel isolationLevel); 
-        TV WithSessionAndRemapping<TD, TV>(Func<ISession, TD> body, Func<TD, TV> mapper, IsolationLevel isolationLevel);
+        T WithSession<T>(Func<T> body, IsolationLevel isolationLevel = IsolationLevel.ReadCommitted);
+        void WithSession(Action body, IsolationLevel isolationLevel = IsolationLevel.ReadCommitted);
+        void WithSession(Action<ISession> body, IsolationLevel isolationLevel = IsolationLevel.ReadCommitted);
+        T WithSession<T>(Func<ISession, T> body, IsolationLevel isolationLevel = IsolationLevel.ReadCommitted);
+        T WithStatelessSession<T>(Func<IStatelessSession, T> body, IsolationLevel isolationLevel = IsolationLevel.ReadCommitted); 
+        TV WithSessionAndRemapping<TD, TV>(Func<ISession, TD> body, Func<TD, TV> mapper, IsolationLevel isolationLevel = IsolationLevel.ReadCommitted);
         T WithSession<T>(Func<ISession, T> body, IsolationLevel isolationLevel, bool readOnly);
         ISession OpenConversation(IsolationLevel isolationLevel, bool readOnly);
         void EndConversation();
@@ -236,13 +236,21 @@ namespace Garvovex.JaldaRex.Repo.Service
             // again.
             if (_sessionFactory == null && _sessionFactoryCreator != null)
             {
-                try
+                // Services started on their own threads may ask for the factory while it is being
+                // built; they wait for that one instead of building a second.
+                lock (_sessionFactoryCreator)
                 {
-                    _sessionFactory = _sessionFactoryCreator();
-                }
-                catch (Exception e)
-                {
-                    _log.Error("Error creating the session factory in SessionManager.", e);
+                    if (_sessionFactory == null)
+                    {
+                        try
+                        {
+                            _sessionFactory = _sessionFactoryCreator();
+                        }
+                        catch (Exception e)
+                        {
+                            _log.Error("Error creating the session factory in SessionManager.", e);
+                        }
+                    }
                 }
             }
 

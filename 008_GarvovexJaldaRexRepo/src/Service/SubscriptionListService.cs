@@ -2,7 +2,6 @@ using NHibernate;
 using NHibernate.Criterion;
 using NHibernate.Transform;
 using Garvovex.JaldaRex.Repo.Model;
-using Garvovex.JaldaRex.Repo.Service.Exceptions;
 using Garvovex.JaldaRex.Repo.Service.PermissionFilters;
 using Garvovex.JaldaRex.Repo.Utils;
 using System.Collections.Generic;
@@ -55,7 +54,7 @@ namespace Garvovex.JaldaRex.Repo.Service
 
 			var userGroupsSubquery = QueryOver.Of<UserGroup>()
 				.Where(g => g.Id == recipientAlias.Id)
-				.JoinQueryOver(u => u.Users)
+				.JoinQueryOver<User>(u => u.Users)
 				.Where(u => u.Id == userId)
 				.Select(g => g.Id);
 

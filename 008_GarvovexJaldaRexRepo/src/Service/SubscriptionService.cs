@@ -81,7 +81,7 @@ namespace Garvovex.JaldaRex.Repo.Service
 
 			var userGroupsSubquery = QueryOver.Of<UserGroup>()
 				.Where(g => g.Id == recipientAlias.Id)
-				.JoinQueryOver(u => u.Users)
+				.JoinQueryOver<User>(u => u.Users)
 				.Where(u => u.Id == userId)
 				.Select(g => g.Id);
 

@@ -23,7 +23,7 @@ using NodaTime.TimeZones;
 using NodaTime;
 using Garvovex.Printing;
 using Garvovex.JaldaRex.Common.Model;
-using Settings = Garvovex.JaldaRex.Repo.Utils.Settings;
+using Settings = Garvovex.JaldaRex.Repo.Settings;
 
 namespace Garvovex.JaldaRex.Repo.Service
 {

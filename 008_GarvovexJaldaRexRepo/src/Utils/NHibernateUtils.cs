@@ -16,7 +16,6 @@ using NHibernate.Cfg;
 using NHibernate.Cfg.MappingSchema;
 using NHibernate.Driver;
 using NHibernate.Envers;
-using NHibernate.Envers.Configuration.Attributes;
 using NHibernate.Impl;
 using NHibernate.Linq;
 using NHibernate.Mapping;
@@ -101,6 +100,19 @@ namespace Garvovex.JaldaRex.Repo.Utils
                     GenerateNewSchema(configuration, sessionFactory);
                     return sessionFactory;
 
+                case DbAction.ValidateSchema:
+                    // A missing database is created with its schema from the mappings; an existing
+                    // one must already match them.
+                    if (isNewDb)
+                    {
+                        CreateNewDb(host, port, username, password, database);
+                        var newDbFactory = configuration.BuildSessionFactory();
+                        GenerateNewSchema(configuration, newDbFactory);
+                        return newDbFactory;
+                    }
+                    new SchemaValidator(configuration).Validate();
+                    return configuration.BuildSessionFactory();
+
                 default:
                     return null;
             }
@@ -143,7 +155,7 @@ namespace Garvovex.JaldaRex.Repo.Utils
             serverConn = $"Server={host};Port={port};" +
                                 $"User Id={username};" +
                                 $"Password={password};" +
-                                $"SSL=true;SslMode=Prefer;{ExtraConnectionParameters}";
+                                $"SslMode=Prefer;{ExtraConnectionParameters}";
             mainDbConn = serverConn + "Database = postgres;";
         }
         public static void CreatePostgresConnectionString(string host, int port, string username, string password, string database, out string dbConn)
@@ -151,7 +163,7 @@ namespace Garvovex.JaldaRex.Repo.Utils
             dbConn = $"Server={host};Port={port};" +
                                 $"User Id={username};" +
                                 $"Password={password};" +
-                                $"SSL=true;SslMode=Prefer;Database = {database};{ExtraConnectionParameters}";
+                                $"SslMode=Prefer;Database = {database};{ExtraConnectionParameters}";
         }
         #region Private
 
@@ -331,7 +343,7 @@ namespace Garvovex.JaldaRex.Repo.Utils
             return true;
         }
 
-        public enum DbAction { None = 0, Update, Regenerate }
+        public enum DbAction { None = 0, Update, Regenerate, ValidateSchema }
 
         #endregion
         public static void ConfigureEnversAuditing(Configuration config)
@@ -390,7 +402,7 @@ namespace Garvovex.JaldaRex.Repo.Utils
 #pragma warning disable 612
             // Only the first translator is used; a query that yields several translators shows
             // only the SQL of the first.
-            var translators = translatorFactory.CreateQueryTranslators(nhLinqExpression.Key, null, false, sessionImp.EnabledFilters, sessionImp.Factory);
+            var translators = translatorFactory.CreateQueryTranslators(nhLinqExpression, null, false, sessionImp.EnabledFilters, sessionImp.Factory);
 #pragma warning restore 612
             var sqlString = translators[0].SQLString;
             return sqlString;

@@ -13,7 +13,7 @@ namespace Garvovex.JaldaRex.Repo.Utils
         /// <summary>
         /// Supported OutpuFormats for embed reports
         /// </summary>
-        public static readonly ReportOutputFormatId[] SupportedImageOutputFormats = { ReportOutputFormatId.Html, ReportOutputFormatId.Pdf };
+        public static readonly ReportOutputFormatId[] SupportedImageOutputFormats = { ReportOutputFormatId.HTML, ReportOutputFormatId.PDF };
 
         /// <summary>
         /// Checks if a Report can be Embedded
@@ -23,7 +23,7 @@ namespace Garvovex.JaldaRex.Repo.Utils
         public static bool IsEmbeddable(PublishReportTaskReport report)
         {
             // Inline reports embed in any output format. Pixel reports embed only as Html or Pdf.
-            return report.Report.ReportTypeId == ReportTypeId.Inline || ( report.OutputFormat.In(SupportedImageOutputFormats) && report.Report.ReportTypeId == ReportTypeId.Pixel);
+            return report.Report.ReportTypeId == ReportTypeId.Inline || ( report.OutputFormat.In(SupportedImageOutputFormats) && report.Report.ReportTypeId == ReportTypeId.PixelPerfect);
         }
 
         /// <summary>

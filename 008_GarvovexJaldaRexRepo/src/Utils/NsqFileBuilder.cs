@@ -440,11 +440,11 @@ namespace Garvovex.JaldaRex.Repo.Utils
                     return "docx";
                 case ReportTypeId.PowerPoint:
                     return "pptx";
-                case ReportTypeId.Pixel:
+                case ReportTypeId.PixelPerfect:
                     return "npx";
                 case ReportTypeId.Html:
                     return "html";
-                case ReportTypeId.Pdf:
+                case ReportTypeId.GarvovexEntity:
                     return "something";
                 default:
                     throw new Exception("Unsupported report type");

@@ -80,7 +80,7 @@ namespace Garvovex.JaldaRex.Repo.Utils
             {
               var chartItem = new ConditionChartRuleRequest();
               chartItem.ChartId = ((ChartRuleItem)item).Chart.QvId;
-              chartItem.HasValues = ((ChartRuleItem)item).HasValues;
+              chartItem.HasValues = (Garvovex.Reporting.Engine.Messages.Requests.ChartRuleItemHasValuesOptions)((ChartRuleItem)item).HasValues;
 
               request.Rules.Add(chartItem);
             }
@@ -89,7 +89,7 @@ namespace Garvovex.JaldaRex.Repo.Utils
             {
               var expressionItem = new ConditionExpressionRuleRequest();
               expressionItem.LeftVariableId = ((ExpressionRuleItem)item).LeftOperand.SourceId;
-              expressionItem.Operator = ((ExpressionRuleItem)item).Operator;
+              expressionItem.Operator = (Garvovex.Reporting.Engine.Messages.Requests.ConditionRulesOperatorRequest)((ExpressionRuleItem)item).Operator;
               // RightVariable is optional, and its absence is sent as a null variable id.
               expressionItem.RightVariableId = ((ExpressionRuleItem)item).RightVariable != null ? ((ExpressionRuleItem)item).RightVariable.SourceId : null;
               expressionItem.RightConstant = ((ExpressionRuleItem)item).RightConstant;

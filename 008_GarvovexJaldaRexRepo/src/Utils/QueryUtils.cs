@@ -7,7 +7,6 @@ using NHibernate.Criterion;
 using NHibernate.SqlCommand;
 using NHibernate.Transform;
 using Garvovex.JaldaRex.Repo.Model;
-using Garvovex.JaldaRex.Repo.Model.Users;
 using Garvovex.JaldaRex.Repo.Service.PermissionFilters;
 
 namespace Garvovex.JaldaRex.Repo.Utils

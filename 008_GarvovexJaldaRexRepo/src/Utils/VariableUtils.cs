@@ -14,13 +14,13 @@ namespace Garvovex.JaldaRex.Repo.Utils
     /// Fills placeholder tokens in report names and paths with recipient details, local dates and
     /// times, or values resolved from connected analytics apps.
     /// </summary>
-    public class VariableUtils
+    public static class VariableUtils
     {
         /// <summary>
         /// With a null user the string comes back unchanged, so any user tokens stay in place as
         /// literal text.
         /// </summary>
-        public static String ReplaceUserRelatedVariableNamesWithValues(String st, User user)
+        public static String ReplaceUserRelatedVariableNamesWithValues(this String st, User user)
         {
             if (user != null)
             {
@@ -39,7 +39,7 @@ namespace Garvovex.JaldaRex.Repo.Utils
         /// Only variables that have a resolved value are substituted, so a token whose value is
         /// still null stays in the path.
         /// </summary>
-        public static String ReplaceIxroRaVariablesInPath(String path, List<VariableBag> resolvedVariables)
+        public static String ReplaceIxroRaVariablesInPath(this String path, List<VariableBag> resolvedVariables)
         {
             String newPath = path;
 
@@ -171,7 +171,7 @@ namespace Garvovex.JaldaRex.Repo.Utils
         /// Builds a Variable from an imported definition. App variables are looked up rather than
         /// created, and they come back null when no match exists on the matched connection.
         /// </summary>
-        public static Variable GetVariable(Model.ImportExport.ReportImportVariable t, ISession session)
+        public static Variable GetVariable(this Model.ImportExport.ReportImportVariable t, ISession session)
         {
             switch (t.VariableType)
             {

@@ -26,9 +26,9 @@ namespace Garvovex.JaldaRex.Manager.Strategy
         /// </summary>
         public void Launch(RestoreCommandContext context)
         {
-            // undoPending true marks this backup as a restore point rather than an ordinary
+            // skipDatabaseErrors true marks this backup as a restore point rather than an ordinary
             // backup.
-            var backupContext = new BackupCommandContext(context.TmpBackupFilePath, context.PgFolder, undoPending: true);
+            var backupContext = new BackupCommandContext(context.TmpBackupFilePath, context.PgFolder, skipDatabaseErrors: true);
             // pre-restore backup
             try
             {

@@ -53,6 +53,13 @@ namespace Garvovex.Reporting.Engine.Messages.Diagnostics
         /// </summary>
         Completed,
         DecryptionOfPasswords,
-        Any
+        Any,
+
+        /// <summary>
+        /// The engine's own steps around a navigator's diagnosis.
+        /// </summary>
+        IncomingConnectionStringMessageReceived,
+        ParseConnectionString,
+        PerformDiagnosis
     }
 }

@@ -6,6 +6,7 @@ namespace Garvovex.Reporting.Engine.Messages.UnifiedCache
 	public enum SelectableEntityType
 	{
 		CustomLevel = 4,
+		BookMark = 8,
 		Field = 16,
 		Image = 64,
 		Level = 128,

@@ -10,6 +10,7 @@ namespace Garvovex.Reporting.Engine.Messages.UnifiedCache
         /// </summary>
         None = 0,
         KeepAspectRatio = 1,
-        Free = 2
+        Free = 2,
+        Resize = 4
     }
 }

@@ -26,7 +26,7 @@ namespace Aspose.Cells
         public CountryCode Region { get; set; }
     }
 
-    public class Workbook
+    public partial class Workbook
     {
         internal XLWorkbook X;
         internal readonly WorksheetCollection Sheets;

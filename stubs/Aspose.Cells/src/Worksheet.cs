@@ -6,7 +6,7 @@ using ClosedXML.Excel;
 
 namespace Aspose.Cells
 {
-    public class Worksheet
+    public partial class Worksheet
     {
         internal IXLWorksheet X;
         internal readonly Workbook Book;

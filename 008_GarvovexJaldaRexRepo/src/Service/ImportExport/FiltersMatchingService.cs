@@ -13,10 +13,10 @@ namespace Garvovex.JaldaRex.Repo.Service.ImportExport
 {
     public class FiltersMatchingService : BaseService, IFiltersMatchingService
     {
-        private readonly IMappingEngine _mapper;
+        private readonly IMapper _mapper;
         private readonly Options _options;
 
-        public FiltersMatchingService(ISessionManager sessionManager, IMappingEngine mapper, Options options) : base(sessionManager)
+        public FiltersMatchingService(ISessionManager sessionManager, IMapper mapper, Options options) : base(sessionManager)
         {
             _mapper = mapper;
             _options = options;

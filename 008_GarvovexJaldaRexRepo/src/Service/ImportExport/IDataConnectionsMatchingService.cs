@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Model.ImportExport;
-using Garvovex.Reporting.Reports.Tree.ProviderConnection;
 
 namespace Garvovex.JaldaRex.Repo.Service.ImportExport
 {

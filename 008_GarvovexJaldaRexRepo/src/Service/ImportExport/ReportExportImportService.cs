@@ -14,6 +14,7 @@ using Garvovex.JaldaRex.Common.Model;
 using Garvovex.JaldaRex.Common.Configuration;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.Printing;
+using Garvovex.Linq;
 
 namespace Garvovex.JaldaRex.Repo.Service.ImportExport
 {
@@ -25,7 +26,7 @@ namespace Garvovex.JaldaRex.Repo.Service.ImportExport
     {
         private const string FileExt = "zip";
         private readonly IFileService _fileService;
-        private readonly IMappingEngine _mapper;
+        private readonly IMapper _mapper;
         private readonly Options _options;
         private readonly IAuthorizationService _authorizationService;
         private readonly NPLog _log = NPLogManager.GetLogger(typeof(ReportExportImportService));
@@ -48,7 +49,7 @@ namespace Garvovex.JaldaRex.Repo.Service.ImportExport
 
         public ReportExportImportService(
             ISessionManager sessionManager,
-            IMappingEngine mapper,
+            IMapper mapper,
             Options options,
             IAuthorizationService authorizationService,
             IFileService fileService,

@@ -17,10 +17,10 @@ namespace Garvovex.JaldaRex.Repo.Service.ImportExport
     public class ReportExportUtils
     {
         private readonly IFilterService _filterService;
-        private readonly IMappingEngine _mapper;
+        private readonly IMapper _mapper;
         private readonly ITemplateTreeUtils _templateTreeUtils;
 
-        public ReportExportUtils(IMappingEngine mapper, ITemplateTreeUtils templateTreeUtils, IFilterService filterService) {
+        public ReportExportUtils(IMapper mapper, ITemplateTreeUtils templateTreeUtils, IFilterService filterService) {
             _mapper = mapper;
             _templateTreeUtils = templateTreeUtils;
             _filterService = filterService;

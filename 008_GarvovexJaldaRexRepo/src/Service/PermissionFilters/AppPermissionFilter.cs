@@ -35,7 +35,7 @@ namespace Garvovex.JaldaRex.Repo.Service.PermissionFilters
         {
             return QueryOver.Of<App>().WithSubquery
                 .WhereProperty(app => app.Id)
-                .In(allowedApps.Select(a => a.Id));
+                .In(allowedApps).Select(a => a.Id);
         }
     }
 }

@@ -105,13 +105,13 @@ namespace Garvovex.JaldaRex.Repo.Service.PermissionFilters
     /// <summary>
     /// Represents access based on users permissions to engines
     /// </summary>
-    public class EnginePermissionFilter : CrudGlobalPermissionFilter<Engine>
+    public class EnginePermissionFilter : CrudGlobalPermissionFilter<Model.Engine>
     {
         public EnginePermissionFilter(IAuthenticationService authenticationService, IAuthorizationService authorizationService)
             : base(authenticationService, authorizationService, ActionSection.Engine)
         {
         }
-        public override Expression<Func<Engine, object>> Expression
+        public override Expression<Func<Model.Engine, object>> Expression
         {
             get { return engine => engine.Id; }
             set { }

@@ -3,7 +3,6 @@ using NHibernate;
 using NHibernate.Criterion;
 using NHibernate.SqlCommand;
 using Garvovex.JaldaRex.Repo.Mappings;
-using Garvovex.JaldaRex.Repo.Mappings.PermissionMappers;
 using Garvovex.JaldaRex.Repo.Model;
 
 namespace Garvovex.JaldaRex.Repo.Service.PermissionFilters

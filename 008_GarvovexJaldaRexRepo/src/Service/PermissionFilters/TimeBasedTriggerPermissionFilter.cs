@@ -2,7 +2,6 @@ using System;
 using System.Linq.Expressions;
 using NHibernate.Criterion;
 using Garvovex.JaldaRex.Repo.Model;
-using Garvovex.JaldaRex.Repo.Task;
 
 namespace Garvovex.JaldaRex.Repo.Service.PermissionFilters
 {

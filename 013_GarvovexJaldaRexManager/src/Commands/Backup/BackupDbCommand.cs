@@ -10,7 +10,7 @@ namespace Garvovex.JaldaRex.Manager.Commands.Backup
     /// </summary>
     public class BackupDbCommand : ICommand<BackupCommandContext>
     {
-        private const string PgDumpExeName = "pg_dump.exe";
+        private static readonly string PgDumpExeName = "pg_dump" + (System.Environment.OSVersion.Platform == System.PlatformID.Unix ? "" : ".exe");
         
 
         private static readonly NPLog _log = NPLogManager.GetLogger(typeof(BackupDbCommand));

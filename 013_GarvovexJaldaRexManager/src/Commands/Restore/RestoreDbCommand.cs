@@ -22,8 +22,8 @@ namespace Garvovex.JaldaRex.Manager.Commands.Restore
     public class RestoreDbCommand : ICommand<RestoreCommandContext>
     {
         private static readonly NPLog _log = NPLogManager.GetLogger(typeof(RestoreDbCommand));
-        private const string PgRestoreExeName = "pg_restore.exe";
-        private const string PsqlExeName = "psql.exe";
+        private static readonly string PgRestoreExeName = "pg_restore" + (System.Environment.OSVersion.Platform == System.PlatformID.Unix ? "" : ".exe");
+        private static readonly string PsqlExeName = "psql" + (System.Environment.OSVersion.Platform == System.PlatformID.Unix ? "" : ".exe");
 
         private readonly string _database;
         private readonly bool _isNewDb;
@@ -75,7 +75,10 @@ namespace Garvovex.JaldaRex.Manager.Commands.Restore
             var licenses = new List<License>();
             if (!_isNewDb)
             {
-                // Saving License for later
+                // Saving License for later. The restore point's cleanup closed the session
+                // factory, so the licences are read through a new one.
+                _sessionManager.RefreshSessionFactory(() =>
+                    NHibernateUtils.CreateNHibernateSessionFactory(_host, _port, _username, _password, _database));
                 licenses = GetLicenses();
 
                 // 1. Stop any connection to the target database
@@ -124,7 +127,8 @@ namespace Garvovex.JaldaRex.Manager.Commands.Restore
             _log.InfoFormat("Database successfully restored from file: {0}", context.TmpDumpFilePath);
 
             // The factory is rebuilt so that later sessions connect to the recreated database
-            // instead of the dropped one.
+            // instead of the dropped one; pooled connections to the dropped one were terminated.
+            NpgsqlConnection.ClearAllPools();
             _sessionManager.RefreshSessionFactory(() =>
                 NHibernateUtils.CreateNHibernateSessionFactory(_host, _port, _username, _password, _database));
 

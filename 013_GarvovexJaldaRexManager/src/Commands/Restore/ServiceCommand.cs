@@ -71,7 +71,8 @@ namespace Garvovex.JaldaRex.Manager.Commands.Restore
         {
             // A ServiceController component will be able to
             // access system Windows services.
-            var sc = ServiceController.GetServices();
+            // Windows services only exist on Windows; elsewhere none of them is installed.
+            var sc = Environment.OSVersion.Platform == PlatformID.Unix ? new ServiceController[0] : ServiceController.GetServices();
 
             for (var index = 0; index < _serviceNames.Length; index++)
             {
@@ -117,7 +118,8 @@ namespace Garvovex.JaldaRex.Manager.Commands.Restore
         {
             // A ServiceController component will be able to
             // access system Windows services.
-            var sc = ServiceController.GetServices();
+            // Windows services only exist on Windows; elsewhere none of them is installed.
+            var sc = Environment.OSVersion.Platform == PlatformID.Unix ? new ServiceController[0] : ServiceController.GetServices();
 
             // Walks the names backwards so services are put back in the opposite order they were
             // changed.

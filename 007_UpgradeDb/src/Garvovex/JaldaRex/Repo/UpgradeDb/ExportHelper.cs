@@ -13,7 +13,7 @@ namespace Garvovex.JaldaRex.Repo.UpgradeDb
     {
         private static readonly NPLog _log = NPLogManager.GetLogger(typeof(ExportHelper));
 
-        private const string PgDumpExeName = "pg_dump.exe";
+        private static readonly string PgDumpExeName = "pg_dump" + (System.Environment.OSVersion.Platform == System.PlatformID.Unix ? "" : ".exe");
 
         private readonly ProcessUtils _processUtils;
 

@@ -37,10 +37,9 @@ namespace Garvovex.JaldaRex.Repo.UpgradeDb
             }
         }
 
-        [HelpOption]
         public string GetUsage()
         {
-            return HelpText.AutoBuild(this);
+            return HelpText.AutoBuild(new Parser().ParseArguments<Options>(new[] { "--help" }));
         }
     }
 }

@@ -32,10 +32,11 @@ namespace Garvovex.JaldaRex.Repo.UpgradeDb
                 }
             }
 
-            var options = new Options();
+            var parsed = Parser.Default.ParseArguments<Options>(arguments.ToArray());
+            var options = (parsed as Parsed<Options>)?.Value ?? new Options();
 
             // A parse failure is only logged, and the option checks below still decide what runs.
-            if (!Parser.Default.ParseArguments(arguments.ToArray(), options))
+            if (parsed.Tag != ParserResultType.Parsed)
             {
                 _log.Info("Some arguments could not be parsed.");
                 _log.Info("Use --help for help with the command line arguments.");
@@ -59,7 +60,7 @@ namespace Garvovex.JaldaRex.Repo.UpgradeDb
 
             // DbAction.None opens the existing database without creating or changing its schema.
             var sessionFactory = NHibernateUtils.CreateNHibernateSessionFactory(options.PgHost, options.PgPort, options.PgUsername,
-                    options.PgPassword, options.PgDatabase, NHibernateUtils.DbAction.None, ref configuration, ref dbCreated);
+                    options.PgPassword, options.PgDatabase, NHibernateUtils.DbAction.None, out configuration, out dbCreated);
 
             var sessionManager = new SessionManager(sessionFactory);
 

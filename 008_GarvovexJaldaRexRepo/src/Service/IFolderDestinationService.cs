@@ -1,0 +1,8 @@
+using Garvovex.JaldaRex.Repo.Model;
+
+namespace Garvovex.JaldaRex.Repo.Service
+{
+    public interface IFolderDestinationService : ICrudPagedService<FolderDestination>
+    {
+    }
+}

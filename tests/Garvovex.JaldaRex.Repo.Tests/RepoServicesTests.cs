@@ -1,0 +1,132 @@
+using System;
+using System.Linq;
+using System.Security;
+using Autofac;
+using Garvovex.JaldaRex.Common.Configuration;
+using Garvovex.JaldaRex.Repo.Model;
+using Garvovex.JaldaRex.Repo.Service;
+using Garvovex.JaldaRex.Repo.Utils;
+using Xunit;
+
+namespace Garvovex.JaldaRex.Repo.Tests
+{
+    /// <summary>
+    /// The database EmptyDb seeds, read back through Repo's services as the web engine wires them.
+    /// </summary>
+    public sealed class RepoServicesTests : IDisposable
+    {
+        private readonly Database _db = new Database();
+        private readonly ISessionManager _sessions;
+        private readonly IContainer _container;
+
+        public RepoServicesTests()
+        {
+            var options = new Options
+            {
+                PgHost = Database.Host, PgPort = Database.Port, PgUsername = Database.User,
+                PgPassword = Database.Password, PgDatabase = _db.Name, RootFolderPath = _db.RootFolder
+            };
+            _sessions = new SessionManager(() => NHibernateUtils.CreateNHibernateSessionFactory(
+                options.PgHost, options.PgPort, options.PgUsername, options.PgPassword, options.PgDatabase));
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(options).AsSelf();
+            builder.RegisterModule(new RepoServiceModule(false) { SessionManager = _sessions });
+            builder.Register(f => new DiskFileService(f.Resolve<ISessionManager>(), f.Resolve<QueryUtils>(), options.RootFolderPath)).As<IFileService>().SingleInstance();
+            builder.RegisterType<FileNameResolver>().AsSelf().SingleInstance();
+            builder.RegisterType<NoScheduler>().As<ISchedulerClient>();
+            _container = builder.Build();
+        }
+
+        private Guid? SignIn(string email, string password) =>
+            _sessions.WithSession(() => _container.Resolve<IAuthenticationService>().FormLogin(email, password, out _));
+
+        [Fact]
+        public void Admin_creates_lists_and_deletes_an_app_and_a_connection()
+        {
+            Assert.NotNull(SignIn(Database.AdminEmail, Database.AdminPassword));
+            var apps = _container.Resolve<IAppService>();
+            var connections = _container.Resolve<IDataConnectionService>();
+
+            var app = _sessions.WithSession(() => apps.Create(new App { Name = "Sales", Description = "Sales app", Enabled = true }));
+            var connection = _sessions.WithSession(() => connections.Create(new DataConnection
+            {
+                Name = "Sales data",
+                App = new App { Id = app.Id },
+                Navigator = "selnetro",
+                SelneTroConnection = new SelneTroConnection { Navigator = "selnetro", ProxyUrl = "https://127.0.0.1/sales", AppId = "sales-app", Identity = @"REPORTS\reporter" }
+            }));
+
+            _sessions.WithSession(() =>
+            {
+                Assert.Equal(new[] { "Sales" }, apps.GetDataPage().Result.Select(a => a.Name));
+                var listed = connections.GetDataPage().Result.Single();
+                Assert.Equal("Sales data", listed.Name);
+                Assert.Contains("sales-app", listed.ConnectionString);
+            });
+
+            _sessions.WithSession(() => connections.Delete(connection.Id));
+            _sessions.WithSession(() => apps.Delete(app.Id));
+            _sessions.WithSession(() =>
+            {
+                Assert.Empty(apps.GetDataPage().Result);
+                Assert.Empty(connections.GetDataPage().Result);
+            });
+        }
+
+        [Fact]
+        public void Sign_in_needs_the_right_password_and_an_enabled_user()
+        {
+            Assert.Null(SignIn(Database.AdminEmail, "wrong"));
+            Assert.Null(SignIn("nobody@example.org", Database.AdminPassword));
+            Assert.Throws<SecurityException>(() => _sessions.WithSession(() => _container.Resolve<IAppService>().Create(new App { Name = "X", Enabled = true })));
+        }
+
+        [Fact]
+        public void A_user_without_a_role_sees_no_app_and_may_not_create_one()
+        {
+            Assert.NotNull(SignIn(Database.AdminEmail, Database.AdminPassword));
+            _sessions.WithSession(() => _container.Resolve<IAppService>().Create(new App { Name = "Sales", Enabled = true }));
+            var salt = "abcdefghijklmnop";
+            _sessions.WithSession(s => s.Save(new User
+            {
+                Name = "Reader", Email = "reader@example.org", EmailAddress = new EmailAddress { Email = "reader@example.org" },
+                Enabled = true, Salt = salt, HashedPassword = new SecurityUtils().ComputeHashedPassword(salt, "Reader-pass"),
+                Timezone = "Europe/Berlin", Locale = "en"
+            }));
+
+            Assert.NotNull(SignIn("reader@example.org", "Reader-pass"));
+            var apps = _container.Resolve<IAppService>();
+            Assert.Empty(_sessions.WithSession(() => apps.GetDataPage().Result));
+            Assert.Throws<SecurityException>(() => _sessions.WithSession(() => apps.Create(new App { Name = "Other", Enabled = true })));
+        }
+
+        [Fact]
+        public void Without_a_licence_no_user_can_be_added()
+        {
+            Assert.NotNull(SignIn(Database.AdminEmail, Database.AdminPassword));
+            var users = _container.Resolve<IUserService>();
+            var refused = Assert.Throws<LicenseServiceException>(() => _sessions.WithSession(() => users.Create(new User
+            {
+                Name = "New", Email = "new@example.org", EmailAddress = new EmailAddress { Email = "new@example.org" },
+                Password = "New-pass-1", Enabled = true, Timezone = "Europe/Berlin", Locale = "en"
+            })));
+            Assert.Equal(ServiceExceptionCode.MaxUsersExceeded, refused.ExceptionCode);
+            Assert.False(_container.Resolve<ILicenseService>().IsLicensed);
+        }
+
+        /// <summary>No scheduler runs beside these tests; nothing here enqueues a task.</summary>
+        private class NoScheduler : ISchedulerClient
+        {
+            public void PingTask(Guid taskId) { }
+            public void AbortExecution(Guid executionId) { }
+            public void RequestReschedule() { }
+        }
+
+        public void Dispose()
+        {
+            _container.Dispose();
+            _sessions.Dispose();
+            _db.Dispose();
+        }
+    }
+}
