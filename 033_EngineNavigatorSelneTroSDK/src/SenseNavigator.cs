@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Garvovex.Engine;
 using Garvovex.Engine.Communication;
-using Garvovex.Engine.Option;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.Printing;
 using Garvovex.Reporting.Engine.Messages.Exceptions;

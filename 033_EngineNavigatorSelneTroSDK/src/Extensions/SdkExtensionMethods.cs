@@ -1,7 +1,6 @@
 using Engine.Navigator.SolriRex;
 using Garvovex.Cells.Wrapper;
 using Garvovex.Engine;
-using Garvovex.Engine.Extensions;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.Printing.Filters;
 using Garvovex.Reporting.Engine.Messages;
@@ -426,7 +425,7 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
         private static void SetProperty(AbstractStructure props, string propPath, AbstractStructure value)
         {
             var path = propPath.Split('/');
-            var cleanedpath = path.Where(element => !string.IsNullOrEmpty(element)).ToArray().Reverse();
+            var cleanedpath = path.Where(element => !string.IsNullOrEmpty(element)).ToArray().AsEnumerable().Reverse();
             var propertyName = cleanedpath.First();
             var parentProperty = props;
             var somethingElse = cleanedpath.Skip(1);
@@ -596,7 +595,7 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
                 catch
                 {
                     //this can happen when in QS dimension is exported as a dynamic field, AND the app does not have that field anymore (since it works with a snapshot...)
-                    valueType = ValueType.String;
+                    valueType = ValueType.Text;
                 }
                 finally
                 {
@@ -690,20 +689,20 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
         public static ValueType GetValueTypeForUnifiedCache(this IEnumerable<string> tags, bool isMeasure = false)
         {
             if (tags.Any(tag => Constants.Tags.Date.Equals(tag) || Constants.Tags.Timestamp.Equals(tag)))
-                return ValueType.Date;
+                return ValueType.DateTime;
 
             if (tags.Any(tag => Constants.Tags.Numeric.Equals(tag)))
             {
                 // Unified cache doesn't support integers.
-                return ValueType.Number;
+                return ValueType.Numeric;
             }
 
-            return isMeasure ? ValueType.Number : ValueType.String;
+            return isMeasure ? ValueType.Numeric : ValueType.Text;
         }
 
         public static ValueType GetFieldValueType(this FieldDescription fieldDescription)
         {
-            return fieldDescription.HasTimestampOrDateTag() ? ValueType.Date : (fieldDescription.IsNumeric ? ValueType.Number : ValueType.String);
+            return fieldDescription.HasTimestampOrDateTag() ? ValueType.DateTime : (fieldDescription.IsNumeric ? ValueType.Numeric : ValueType.Text);
         }
 
         public static List<ColumnType> GetColumnTypes(this IGenericObject sheetObject)
@@ -901,7 +900,7 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
                     (int)(width * zoom),
                     (int)(height * zoom),
                     dpi,
-                    ImageType.Png /* Not used, but required...*/,
+                    Garvovex.Printing.ImageType.Png /* Not used, but required...*/,
                     app.RenderRequestOverallTimeoutMSec,
                     out actualWidthRendered,
                     out actualHeightRendered);
@@ -1073,12 +1072,12 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
         public static FilterFieldValue ToFilterFieldValue(this NxCell cell)
         {
             // A NaN number marks a text value; null cells give no filter value.
-            return cell.IsNull ? null : double.IsNaN(cell.Num) ? new FilterFieldValue(cell.Text ?? "", FilterFieldValueType.String) : new FilterFieldValue(cell.Num);
+            return cell.IsNull ? null : double.IsNaN(cell.Num) ? new FilterFieldValue(cell.Text ?? "", FilterFieldValueType.Text) : new FilterFieldValue(cell.Num);
         }
 
         public static FilterFieldValue ToFilterFieldValue(this FieldValue fval)
         {
-            return fval.IsNumeric ? new FilterFieldValue(fval.Number) : new FilterFieldValue(fval.Text, FilterFieldValueType.String);
+            return fval.IsNumeric ? new FilterFieldValue(fval.Number) : new FilterFieldValue(fval.Text, FilterFieldValueType.Text);
         }
 
         public static IxroRaFieldValue ToIxroRaFieldValue(this FieldValue fval)

@@ -1,7 +1,6 @@
 using System;
 using Autofac.Builder;
 using Garvovex.JaldaRex.Common.Utils;
-using Garvovex.NPLogging.Common;
 using Garvovex.Printing.Rendering.CefSharp;
 using Garvovex.Printing.Rendering.CefSharp.Communication;
 using log4net;

@@ -1,4 +1,3 @@
-using CefSharp;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.Printing;
 using System;

@@ -279,7 +279,7 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
                                     if (globalOrJSCancellation.IsCancellationRequested)
                                     {
                                         Log.InfoFormat("DRIVER:{0}, RENDERID:{1}, SEQ:{2}, resize could not be done within {3} msecs, stop waiting and keep rendering, elapsed msecs since start {4}",
-                                            _id, renderId, Interlocked.Increment(ref logSeq[0]), RenderJsTimeoutMsec, (int)queueStopwatch.ElapsedMilliseconds - qt);
+                                            guidsDictionary: null, _id, renderId, Interlocked.Increment(ref logSeq[0]), RenderJsTimeoutMsec, (int)queueStopwatch.ElapsedMilliseconds - qt);
                                         return false;
                                     }
                                     // if a valid match is already detected, why consuming more cpu?
@@ -403,7 +403,7 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
                                     if (globalOrJsCancellationToken.IsCancellationRequested)
                                     {
                                         Log.InfoFormat("DRIVER:{0}, RENDERID:{1}, SEQ:{2}, external resources could not be loaded within {3} msecs, stop waiting and keep rendering, elapsed msecs since start {4}",
-                                            _id, renderId, Interlocked.Increment(ref logSeq[0]), RenderJsTimeoutMsec, (int)queueStopwatch.ElapsedMilliseconds - qt);
+                                            guidsDictionary: null, _id, renderId, Interlocked.Increment(ref logSeq[0]), RenderJsTimeoutMsec, (int)queueStopwatch.ElapsedMilliseconds - qt);
                                         return false;
                                     }
                                     bool validFrame = false;
@@ -570,7 +570,7 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
                                                 {
                                                     Log.InfoFormat(
                                                         "DRIVER:{0}, RENDERID:{1}, SEQ:{2}, {3} images in a row equal after {4} attempts",
-                                                        _id, renderId, Interlocked.Increment(ref logSeq[0]), equalityCounter, snapshotCounter);
+                                                        guidsDictionary: null, _id, renderId, Interlocked.Increment(ref logSeq[0]), equalityCounter, snapshotCounter);
                                                 }
                                                 if (latestBmp != null)
                                                 {
@@ -591,7 +591,7 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
                                     rt = (int)queueStopwatch.ElapsedMilliseconds - qt;
                                     Log.InfoFormat(
                                         "DRIVER:{0}, RENDERID:{1}, SEQ:{2}, rendering completed with success in {3} msec. size (px): {4} x {5}, zoom: {6}, dpi: {7}",
-                                        _id, renderId, Interlocked.Increment(ref logSeq[0]), rt,
+                                        guidsDictionary: null, _id, renderId, Interlocked.Increment(ref logSeq[0]), rt,
                                         page.RenderingSize.Width, page.RenderingSize.Height, page.Zoom, page.Dpi);
                                     return bytes;
                                 }

@@ -1,12 +1,9 @@
-using CefSharp;
 using Engine.Navigator.SelneTro.Common;
 using Grpc.Core;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.Printing;
 using Garvovex.Reporting.Engine.Messages;
 using Garvovex.Reporting.Engine.Messages.Exceptions;
-using Garvovex.Reporting.Engine.Messages.Interface;
-using Reporting.WebRenderer.Common.Managers;
 using ReportingWebRenderer;
 using System;
 using System.Collections.Generic;
@@ -190,6 +187,8 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
                 var stopwatch = Stopwatch.StartNew();
 
                 var tsc = new TaskCompletionSource<byte[]>();
+                // The waiter is registered before the write, so a reply arriving at once finds it.
+                _map[request.RequestId] = tsc;
                 try
                 {
                     lock (_lockRequest)
@@ -203,9 +202,6 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
                     throw e;
                 }
 
-                // The waiter is registered only after the write completes, so a very fast reply
-                // whose id is not yet in _map is dropped by the reader loop.
-                _map[request.RequestId] = tsc;
                 // This is a timeout of 1,000,000 ms, about 16.7 minutes.
                 var source = new CancellationTokenSource(1000000);
                 try
@@ -429,7 +425,7 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
                 // The completion is not awaited, so disposal continues while the close may still
                 // be in flight.
                 _stream.RequestStream.CompleteAsync();
-                _stream.ResponseStream.Dispose();
+                (_stream.ResponseStream as IDisposable)?.Dispose();
                 _stream.Dispose();
                 _stream = null;
             }

@@ -110,7 +110,7 @@ namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
 
                 // The failure wraps only the message in a new Exception, so the original type and
                 // stack are not kept in the response.
-                FailureContentResponse failureContentResponse =
+                IContentResponse failureContentResponse =
                     (request as IContentNodeRequest) != null
                         ? new FailureContentNodeResponse((IContentNodeRequest)request, new Exception(ex.Message))
                             { Performance = requestPerformance, ShouldRetry  = shouldRetry}

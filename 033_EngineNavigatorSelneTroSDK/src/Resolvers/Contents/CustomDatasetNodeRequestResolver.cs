@@ -6,7 +6,6 @@ using Garvovex.Engine;
 using Garvovex.Printing.Filters;
 using Garvovex.Reporting.Engine.Messages.Requests;
 using Garvovex.Reporting.Engine.Messages.Responses;
-using Garvovex.Engine.Extensions;
 
 namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
 {

@@ -1,19 +1,18 @@
 using System.Linq;
 using Engine.Navigator.SelneTro.SDK;
 using Engine.Navigator.SelneTro.SDK.Extensions;
-using Garvovex.Engine.Extensions;
 using Garvovex.Reporting.Engine.Messages.Requests;
 using Garvovex.Reporting.Engine.Messages.Responses;
 
 namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
 {
-    internal class FieldDatasetFieldNodeRequestResolver : BaseContentRequestResolver<DatasetFieldNodeRequest, SelneTro.Client.AppField>
+    internal class FieldDatasetFieldNodeRequestResolver : BaseContentRequestResolver<DatasetFieldNodeRequest, global::SelneTro.Client.AppField>
     {
         /// <summary>
         /// Reads only the first value of the field's first definition; an empty result makes First
         /// throw.
         /// </summary>
-        public override Garvovex.Printing.IContentResponse Resolve(SenseApp app, DatasetFieldNodeRequest request, SelneTro.Client.AppField appField)
+        public override Garvovex.Printing.IContentResponse Resolve(SenseApp app, DatasetFieldNodeRequest request, global::SelneTro.Client.AppField appField)
         {
             var fieldId = appField.DimensionInfo.GroupFieldDefs.First();
 

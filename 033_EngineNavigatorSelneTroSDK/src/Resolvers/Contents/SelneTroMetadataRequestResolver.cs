@@ -7,7 +7,6 @@ using Engine.Navigator.SelneTro.SDK.Extensions;
 using log4net;
 using Newtonsoft.Json;
 using Garvovex.Engine;
-using Garvovex.Engine.Extensions;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.Printing;
 using Garvovex.Reporting.Engine.Messages;
@@ -96,7 +95,7 @@ namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
 
                     // The cast gives null for children that are not visualizations; ComputeTitle
                     // then returns a null title.
-                    var visualizationBaseObj = sheetObject as SelneTro.Client.Visualizations.VisualizationBase;
+                    var visualizationBaseObj = sheetObject as global::SelneTro.Client.Visualizations.VisualizationBase;
                     var title = ComputeTitle(app.App, visualizationBaseObj);
 
                     _log.DebugFormat("sheetObj id = {0}", sheetObject.Id);
@@ -191,11 +190,11 @@ namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
             return currField;
         }
 
-        private static string ComputeTitle(IApp app, SelneTro.Client.Visualizations.IVisualizationBase visualizationBaseObj)
+        private static string ComputeTitle(IApp app, global::SelneTro.Client.Visualizations.IVisualizationBase visualizationBaseObj)
         {
             // The null-conditional chain yields a null title when the object is not a
             // visualization, and then (string)title below also returns null.
-            var title = visualizationBaseObj?.GetActiveProperties().As<SelneTro.Client.Visualizations.VisualizationBaseProperties>().Title;
+            var title = visualizationBaseObj?.GetActiveProperties().As<global::SelneTro.Client.Visualizations.VisualizationBaseProperties>().Title;
             // A title with a string expression is evaluated in the engine, so the name reflects
             // the app's current state. A plain title is returned as is.
             if (title != null && title.StringExpression != null)
@@ -399,21 +398,21 @@ namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
         private SelneTroObjectType getSheetObjectType(IGenericObject genericObj)
         {
             // Checks run in this order and the first match wins. Unmatched types map to unknown.
-            if (genericObj is SelneTro.Client.Visualizations.Barchart) return SelneTroObjectType.barChart;
-            if (genericObj is SelneTro.Client.Visualizations.Combochart) return SelneTroObjectType.comboChart;
-            if (genericObj is SelneTro.Client.Visualizations.Filterpane) return SelneTroObjectType.filterPanel;
-            if (genericObj is SelneTro.Client.Visualizations.Gauge) return SelneTroObjectType.gauge;
-            if (genericObj is SelneTro.Client.Visualizations.Kpi) return SelneTroObjectType.kpi;                
-            if (genericObj is SelneTro.Client.Visualizations.Linechart) return SelneTroObjectType.lineChart;
-            if (genericObj is SelneTro.Client.Visualizations.Listbox) return SelneTroObjectType.listbox;
-            if (genericObj is SelneTro.Client.Visualizations.Map) return SelneTroObjectType.map;
-            if (genericObj is SelneTro.Client.Visualizations.Piechart) return SelneTroObjectType.pieChart;
-            if (genericObj is SelneTro.Client.Visualizations.Pivottable) return SelneTroObjectType.pivotTable;
-            if (genericObj is SelneTro.Client.Visualizations.Scatterplot) return SelneTroObjectType.scatterChart;
-            if (genericObj is SelneTro.Client.Visualizations.Table) return SelneTroObjectType.table;
-            if (genericObj is SelneTro.Client.Visualizations.TextImage) return SelneTroObjectType.textNImage;
-            if (genericObj is SelneTro.Client.Visualizations.Treemap) return SelneTroObjectType.treeMap;
-            if (genericObj is SelneTro.Client.Visualizations.Widget) return SelneTroObjectType.widget;
+            if (genericObj is global::SelneTro.Client.Visualizations.Barchart) return SelneTroObjectType.barChart;
+            if (genericObj is global::SelneTro.Client.Visualizations.Combochart) return SelneTroObjectType.comboChart;
+            if (genericObj is global::SelneTro.Client.Visualizations.Filterpane) return SelneTroObjectType.filterPanel;
+            if (genericObj is global::SelneTro.Client.Visualizations.Gauge) return SelneTroObjectType.gauge;
+            if (genericObj is global::SelneTro.Client.Visualizations.Kpi) return SelneTroObjectType.kpi;                
+            if (genericObj is global::SelneTro.Client.Visualizations.Linechart) return SelneTroObjectType.lineChart;
+            if (genericObj is global::SelneTro.Client.Visualizations.Listbox) return SelneTroObjectType.listbox;
+            if (genericObj is global::SelneTro.Client.Visualizations.Map) return SelneTroObjectType.map;
+            if (genericObj is global::SelneTro.Client.Visualizations.Piechart) return SelneTroObjectType.pieChart;
+            if (genericObj is global::SelneTro.Client.Visualizations.Pivottable) return SelneTroObjectType.pivotTable;
+            if (genericObj is global::SelneTro.Client.Visualizations.Scatterplot) return SelneTroObjectType.scatterChart;
+            if (genericObj is global::SelneTro.Client.Visualizations.Table) return SelneTroObjectType.table;
+            if (genericObj is global::SelneTro.Client.Visualizations.TextImage) return SelneTroObjectType.textNImage;
+            if (genericObj is global::SelneTro.Client.Visualizations.Treemap) return SelneTroObjectType.treeMap;
+            if (genericObj is global::SelneTro.Client.Visualizations.Widget) return SelneTroObjectType.widget;
 
             return SelneTroObjectType.unknown;
         }

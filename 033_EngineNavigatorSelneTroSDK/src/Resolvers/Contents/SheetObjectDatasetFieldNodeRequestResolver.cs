@@ -1,6 +1,5 @@
 using Engine.Navigator.SelneTro.SDK.Extensions;
 using Garvovex.Engine;
-using Garvovex.Engine.Extensions;
 using Garvovex.Printing;
 using Garvovex.Reporting.Engine.Messages.Requests;
 using Garvovex.Reporting.Engine.Messages.Responses;

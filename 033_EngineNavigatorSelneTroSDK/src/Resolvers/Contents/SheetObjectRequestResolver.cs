@@ -10,9 +10,7 @@ using System.Threading.Tasks;
 
 using Aspose.Cells;
 
-using Engine.Navigator.SelneTro.Common.Extensions;
 using Engine.Navigator.SelneTro.SDK.Extensions;
-using Engine.Navigator.SelneTro.SDK.Utils;
 
 using log4net;
 
@@ -567,7 +565,7 @@ namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
 
                                                             string excelFormat = null;
 
-                                                            if (CellsHelper.TryDelphiFormatToExcelFormat(cellRequest.Format, ref excelFormat))
+                                                            if (CellsHelper.TryDelphiFormatToExcelFormat(cellRequest.Format, out excelFormat))
                                                             {
                                                                 style.Custom = excelFormat;
                                                             }
@@ -626,7 +624,7 @@ namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
                                                             Style style = workbook.CreateStyle();
                                                             style.Number = 0;
                                                             string excelFormat = null;
-                                                            if (CellsHelper.TryDelphiFormatToExcelFormat(columnRequest.Format, ref excelFormat))
+                                                            if (CellsHelper.TryDelphiFormatToExcelFormat(columnRequest.Format, out excelFormat))
                                                             {
                                                                 style.Custom = excelFormat;
                                                             }

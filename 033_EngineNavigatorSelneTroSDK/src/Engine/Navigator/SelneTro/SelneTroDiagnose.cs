@@ -56,7 +56,7 @@ namespace Engine.Navigator.SelneTro
 
 
 
-			action(TEST_QRS_PORT, () =>
+			action(SenseQrsIsReachable, () =>
 			{
 				if (IsPortOpened(senseConnectionString.ProxyHost(),
 					int.Parse(QRSPort), TimeSpan.FromSeconds(10)) == false)
@@ -64,7 +64,7 @@ namespace Engine.Navigator.SelneTro
 						$"Cannot open port {QRSPort} on {senseConnectionString.ProxyHost()}");
 			});
 
-			action(TEST_HTTP_SCHEMA, () =>
+			action(SenseIsAllowHttp, () =>
 			{
 				if (IsProxyUrlSchemeAllowed(senseConnectionString) == false)
 					throw new Exception($"Http schema not allowed");
@@ -72,32 +72,32 @@ namespace Engine.Navigator.SelneTro
 
 			// The same call serves as the certificate and proxy checks; it fails if either the
 			// certificate exchange or the proxy path fails.
-			action(TEST_QRS_CERTIFICATES, () =>
+			action(SenseQrsCertificateIsValid, () =>
 			{
 				GetSenseVersion(senseConnectionString);
 			});
 
-			action(TEST_QRS_ACCESS, () =>
+			action(SenseIsValidUser, () =>
 			{
 				if (!IsDomainUser(senseConnectionString.Identity))
 					throw new Exception($"Not a domain User : {senseConnectionString.Identity}");
 			});
 
-			action(TEST_QRS_PROXY, () =>
+			action(SenseQrsGetVersion, () =>
 			{
 				GetSenseVersion(senseConnectionString);
 			});
 
-			action(TEST_PROXY_ID, () =>
+			action(SenseQrsGetProxyId, () =>
 			{
 				GetProxyID(senseConnectionString);
 			});
 
-			action(TEST_APPS_LIST, () => {
+			action(SenseGetAllAppsList, () => {
 				GetAllAppsList(senseConnectionString);
 			});
 
-			action(TEST_APP_INFO, () =>
+			action(SenseQrsAppInfo, () =>
 			{
 				try
 				{
@@ -113,7 +113,7 @@ namespace Engine.Navigator.SelneTro
 				}
 			});
 
-			action(TEST_VALID_ENGINES, () => {
+			action(SenseQrsGetValidEngines, () => {
 				var appEngines = GetValidEngines(senseConnectionString).ToArray();
 				if (!appEngines.Any())
 				{
@@ -122,7 +122,7 @@ namespace Engine.Navigator.SelneTro
 			});
 
 
-			action(TEST_ENGINE_REACHABLE, () => {
+			action(SenseEnginesAreReachable, () => {
 				var appEngines = GetValidEngines(senseConnectionString).ToArray();
 				var diagMessage = "";
 				foreach (var appEngine in appEngines)
@@ -142,12 +142,12 @@ namespace Engine.Navigator.SelneTro
 			});
 
 
-			action(TEST_QPS_REACHABLE, () => {
+			action(SenseLookupQpsPort, () => {
 				var qpsRestPort = LookupQpsRestPort(senseConnectionString);
 			});
 
 
-			action(TEST_QLIKTICKET_URL, () => {
+			action(SenseQpsPortIsReachable, () => {
 				var qpsRestPort = LookupQpsRestPort(senseConnectionString);
 				if (IsPortOpened(senseConnectionString.ProxyHost(),
 					int.Parse(qpsRestPort), TimeSpan.FromSeconds(5)) == false)
@@ -155,7 +155,7 @@ namespace Engine.Navigator.SelneTro
 						$"Cannot open port {qpsRestPort} on {senseConnectionString.ProxyHost()}");
 			});
 
-			action(TEST_QLIKTICKET, () => {
+			action(SenseGetGarvovexTicket, () => {
 				var ticket = GetGarvovexTicket(senseConnectionString);
 			});
 
