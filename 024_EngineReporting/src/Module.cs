@@ -6,8 +6,6 @@ namespace Engine.Reporting
 	using JaldaRex.Reporting.Interfaces;
 	using Garvovex.Printing;
 	using Garvovex.Printing.Producer;
-	using System.IO;
-	using System.Linq;
 	using System.Reflection;
 	using Garvovex.Reporting.Reports.Tree.Template;
 
@@ -26,15 +24,11 @@ namespace Engine.Reporting
 
 
 			// The host App the composer and the reporting apps share; its Func<Reporting> gives the
-			// process registry. When the App is made, each reporting app plug-in beside this assembly
-			// registers itself through its ModuleInitializer.Run(App).
+			// process registry. The reporting apps register themselves on it through their
+			// ModuleInitializer.Run(App) (the Engine's PluginsManager).
 			builder.RegisterType<Support.ComposingContext>();
 			builder.RegisterType<ReportingClass>().As<JaldaRex.Reporting.Interfaces.Reporting>();
-			builder.RegisterType<Support.App>().AsImplementedInterfaces().SingleInstance()
-				.OnActivated(e => Directory.GetFiles(ThisAssembly.GetLocalFolder(), "JaldaRex.Reporting.ReportingApp.*.dll")
-					.Select(file => Assembly.LoadFrom(file).GetType("ModuleInitializer"))
-					.Where(type => type != null).ToList()
-					.ForEach(type => type.GetMethod("Run", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).Invoke(null, new object[] { e.Instance })));
+			builder.RegisterType<Support.App>().AsImplementedInterfaces().SingleInstance();
 
 			// Composers are shared singletons keyed by report node type, so resolving by node type
 			// picks the matching composer.

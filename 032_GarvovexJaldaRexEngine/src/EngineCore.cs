@@ -103,7 +103,10 @@ namespace Garvovex.JaldaRex.Engine
                 .OnEntryFrom(EngineFsmTrigger.NetworkError, () =>
                     SetServiceStatus(EngineServiceStatus.Disconnected, false))
                 .OnEntryFrom(EngineFsmTrigger.Initialized, () =>
-                    SetServiceStatus(EngineServiceStatus.Disconnected, true));
+                {
+                    InitializeListeners(bus);
+                    SetServiceStatus(EngineServiceStatus.Disconnected, true);
+                });
 
             // Any trigger other than Disabled or NetworkError while Online is logged as unhandled,
             // not thrown.

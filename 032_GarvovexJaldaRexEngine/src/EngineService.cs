@@ -80,10 +80,11 @@ namespace Garvovex.JaldaRex.Engine
                 }
             }
 
-            _options = new Options();
+            var parsed = CommandLine.Parser.Default.ParseArguments<Options>(arguments.ToArray());
+            _options = (parsed as CommandLine.Parsed<Options>)?.Value ?? new Options();
             // A parse failure is only logged, and startup goes on with whatever options were
             // parsed plus their defaults.
-            if (CommandLine.Parser.Default.ParseArguments(arguments.ToArray(), _options) == false)
+            if (parsed.Tag != CommandLine.ParserResultType.Parsed)
             {
                 _log.Error("Some arguments could not be parsed.");
                 _log.Info("Use --help for help with the command line arguments.");
@@ -109,8 +110,8 @@ namespace Garvovex.JaldaRex.Engine
                 builder.RegisterModule<Module>();
                 // One options instance serves all three service types.
                 builder.RegisterInstance(_options).AsSelf().As<Common.Configuration.Options>().As<IRabbitOptions>().SingleInstance();
-                builder.Register(ctx => new ConfigurationStore(new TypeMapFactory(), MapperRegistry.Mappers)).AsImplementedInterfaces().SingleInstance();
-                builder.RegisterType<MappingEngine>().As<IMappingEngine>();
+                builder.Register(ctx => new MapperConfiguration(cfg => { })).AsImplementedInterfaces().SingleInstance();
+                builder.RegisterType<Mapper>().As<IMapper>();
 
                 // EasyNetQ reads this timeout in seconds.
                 ushort connectionTimeoutSeconds = 10;
@@ -184,6 +185,7 @@ namespace Garvovex.JaldaRex.Engine
                 builder.RegisterType<EngineDiagnoserService>().As<IEngineMessagingServer>();
                 builder.RegisterType<ConnectionStringDiagnoserQueue>().AsSelf().SingleInstance();
                 builder.RegisterType<Engine>().As<Common.Engine.IEngine, IHasEngineConfiguration>().AsImplementedInterfaces().SingleInstance().AutoActivate();
+                builder.RegisterType<PluginsManager>().AsSelf().SingleInstance();
                 builder.RegisterApiControllers(Assembly.GetAssembly(typeof(Controllers.EngineController)));
 
                 // Building the container also instantiates the auto-activated components, so

@@ -27,16 +27,16 @@ namespace Garvovex.JaldaRex.Engine
 
         //Properties
 
-        [Option("port", DefaultValue = 9091, Required = false, HelpText = "The port the engine service is listening on.")]
+        [Option("port", Default = 9091, Required = false, HelpText = "The port the engine service is listening on.")]
         public int Port { get; set; }
 
-        [Option("host", Required = false, DefaultValue = "localhost", HelpText = "The server host name.")]
+        [Option("host", Required = false, Default = "localhost", HelpText = "The server host name.")]
         public string Host { get; set; }
 
-        [Option("rabbitmq-host", Required = false, DefaultValue = "localhost", HelpText = "The RabbitMQ server host name. Default port is 5672. Config examples: myhost - 127.56.32.89:5672 - node1:port1,node2:port2,node3:port3")]
+        [Option("rabbitmq-host", Required = false, Default = "localhost", HelpText = "The RabbitMQ server host name. Default port is 5672. Config examples: myhost - 127.56.32.89:5672 - node1:port1,node2:port2,node3:port3")]
         public string RabbitHost { get; set; }
 
-        [Option("rabbitmq-virtualhost", Required = false, DefaultValue = "/", HelpText = "The RabbitMQ server virtual host.")]
+        [Option("rabbitmq-virtualhost", Required = false, Default = "/", HelpText = "The RabbitMQ server virtual host.")]
         public string RabbitVirtualHost { get; set; }
 
         [Option("rabbitmq-username", Required = false, HelpText = "The RabbitMQ server username.")]
@@ -54,14 +54,14 @@ namespace Garvovex.JaldaRex.Engine
             set { _rabbitPassword = value; }
         }
         
-        [Option("timeout", Required = false, DefaultValue = 20000, HelpText = "Timeout at statup")]
+        [Option("timeout", Required = false, Default = 20000, HelpText = "Timeout at statup")]
         public int TimeoutMillis
         {
             get { return _timeout; }
             set { _timeout = value; }
         }
 
-        [Option("debug", Required = false, DefaultValue = false)]
+        [Option("debug", Required = false, Default = false)]
         public bool Debug { get; set; }
 
         [Option("response-dispatchers-count", Required = false)]
@@ -75,10 +75,10 @@ namespace Garvovex.JaldaRex.Engine
             set { _responseDispatchersCount = Math.Min(ResolversCount, Math.Max(1, value)); }
         }
 
-        [Option("allow-batch-work-stealing", Required = false, DefaultValue = true)]
+        [Option("allow-batch-work-stealing", Required = false, Default = true)]
         public bool AllowBatchWorkStealing { get; set; }
 
-        [Option("min-exceeding-batch-request-allowed", Required = false, DefaultValue = 5)]
+        [Option("min-exceeding-batch-request-allowed", Required = false, Default = 5)]
         public int MinExceedingBatchRequestAllowed
         {
             get { return _minExceedingBatchRequestAllowed; }
@@ -106,7 +106,6 @@ namespace Garvovex.JaldaRex.Engine
 
         //Methods
         
-        [HelpOption]
         public string GetUsage()
         {
             var help = new HelpText
@@ -117,7 +116,7 @@ namespace Garvovex.JaldaRex.Engine
 
             // Prints the main module of the running process as the usage line.
             help.AddPreOptionsLine(string.Format("Usage: {0}", System.Diagnostics.Process.GetCurrentProcess().MainModule));
-            help.AddOptions(this);
+            help.AddOptions(new Parser().ParseArguments<Options>(new string[0]));
             return help;
         }
 

@@ -31,6 +31,7 @@ namespace Engine.Reporting.Tests
             var builder = new ContainerBuilder();
             builder.RegisterAssemblyModules(typeof(Module).Assembly);
             container = builder.Build();
+            global::JaldaRex.Reporting.ReportingApp.Html.ModuleInitializer.Run(container.Resolve<JaldaRex.Reporting.Interfaces.App>());
             return container.ResolveKeyed<IComposer>(rootType);
         }
 

@@ -75,7 +75,7 @@ namespace Garvovex.JaldaRex.Engine.Diagnostics
                                       DiagnoseResponseMessage.EngineLog log,
                                       Action<DiagnoseResponseMessage.EngineLog> sendResponse)
         {
-            log.Add(Step.IncomingConnectionStringMessageReceived, new Outcome(true));
+            log.Add(Step.IncomingConnectionStringMessageReceived, new Outcome(true, null));
             sendResponse(log);
 
             ConnectionString connectionString = null;
@@ -90,7 +90,7 @@ namespace Garvovex.JaldaRex.Engine.Diagnostics
                     IConnectionStringDiagnoser connectionStringDiagnoser =
                         _connectionStringDiagnoserFactory(connectionString);
 
-                    log.Add(Step.ParseConnectionString, new Outcome(true));
+                    log.Add(Step.ParseConnectionString, new Outcome(true, null));
                     sendResponse(log);
 
                     connectionStringDiagnoser.PerformDiagnosis(connectionString, requestMessage, log, sendResponse);
@@ -105,7 +105,7 @@ namespace Garvovex.JaldaRex.Engine.Diagnostics
             {
                 // Always marked as succeeded; the overall result comes from all the logged steps
                 // together.
-                log.Add(Step.PerformDiagnosis, new Outcome(true));
+                log.Add(Step.PerformDiagnosis, new Outcome(true, null));
                 sendResponse(log);
 
                 try
