@@ -26,7 +26,7 @@ namespace Garvovex.JaldaRex.Scheduler
         /// Reads TaskConfig JSON and TaskDbName from the merged data map, enqueues the task and
         /// records that the trigger fired. Exceptions never escape to Quartz.
         /// </summary>
-        public void Execute(IJobExecutionContext context)
+        public System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             Guid? taskId = null;
 
@@ -80,7 +80,7 @@ namespace Garvovex.JaldaRex.Scheduler
                 }
                 catch (Exception e)
                 {
-                    _log.Error(e.GetErrorMessage(message: string.Format("Error while trigger {0} tries to enqueue task {1}", triggerId, taskConfig.TaskId)), loggingCtx);
+                    _log.Error(e.GetErrorMessage(customMessage: string.Format("Error while trigger {0} tries to enqueue task {1}", triggerId, taskConfig.TaskId)), loggingCtx);
                 }
                 finally
                 {
@@ -91,8 +91,9 @@ namespace Garvovex.JaldaRex.Scheduler
             }
             catch (Exception e)
             {
-                _log.Error(e.GetErrorMessage(message: string.Format("Exception while running quartz job for task {0}", taskId)), new NPLoggingContext { TaskId = taskId });
+                _log.Error(e.GetErrorMessage(customMessage: string.Format("Exception while running quartz job for task {0}", taskId)), new NPLoggingContext { TaskId = taskId });
             }
+            return System.Threading.Tasks.Task.CompletedTask;
         }
     }
 }

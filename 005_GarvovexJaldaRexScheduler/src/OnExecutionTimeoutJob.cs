@@ -17,12 +17,13 @@ namespace Garvovex.JaldaRex.Scheduler
             _schedulerCore = schedulerCore;
         }
 
-        public void Execute(IJobExecutionContext context)
+        public System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             // Throws if "executionId" is missing from the job data or is not a valid Guid.
             var executionId = Guid.Parse(context.JobDetail.JobDataMap.Get("executionId").ToString());
-            var timeoutType = context.JobDetail.JobDataMap.Get("timeoutType").ToString();
+            var timeoutType = context.JobDetail.JobDataMap.Get("timeoutType")?.ToString();
             _schedulerCore.OnExecutionTimeout(executionId);
+            return System.Threading.Tasks.Task.CompletedTask;
         }
     }
 }

@@ -72,7 +72,7 @@ namespace Garvovex.JaldaRex.Scheduler
         /// The attribute default and the field initializer are both 9090, so the value is the same
         /// whether or not the parser assigns it.
         /// </summary>
-        [OptionAttribute("port", DefaultValue = 9090, Required = false,
+        [OptionAttribute("port", Default = 9090, Required = false,
              HelpText = "The port the engine service is listening on.")]
 
         public int Port
@@ -84,7 +84,7 @@ namespace Garvovex.JaldaRex.Scheduler
         private string _host = "0.0.0.0";
 
         [OptionAttribute("host", Required = false,
-            DefaultValue = "0.0.0.0",
+            Default = "0.0.0.0",
             HelpText = "The server host name.")]
         public string Host
         {
@@ -92,25 +92,25 @@ namespace Garvovex.JaldaRex.Scheduler
             set { _host = value; }
         }
 
-        [OptionAttribute("engine-heartbeat", DefaultValue = 5000, Required = false,
+        [OptionAttribute("engine-heartbeat", Default = 5000, Required = false,
             HelpText = "The heartbeat period ")]
         public int EngineHeartbeatMs { get; set; }
 
-        [OptionAttribute("engine-heartbeat-offline-thresold", DefaultValue = 60000, Required = false,
+        [OptionAttribute("engine-heartbeat-offline-thresold", Default = 60000, Required = false,
             HelpText = "If last heartbeat is older than this thresold the engine is marked as offline")]
         public int EngineHeartbeatOfflineThresoldMs { get; set; }
 
-        [OptionAttribute("execution-heartbeat-stuck-thresold", DefaultValue = 10000, Required = false,
+        [OptionAttribute("execution-heartbeat-stuck-thresold", Default = 10000, Required = false,
             HelpText = "If last status update of an execution is older than this thresold the execution is marked as stuck")]
         public int ExecutionHeartbeatStuckThresoldMs { get; set; }
 
         [OptionAttribute("rabbitHost", Required = false,
-            DefaultValue = "localhost",
+            Default = "localhost",
             HelpText = "The RabbitMQ server host name. Default port is 5672. Config examples: myhost - 127.56.32.89:5672 - node1:port1,node2:port2,node3:port3")]
         public string RabbitHost { get; set; }
 
         [OptionAttribute("rabbitVirtualHost", Required = false,
-            DefaultValue = "/",
+            Default = "/",
             HelpText = "The RabbitMQ server virtual host.")]
         public string RabbitVirtualHost { get; set; }
 
@@ -132,7 +132,7 @@ namespace Garvovex.JaldaRex.Scheduler
             set { _rabbitPassword = value; }
         }
 
-        [CommandLine.OptionAttribute("bufferedRequestsPercent", Required = false, DefaultValue = 25, HelpText = "The percentage of total enqueued requests that can be buffered for each connection (this percentage is proportionally distributed between all the engines working on that connection).")]
+        [CommandLine.OptionAttribute("bufferedRequestsPercent", Required = false, Default = 25, HelpText = "The percentage of total enqueued requests that can be buffered for each connection (this percentage is proportionally distributed between all the engines working on that connection).")]
         public double BufferedRequestsPercent {
             get { return _bufferedRequestsPercent; }
             // Clamped so the percentage is never zero or negative: 0 becomes Double.Epsilon, and
@@ -140,21 +140,21 @@ namespace Garvovex.JaldaRex.Scheduler
             set { _bufferedRequestsPercent = Math.Max(Double.Epsilon, Math.Min(value, 100d)); } // enforce value between (0, 100]
         }
 
-        [CommandLine.OptionAttribute("maxRequestBufferSize", Required = false, DefaultValue = 2500, HelpText = "The upper bound of the size of each request buffer.")]
+        [CommandLine.OptionAttribute("maxRequestBufferSize", Required = false, Default = 2500, HelpText = "The upper bound of the size of each request buffer.")]
         public int MaxRequestBufferSize {
             get { return _maxRequestBufferSize; }
             // The upper Min is a no-op for an int; only the lower bound of 1 has any effect.
             set { _maxRequestBufferSize = Math.Max(1, Math.Min(value, Int32.MaxValue)); } // enforce value between [1, Int32.MaxValue]
         }
 
-        [CommandLine.OptionAttribute("lowerBoundForTotalBufferedRequests", Required = false, DefaultValue = 500, HelpText = "The lower bound of the total buffered request for a connection (proportionally distributed between all the engines working on that connection).")]
+        [CommandLine.OptionAttribute("lowerBoundForTotalBufferedRequests", Required = false, Default = 500, HelpText = "The lower bound of the total buffered request for a connection (proportionally distributed between all the engines working on that connection).")]
         public int LowerBoundForTotalBufferedRequests {
             get { return _lowerBoundForTotalBufferedRequests; }
             // At least 1 buffered request; zero and negative values become 1.
             set { _lowerBoundForTotalBufferedRequests = Math.Max(1, Math.Min(value, Int32.MaxValue)); } // enforce value between [1, Int32.MaxValue]
         }
 
-        [CommandLine.OptionAttribute("maxResolverBatchSize", Required = false, DefaultValue = 40, HelpText = "The upper bound for batch/chunk size for each resolver.")]
+        [CommandLine.OptionAttribute("maxResolverBatchSize", Required = false, Default = 40, HelpText = "The upper bound for batch/chunk size for each resolver.")]
         public int MaxResolverBatchSize
         {
             get
@@ -168,7 +168,7 @@ namespace Garvovex.JaldaRex.Scheduler
             }
         }
 
-        [CommandLine.OptionAttribute("exceedingBufferedRequestsAllowedPercent", Required = false, DefaultValue = 15, HelpText = "The percentage of total buffered requests that can exceed the buffer size (this percentage is proportionally distributed between all the engines working on that connection). A value of 15% means that the buffered requests can exceeds at most by 15% the sum of the buffer max sizes.")]
+        [CommandLine.OptionAttribute("exceedingBufferedRequestsAllowedPercent", Required = false, Default = 15, HelpText = "The percentage of total buffered requests that can exceed the buffer size (this percentage is proportionally distributed between all the engines working on that connection). A value of 15% means that the buffered requests can exceeds at most by 15% the sum of the buffer max sizes.")]
         public double ExceedingBufferedRequestsAllowedPercent {
             get { return _exceedingBufferedRequestsAllowedPercent; }
             // Negative percentages become 0; there is no 100 cap, so values above 100 are
@@ -176,14 +176,14 @@ namespace Garvovex.JaldaRex.Scheduler
             set { _exceedingBufferedRequestsAllowedPercent = Math.Max(0d, Math.Min(value, Int32.MaxValue)); } // enforce value between [0, Int32.MaxValue]
         }
 
-        [CommandLine.OptionAttribute("minExceedingRequestAllowed", Required = false, DefaultValue = 10, HelpText = "The lower bound of buffered requests that can exceed each buffer size.")]
+        [CommandLine.OptionAttribute("minExceedingRequestAllowed", Required = false, Default = 10, HelpText = "The lower bound of buffered requests that can exceed each buffer size.")]
         public int MinExceedingRequestAllowed {
             get { return _minExceedingRequestAllowed; }
             // Negative values become 0, meaning a buffer may allow no excess at all.
             set { _minExceedingRequestAllowed = Math.Max(0, Math.Min(value, Int32.MaxValue)); } // enforce value between [0, Int32.MaxValue]
         }
 
-        [CommandLine.OptionAttribute("keep-working-core-on-connection-gain-percent", Required = false, DefaultValue = 15, HelpText = "The percental gain to keep a core working on currently allocated connection (e.g., a value of 10 means 10% gain).")]
+        [CommandLine.OptionAttribute("keep-working-core-on-connection-gain-percent", Required = false, Default = 15, HelpText = "The percental gain to keep a core working on currently allocated connection (e.g., a value of 10 means 10% gain).")]
         public double KeepWorkingCoreOnConnectionGainPercent {
             get { return _keepWorkingCoreOnConnectionGainPercent; }
             // Stored as a multiplier, not as a percent: 15 becomes 1.15 and 10 becomes 1.10. The
@@ -191,10 +191,10 @@ namespace Garvovex.JaldaRex.Scheduler
             set { _keepWorkingCoreOnConnectionGainPercent = Math.Max(1, Math.Min(1.0+value/100.0, Int32.MaxValue)); } // enforce value between [1, Max]
         }
 
-        [CommandLine.OptionAttribute("connection-fairness-policy", Required = false, DefaultValue = ConnectionFairness.Enabled, HelpText = "Suggest to the scheduler algorithm to try to spread resolvers more easily across different active connections. It could be 0 (Enabled - default value) or 1 (Disabled).")]
+        [CommandLine.OptionAttribute("connection-fairness-policy", Required = false, Default = ConnectionFairness.Enabled, HelpText = "Suggest to the scheduler algorithm to try to spread resolvers more easily across different active connections. It could be 0 (Enabled - default value) or 1 (Disabled).")]
         public ConnectionFairness ConnectionFairnessPolicy { get; set; }
 
-        [CommandLine.OptionAttribute("resolver-gain-coefficient", Required = false, DefaultValue = GoldenRatioConjugate, HelpText = "The ratio that describes the gain of a opened resolver and a subsequent one on the same connection (for more than 1 resolvers for connection). It is enforced to be between (0.51 and 0.99).")]
+        [CommandLine.OptionAttribute("resolver-gain-coefficient", Required = false, Default = GoldenRatioConjugate, HelpText = "The ratio that describes the gain of a opened resolver and a subsequent one on the same connection (for more than 1 resolvers for connection). It is enforced to be between (0.51 and 0.99).")]
         public double ResolverGainCoefficient {
             get { return _resolverGainCoefficient; }
             // Values outside [0.51, 0.99] are clamped silently instead of rejected; for example
@@ -202,58 +202,58 @@ namespace Garvovex.JaldaRex.Scheduler
             set { _resolverGainCoefficient = Math.Max(0.51, Math.Min(value, 0.99)); }
         }
 
-        [CommandLine.OptionAttribute("resolver-gain-decrease-policy", Required = false, DefaultValue = ResolverGainDecrease.Proportional, HelpText = "The policy to decrease resolvers' gain starting from the second opened resolver. If 0 (Proportional) the ratio among subsequent resolvers will be the same (except among last two). If 1 (ProportionalThenUniform) the second, third, etc. resolvers will have the same fraction of the prioritized weighted workload, while the first one have a fraction determined by ResolverGainCoefficient parameter.")]
+        [CommandLine.OptionAttribute("resolver-gain-decrease-policy", Required = false, Default = ResolverGainDecrease.Proportional, HelpText = "The policy to decrease resolvers' gain starting from the second opened resolver. If 0 (Proportional) the ratio among subsequent resolvers will be the same (except among last two). If 1 (ProportionalThenUniform) the second, third, etc. resolvers will have the same fraction of the prioritized weighted workload, while the first one have a fraction determined by ResolverGainCoefficient parameter.")]
         public ResolverGainDecrease ResolverGainDecreasePolicy { get; set; }
 
-        [CommandLine.OptionAttribute("incremental-engine-capacity", Required = false, DefaultValue = true, HelpText = "Increase engine capacity in an incremental way in multi-engine scenario. This helps spreading work among engines. Default value: true.")]
+        [CommandLine.OptionAttribute("incremental-engine-capacity", Required = false, Default = true, HelpText = "Increase engine capacity in an incremental way in multi-engine scenario. This helps spreading work among engines. Default value: true.")]
         public bool IncrementalEngineCapacityIncrease { get; set; }
 
-        [CommandLine.OptionAttribute("force-unused-resolvers-closure-policy", Required = false, DefaultValue = ForceUnusedResolversClosure.Disabled, HelpText = "Force unused resolvers closure when the system has no load at all, when a connection has no load or aggressively when there is not enough load on a connection to justify the resolvers currently opened on it. Forcing closures is generally suboptimal, but could be useful if engine machines have low RAM capability and/or in case of big local IxroRa documents. It could be 0 (a resolver will be closed only if it is the best option based on current load), 1 (as option 0 but in addition it closes all opened resolvers when the system does not have load/requests at all), 2 (as option 1 but also on a connection basis when a connection doesn't have load or requests) or 3 (force closures aggressively on a connection basis when a connection has not enough load to justify the number of resolvers opened on it). Disabled (0) is the default and recommended option. Other options, especially option 3, could cause a noticeble performance degrade.")]
+        [CommandLine.OptionAttribute("force-unused-resolvers-closure-policy", Required = false, Default = ForceUnusedResolversClosure.Disabled, HelpText = "Force unused resolvers closure when the system has no load at all, when a connection has no load or aggressively when there is not enough load on a connection to justify the resolvers currently opened on it. Forcing closures is generally suboptimal, but could be useful if engine machines have low RAM capability and/or in case of big local IxroRa documents. It could be 0 (a resolver will be closed only if it is the best option based on current load), 1 (as option 0 but in addition it closes all opened resolvers when the system does not have load/requests at all), 2 (as option 1 but also on a connection basis when a connection doesn't have load or requests) or 3 (force closures aggressively on a connection basis when a connection has not enough load to justify the number of resolvers opened on it). Disabled (0) is the default and recommended option. Other options, especially option 3, could cause a noticeble performance degrade.")]
         public ForceUnusedResolversClosure ForceUnusedResolversClosurePolicy { get; set; }
 
         private int _timeout = 20000;
 
-        [CommandLine.OptionAttribute("timeout", Required = false, DefaultValue = 20000, HelpText = "Timeout at startup")]
+        [CommandLine.OptionAttribute("timeout", Required = false, Default = 20000, HelpText = "Timeout at startup")]
         public int TimeoutMillis
         {
             get { return _timeout; }
             set { _timeout = value; }
         }
 
-        [CommandLine.OptionAttribute("defaultTaskPriority", Required = false, DefaultValue = 500, HelpText = "Default task priority")]
+        [CommandLine.OptionAttribute("defaultTaskPriority", Required = false, Default = 500, HelpText = "Default task priority")]
         public int DefaultTaskPriority { get; set; }
 
-        [OptionAttribute("cleanup-period", DefaultValue = 1800, Required = false, HelpText = "The clean-up frequency in seconds")]
+        [OptionAttribute("cleanup-period", Default = 1800, Required = false, HelpText = "The clean-up frequency in seconds")]
         public int CleanupPeriodSec { get; set; }
 
-        [OptionAttribute("cleanup-period-hub", DefaultValue = 28800, Required = false, HelpText = "The clean-up frequency in seconds")]
+        [OptionAttribute("cleanup-period-hub", Default = 28800, Required = false, HelpText = "The clean-up frequency in seconds")]
         public int CleanupPeriodSecForHub { get; set; }
 
-        [OptionAttribute("cleanup-period-execs", DefaultValue = 86400, Required = false, HelpText = "The clean-up frequency in seconds for task executions")]
+        [OptionAttribute("cleanup-period-execs", Default = 86400, Required = false, HelpText = "The clean-up frequency in seconds for task executions")]
         public int CleanupPeriodSecForExecutions { get; set; }
 
-        [OptionAttribute("cleanup-period-files", DefaultValue = 86400, Required = false, HelpText = "The clean-up frequency in seconds for files")]
+        [OptionAttribute("cleanup-period-files", Default = 86400, Required = false, HelpText = "The clean-up frequency in seconds for files")]
         public int CleanupPeriodSecForFiles { get; set; }
 
-        [OptionAttribute("completed-days-to-keep", DefaultValue = 30, Required = false, HelpText = "The amount of days to keep a completed task/report")]
+        [OptionAttribute("completed-days-to-keep", Default = 30, Required = false, HelpText = "The amount of days to keep a completed task/report")]
         public int CompletedDaysToKeep { get; set; }
 
-        [OptionAttribute("aborted-days-to-keep", DefaultValue = 6, Required = false, HelpText = "The amount of days to keep an aborted or failed task/report")]
+        [OptionAttribute("aborted-days-to-keep", Default = 6, Required = false, HelpText = "The amount of days to keep an aborted or failed task/report")]
         public int AbortedDaysToKeep { get; set; }
 
-        [OptionAttribute("loh-eval-period", DefaultValue = 30, Required = false, HelpText = "Memory evaluation period in minutes")]
+        [OptionAttribute("loh-eval-period", Default = 30, Required = false, HelpText = "Memory evaluation period in minutes")]
         public double LohEvalPeriodMin { get; set; }
 
-        [OptionAttribute("loh-max-comp-period", DefaultValue = 720, Required = false, HelpText = "Max interval between LOH compactions in minutes")]
+        [OptionAttribute("loh-max-comp-period", Default = 720, Required = false, HelpText = "Max interval between LOH compactions in minutes")]
         public double LohCompactionMaxPeriodMin { get; set; }
 
-        [OptionAttribute("loh-app-mem-threshold", DefaultValue = 20, Required = false, HelpText = "Application managed memory usage threshold in percentile")]
+        [OptionAttribute("loh-app-mem-threshold", Default = 20, Required = false, HelpText = "Application managed memory usage threshold in percentile")]
         public double LohCompactionAppMemoryThresholdPercentile { get; set; }
 
-        [OptionAttribute("loh-sys-mem-threshold", DefaultValue = 85, Required = false, HelpText = "System memory usage threshold in percentile")]
+        [OptionAttribute("loh-sys-mem-threshold", Default = 85, Required = false, HelpText = "System memory usage threshold in percentile")]
         public double LohCompactionSysMemoryThresholdPercentile { get; set; }
 
-        [OptionAttribute("report-timeout-minutes", DefaultValue = 720, Required = false, HelpText = "Report timeout in minutes. The default value is 12 hours.")]
+        [OptionAttribute("report-timeout-minutes", Default = 720, Required = false, HelpText = "Report timeout in minutes. The default value is 12 hours.")]
         public double ReportTimeoutInMinutes
         {
             get { return _reportTimeoutInMinutes; }
@@ -261,7 +261,7 @@ namespace Garvovex.JaldaRex.Scheduler
             set { _reportTimeoutInMinutes = Math.Max(1, Math.Min(value, 525600d)); }
         }
 
-        [OptionAttribute("search-value-timeout-minutes", DefaultValue = 10, Required = false, HelpText = "Field's value search timeout in minutes. The default value is 10 minutes.")]
+        [OptionAttribute("search-value-timeout-minutes", Default = 10, Required = false, HelpText = "Field's value search timeout in minutes. The default value is 10 minutes.")]
         public double SearchFieldValueTimeoutInMinutes
         {
             get { return _searchTimeoutInMinutes; }
@@ -269,7 +269,7 @@ namespace Garvovex.JaldaRex.Scheduler
             set { _searchTimeoutInMinutes = Math.Max(1, Math.Min(value, 1440d)); }
         }
 
-        [OptionAttribute("generate-cache-timeout-minutes", DefaultValue = 720, Required = false, HelpText = "Generate cache timeout in minutes. The default value is 12 hours.")]
+        [OptionAttribute("generate-cache-timeout-minutes", Default = 720, Required = false, HelpText = "Generate cache timeout in minutes. The default value is 12 hours.")]
         public double GenerateCacheTimeoutInMinutes
         {
             get { return _generateCacheTimeoutInMinutes; }
@@ -277,7 +277,7 @@ namespace Garvovex.JaldaRex.Scheduler
             set { _generateCacheTimeoutInMinutes = Math.Max(1, Math.Min(value, 525600d)); }
         }
 
-        [OptionAttribute("ondemand-timeout-minutes", DefaultValue = 120, Required = false, HelpText = "OnDemand request timeout in minutes. The default value is 2 hours.")]
+        [OptionAttribute("ondemand-timeout-minutes", Default = 120, Required = false, HelpText = "OnDemand request timeout in minutes. The default value is 2 hours.")]
         public double OnDemandTimeoutInMinutes
         {
             get { return _onDemandTimeoutInMinutes; }
@@ -286,7 +286,7 @@ namespace Garvovex.JaldaRex.Scheduler
         }
 
 
-        [OptionAttribute("empty-content-text", Required = false, DefaultValue = "Invalid selections", HelpText = "Overlay text to be shown if a chart has invalid selections applied")]
+        [OptionAttribute("empty-content-text", Required = false, Default = "Invalid selections", HelpText = "Overlay text to be shown if a chart has invalid selections applied")]
         public string DefaultEmptyContentText { get; set; }
 
         public Uri BaseHostUri
@@ -302,13 +302,12 @@ namespace Garvovex.JaldaRex.Scheduler
         }
 
 
-        [HelpOption]
         public string GetUsage()
         {
             var help = new HelpText { AdditionalNewLineAfterOption = true, AddDashesToOption = true };
             // Formats the process main module object into the usage line.
             help.AddPreOptionsLine(string.Format("Usage: {0}", Process.GetCurrentProcess().MainModule));
-            help.AddOptions(this);
+            help.AddOptions(new Parser().ParseArguments<Options>(new string[0]));
             return help;
         }
     }

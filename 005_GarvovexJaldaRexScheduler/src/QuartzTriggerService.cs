@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 using NHibernate;
 using NHibernate.Util;
 using Quartz;
-using Quartz.Collection;
+using System.Collections.Generic;
 using Quartz.Impl;
 using Garvovex.JaldaRex.Common;
 using Garvovex.JaldaRex.Common.Messages;
@@ -74,9 +74,9 @@ namespace Garvovex.JaldaRex.Scheduler
 				// The job is dropped with its triggers and rebuilt from the database, so a changed
 				// task type or config is picked up. A task with no enabled triggers ends up as a
 				// job with none.
-				if (_quartzScheduler.CheckExists(jobKey))
+				if (_quartzScheduler.CheckExists(jobKey).GetAwaiter().GetResult())
 				{
-					_quartzScheduler.DeleteJob(jobKey);
+					_quartzScheduler.DeleteJob(jobKey).GetAwaiter().GetResult();
 				}
 
 				AddTask(taskId);
@@ -93,9 +93,9 @@ namespace Garvovex.JaldaRex.Scheduler
 
 				// When the job exists, only this trigger is updated. When it is missing, the whole
 				// task is built, which also picks up this trigger if it is enabled.
-				if (_quartzScheduler.CheckExists(jobKey))
+				if (_quartzScheduler.CheckExists(jobKey).GetAwaiter().GetResult())
 				{
-					var job = _quartzScheduler.GetJobDetail(jobKey);
+					var job = _quartzScheduler.GetJobDetail(jobKey).GetAwaiter().GetResult();
 					AddTrigger(job, triggerId);
 				}
 				else
@@ -113,12 +113,12 @@ namespace Garvovex.JaldaRex.Scheduler
 			var triggerKey = new TriggerKey(triggerId.ToString());
 
 			// A trigger key that is not scheduled makes Quartz return false rather than throw.
-			_quartzScheduler.UnscheduleJob(triggerKey);
+			_quartzScheduler.UnscheduleJob(triggerKey).GetAwaiter().GetResult();
 		}
 
 		public void Shutdown()
 		{
-			_quartzScheduler.Shutdown(true);
+			_quartzScheduler.Shutdown(true).GetAwaiter().GetResult();
 		}
 
 		/// <summary>
@@ -148,7 +148,7 @@ namespace Garvovex.JaldaRex.Scheduler
 				}
 
 				// Add to quartz
-				_quartzScheduler.ScheduleJob(quartzJob, quartzTriggers, false);
+				_quartzScheduler.ScheduleJob(quartzJob, quartzTriggers, false).GetAwaiter().GetResult();
 			});
 		}
 
@@ -168,9 +168,9 @@ namespace Garvovex.JaldaRex.Scheduler
 				if (quartzTrigger != null)
 				{
 					// Schedule the new trigger into the job
-					if (_quartzScheduler.RescheduleJob(quartzTrigger.Key, quartzTrigger) == null)
+					if (_quartzScheduler.RescheduleJob(quartzTrigger.Key, quartzTrigger).GetAwaiter().GetResult() == null)
 					{
-						_quartzScheduler.ScheduleJob(quartzTrigger);
+						_quartzScheduler.ScheduleJob(quartzTrigger).GetAwaiter().GetResult();
 					}
 				}
 				else
@@ -201,7 +201,7 @@ namespace Garvovex.JaldaRex.Scheduler
 			// Choose implementation for each type of task
 			string taskDbName = _sessionMgr.WithStatelessSession(session =>
 			{
-				var task = session.Get<Task>(taskId);
+				var task = session.Get<Repo.Model.Task>(taskId);
 				if (task == null) return null;
 				return task.TaskType;
 			});
@@ -314,7 +314,7 @@ namespace Garvovex.JaldaRex.Scheduler
 					}
 
 					// Add to quartz
-					_quartzScheduler.ScheduleJob(quartzJob, quartzTriggers, true);
+					_quartzScheduler.ScheduleJob(quartzJob, quartzTriggers, true).GetAwaiter().GetResult();
 				}
 			});
 

@@ -34,10 +34,10 @@ namespace Garvovex.JaldaRex.Scheduler
                                                         options.RabbitUsername,
                                                         options.RabbitPassword,
                                                         (ushort)15672,
-                                                        false,
                                                         TimeSpan.FromSeconds(3),
                                                         null,
-                                                        false);
+                                                        false,
+                                                        null);
             }
             catch (Exception e)
             {
@@ -98,7 +98,7 @@ namespace Garvovex.JaldaRex.Scheduler
             foreach (var s in connectionNames)
             {
                 var connection = s;
-                Task.Factory.StartNew(() =>
+                System.Threading.Tasks.Task.Factory.StartNew(() =>
                 {
                     try
                     {

@@ -14,6 +14,7 @@ using Garvovex.JaldaRex.Repo.Service;
 using Garvovex.JaldaRex.Scheduler.Service;
 using Quartz;
 using System;
+using Action = System.Action;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -194,7 +195,7 @@ namespace Garvovex.JaldaRex.Scheduler
                 var conns = session.QueryOver<DataConnection>().List();
                 foreach (var dataConnection in conns)
                 {
-                    dataConnection.ConnectionStatus = DataConnection.DataConnectionStatus.NotDone;
+                    dataConnection.ConnectionStatus = DataConnection.DataConnectionStatus.Unknown;
                 }
             }, IsolationLevel.ReadCommitted);
         }
@@ -231,7 +232,7 @@ namespace Garvovex.JaldaRex.Scheduler
                 // change from disconnected to connected, or after a failed subscribe, which sets
                 // forceNewSubscription.
                 _isBusConnectedOld = currentBusState;
-                Task
+                System.Threading.Tasks.Task
                     .Delay(TimeSpan.FromSeconds(10))
                     .ContinueWith(
                         t => CheckBusStatusAndRegisterAllListeners(forceNewSubscription),
@@ -297,7 +298,7 @@ namespace Garvovex.JaldaRex.Scheduler
 
             // The delay is scheduled whether or not a pass ran. Cancelling the service-stop token
             // ends the loop: the continuation is cancelled and never schedules the next delay.
-            Task
+            System.Threading.Tasks.Task
                 .Delay(TimeSpan.FromSeconds(10))
                 .ContinueWith(
                     t => PeriodicReschedule(),
@@ -380,7 +381,7 @@ namespace Garvovex.JaldaRex.Scheduler
             {
                 // The broadcast repeats every 5 seconds, even after an error or a disconnected
                 // bus, until the service stops.
-                Task
+                System.Threading.Tasks.Task
                     .Delay(TimeSpan.FromSeconds(5))
                     .ContinueWith(
                         t => BroadcastEngineTopicMap(),
@@ -407,13 +408,13 @@ namespace Garvovex.JaldaRex.Scheduler
                         (includeRunningExecutions
                             ? session
                                 .Query<TaskExecution>()
-                                .Where(e => e.Status == TaskExecution.TaskExecutionStatus.Queued ||
+                                .Where(e => e.Status == TaskExecution.TaskExecutionStatus.Assigned ||
                                             e.Status == TaskExecution.TaskExecutionStatus.Running ||
-                                            e.Status == TaskExecution.TaskExecutionStatus.NotResponding ||
-                                            e.Status == TaskExecution.TaskExecutionStatus.TimeoutExpired)
+                                            e.Status == TaskExecution.TaskExecutionStatus.Timeout ||
+                                            e.Status == TaskExecution.TaskExecutionStatus.Timeout)
                             : session
                                 .Query<TaskExecution>()
-                                .Where(e => e.Status == TaskExecution.TaskExecutionStatus.Queued)
+                                .Where(e => e.Status == TaskExecution.TaskExecutionStatus.Assigned)
                                 .Where(e => 
                                     (e.LastHearthBeat.HasValue && e.LastHearthBeat.Value < lastHeartbeatDeadline) || 
                                     (e.TimeoutAt.HasValue && e.TimeoutAt.Value < now)));
@@ -431,7 +432,7 @@ namespace Garvovex.JaldaRex.Scheduler
 
                     // set last heartbeat on legacy executions
                     var legacy = session.Query<TaskExecution>()
-                        .Where(e => e.Status == TaskExecution.TaskExecutionStatus.Running || e.Status == TaskExecution.TaskExecutionStatus.Queued)
+                        .Where(e => e.Status == TaskExecution.TaskExecutionStatus.Running || e.Status == TaskExecution.TaskExecutionStatus.Assigned)
                         .Where(e => e.LastHearthBeat == null);
                     foreach (var execution in legacy)
                     {
@@ -448,7 +449,7 @@ namespace Garvovex.JaldaRex.Scheduler
             }
             finally
             {
-                Task
+                System.Threading.Tasks.Task
                     .Delay(TimeSpan.FromSeconds(10))
                     .ContinueWith(
                         t => CheckStuckExecutions(false),
@@ -469,7 +470,7 @@ namespace Garvovex.JaldaRex.Scheduler
 
                     var unreachableEngines = session
                         .Query<Repo.Model.Engine>()
-                        .Where(engine => engine.Status == Repo.Model.EngineStatus.Online || engine.Status == Repo.Model.EngineStatus.Busy)
+                        .Where(engine => engine.Status == Repo.Model.EngineStatus.Online || engine.Status == Repo.Model.EngineStatus.Running)
                         .Where(engine => engine.LastHeartbeat.HasValue && engine.LastHeartbeat.Value < lastHeartbeatDeadline);
 
                     foreach (var engine in unreachableEngines)
@@ -486,7 +487,7 @@ namespace Garvovex.JaldaRex.Scheduler
                     // check needs a value and only flags them one full threshold later.
                     var heartbeatlessEngines = session
                         .Query<Repo.Model.Engine>()
-                        .Where(engine => engine.Status == Repo.Model.EngineStatus.Online || engine.Status == Repo.Model.EngineStatus.Busy)
+                        .Where(engine => engine.Status == Repo.Model.EngineStatus.Online || engine.Status == Repo.Model.EngineStatus.Running)
                         .Where(engine => !engine.LastHeartbeat.HasValue);
 
                     foreach (var heartbeatlessEngine in heartbeatlessEngines)
@@ -504,7 +505,7 @@ namespace Garvovex.JaldaRex.Scheduler
             }
             finally
             {
-                Task
+                System.Threading.Tasks.Task
                     .Delay(TimeSpan.FromSeconds(10))
                     .ContinueWith(
                         t => CheckUnreachableEngines(),
@@ -529,7 +530,7 @@ namespace Garvovex.JaldaRex.Scheduler
                     var tasks =
                         session
                             .Query<TaskExecution>()
-                            .Where(t => t.Status == TaskExecution.TaskExecutionStatus.Ready)
+                            .Where(t => t.Status == TaskExecution.TaskExecutionStatus.Enqueued)
                             .Where(t => _schedulerSupportedTaskTypes.Contains(t.TaskType))
                             .OrderByDescending(t => t.Priority)
                             .ThenBy(t => t.Created)
@@ -537,7 +538,7 @@ namespace Garvovex.JaldaRex.Scheduler
 
                     foreach (var schedulerExec in tasks)
                     {
-                        schedulerExec.Status = TaskExecution.TaskExecutionStatus.Queued;
+                        schedulerExec.Status = TaskExecution.TaskExecutionStatus.Assigned;
 
                         // Example: a RunTimeout of 60000 queued at 10:00:00 UTC gives TimeoutAt
                         // 10:01:00. The Quartz job is created only after the status change is
@@ -596,12 +597,12 @@ namespace Garvovex.JaldaRex.Scheduler
                 .StartAt(at)
                 .Build();
 
-            _quartzScheduler.ScheduleJob(job, trigger);
+            _quartzScheduler.ScheduleJob(job, trigger).GetAwaiter().GetResult();
         }
 
         private void RemoveExecutionTimeout(Guid executionId)
         {
-            _quartzScheduler.DeleteJob(new JobKey(executionId.ToString(), TimeoutJobCategory));
+            _quartzScheduler.DeleteJob(new JobKey(executionId.ToString(), TimeoutJobCategory)).GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -691,10 +692,12 @@ namespace Garvovex.JaldaRex.Scheduler
                         }
 
                         break;
-                    case EngineServiceStatus.OnAction:
+                    // OnAction: neither EngineServiceStatus nor EngineStatus holds this status, and no
+                    // engine sends it, so this branch is never taken.
+                    case (EngineServiceStatus)(-1):
                         // OnAction also disables the engine, which removes it from the next
                         // engine-topic broadcast.
-                        SetStatus(session, engineId, Repo.Model.EngineStatus.OnAction, false);
+                        SetStatus(session, engineId, (Repo.Model.EngineStatus)(-1), false);
                         break;
                     default:
                         SetStatus(session, engineId, Repo.Model.EngineStatus.Offline);

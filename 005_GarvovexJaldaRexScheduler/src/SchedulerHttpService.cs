@@ -55,9 +55,10 @@ namespace Garvovex.JaldaRex.Scheduler
         }
       }
 
-      _options = new Options();
+      var parsed = new Parser(s => { s.IgnoreUnknownArguments = true; s.HelpWriter = Console.Error; }).ParseArguments<Options>(argsList.ToArray());
+      _options = (parsed as Parsed<Options>)?.Value ?? new Options();
       // A parse failure is only logged; startup continues with whatever options were filled in.
-      if (!Parser.Default.ParseArguments(argsList.ToArray(), _options))
+      if (parsed.Tag != ParserResultType.Parsed)
       {
         _log.Error("Some arguments could not be parsed.");
         _log.Info("Use --help for help with the command line arguments.");
@@ -76,13 +77,13 @@ namespace Garvovex.JaldaRex.Scheduler
         _log.Debug("Start container building");
         var containerBuilder = new ContainerBuilder();
         containerBuilder.RegisterInstance<Garvovex.JaldaRex.Common.Configuration.Options>(_options);
-        containerBuilder.Register(ctx => new ConfigurationStore(new TypeMapFactory(), AutoMapper.Mappers.MapperRegistry.Mappers))
+        containerBuilder.Register(ctx => new MapperConfiguration(cfg => { }))
             .AsImplementedInterfaces()
             .SingleInstance();
 
         containerBuilder
-          .RegisterType<MappingEngine>()
-          .As<IMappingEngine>();
+          .RegisterType<Mapper>()
+          .As<IMapper>();
 
         var pgHost = _options.PgHost;
         containerBuilder.RegisterModule(new Engine.Navigator.SelneTro.CommonModule());
@@ -92,7 +93,7 @@ namespace Garvovex.JaldaRex.Scheduler
         containerBuilder.RegisterModule(new SchedulerModule(_options));
         // The session factory is created lazily through the lambda; pgHost is read into a local,
         // while the other values are read from _options when it runs.
-        containerBuilder.RegisterModule(new RepoServiceModule(ignoreDbMigration: true)
+        containerBuilder.RegisterModule(new RepoServiceModule(fromScheduler: true)
         {
           SessionManager = new SessionManager(() => NHibernateUtils.CreateNHibernateSessionFactory(
                 pgHost,

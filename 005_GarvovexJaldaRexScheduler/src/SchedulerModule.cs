@@ -152,15 +152,15 @@ namespace Garvovex.JaldaRex.Scheduler
 				var schedulerFactory = new StdSchedulerFactory();
 
 				// get a Scheduler
-				var scheduler = schedulerFactory.GetScheduler();
+				var scheduler = schedulerFactory.GetScheduler().GetAwaiter().GetResult();
 				// The job factory is set before Start in OnActivated, so jobs are built through
 				// Autofac with their dependencies.
 				scheduler.JobFactory = c.Resolve<IJobFactory>();
 
 				return scheduler;
 			}).As<IScheduler>()
-				.OnActivated(c => c.Instance.Start())
-				.OnRelease(c => c.Shutdown())
+				.OnActivated(c => c.Instance.Start().GetAwaiter().GetResult())
+				.OnRelease(c => c.Shutdown().GetAwaiter().GetResult())
 				.AutoActivate()
 				.SingleInstance();
 
@@ -191,6 +191,12 @@ namespace Garvovex.JaldaRex.Scheduler
 			builder.RegisterType<OnDemandRequestListener>()
 				.As<IStartable>()
 				.As<IDisposable>()
+				.SingleInstance();
+
+			// Content request timeouts, watched for the content request service and the report
+			// transformation
+			builder.RegisterType<ContentTimeoutService>()
+				.As<IContentTimeoutService>()
 				.SingleInstance();
 
 			// Content request service

@@ -51,7 +51,7 @@ namespace Garvovex.JaldaRex.Scheduler
 
                 x.AddCommandLineDefinition("rootfolderpath", mock =>
                 {
-                    innerArgs.Add("--rootfolderpath");
+                    innerArgs.Add("--filestorage-rootfolderpath");
                     innerArgs.Add(mock);
                 });
 
@@ -88,7 +88,7 @@ namespace Garvovex.JaldaRex.Scheduler
                     {
                         // Start runs on a background task so that the service control manager is
                         // not blocked by a slow container build.
-                        Task.Factory.StartNew(() => tc.Start(innerArgs.ToArray()))
+                        System.Threading.Tasks.Task.Factory.StartNew(() => tc.Start(innerArgs.ToArray()))
                               .ContinueWith(startTask =>
                               {
                                   // Runs only when Start threw; Exception is an AggregateException

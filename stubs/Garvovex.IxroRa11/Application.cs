@@ -29,7 +29,7 @@ namespace Garvovex.IxroRa11
     /// </summary>
     [Guid("7df7c353-fc21-43a8-89e6-00dd5d3a8a8a")]
     [ClassInterface(ClassInterfaceType.None)]
-    public partial class ApplicationClass : Application
+    public partial class ApplicationClass
     {
     }
 }

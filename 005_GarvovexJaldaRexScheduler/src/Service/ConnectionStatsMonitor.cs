@@ -197,7 +197,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
 
     public bool Notify(EngineAllocationStatusMessage.ConnectionAllocation status)
     {
-      if (status.Status == EngineAllocationStatusMessage.ConnectionStatus.Open)
+      if (status.Status == EngineAllocationStatusMessage.ConnectionStatus.Connected)
       {
         // Only samples newer than the last accepted timestamp count, so a repeated or stale
         // allocation map is not averaged twice. The return value is true only when a sample was
@@ -210,7 +210,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
         }
       }
 
-      if (status.Status == EngineAllocationStatusMessage.ConnectionStatus.Closed)
+      if (status.Status == EngineAllocationStatusMessage.ConnectionStatus.Disconnected)
       {
         if (status.ShutdownMillis.HasValue && status.AllocationMapTimestamp > _lastShutdownOnTimestamp)
         {

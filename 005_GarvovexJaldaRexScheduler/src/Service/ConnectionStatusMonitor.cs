@@ -7,7 +7,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
     using Garvovex.JaldaRex.Common.Messages;
     using Garvovex.JaldaRex.Repo;
     using Garvovex.JaldaRex.Repo.Model;
-    using Garvovex.JaldaRex.Repo.Model.DataConnection;
+    using static Garvovex.JaldaRex.Repo.Model.DataConnection;
 
     /// <summary>
     /// Tracks, per connection string and engine, the last reported allocation status and when a
@@ -44,15 +44,15 @@ namespace Garvovex.JaldaRex.Scheduler.Service
 
             // Only failed and allocated entries change state; any other status leaves the stored
             // values as they are.
-            var connAllocations = status.ConnectionAllocations.Where(c => c.Status.Equals(EngineAllocationStatusMessage.ConnectionStatus.AllocationFailed) || c.Status.Equals(EngineAllocationStatusMessage.ConnectionStatus.Allocated)).ToList();
+            var connAllocations = status.ConnectionAllocations.Where(c => c.Status.Equals(EngineAllocationStatusMessage.ConnectionStatus.Error) || c.Status.Equals(EngineAllocationStatusMessage.ConnectionStatus.Connected)).ToList();
             foreach (var alloc in connAllocations)
             {
-                if (alloc.Status == EngineAllocationStatusMessage.ConnectionStatus.AllocationFailed)
+                if (alloc.Status == EngineAllocationStatusMessage.ConnectionStatus.Error)
                 {
                     var currStatus = _connectionStatusTable[alloc.ConnectionString, status.EngineId];
                     // The error timestamp is set only on the transition into failure, so repeated
                     // failure reports do not push back the retry time.
-                    if (!currStatus.HasValue || currStatus.Value != EngineAllocationStatusMessage.ConnectionStatus.AllocationFailed)
+                    if (!currStatus.HasValue || currStatus.Value != EngineAllocationStatusMessage.ConnectionStatus.Error)
                     _errorTimestamps[alloc.ConnectionString, status.EngineId] = status.LastAllocationMapTimestamp;
                 }
                 else
@@ -91,7 +91,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
                 return DataConnectionStatus.Unknown;
 
             // Snapshot the failed engines first, because the loop below writes into the same row.
-            var erroredEngines = row.Keys.Where(v => row[v].Equals(EngineAllocationStatusMessage.ConnectionStatus.AllocationFailed)).ToList();
+            var erroredEngines = row.Keys.Where(v => row[v].Equals(EngineAllocationStatusMessage.ConnectionStatus.Error)).ToList();
             foreach (var eid in erroredEngines)
             {
                 var errLog = _errorTimestamps[connectionString, eid];
@@ -112,13 +112,13 @@ namespace Garvovex.JaldaRex.Scheduler.Service
 
             // Unavailable means every engine failed; Error means some failed and at least one did
             // not.
-            if (row.Values.All(status => status.Equals(EngineAllocationStatusMessage.ConnectionStatus.AllocationFailed)))
-                return DataConnectionStatus.Unavailable;
-
-            if (row.Values.Any(status => status.Equals(EngineAllocationStatusMessage.ConnectionStatus.AllocationFailed)))
+            if (row.Values.All(status => status.Equals(EngineAllocationStatusMessage.ConnectionStatus.Error)))
                 return DataConnectionStatus.Error;
 
-            return DataConnectionStatus.Connected;
+            if (row.Values.Any(status => status.Equals(EngineAllocationStatusMessage.ConnectionStatus.Error)))
+                return DataConnectionStatus.Error;
+
+            return DataConnectionStatus.Ok;
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
             {
                 foreach (var engineStatus in _connectionStatusTable.Row(connectionString))
                 {
-                    if (engineStatus.Value == EngineAllocationStatusMessage.ConnectionStatus.AllocationFailed && engineStatus.Value != null)
+                    if (engineStatus.Value == EngineAllocationStatusMessage.ConnectionStatus.Error && engineStatus.Value != null)
                     {
                         table[connectionString, engineStatus.Key] = true;
                     }

@@ -1,7 +1,7 @@
 using System;
 using Garvovex.JaldaRex.Common.Messages;
 using Garvovex.JaldaRex.Repo.Model;
-using Garvovex.JaldaRex.Repo.Model.DataConnection;
+using static Garvovex.JaldaRex.Repo.Model.DataConnection;
 
 namespace Garvovex.JaldaRex.Scheduler.Service
 {

@@ -218,18 +218,18 @@ namespace Garvovex.JaldaRex.Scheduler.Service
 					foreach( var connectionAllocation in allocationStatus ) {
 						Notify( connectionAllocation ); //or statistic monitor
 						switch( connectionAllocation.Status ) {
-							case EngineAllocationStatusMessage.ConnectionStatus.CONSUMER:
+							case EngineAllocationStatusMessage.ConnectionStatus.Connected:
 								cntConsumers++;
 								break;
-							case EngineAllocationStatusMessage.ConnectionStatus.LOADER:
+							case EngineAllocationStatusMessage.ConnectionStatus.Connecting:
 								cntLoaders++;
 								break;
-							case EngineAllocationStatusMessage.ConnectionStatus.CLOSER:
+							case EngineAllocationStatusMessage.ConnectionStatus.Disconnecting:
 								cntCloser++;
 								break;
-							case EngineAllocationStatusMessage.ConnectionStatus.UNKNOWN:
+							case EngineAllocationStatusMessage.ConnectionStatus.Disconnected:
 								break;
-							case EngineAllocationStatusMessage.ConnectionStatus.ERROR:
+							case EngineAllocationStatusMessage.ConnectionStatus.Error:
 								break;
 						}
 					}
@@ -263,19 +263,19 @@ namespace Garvovex.JaldaRex.Scheduler.Service
 							var allConnectionStrings = _connectionStringsToIds.Keys.Where( c => _connectionStringsToIds[c] == connectionId ).ToList();
 							connectionList.Add( connection.Id );
 							foreach( var connId in connectionList ) {
-								bool isWarning = allConnectionStrings.Any( c =>_connectionStatusMonitor.GetConnectionStatus( c ) == DataConnection.DataConnectionStatus.WARNING );
-								bool isError = allConnectionStrings.Any( c => _connectionStatusMonitor.GetConnectionStatus( c ) == DataConnection.DataConnectionStatus.ERROR );
-								bool isAlive = allConnectionStrings.All( c => _connectionStatusMonitor.GetConnectionStatus( c ) == DataConnection.DataConnectionStatus.ALIVE );
+								bool isWarning = allConnectionStrings.Any( c =>_connectionStatusMonitor.GetConnectionStatus( c ) == DataConnection.DataConnectionStatus.Warning );
+								bool isError = allConnectionStrings.Any( c => _connectionStatusMonitor.GetConnectionStatus( c ) == DataConnection.DataConnectionStatus.Error );
+								bool isAlive = allConnectionStrings.All( c => _connectionStatusMonitor.GetConnectionStatus( c ) == DataConnection.DataConnectionStatus.Ok );
 								// Pending is stored only when no string is in error or warning and
 								// not all are alive.
 								bool isOk = (!isError && !isWarning && !isAlive);
 
 								// Precedence: pending, then all alive, then any warning, then
 								// error.
-								DataConnection.DataConnectionStatus r = isOk ? DataConnection.DataConnectionStatus.PENDING
-									: isAlive ? DataConnection.DataConnectionStatus.ALIVE 
-									: isWarning ? DataConnection.DataConnectionStatus.WARNING :
-									DataConnection.DataConnectionStatus.ERROR;
+								DataConnection.DataConnectionStatus r = isOk ? DataConnection.DataConnectionStatus.Unknown
+									: isAlive ? DataConnection.DataConnectionStatus.Ok 
+									: isWarning ? DataConnection.DataConnectionStatus.Warning :
+									DataConnection.DataConnectionStatus.Error;
 
 								var query = sess.CreateQuery( "update DataConnection set ConnectionStatus = :status where Id = :id" )
 									.SetParameter( "status", r )
@@ -295,10 +295,10 @@ namespace Garvovex.JaldaRex.Scheduler.Service
 				}
 
 				//Log anomalies
-				foreach( var cConn in _connectedConnections.RowsKey.Where( c => _connectionStatusMonitor.GetConnectionStatus( c ).Equals( DataConnection.DataConnectionStatus.WARNING ) ) ) {
+				foreach( var cConn in _connectedConnections.RowsKey.Where( c => _connectionStatusMonitor.GetConnectionStatus( c ).Equals( DataConnection.DataConnectionStatus.Warning ) ) ) {
 					_log.WarnFormat( "Connection {0} recorded an error in startup ", cConn );
 				}
-				var rows = _connectedConnections.RowsKey.Where( c => _connectionStatusMonitor.GetConnectionStatus( c ).Equals( DataConnection.DataConnectionStatus.ERROR ) );
+				var rows = _connectedConnections.RowsKey.Where( c => _connectionStatusMonitor.GetConnectionStatus( c ).Equals( DataConnection.DataConnectionStatus.Error ) );
 				// Connections in error status have their queued failure messages purged.
 				rows.ForEach( c => {
 					_log.WarnFormat( "Connection {0} has reached ERROR status", c );
@@ -324,7 +324,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
 			TriggerLoadBalancing( false );
 			// Reschedules itself after each period until the stop token is cancelled; Start calls
 			// this only once because of the IsStarted guard.
-			Task.Delay( _minRebalancingPeriod ).ContinueWith( t => RebalanceLoop(), _serviceStopCancellationTokenSource.Token );
+			System.Threading.Tasks.Task.Delay( _minRebalancingPeriod ).ContinueWith( t => RebalanceLoop(), _serviceStopCancellationTokenSource.Token );
 		}
 
 		private void RemoveRequestFor( IContentResponse response )
@@ -379,7 +379,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
 			foreach( var connectionId in connectionList) {
 				var allConnectionStrings = _connectionStringsToIds.Keys.Where( c => _connectionStringsToIds[c] == connectionId ).ToList();
 				foreach( var connString in allConnectionStrings ) {
-					if( _connectionStatusMonitor.GetConnectionStatus(connString) == DataConnection.DataConnectionStatus.ERROR)
+					if( _connectionStatusMonitor.GetConnectionStatus(connString) == DataConnection.DataConnectionStatus.Error)
 						_connectionStatusMonitor.ResetConnectionStatus( connString );
 				}
 			}
@@ -413,7 +413,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
 			}
 			// The plan is calculated on a separate long-running task, so callers on the message or
 			// request path are not blocked by the optimizer.
-			Task.Factory.StartNew( () => {
+			System.Threading.Tasks.Task.Factory.StartNew( () => {
 
 				lock( _rebalanceLock ) {
 					Table<String, Guid, Int32> newPlan = null;

@@ -218,7 +218,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
                 // With no requests or load there is nothing to weigh. A closure policy other than
                 // None returns an empty plan. With None, the current connecting and connected
                 // resolvers are kept as they are.
-                return _options.ForceUnusedResolversClosurePolicy != Options.ForceUnusedResolversClosure.None
+                return _options.ForceUnusedResolversClosurePolicy != Options.ForceUnusedResolversClosure.Disabled
                     ? new Table<string, Guid, int>()
                     : ConnectingAndConnectedUnion();
             }
@@ -266,7 +266,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
             #region Log
             if (Log.IsDebugEnabled)
             {
-                var unusedResolversLogicLog = _options.ConnectionFairnessPolicy == Options.ConnectionFairness.EnableConnectionFairness ?
+                var unusedResolversLogicLog = _options.ConnectionFairnessPolicy == Options.ConnectionFairness.Enabled ?
                     string.Format(". Connection fairness enabled. Decrease gain policy: {0}", _options.ResolverGainDecreasePolicy)
                     : string.Empty;
                 Log.DebugFormat("Connections to consider: {0}{1}", _connections, unusedResolversLogicLog);
@@ -449,7 +449,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
             _nodes = _engines + _cores + _connections + 2;
             _arcs = _engines + _cores + _cores * _connections;
 
-            if (_options.ConnectionFairnessPolicy == Options.ConnectionFairness.EnableConnectionFairness)
+            if (_options.ConnectionFairnessPolicy == Options.ConnectionFairness.Enabled)
             {
                 foreach (var connection in connectionsList)
                 {
@@ -667,7 +667,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
 
             var connArcsStart = arrayIdxStart + _cores * _connections;
 
-            if (_options.ConnectionFairnessPolicy == Options.ConnectionFairness.EnableConnectionFairness)
+            if (_options.ConnectionFairnessPolicy == Options.ConnectionFairness.Enabled)
             {
                 #region Log
                 if (Log.IsDebugEnabled)
@@ -740,7 +740,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
                             _capacities[arrayIdx] = 1;
 
                             //what is the gain for this resolver?
-                            if (_options.ResolverGainDecreasePolicy == Options.ResolverGainDecrease.PercentageFromPrevious)
+                            if (_options.ResolverGainDecreasePolicy == Options.ResolverGainDecrease.Proportional)
                             {
                                 //if last use all left
                                 if (j < connectionArcCapacity - 1)
@@ -883,7 +883,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
                 stopwatch.Stop();
                 var elapsedMs = stopwatch.ElapsedMilliseconds;
 
-                if (solutionResult == MinCostFlowBase.OPTIMAL || solutionResult == MinCostFlowBase.FEASIBLE)
+                if (solutionResult == MinCostFlowBase.Status.OPTIMAL || solutionResult == MinCostFlowBase.Status.FEASIBLE)
                 {
                     #region Log
                     if (Log.IsDebugEnabled)
@@ -892,7 +892,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
                         var maxFlow = solver.MaximumFlow();
 
                         Log.Debug(string.Format("{0} plan found. Stats: cores to use {1}/{2} ({3:P}), cost {4}, solver elapsed ms {5}",
-                            solutionResult == MinCostFlowBase.OPTIMAL ? "Optimal" : "Feasible",
+                            solutionResult == MinCostFlowBase.Status.OPTIMAL ? "Optimal" : "Feasible",
                             maxFlow, _cores, (double)maxFlow / _cores, cost, elapsedMs));
                     }
                     #endregion

@@ -27,12 +27,10 @@ using Garvovex.Reporting.Engine.Messages;
 
 using Garvovex.Printing;
 using Garvovex.Printing.Filters;
+using Filter = Garvovex.JaldaRex.Repo.Model.Filter;
 using Garvovex.Printing.Producer;
-using Garvovex.Printing.Sources.Config;
 using Garvovex.Printing.Trees;
 using Garvovex.Printing.Trees.Template;
-using Garvovex.Printing.Trees.Template.Db;
-using Garvovex.Printing.Trees.Template.Qv;
 
 using Garvovex.Linq;
 
@@ -209,7 +207,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
                 // The failure is published here, and an end node comes back instead of throwing,
                 // so the caller still hands it to an executor and the message handler does not
                 // publish a second failure.
-                return new EndPlanNode(onDemandRequestId);
+                return new EndPlanNode(onDemandRequestId, null);
             }
 
             // Connections with user session access get the user's domain account as identity; all
@@ -233,8 +231,8 @@ namespace Garvovex.JaldaRex.Scheduler.Service
             // the plan by request id.
             var onDemandPlanId = onDemandRequestId;
 
-            var rootNode = new RootPlanNode(onDemandPlanId);
-            var requestPlanNode = new TaskExecutionPlanNode(onDemandPlanId);
+            var rootNode = new RootPlanNode(onDemandPlanId, null);
+            var requestPlanNode = new TaskExecutionPlanNode(onDemandPlanId, null);
             rootNode.AddSuccessor(requestPlanNode);
 
             List<RootCycleProperties> rootCycleproperties = new List<RootCycleProperties>();
@@ -261,7 +259,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
 
             // Filter verification is the first real step, so a request whose filters don't check
             // out never reaches generation.
-            var filterVerificationNode = new VerifyReportFiltersPlanNode(onDemandPlanId, connectionStrings)
+            var filterVerificationNode = new VerifyReportFiltersPlanNode(onDemandPlanId, null, connectionStrings)
             {
                 UserId = userId,
                 ReportId = reportId,
@@ -272,7 +270,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
 
             // Generation is bounded by the configured on-demand timeout, e.g. 15 in the options
             // gives a 15 minute limit.
-            var reportGenerationNode = new ReportGenerationPlanNode(onDemandPlanId, report.EmptyStrategy, _options.DefaultEmptyContentText)
+            var reportGenerationNode = new ReportGenerationPlanNode(onDemandPlanId, null, report.EmptyStrategy, _options.DefaultEmptyContentText)
             {
                 Priority = priority,
                 Template = template,
@@ -289,7 +287,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
 
             filterVerificationNode.AddSuccessor(reportGenerationNode);
 
-            var artifactGenerationNode = new ArtifactGenerationPlanNode(onDemandPlanId)
+            var artifactGenerationNode = new ArtifactGenerationPlanNode(onDemandPlanId, null)
             {
                 Template = template,
                 OutputSettings = outputSettings,
@@ -304,7 +302,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
             // output format was asked for.
             var outputFormatExtension = report.HasCycle ? ReportFileExtensionId.ZIP : outputFormatId.ToFileExtension();
 
-            var publishingNode = new DestinationPublishingPlanNode(onDemandPlanId)
+            var publishingNode = new DestinationPublishingPlanNode(onDemandPlanId, null)
             {
                 IsSubscription = false,
                 TaskId = Guid.Empty,
@@ -317,7 +315,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
             };
             artifactGenerationNode.AddSuccessor(publishingNode);
 
-            var failureNode = new ReportFailurePlanNode(onDemandPlanId)
+            var failureNode = new ReportFailurePlanNode(onDemandPlanId, null)
             {
                 IsSubscription = false,
                 TaskId = Guid.Empty,

@@ -64,7 +64,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
             IsStarted = true;
             
             //ReportCleanUp
-            Task.Factory.StartNew(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 // Each loop waits first, so the first cleanup happens one full period after Start,
                 // not immediately.
@@ -84,7 +84,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
                     {
                         return;
                     }
-                    var result = _periodicCleanupService.CleanUp(PeriodicCleanUpType.Reports);
+                    var result = _periodicCleanupService.CleanUp(PeriodicCleanUpType.PublishedReports);
                     // Failures are only logged; the loop keeps running and retries on the next
                     // period. An exception thrown by CleanUp would end this loop's task for good.
                     if (!result.Success)
@@ -98,7 +98,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
             }, _tokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 
             //ReportSectionCleanUp
-            Task.Factory.StartNew(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 while (true)
                 {
@@ -112,7 +112,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
                     {
                         return;
                     }
-                    var result = _periodicCleanupService.CleanUp(PeriodicCleanUpType.ReportSections);
+                    var result = _periodicCleanupService.CleanUp(PeriodicCleanUpType.OnDemandRequests);
                     if (!result.Success)
                     {
                         foreach (var err in result.Errors)
@@ -124,7 +124,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
             }, _tokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 
             //HubReportCleanUp
-            Task.Factory.StartNew(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 while (true)
                 {
@@ -136,7 +136,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
                     {
                         return;
                     }
-                    var result = _periodicCleanupService.CleanUp(PeriodicCleanUpType.Hub);
+                    var result = _periodicCleanupService.CleanUp(PeriodicCleanUpType.PublishedToHub);
                     if (!result.Success)
                     {
                         foreach (var err in result.Errors)
@@ -148,7 +148,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
             }, _tokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 
             //ExecutionsCleanUp
-            Task.Factory.StartNew(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 while (true)
                 {
@@ -160,7 +160,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
                     {
                         return;
                     }
-                    var result = _periodicCleanupService.CleanUp(PeriodicCleanUpType.Executions);
+                    var result = _periodicCleanupService.CleanUp(PeriodicCleanUpType.TaskExecutions);
                     if (!result.Success)
                     {
                         foreach (var err in result.Errors)
@@ -172,7 +172,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
             }, _tokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 
             //FilesCleanUp
-            Task.Factory.StartNew(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 while (true)
                 {

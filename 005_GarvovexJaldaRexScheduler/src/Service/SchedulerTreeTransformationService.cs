@@ -12,7 +12,6 @@ using Garvovex.Reporting.Reports.Tree.Template.Settings;
 
 namespace Garvovex.JaldaRex.Scheduler.Service
 {
-    using Garvovex.Reporting.Common.Utils;
     using Garvovex.Printing;
     using TemplateNode = Garvovex.Printing.Trees.Template.TemplateNode;
     using SinglevalueTemplateNode = Garvovex.Reporting.Reports.Tree.Template.SingleValueNode;

@@ -38,7 +38,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
         {
             // Exceptions thrown here never reach the caller; they are only written to the log in
             // the catch below.
-            Task.Factory.StartNew(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 try
                 {

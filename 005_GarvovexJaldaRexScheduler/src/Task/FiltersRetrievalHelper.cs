@@ -3,6 +3,7 @@ using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Service;
 using Garvovex.JaldaRex.Repo.Utils;
 using Garvovex.Printing.Filters;
+using Filter = Garvovex.JaldaRex.Repo.Model.Filter;
 using System;
 using System.Collections.Generic;
 using System.Linq;

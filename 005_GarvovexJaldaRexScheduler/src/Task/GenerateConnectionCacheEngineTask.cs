@@ -1,4 +1,5 @@
 using System;
+using Action = System.Action;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
@@ -109,7 +110,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
             }
 
             // Exit if this execution is different from the last one or it was deleted
-            if (execution.Id != ExecutionId || execution.Status == TaskExecution.TaskExecutionStatus.Removed)
+            if (execution.Id != ExecutionId || execution.Status == TaskExecution.TaskExecutionStatus.Aborted)
                 return ExecutionComputationStatus.Aborted;
 
             DataConnection connection = null;
@@ -156,11 +157,11 @@ namespace Garvovex.JaldaRex.Scheduler.Task
 
             var message = $"Cache generation started on connection {connectionId}";
             //Log that execution was scheduled
-            _progressService.OnExecutionLog(ExecutionId, TaskExecutionLogLevel.Debug, message);
+            _progressService.OnExecutionLog(ExecutionId, TaskExecutionLogLevel.Info, message);
 
             // The request completes later through CacheGenerationResponseHandler, so this run
             // returns GoingAsync instead of a final status.
-            return ExecutionComputationStatus.GoingAsync;
+            return ExecutionComputationStatus.Running;
         }
 
 
@@ -209,7 +210,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
 
                     // A response from a run that is no longer the newest for its task, or whose
                     // execution was removed, is dropped without storing anything.
-                    if (execution.Id != executionId || execution.Status == TaskExecution.TaskExecutionStatus.Removed)
+                    if (execution.Id != executionId || execution.Status == TaskExecution.TaskExecutionStatus.Aborted)
                     {
                         OnExecutionAlreadyAborted(session, execution, connectionId, executionId);
                         // Returning null skips the completion logging below, so a discarded run
@@ -224,7 +225,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                         // The status is set to Success before the stream is saved. Both happen in
                         // the same session, so they are committed together.
                         cacheStream.Seek(0, SeekOrigin.Begin);
-                        _connectionService.UpdateCacheStatus(connectionId, DataConnection.CacheStatusEnum.Success, "");
+                        _connectionService.UpdateCacheStatus(connectionId, DataConnection.CacheStatusEnum.Generated, "");
                         _connectionService.SaveCacheStream(connectionId, cacheStream);
                     }
                     _connectionService.SaveConnectionFields(connectionId,
@@ -270,7 +271,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                     return () =>
                     {
                         var message = $"Cache generation finished on connection {connectionId}";
-                        _progressService.OnExecutionLog(_executionId, TaskExecutionLogLevel.Debug, message);
+                        _progressService.OnExecutionLog(_executionId, TaskExecutionLogLevel.Info, message);
 
                         //log succesful data recollection and send intermediate completed progress
                         _progressService.AddCompletionPercentage(_executionId, 1.0f, null, 0.0002f);
@@ -304,7 +305,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                     // The aborted run is still the latest one for its task, so the cache would
                     // otherwise stay in Generating. Marking it Removed records that the data was
                     // discarded.
-                    _connectionService.UpdateCacheStatus(connectionId, DataConnection.CacheStatusEnum.Removed, "Reload request has been aborted by user. Data has been discarded.");
+                    _connectionService.UpdateCacheStatus(connectionId, DataConnection.CacheStatusEnum.Aborted, "Reload request has been aborted by user. Data has been discarded.");
                 }
             }
 
@@ -315,7 +316,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                     var connectionId = request.ConnectionId;
                     // On termination the status goes back to None with a null message, unlike
                     // errors and timeouts, which store Failed.
-                    _connectionService.UpdateCacheStatus(connectionId, DataConnection.CacheStatusEnum.None, null);
+                    _connectionService.UpdateCacheStatus(connectionId, DataConnection.CacheStatusEnum.NeverGenerated, null);
                 }, System.Data.IsolationLevel.ReadCommitted);
 
                 _progressService.SetAborted(_executionId);
@@ -328,7 +329,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                     var connectionId = request.ConnectionId;
                     // Only the exception message is stored on the connection. The full exception
                     // goes to AddFailurePercentage.
-                    _connectionService.UpdateCacheStatus(connectionId, DataConnection.CacheStatusEnum.Failed, exception.Message);
+                    _connectionService.UpdateCacheStatus(connectionId, DataConnection.CacheStatusEnum.Error, exception.Message);
                 };
 
                 _sessionManager.WithSession(sessionAction, System.Data.IsolationLevel.ReadCommitted);
@@ -343,7 +344,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                 Action sessionAction = () =>
                 {
                     var connectionId = request.ConnectionId;
-                    _connectionService.UpdateCacheStatus(connectionId, DataConnection.CacheStatusEnum.Failed, "Timeout");
+                    _connectionService.UpdateCacheStatus(connectionId, DataConnection.CacheStatusEnum.Error, "Timeout");
                 };
 
                 _sessionManager.WithSession(sessionAction, System.Data.IsolationLevel.ReadCommitted);

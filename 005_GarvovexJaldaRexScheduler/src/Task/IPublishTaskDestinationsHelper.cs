@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Garvovex.JaldaRex.Common.Messages;
 using Garvovex.JaldaRex.Common.Model;
 using Garvovex.JaldaRex.Repo.Model;
+using MailTemplateFragment = Garvovex.JaldaRex.Repo.Model.MailTemplateFragment;
 
 namespace Garvovex.JaldaRex.Scheduler.Task
 {

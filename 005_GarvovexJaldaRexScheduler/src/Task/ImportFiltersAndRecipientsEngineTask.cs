@@ -8,7 +8,6 @@ using FluentNHibernate.Utils;
 using Garvovex.JaldaRex.Common.Scheduler;
 using Garvovex.JaldaRex.Common.Task;
 using Garvovex.JaldaRex.Common.Utils;
-using Garvovex.JaldaRex.Repo.DAL;
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Security;
 using Garvovex.JaldaRex.Repo.Service;
@@ -151,7 +150,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                 Log.DebugFormat("Import of filters and recipients for file with path {0} processed in {1} ms", task.ImportFilePath, timeElapsed, loggingContext);
             }
 
-            return ExecutionComputationStatus.Success;
+            return ExecutionComputationStatus.Completed;
         }
     }
 }

@@ -8,7 +8,6 @@ using Garvovex.JaldaRex.Common.Model;
 using Garvovex.JaldaRex.Common.Scheduler;
 using Garvovex.JaldaRex.Common.Task;
 using Garvovex.JaldaRex.Common.Utils;
-using Garvovex.JaldaRex.Repo.DAL;
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Service;
 
@@ -141,7 +140,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                 }
             });
 
-            return ExecutionComputationStatus.Success;
+            return ExecutionComputationStatus.Completed;
         }
 
         private void ApplyProperties(Report report, XmlNode node, ImportReportTask task)
@@ -161,7 +160,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
             var reportType = GetProperty<string>(node, "ReportType", null, x => x.ToUpperInvariant());
             try
             {
-                report.ReportTypeId = reportType.FromString();
+                report.ReportTypeId = ReportTypeExtension.FromString(reportType);
             }
             catch (Exception)
             {

@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using Autofac.Features.Indexed;
 using FluentNHibernate.Conventions;
-using Garvovex.JaldaRex.Common.Constants;
-using Garvovex.JaldaRex.Common.Extensions;
 using Garvovex.JaldaRex.Common.Messages;
 using Garvovex.JaldaRex.Common.Model;
 using Garvovex.JaldaRex.Common.Scheduler;
@@ -14,7 +12,6 @@ using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Service;
 using Garvovex.JaldaRex.Repo.Utils;
-using Garvovex.JaldaRex.Repo.Service.Custom;
 using Garvovex.Printing;
 using Garvovex.Printing.Filters;
 using Garvovex.Printing.Producer;
@@ -23,19 +20,11 @@ using Garvovex.Printing.Trees.Content;
 using Garvovex.Printing.Trees.Template;
 using Garvovex.Reporting.Engine.Messages;
 using Garvovex.Reporting.Reports.Tree;
-using Engine.Reporting.Trees.Nodes;
 using ITreeTransformationService = Garvovex.Printing.ITreeTransformationService;
 using NHibernate;
-using Garvovex.Reporting.Reports.Tree.Nodes;
-using Garvovex.JaldaRex.Repo.Service.DashboardService;
 using Garvovex.Reporting.Engine.Messages.Requests;
 using System.Data;
-using Garvovex.JaldaRex.Common.Utils.NumberUtils;
 using AutoMapper;
-using Garvovex.Printing.Trees.Content.Nodes;
-using ReportSection = Garvovex.Printing.Trees.Content.Nodes.ReportSection;
-using Garvovex.JaldaRex.Scheduler.NewsStand;
-using Garvovex.JaldaRex.Repo.FilterRetrieval;
 
 namespace Garvovex.JaldaRex.Scheduler.Task
 {
@@ -924,7 +913,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                throw new ArgumentException(String.Format("No executor found for root node of type {0}", node.GetType()));
            nodeExecutor.StartProcessing(node);
         }
-        return node != null ? ExecutionComputationStatus.Success : ExecutionComputationStatus.Abort;
+        return node != null ? ExecutionComputationStatus.Completed : ExecutionComputationStatus.Aborted;
     }
   }
 }

@@ -3,6 +3,7 @@ using Garvovex.JaldaRex.Common.Model;
 using Garvovex.JaldaRex.Common.Task;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.JaldaRex.Repo.Model;
+using MailTemplateFragment = Garvovex.JaldaRex.Repo.Model.MailTemplateFragment;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,7 +28,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                     break;
                 // Keeps only reports flagged as email attachments; order follows the scheduled
                 // list.
-                case Attachments.OnlySlected:
+                case Attachments.Some:
                     attachments = ScheduledReports.Where(r => r.IsEmailAttachment).ToList();
                     break;
                 // Any value not listed, including None, yields an empty list, never null.
@@ -90,7 +91,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
         public ReportFileExtensionId GetReportFileExtension(PublishReportTaskReport scheduledReport)
         {
             // Reports with a cycle are delivered as one zip, whatever their output format.
-            return scheduledReport.Report.HasCycle ? ReportFileExtensionId.Zip : ReportOutputFormatIdExtension.ToFileExtension(scheduledReport.OutputFormat);
+            return scheduledReport.Report.HasCycle ? ReportFileExtensionId.ZIP : ReportOutputFormatIdExtension.ToFileExtension(scheduledReport.OutputFormat);
         }
 
         /// <summary>

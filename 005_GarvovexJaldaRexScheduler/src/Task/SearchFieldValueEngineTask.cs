@@ -2,13 +2,13 @@ using Autofac;
 using Autofac.Features.AttributeFilters;
 using Garvovex.JaldaRex.Common.Scheduler;
 using System;
+using Action = System.Action;
 using System.Data;
 using System.Threading.Tasks;
 using Garvovex.JaldaRex.Repo.Model;
 using NHibernate;
 using Garvovex.JaldaRex.Common.Engine;
 using Garvovex.JaldaRex.Repo.Service;
-using Garvovex.JaldaRex.Common.Factory;
 using Garvovex.JaldaRex.Common.Task;
 using log4net;
 using Garvovex.Reporting.Engine.Messages.Responses;
@@ -118,7 +118,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                 var resp = (FieldFiltredValuesResponse)response;
                 // Logging and progress updates are returned as an action and run only after the
                 // session work ends, so they stay outside the database transaction.
-                Action postAction = _sessionManager.WithSession(session =>
+                Action postAction = _sessionManager.WithSession<Action>(session =>
                 {
                     TaskExecution execution = session.Get<TaskExecution>(request.ExecutionId);
 

@@ -9,7 +9,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
     /// <summary>
     /// Registers scheduler engine tasks and their helpers with Autofac.
     /// </summary>
-    public class TasksModule : Module
+    public class TasksModule : Autofac.Module
     {
         private static readonly NPLog _log = NPLogManager.GetLogger(typeof(TasksModule));
 

@@ -26,6 +26,11 @@ namespace System.Reflection
         }
 
         /// <summary>
+        /// A selector lambda over an instance of T that calls the method to name.
+        /// </summary>
+        public delegate object MethodSelector<in T>(T instance, Args args);
+
+        /// <summary>
         /// The method called by the selector; the instance only gives T.
         /// </summary>
         public static MethodInfo GetMedthodInfo<T, TResult>(T instance, Expression<Func<T, TResult>> selector)

@@ -49,7 +49,7 @@ namespace Garvovex.JaldaRex.Common.Task
         /// <summary>
         /// The completion status of the task
         /// </summary>
-        private ExecutionComputationStatus _status = ExecutionComputationStatus.NotStarted;
+        private ExecutionComputationStatus _status = ExecutionComputationStatus.Idle;
 
         public ExecutionComputationStatus Status => _status;
 
@@ -66,8 +66,8 @@ namespace Garvovex.JaldaRex.Common.Task
                     // Aborted gets its own exception type so callers can tell it apart from a
                     // result that is simply not ready.
                     throw new TaskAbortedException();
-                case ExecutionComputationStatus.NotStarted:
-                case ExecutionComputationStatus.InProgress:
+                case ExecutionComputationStatus.Idle:
+                case ExecutionComputationStatus.Running:
                 case ExecutionComputationStatus.Failed:
                     throw new TaskResultUnavailableException();
             }
@@ -93,7 +93,7 @@ namespace Garvovex.JaldaRex.Common.Task
 
             // parse config
             var jConfig = config as JObject;
-            ExecutionComputationStatus taskResultStatus = ExecutionComputationStatus.NotStarted;
+            ExecutionComputationStatus taskResultStatus = ExecutionComputationStatus.Idle;
 
 
             try
@@ -246,7 +246,7 @@ namespace Garvovex.JaldaRex.Common.Task
                     case ExecutionComputationStatus.Aborted:
                     case ExecutionComputationStatus.Completed:
                     case ExecutionComputationStatus.Failed:
-                    case ExecutionComputationStatus.InProgress:
+                    case ExecutionComputationStatus.Running:
                     case ExecutionComputationStatus.Aborting:
                         _status = taskResultStatus;
                         break;
@@ -273,7 +273,7 @@ namespace Garvovex.JaldaRex.Common.Task
                 case ExecutionComputationStatus.Completed:
                     _progressMonitor.AddCompletionPercentage(ExecutionId, 1, executionResult);
                     break;
-                case ExecutionComputationStatus.InProgress:
+                case ExecutionComputationStatus.Running:
                     _progressMonitor.AddCompletionPercentage(ExecutionId, 0, executionResult);
                     break;
                 case ExecutionComputationStatus.Failed:
@@ -301,7 +301,7 @@ namespace Garvovex.JaldaRex.Common.Task
             }
             catch
             {
-                executionLevel = TaskExecutionLogLevel.INFO;
+                executionLevel = TaskExecutionLogLevel.Info;
             }
 
             SendLog(executionLevel, description);
