@@ -6,18 +6,18 @@ namespace Garvovex.JaldaRex.WebEngine
 {
     public class ApiDateTimeTypeConverter : ITypeConverter<DateTime, Instant>
     {
-        public Instant Convert(ResolutionContext context)
+        public Instant Convert(DateTime source, Instant destination, ResolutionContext context)
         {
-            var sourceValue = DateTime.SpecifyKind((DateTime) context.SourceValue, DateTimeKind.Utc);
+            var sourceValue = DateTime.SpecifyKind(source, DateTimeKind.Utc);
             return Instant.FromDateTimeUtc(sourceValue);
         }
     }
 
     public class InstantTypeConverter : ITypeConverter<Instant, DateTime>
     {
-        public DateTime Convert(ResolutionContext context)
+        public DateTime Convert(Instant source, DateTime destination, ResolutionContext context)
         {
-            var sourceValue = (Instant) context.SourceValue;
+            var sourceValue = source;
             return sourceValue.ToDateTimeUtc();
         }
     }

@@ -17,14 +17,14 @@ namespace Garvovex.JaldaRex.WebEngine
             _dateTimeZoneResolver = dateTimeZoneResolver;
         }
 
-        public LocalDateTime Convert(ResolutionContext context)
+        public LocalDateTime Convert(DateTime source, LocalDateTime destination, ResolutionContext context)
         {
             // The zone is resolved on each call, so the result follows the current user's zone,
             // not a zone fixed at construction.
             DateTimeZone dateTimeZone = _dateTimeZoneResolver.GetCurrentDateTimeZone();
             // The stored value is forced to UTC kind whatever its Kind was, because
             // FromDateTimeUtc accepts only UTC values.
-            var sourceDateTimeWithKind = DateTime.SpecifyKind((DateTime)context.SourceValue, DateTimeKind.Utc);
+            var sourceDateTimeWithKind = DateTime.SpecifyKind(source, DateTimeKind.Utc);
             Instant instant = Instant.FromDateTimeUtc(sourceDateTimeWithKind);
             // For example, 12:00 UTC in a UTC+2 zone gives a local time of 14:00.
             var zdt = new ZonedDateTime(instant, dateTimeZone, CalendarSystem.Iso);

@@ -17,12 +17,12 @@ namespace Garvovex.JaldaRex.WebEngine
             _dateTimeZoneResolver = dateTimeZoneResolver;
         }
 
-        public DateTime Convert(ResolutionContext context)
+        public DateTime Convert(LocalDateTime source, DateTime destination, ResolutionContext context)
         {
             DateTimeZone dateTimeZone = _dateTimeZoneResolver.GetCurrentDateTimeZone();
             // Leniently resolves gaps and overlaps: a time skipped by a clock change is moved
             // forward, and an ambiguous time takes the earlier offset, so no exception is thrown.
-            var instant = dateTimeZone.AtLeniently((LocalDateTime)context.SourceValue);
+            var instant = dateTimeZone.AtLeniently(source);
             
             // The result has DateTimeKind.Utc; for example, 14:00 local in UTC+2 becomes 12:00.
             return instant.ToDateTimeUtc();

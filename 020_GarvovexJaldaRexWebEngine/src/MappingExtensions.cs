@@ -11,7 +11,7 @@ namespace Garvovex.JaldaRex.WebEngine {
 		/// Registers the paged map as a side effect and returns the expression unchanged so calls
 		/// keep chaining.
 		/// </summary>
-		public static IMappingExpression<TSrc, TDest> IncludePagedResultMapping<TSrc, TDest>(this IMappingExpression<TSrc, TDest> expression, IConfiguration c)
+		public static IMappingExpression<TSrc, TDest> IncludePagedResultMapping<TSrc, TDest>(this IMappingExpression<TSrc, TDest> expression, IProfileExpression c)
 		{
 			c.CreateMap<DataPage<TSrc>, PagedResponse<TDest>>()
 			.ForMember(dest => dest.List, opt => opt.MapFrom(src => src.Result.ToArray()))
@@ -21,7 +21,7 @@ namespace Garvovex.JaldaRex.WebEngine {
 		}
 
 		public static IMappingExpression<TSrc, TDest> IncludeListResultMapping<TSrc, TDest>
-			(this IMappingExpression<TSrc, TDest> expression, IConfiguration c)
+			(this IMappingExpression<TSrc, TDest> expression, IProfileExpression c)
 		{
 			c.CreateMap<ApiDataPage<TSrc>, ApiPagedResponse<TDest>>()
 				.ForMember(dest => dest.Items, opt => opt.MapFrom(src => src.Result.ToArray()))
@@ -31,7 +31,7 @@ namespace Garvovex.JaldaRex.WebEngine {
 		}
 		
 		public static IMappingExpression<TSrc, TDest> CreateInvertedMapping<TSrc, TDest>
-			(this IMappingExpression<TSrc, TDest> expression, IConfiguration c)
+			(this IMappingExpression<TSrc, TDest> expression, IProfileExpression c)
 		{
 			// The reverse map uses only default conventions, so ForMember settings on the forward
 			// map are not reversed.

@@ -24,7 +24,7 @@ namespace Garvovex.JaldaRex.WebEngine
 {
     public partial class ViewModelAutoMapperConfiguration
     {
-        public void Configure(IConfiguration c, IDateTimeZoneResolver dateTimeZoneResolver)
+        public void Configure(IProfileExpression c, IDateTimeZoneResolver dateTimeZoneResolver)
         {
             // Local times are converted through the supplied time zone resolver, so conversion
             // depends on the zone it resolves.
@@ -128,7 +128,7 @@ namespace Garvovex.JaldaRex.WebEngine
             c.CreateMap<Repo.Model.TaskReportToConditionEvaluation, WebEngine.Model.TaskReportToConditionEvaluation>().ReverseMap();
 
             c.CreateMap<WebEngine.Model.ConditionRuleItem, Repo.Model.ConditionRuleItem>()
-                .ConstructUsing(ctx =>
+                .ConstructUsing((ctx, resolutionContext) =>
                 {
                     // The type name is lowercased, so "Chart" and "CHART" both match. Any other
                     // name gives a null rule item.
@@ -163,7 +163,7 @@ namespace Garvovex.JaldaRex.WebEngine
                 .IncludePagedResultMapping(c)
                 .ForMember(r => r.Filters, opt => opt.Ignore()); // Manually mapping filters
             c.CreateMap<WebEngine.Model.Report, Repo.Model.Report>()
-                .ForMember(r => r.App, opt => opt.MapFrom(r => ResolveApp(r.App)))
+                .ForMember(r => r.App, opt => opt.MapFrom(r => ResolveApp(r.AppId)))
                 .ForMember(r => r.TemplateFile, opt => opt.MapFrom(r => ResolveTemplateFile(r.ReportTypeId, r.TemplateFileId)))
                 .ForMember(r => r.Filters, opt => opt.Ignore()) // Manually mapping filters
                 .AfterMap((src, dest) => src.Filters.ForEach(f =>
@@ -191,7 +191,7 @@ namespace Garvovex.JaldaRex.WebEngine
             c.CreateMap<Repo.Model.ReportCycleField, WebEngine.Model.ReportCycleField>()
                 .ReverseMap();
             c.CreateMap<WebEngine.Model.ReportCycleField, Repo.Model.ReportCycleField>()
-                .ForMember(d => d.DataConnection, opt => opt.MapFrom(s => ConnectionUtils.Base64CompressUuid(s.DataConnection.Id)));
+                .ForMember(d => d.DataConnection, MapCycleFieldDataConnection);
 
             c.CreateMap<Repo.Model.Report, ReportWithAvailableOutputFormats>()
                 .IncludePagedResultMapping(c)
@@ -259,7 +259,7 @@ namespace Garvovex.JaldaRex.WebEngine
                             field.Value = int.TryParse(field.Value, out id) ? null : field.Value;
                             // The warning records the user id and the value left behind, so a
                             // field that lost its link can be traced.
-                            Log.Warning($"The Id of a public filter for user {src.Id} is null. field value updated to {field.Value}.");
+                            Log.Warn($"The Id of a public filter for user {src.Id} is null. field value updated to {field.Value}.");
                             continue;
                         }
 
@@ -272,8 +272,8 @@ namespace Garvovex.JaldaRex.WebEngine
                 .IncludePagedResultMapping(c);
             c.CreateMap<BareUser, Repo.Model.User>();
             c.CreateMap<Repo.Model.User, LoginUser>()
-                .ForMember(u => u.Roles, opt => opt.ResolveUsing(s => s.GetRoles()))
-                .ForMember(u => u.Username, dr => dr.ResolveUsing(res => res.Name));
+                .ForMember(u => u.Roles, opt => opt.MapFrom(s => s.GetRoles()))
+                .ForMember(u => u.Username, dr => dr.MapFrom(res => res.Name));
             c.CreateMap<Repo.Model.UserGroup, BareUserGroup>()
                 .IncludePagedResultMapping(c);
             c.CreateMap<BareUserGroup, Repo.Model.UserGroup>();
@@ -351,7 +351,7 @@ namespace Garvovex.JaldaRex.WebEngine
             c.CreateMap<Repo.Model.App, WebEngine.Model.App>()
                 .IncludePagedResultMapping(c);
             c.CreateMap<WebEngine.Model.App, Repo.Model.App>()
-                .ForMember(a => a.SmtpConfiguration, opt => opt.MapFrom(s => ResolveSmtpConfiguration(s.SmtpConfiguration)));
+                .ForMember(a => a.SmtpConfiguration, opt => opt.MapFrom(s => ResolveSmtpConfiguration(s.SmtpConfigurationId)));
             c.CreateMap<Repo.Model.App, AppForNpClient>()
                 .IncludePagedResultMapping(c)
                 .ForMember(d => d.Id, s => s.MapFrom(r => r.Id.ToString("N")));
@@ -401,7 +401,7 @@ namespace Garvovex.JaldaRex.WebEngine
                 .ForMember(d => d.Navigator, s => s.MapFrom(i => _connectionUtils.GetNavigator(i)))
                 .ForMember(d => d.Type, s => s.MapFrom(i => _connectionUtils.GetConnectionType(i)))
                 .ForMember(d => d.IxroRaLocalConnection, s => s.MapFrom(i => _connectionUtils.GetIxroRaConnectionString(i, IxroRaConnectionType.Local)))
-                .ForMember(d => d.IxroRaServerConnection, s => s.MapFrom(i => _connectionUtils.GetIxroRaConnectionString(i, IxroRaConnectionType.Distributed)))
+                .ForMember(d => d.IxroRaServerConnection, s => s.MapFrom(i => _connectionUtils.GetIxroRaConnectionString(i, IxroRaConnectionType.Server)))
                 .ForMember(d => d.IxroRaClusterConnection, s => s.MapFrom(i => _connectionUtils.GetIxroRaConnectionString(i, IxroRaConnectionType.Cluster)))
                 .ForMember(d => d.SelneTroConnection, s => s.MapFrom(i => _connectionUtils.GetSelneTroConnectionString(i)))
                 .AfterMap((repo, web) =>
@@ -450,11 +450,11 @@ namespace Garvovex.JaldaRex.WebEngine
             c.CreateMap<Repo.Model.AppFolder, BareFolder>()
                 .IncludePagedResultMapping(c);
             c.CreateMap<BareFolder, Repo.Model.AppFolder>()
-                .ForMember(d => d.App, opt => opt.MapFrom(r => ResolveApp(r.App)));
+                .ForMember(d => d.App, opt => opt.MapFrom(r => ResolveApp(r.AppId)));
             c.CreateMap<Repo.Model.AppFolder, WebEngine.Model.AppFolder>()
                 .IncludePagedResultMapping(c);
             c.CreateMap<WebEngine.Model.AppFolder, Repo.Model.AppFolder>()
-                .ForMember(d => d.App, opt => opt.MapFrom(r => ResolveApp(r.App)));
+                .ForMember(d => d.App, opt => opt.MapFrom(r => ResolveApp(r.AppId)));
             c.CreateMap<Repo.Model.FolderDestination, WebEngine.Model.FolderDestination>();
             c.CreateMap<WebEngine.Model.FolderDestination, Repo.Model.FolderDestination>();
             
@@ -484,7 +484,7 @@ namespace Garvovex.JaldaRex.WebEngine
                 .BeforeMap((src, dst) =>
                 {
                     // Only date filters are converted. Other types keep just their text value.
-                    if (src.Type != QueryFilterFieldType.Date)
+                    if (src.Type != QueryFilterFieldType.DateTime)
                         return;
 
                     DateTime parsedDate;
@@ -526,7 +526,7 @@ namespace Garvovex.JaldaRex.WebEngine
             c.CreateMap<FieldVariable, WebEngine.Model.Variable>()
                 .IncludePagedResultMapping(c);
             c.CreateMap<WebEngine.Model.Variable, Repo.Model.Variable>()
-                .ConstructUsing(ctx =>
+                .ConstructUsing((ctx, resolutionContext) =>
                 {
                     // A variable with no type maps to null instead of a typed instance.
                     if (ctx.VariableType == null)
@@ -584,7 +584,7 @@ namespace Garvovex.JaldaRex.WebEngine
                 .IncludePagedResultMapping(c)
                 .ReverseMap();
 
-            c.CreateMap<LicenseService, License>();
+            c.CreateMap<LicenseService, Model.License>();
 
             // Activation Emails
             c.CreateMap<Repo.Model.PasswordResetRequest, WebEngine.Model.PasswordResetRequest>().ReverseMap();
@@ -617,7 +617,7 @@ namespace Garvovex.JaldaRex.WebEngine
                 .ForMember(d => d.Values, s => s.Ignore());
 
             c.CreateMap<Repo.Model.FilterFieldValue, ApiFilterFieldValue>()
-                .ForMember(d => d.Type, s => s.ResolveUsing(MapFilterFieldValueToValueType));
+                .ForMember(d => d.Type, s => s.MapFrom(v => MapFilterFieldValueToValueType(v)));
 
             c.CreateMap<ApiFilter, Filter>()
                 .ForMember(d => d.App, s => s.Ignore());
@@ -643,7 +643,7 @@ namespace Garvovex.JaldaRex.WebEngine
             c.CreateMap<ApiRole, Role>();
 
             c.CreateMap<OnDemandRequest, ApiOnDemandRequestStatus>()
-                .ForMember(d => d.Status, s => s.ResolveUsing(o => MapStatus(o.Status)))
+                .ForMember(d => d.Status, s => s.MapFrom(o => MapStatus(o.Status)))
                 .ForMember(d => d.RequestType, s => s.MapFrom(i => i.Type))
                 .ForMember(d => d.ReportType, s => s.MapFrom(i => i.GetReportType()));
             // Items are copied into an array before mapping.

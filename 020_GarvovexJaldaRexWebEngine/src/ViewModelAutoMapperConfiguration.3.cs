@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Garvovex.JaldaRex.WebEngine.Utils;
 using NodaTime;
+using FilterFieldValue = Garvovex.Printing.Filters.FilterFieldValue;
 
 namespace Garvovex.JaldaRex.WebEngine
 {
@@ -97,17 +98,17 @@ namespace Garvovex.JaldaRex.WebEngine
             return value.Evaluate ? "expression" : "text";
         }
 
-        private static void MapPublishTaskWebDestination(IMemberConfigurationExpression<Repo.Model.PublishReportTask> opt)
+        private static void MapPublishTaskWebDestination<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.PublishReportTask, TDestination, TMember> opt)
         {
             opt.MapFrom(s => s.GetWebDestination());
         }
 
-        private static void IgnoreRepoTaskMember(IMemberConfigurationExpression<Repo.Model.PublishReportTask> opt)
+        private static void IgnoreRepoTaskMember<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.PublishReportTask, TDestination, TMember> opt)
         {
             opt.Ignore();
         }
         
-        private static void MapBareTaskApp(IMemberConfigurationExpression<Model.BarePublishReportTask> s)
+        private static void MapBareTaskApp<TDestination, TMember>(IMemberConfigurationExpression<Model.BarePublishReportTask, TDestination, TMember> s)
         {
             s.MapFrom(i => new Repo.Model.App()
             {
@@ -115,31 +116,32 @@ namespace Garvovex.JaldaRex.WebEngine
             });
         }
 
-        private static void MapHubDestinations(IMemberConfigurationExpression<Repo.Model.PublishReportTask> opt)
+        private static void MapHubDestinations<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.PublishReportTask, TDestination, TMember> opt)
         {
             opt.MapFrom(s => s.GetHubDestinations());
         }
 
-        private static void MapFolderDestinations(IMemberConfigurationExpression<Repo.Model.PublishReportTask> opt)
+        private static void MapFolderDestinations<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.PublishReportTask, TDestination, TMember> opt)
         {
             opt.MapFrom(s => s.GetFolderDestinations());
         }
 
-        private static void MapWebDestination(IMemberConfigurationExpression<Repo.Model.PublishReportTask> opt)
+        private static void MapWebDestination<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.PublishReportTask, TDestination, TMember> opt)
         {
             opt.MapFrom(s => s.GetWebDestination());
         }
 
-        private static void MapSmtpDestination(IMemberConfigurationExpression<Repo.Model.PublishReportTask> opt)
+        private static void MapSmtpDestination<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.PublishReportTask, TDestination, TMember> opt)
         {
             opt.MapFrom(s => s.GetSmtpDestination());
         }
 
-        private static void IgnoreRepoTaskDestinationMember(IMemberConfigurationExpression<Repo.Model.PublishReportTask> opt)
+        private static void IgnoreRepoTaskDestinationMember<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.PublishReportTask, TDestination, TMember> opt)
         {
             opt.Ignore();
         }
 
+#if OLDER_FILTER_MODEL
         private void MapPublishTaskFilters(Model.PublishReportTask src, Repo.Model.PublishReportTask dest)
         {
             // A filter whose FieldName matches the destination's SelfFilter custom field is merged
@@ -199,13 +201,14 @@ namespace Garvovex.JaldaRex.WebEngine
                 }
             });
         }
+#endif
 
-        private static void IgnoreApiTaskMember(IMemberConfigurationExpression<Model.PublishReportTask> opt)
+        private static void IgnoreApiTaskMember<TDestination, TMember>(IMemberConfigurationExpression<Model.PublishReportTask, TDestination, TMember> opt)
         {
             opt.Ignore();
         }
 
-        private static void MapTaskApp(IMemberConfigurationExpression<Model.PublishReportTask> s)
+        private static void MapTaskApp<TDestination, TMember>(IMemberConfigurationExpression<Model.PublishReportTask, TDestination, TMember> s)
         {
             s.MapFrom(i => new Repo.Model.App()
             {
@@ -239,7 +242,7 @@ namespace Garvovex.JaldaRex.WebEngine
             }
         }
 
-        private static void MapSubscriptionTaskId(IMemberConfigurationExpression<Repo.Model.Subscription> r)
+        private static void MapSubscriptionTaskId<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.Subscription, TDestination, TMember> r)
         {
             r.MapFrom(src => src.Task.Id);
         }
@@ -282,6 +285,7 @@ namespace Garvovex.JaldaRex.WebEngine
             return null;
         }
 
+#if OLDER_FILTER_MODEL
         private void MapReportFilters(Model.Report src, Repo.Model.Report dest)
         {
             // Filters on the report's own custom field are merged into SelfFilter; all others
@@ -339,13 +343,14 @@ namespace Garvovex.JaldaRex.WebEngine
                 }
             });
         }
+#endif
 
-        private static void IgnoreApiReportMember(IMemberConfigurationExpression<Model.Report> opt)
+        private static void IgnoreApiReportMember<TDestination, TMember>(IMemberConfigurationExpression<Model.Report, TDestination, TMember> opt)
         {
             opt.Ignore();
         }
 
-        private static void MapTemplateFile(IMemberConfigurationExpression<Model.Report> s)
+        private static void MapTemplateFile<TDestination, TMember>(IMemberConfigurationExpression<Model.Report, TDestination, TMember> s)
         {
             // An empty Guid means the report has no template, so the mapping yields null instead
             // of a File with an empty id.
@@ -354,7 +359,7 @@ namespace Garvovex.JaldaRex.WebEngine
                 );
         }
 
-        private static void MapReportApp(IMemberConfigurationExpression<Model.Report> exp)
+        private static void MapReportApp<TDestination, TMember>(IMemberConfigurationExpression<Model.Report, TDestination, TMember> exp)
         {
             exp.MapFrom(i => new Repo.Model.App()
             {
@@ -363,7 +368,7 @@ namespace Garvovex.JaldaRex.WebEngine
             });
         }
 
-        private static void MapCycleFieldDataConnection(IMemberConfigurationExpression<Model.ReportCycleField> s)
+        private static void MapCycleFieldDataConnection<TDestination, TMember>(IMemberConfigurationExpression<Model.ReportCycleField, TDestination, TMember> s)
         {
             s.MapFrom(i => new Repo.Model.DataConnection()
             {
@@ -371,21 +376,22 @@ namespace Garvovex.JaldaRex.WebEngine
             });
         }
 
-        private void MapOutputFormats(IMemberConfigurationExpression<Repo.Model.Report> s)
+        private void MapOutputFormats<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.Report, TDestination, TMember> s)
             => s.MapFrom(i => OutputFormatsFor(i));
 
         /// <summary>
         /// Every mapping produces a fresh id, so the source id is never carried over.
         /// </summary>
-        private static void MapNewId(IMemberConfigurationExpression<Repo.Model.Report> s)
+        private static void MapNewId<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.Report, TDestination, TMember> s)
             => s.MapFrom(r => Guid.NewGuid());
 
-        private static void IgnoreRepoReportMember(IMemberConfigurationExpression<Repo.Model.Report> s)
+        private static void IgnoreRepoReportMember<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.Report, TDestination, TMember> s)
             => s.Ignore();
 
-        private static void MapIsAdmin(IMemberConfigurationExpression<Repo.Model.User> dr)
+        private static void MapIsAdmin<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.User, TDestination, TMember> dr)
             => dr.MapFrom(s => s.IsAdminFromRoles());
 
+#if OLDER_FILTER_MODEL
         private void MapUserFilters(Garvovex.JaldaRex.WebEngine.Model.User src, Repo.Model.User dest)
         {
             // Filters on the user's own custom field are merged into SelfFilter; all others become
@@ -437,25 +443,23 @@ namespace Garvovex.JaldaRex.WebEngine
                 }
             });
         }
+#endif
 
-        private static void IgnoreApiUserMember(IMemberConfigurationExpression<Garvovex.JaldaRex.WebEngine.Model.User> opt)
+        private static void IgnoreApiUserMember<TDestination, TMember>(IMemberConfigurationExpression<Garvovex.JaldaRex.WebEngine.Model.User, TDestination, TMember> opt)
         {
             opt.Ignore();
         }
 
-        private static void MapUserName(IMemberConfigurationExpression<Repo.Model.User> dr)
-            => dr.ResolveUsing(res => res.Name);
-
         /// <summary>
         /// Role names are lower-cased so that API clients can compare them without regard to case.
         /// </summary>
-        private static void MapRoleNames(IMemberConfigurationExpression<Repo.Model.User> dr)
+        private static void MapRoleNames<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.User, TDestination, TMember> dr)
             => dr.MapFrom(e => e.Roles.Select(r => r.Name.ToLowerInvariant()).ToArray());
 
-        private static void MapAdvancedSettings(IMemberConfigurationExpression<Repo.Model.PublishedReport> s)
+        private static void MapAdvancedSettings<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.PublishedReport, TDestination, TMember> s)
             => s.MapFrom(i => RepoAdvancedSettingsUtils.GetAdvanceSettingsDictionary(i.AdvancedSettings));
 
-        private static void MapOutputFormat(IMemberConfigurationExpression<Repo.Model.PublishedReport> s)
+        private static void MapOutputFormat<TDestination, TMember>(IMemberConfigurationExpression<Repo.Model.PublishedReport, TDestination, TMember> s)
             => s.MapFrom(i => i.OutputFormat.ToString());
     }
 }

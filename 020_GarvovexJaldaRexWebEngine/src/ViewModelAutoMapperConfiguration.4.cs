@@ -17,27 +17,27 @@ namespace Garvovex.JaldaRex.WebEngine
 {
     public partial class ViewModelAutoMapperConfiguration
     {
-        private static void InitPublishedReport(IMemberConfigurationExpression<WebModel.PublishedReport> s) => s.MapFrom(i => RepoAdvancedSettingsUtils.GetJsonForAdvancedSettings(i.AdvancedSettings));
-        private static void InitPublishReportTaskReport(IMemberConfigurationExpression<RepoModel.PublishReportTaskReport> s) => s.MapFrom(i => RepoAdvancedSettingsUtils.GetAdvanceSettingsDictionary(i.AdvancedSettings));
-        private static void InitPublishReportTaskReportToString(IMemberConfigurationExpression<RepoModel.PublishReportTaskReport> s) => s.MapFrom(i => i.OutputFormat.ToString());
+        private static void InitPublishedReport<TDestination, TMember>(IMemberConfigurationExpression<WebModel.PublishedReport, TDestination, TMember> s) => s.MapFrom(i => RepoAdvancedSettingsUtils.GetJsonForAdvancedSettings(i.AdvancedSettings));
+        private static void InitPublishReportTaskReport<TDestination, TMember>(IMemberConfigurationExpression<RepoModel.PublishReportTaskReport, TDestination, TMember> s) => s.MapFrom(i => RepoAdvancedSettingsUtils.GetAdvanceSettingsDictionary(i.AdvancedSettings));
+        private static void InitPublishReportTaskReportToString<TDestination, TMember>(IMemberConfigurationExpression<RepoModel.PublishReportTaskReport, TDestination, TMember> s) => s.MapFrom(i => i.OutputFormat.ToString());
         /// <summary>
         /// The parse is case-sensitive and throws on a null, empty or unknown name, so the incoming
         /// text must match a ReportOutputFormatId member exactly, or be its number.
         /// </summary>
-        private static void InitPublishReportTaskReport_ReportOutputFormatId(IMemberConfigurationExpression<WebModel.PublishReportTaskReport> s) => s.MapFrom(i => (ReportOutputFormatId) Enum.Parse(typeof(ReportOutputFormatId), i.OutputFormatId, false));
-        private static void InitWebEngineReportPublishReportTaskReport(IMemberConfigurationExpression<WebModel.PublishReportTaskReport> s) => s.MapFrom(i => RepoAdvancedSettingsUtils.GetJsonForAdvancedSettings(i.AdvancedSettings));
+        private static void InitPublishReportTaskReport_ReportOutputFormatId<TDestination, TMember>(IMemberConfigurationExpression<WebModel.PublishReportTaskReport, TDestination, TMember> s) => s.MapFrom(i => (ReportOutputFormatId) Enum.Parse(typeof(ReportOutputFormatId), i.OutputFormatId, false));
+        private static void InitWebEngineReportPublishReportTaskReport<TDestination, TMember>(IMemberConfigurationExpression<WebModel.PublishReportTaskReport, TDestination, TMember> s) => s.MapFrom(i => RepoAdvancedSettingsUtils.GetJsonForAdvancedSettings(i.AdvancedSettings));
 
-        private static void InitPublishReportTaskReport_Report(IMemberConfigurationExpression<WebModel.PublishReportTaskReport> s)
+        private static void InitPublishReportTaskReport_Report<TDestination, TMember>(IMemberConfigurationExpression<WebModel.PublishReportTaskReport, TDestination, TMember> s)
         {
             s.MapFrom(i => new RepoModel.Report { Id = i.ReportId });
         }
 
-        private static void InitPublishReportTaskRecipient(IMemberConfigurationExpression<WebModel.PublishReportTaskRecipient> s)
+        private static void InitPublishReportTaskRecipient<TDestination, TMember>(IMemberConfigurationExpression<WebModel.PublishReportTaskRecipient, TDestination, TMember> s)
         {
             s.MapFrom(i => new RepoModel.UserGroup {Id = i.RecipientId });
         }
 
-        private static void InitPublishReportTask(IMemberConfigurationExpression<RepoModel.PublishReportTask> opt)
+        private static void InitPublishReportTask<TDestination, TMember>(IMemberConfigurationExpression<RepoModel.PublishReportTask, TDestination, TMember> opt)
         {
             // The task back-reference is skipped so that mapping a child does not build or
             // overwrite its parent task.
@@ -52,7 +52,7 @@ namespace Garvovex.JaldaRex.WebEngine
                 src.Destinations.Add(src.SmtpDestination);
         }
 
-        private static void InitApp(IMemberConfigurationExpression<WebModel.App> s)
+        private static void InitApp<TDestination, TMember>(IMemberConfigurationExpression<WebModel.App, TDestination, TMember> s)
         {
             s.MapFrom(i => new RepoModel.SmtpConfiguration { Id = i.SmtpConfigurationId });
         }
@@ -60,20 +60,20 @@ namespace Garvovex.JaldaRex.WebEngine
         /// <summary>
         /// The "N" format writes the Guid as 32 hex digits with no hyphens or braces.
         /// </summary>
-        private static void InitAppRepo(IMemberConfigurationExpression<RepoModel.App> r) => r.MapFrom(s => s.Id.ToString("N"));
-        private static void InitFilterField(IMemberConfigurationExpression<WebModel.FilterField> s) => s.MapFrom(i => new RepoModel.Filter {Id = i.FilterId});
-        private static void InitIxroRaConnectionStringClusterId(IMemberConfigurationExpression<IxroRaConnectionString> opt) => opt.Ignore();
-        private static void InitIxroRaConnectionStringHasAuthentication(IMemberConfigurationExpression<IxroRaConnectionString> s) => s.MapFrom(i => i.HasAuthentication());
-        private static void InitIxroRaConnectionStringNavigatorDocument(IMemberConfigurationExpression<IxroRaConnectionString> opt) => opt.Ignore();
-        private static void InitIxroRaConnectionStringNavigatorDocumentPath(IMemberConfigurationExpression<IxroRaConnectionString> s) => s.MapFrom(i => i.DocumentPath.Replace("qvp://", ""));
+        private static void InitAppRepo<TDestination, TMember>(IMemberConfigurationExpression<RepoModel.App, TDestination, TMember> r) => r.MapFrom(s => s.Id.ToString("N"));
+        private static void InitFilterField<TDestination, TMember>(IMemberConfigurationExpression<WebModel.FilterField, TDestination, TMember> s) => s.MapFrom(i => new RepoModel.Filter {Id = i.FilterId});
+        private static void InitIxroRaConnectionStringClusterId<TDestination, TMember>(IMemberConfigurationExpression<IxroRaConnectionString, TDestination, TMember> opt) => opt.Ignore();
+        private static void InitIxroRaConnectionStringHasAuthentication<TDestination, TMember>(IMemberConfigurationExpression<IxroRaConnectionString, TDestination, TMember> s) => s.MapFrom(i => i.HasAuthentication());
+        private static void InitIxroRaConnectionStringNavigatorDocument<TDestination, TMember>(IMemberConfigurationExpression<IxroRaConnectionString, TDestination, TMember> opt) => opt.Ignore();
+        private static void InitIxroRaConnectionStringNavigatorDocumentPath<TDestination, TMember>(IMemberConfigurationExpression<IxroRaConnectionString, TDestination, TMember> s) => s.MapFrom(i => i.DocumentPath.Replace("qvp://", ""));
         /// <summary>
         /// This user id member is filled from the authentication flag, not from a user id.
         /// </summary>
-        private static void InitIxroRaConnectionStringNavigatorDocumentUserId(IMemberConfigurationExpression<IxroRaConnectionString> s) => s.MapFrom(i => i.HasAuthentication());
-        private static void InitIxroRaConnectionStringNavigatorHasAuthentication(IMemberConfigurationExpression<IxroRaConnectionString> s) => s.MapFrom(i => i.HasAuthentication());
-        private static void InitIxroRaConnectionStringNavigatorPath(IMemberConfigurationExpression<IxroRaConnectionString> s) => s.MapFrom(i => i.GetDocumentPath());
-        private static void InitIxroRaConnectionStringNavigatorIxroRaClusterId(IMemberConfigurationExpression<IxroRaConnectionString> s) => s.MapFrom(i => i.GetClusterId());
-        private static void InitIxroRaConnectionStringNavigatorCluster(IMemberConfigurationExpression<IxroRaConnectionString> s) => s.MapFrom(i => i.GetQmsUrl());
+        private static void InitIxroRaConnectionStringNavigatorDocumentUserId<TDestination, TMember>(IMemberConfigurationExpression<IxroRaConnectionString, TDestination, TMember> s) => s.MapFrom(i => i.HasAuthentication());
+        private static void InitIxroRaConnectionStringNavigatorHasAuthentication<TDestination, TMember>(IMemberConfigurationExpression<IxroRaConnectionString, TDestination, TMember> s) => s.MapFrom(i => i.HasAuthentication());
+        private static void InitIxroRaConnectionStringNavigatorPath<TDestination, TMember>(IMemberConfigurationExpression<IxroRaConnectionString, TDestination, TMember> s) => s.MapFrom(i => i.GetDocumentPath());
+        private static void InitIxroRaConnectionStringNavigatorIxroRaClusterId<TDestination, TMember>(IMemberConfigurationExpression<IxroRaConnectionString, TDestination, TMember> s) => s.MapFrom(i => i.GetClusterId());
+        private static void InitIxroRaConnectionStringNavigatorCluster<TDestination, TMember>(IMemberConfigurationExpression<IxroRaConnectionString, TDestination, TMember> s) => s.MapFrom(i => i.GetQmsUrl());
 
         /// <summary>
         /// The one repo flag is copied onto each connection variant that the mapping produced; a
@@ -91,14 +91,14 @@ namespace Garvovex.JaldaRex.WebEngine
                 web.IxroRaClusterConnection.ApplyUserSessionAccess = repo.ApplyUserSessionAccess;
         }
 
-        private void InitDataConnectionSelneTroConnection(IMemberConfigurationExpression<RepoModel.DataConnection> s) => s.MapFrom(i => _connectionUtils.GetSelneTroConnectionString(i));
-        private void InitDataConnectionIxroRaClusterConnection(IMemberConfigurationExpression<RepoModel.DataConnection> s) => s.MapFrom(i => _connectionUtils.GetIxroRaConnectionString(i, IxroRaConnectionType.IxroRaCluster));
-        private void InitDataConnectionIxroRaDirectAccessConnection(IMemberConfigurationExpression<RepoModel.DataConnection> s) => s.MapFrom(i => _connectionUtils.GetIxroRaConnectionString(i, IxroRaConnectionType.IxroRaDirectAccess));
-        private void InitDataConnectionIxroRaServerConnection(IMemberConfigurationExpression<RepoModel.DataConnection> s) => s.MapFrom(i => _connectionUtils.GetIxroRaConnectionString(i, IxroRaConnectionType.IxroRaServer));
-        private void InitDataConnectionIxroRaConnectionType(IMemberConfigurationExpression<RepoModel.DataConnection> s) => s.MapFrom(i => _connectionUtils.GetConnectionType(i));
-        private void InitDataConnectionNavigator(IMemberConfigurationExpression<RepoModel.DataConnection> s) => s.MapFrom(i => _connectionUtils.GetNavigator(i));
+        private void InitDataConnectionSelneTroConnection<TDestination, TMember>(IMemberConfigurationExpression<RepoModel.DataConnection, TDestination, TMember> s) => s.MapFrom(i => _connectionUtils.GetSelneTroConnectionString(i));
+        private void InitDataConnectionIxroRaClusterConnection<TDestination, TMember>(IMemberConfigurationExpression<RepoModel.DataConnection, TDestination, TMember> s) => s.MapFrom(i => _connectionUtils.GetIxroRaConnectionString(i, IxroRaConnectionType.Cluster));
+        private void InitDataConnectionIxroRaDirectAccessConnection<TDestination, TMember>(IMemberConfigurationExpression<RepoModel.DataConnection, TDestination, TMember> s) => s.MapFrom(i => _connectionUtils.GetIxroRaConnectionString(i, IxroRaConnectionType.Local));
+        private void InitDataConnectionIxroRaServerConnection<TDestination, TMember>(IMemberConfigurationExpression<RepoModel.DataConnection, TDestination, TMember> s) => s.MapFrom(i => _connectionUtils.GetIxroRaConnectionString(i, IxroRaConnectionType.Server));
+        private void InitDataConnectionIxroRaConnectionType<TDestination, TMember>(IMemberConfigurationExpression<RepoModel.DataConnection, TDestination, TMember> s) => s.MapFrom(i => _connectionUtils.GetConnectionType(i));
+        private void InitDataConnectionNavigator<TDestination, TMember>(IMemberConfigurationExpression<RepoModel.DataConnection, TDestination, TMember> s) => s.MapFrom(i => _connectionUtils.GetNavigator(i));
 
-        private void InitDataConnectionApplyUserSessionAccess(IMemberConfigurationExpression<WebModel.DataConnection> s) => s.MapFrom(i => GetApplyUserSessionAccess(i));
+        private void InitDataConnectionApplyUserSessionAccess<TDestination, TMember>(IMemberConfigurationExpression<WebModel.DataConnection, TDestination, TMember> s) => s.MapFrom(i => GetApplyUserSessionAccess(i));
 
         private void ConvertSmtpConfiguration(WebModel.SmtpConfiguration s, RepoModel.SmtpConfiguration d)
         {
@@ -107,15 +107,15 @@ namespace Garvovex.JaldaRex.WebEngine
             d.SetPassword(s.Password, _stringCipher);
         }
 
-        private static void InitBareFolder(IMemberConfigurationExpression<WebModel.BareFolder> s) => s.MapFrom(i => new RepoModel.App { Id = i.AppId });
-        private static void InitAppFolder(IMemberConfigurationExpression<WebModel.AppFolder> s) => s.MapFrom(i => new RepoModel.App { Id = i.AppId });
-        private static void InitImportReportTask(IMemberConfigurationExpression<WebModel.ImportReportTask> s) => s.MapFrom(i => new RepoModel.App { Id = i.AppId });
+        private static void InitBareFolder<TDestination, TMember>(IMemberConfigurationExpression<WebModel.BareFolder, TDestination, TMember> s) => s.MapFrom(i => new RepoModel.App { Id = i.AppId });
+        private static void InitAppFolder<TDestination, TMember>(IMemberConfigurationExpression<WebModel.AppFolder, TDestination, TMember> s) => s.MapFrom(i => new RepoModel.App { Id = i.AppId });
+        private static void InitImportReportTask<TDestination, TMember>(IMemberConfigurationExpression<WebModel.ImportReportTask, TDestination, TMember> s) => s.MapFrom(i => new RepoModel.App { Id = i.AppId });
 
         private static void ConvertQueryFilter(WebModel.QueryFilter src, RepoModel.QueryFilter dst)
         {
             // Only date filters get a typed value; every other filter type maps its raw string
             // alone.
-            if (src.Type != RepoModel.QueryFilterFieldType.Date)
+            if (src.Type != RepoModel.QueryFilterFieldType.DateTime)
                 return;
 
             DateTime date;
@@ -133,7 +133,7 @@ namespace Garvovex.JaldaRex.WebEngine
         /// <summary>
         /// Execution logs are passed in the order SortedLogs returns them, not in stored order.
         /// </summary>
-        private void InitExecutionSmtpLog(IMemberConfigurationExpression<RepoModel.TaskExecution> s) => s.MapFrom(i => SortedLogs(i));
+        private void InitExecutionSmtpLog<TDestination, TMember>(IMemberConfigurationExpression<RepoModel.TaskExecution, TDestination, TMember> s) => s.MapFrom(i => SortedLogs(i));
 
         private static RepoModel.Variable ConvertVariable(WebModel.Variable ctx)
         {

@@ -15,20 +15,21 @@ using Garvovex.JaldaRex.WebEngine.Model.API;
 using System.Linq;
 using Garvovex.JaldaRex.Common.Model;
 using Garvovex.Reporting.Engine.Messages;
-using Garvovex.JaldaRex.WebEngine.Model.Validations;
 using Garvovex.JaldaRex.Common.Utils;
 
 namespace Garvovex.JaldaRex.WebEngine
 {
     public partial class ViewModelAutoMapperConfiguration
     {
-        private readonly IMappingEngine _mapper;
+        private readonly Lazy<IMapper> _lazyMapper;
+        // The mapper is built from the configuration on first use, after Configure has filled it.
+        private IMapper _mapper => _lazyMapper.Value;
         private readonly IStringCipher _stringCipher;
         private readonly ConnectionUtils _connectionUtils;
 
-        public ViewModelAutoMapperConfiguration(IMappingEngine mapper, IStringCipher stringCipher, ConnectionUtils connectionUtils)
+        public ViewModelAutoMapperConfiguration(Lazy<IMapper> mapper, IStringCipher stringCipher, ConnectionUtils connectionUtils)
         {
-            _mapper = mapper;
+            _lazyMapper = mapper;
             _stringCipher = stringCipher;
             _connectionUtils = connectionUtils;
         }

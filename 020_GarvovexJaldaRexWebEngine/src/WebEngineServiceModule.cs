@@ -6,10 +6,11 @@ namespace Garvovex.JaldaRex.WebEngine
     using System.Security.Principal;
     using System.Web;
     using Autofac;
+    using Autofac.Integration.WebApi;
     using Controllers;
     using Controllers.API;
-    using Controllers.MonitorController;
-    using Controllers.UsersController;
+    using static Controllers.MonitorController;
+    using static Controllers.UsersController;
     using DotNetOpenAuth.Messaging.Bindings;
     using EasyNetQ;
     using EasyNetQ.Consumer;
@@ -21,14 +22,12 @@ namespace Garvovex.JaldaRex.WebEngine
     using Garvovex.JaldaRex.Repo.Service;
     using Garvovex.JaldaRex.Repo.Utils;
     using Garvovex.JaldaRex.WebEngine.Utils;
-    using Garvovex.Printing.Messages;
     using Garvovex.Reporting.Engine.Messages;
     using Repo.Model;
     using AutoMapper;
-    using AutoMapper.Mappers;
     using Newtonsoft.Json;
 
-    public class WebEngineServiceModule : Module
+    public class WebEngineServiceModule : Autofac.Module
     {
         public ISessionManager SessionManager { get; set; }
         public Options Options { get; set; }
@@ -97,8 +96,8 @@ namespace Garvovex.JaldaRex.WebEngine
 
             // AutoMapper configuration and engine are singletons so mappings are built once and
             // shared across requests.
-            builder.Register(ctx => new ConfigurationStore(new TypeMapFactory(), MapperRegistry.Mappers)).AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<MappingEngine>().As<IMappingEngine>().SingleInstance();
+            builder.Register(ctx => new AutoMapper.Configuration.MapperConfigurationExpression()).AsSelf().AsImplementedInterfaces().SingleInstance();
+            builder.Register(ctx => new Mapper(new MapperConfiguration(ctx.Resolve<AutoMapper.Configuration.MapperConfigurationExpression>()))).As<IMapper>().SingleInstance();
 
             builder.RegisterType<ViewModelAutoMapperConfiguration>().SingleInstance();
 

@@ -102,9 +102,10 @@ namespace Garvovex.JaldaRex.WebEngine
             //force TLS1.2 and TLS1.1
             ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
 
-            _options = new Options();
+            var parsed = Parser.Default.ParseArguments<Options>(argsList.ToArray());
+            _options = (parsed as Parsed<Options>)?.Value ?? new Options();
             // A parse failure is only logged; startup continues with whatever options were filled.
-            if (!Parser.Default.ParseArguments(argsList.ToArray(), _options))
+            if (parsed.Tag != ParserResultType.Parsed)
             {
                 _log.Error("Some arguments could not be parsed.");
                 _log.Info("Use --help for help with the command line arguments.");
@@ -174,7 +175,7 @@ namespace Garvovex.JaldaRex.WebEngine
                 var resolver = new AutofacWebApiDependencyResolver(container);
 
                 //configuring viewmodel automapper
-                container.Resolve<ViewModelAutoMapperConfiguration>().Configure(container.Resolve<IConfiguration>(), container.Resolve<IDateTimeZoneResolver>());
+                container.Resolve<ViewModelAutoMapperConfiguration>().Configure(container.Resolve<IMapperConfigurationExpression>(), container.Resolve<IDateTimeZoneResolver>());
 
                 // The Windows sign-in server is opened before the main server; a timeout on either
                 // aborts startup and kills the proxies.

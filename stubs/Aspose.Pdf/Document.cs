@@ -84,7 +84,7 @@ namespace Aspose.Pdf
         public Page this[int index] => new Page(document, index);
     }
 
-    public class Page
+    public partial class Page
     {
         internal Page(Document document, int number)
         {

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace Aspose.Pdf
 {
-    public class License
+    public partial class License
     {
         public void SetLicense(Stream stream)
         {

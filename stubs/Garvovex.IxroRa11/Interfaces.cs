@@ -1376,7 +1376,7 @@ namespace Garvovex.IxroRa11
         IArrayOfFieldValue GetDeselectedValues(int _MaxNoOfValues, bool _UseDefaultSortOrder);
         IArrayOfFieldValue GetExcludedSelectedValues(int _MaxNoOfValues, bool _UseDefaultSortOrder);
         IArrayOfFieldValue GetExcludedValues(int _MaxNoOfValues, bool _UseDefaultSortOrder);
-        IFieldFlags GetFieldFlags(bool _SupressOnlyAndHasInfo);
+        IFieldFlags GetFieldFlags(bool get_backend);
         string GetFractile(double _FractileValue);
         double GetGrandMemberValue(short _MemberId);
         long GetHighestFrequency();
@@ -1403,12 +1403,12 @@ namespace Garvovex.IxroRa11
         void ParetoSelect(string _Expression, double _Percentage, bool _SelectComplement);
         void ResetInputFieldValues(short _ResetMode, object _Elements_ArrayOfInt);
         object SearchFor(string _Match, bool _IncludeExcluded, int _MaxNoOfMatches);
-        bool Select(string _Match, bool _SoftLock, int _ExcludedValuesMode);
+        bool Select(string _Match, bool toggleMode, int noEvents);
         bool SelectAll(bool _SoftLock);
         bool SelectAndValues(IArrayOfFieldValue _FieldValues, IArrayOfFieldValue _FieldNotValues, bool _SoftLock);
         bool SelectExcluded(bool _SoftLock);
         bool SelectPossible(bool _SoftLock);
-        bool SelectValues(IArrayOfFieldValue _FieldValues, bool _ToggleMode, bool _SoftLock);
+        bool SelectValues(IArrayOfFieldValue _FieldValues, bool softLock, bool noEvents);
         void ServerSideExport(string _Path, string _Separator, int _CodePage, bool _Append);
         void ServerSideExportEx(string _Path, string _Separator, int _Mode, int _CodePage, bool _Append);
         void SetDefaultSortCriteria(ISortCriteria _SortCriteria);
@@ -1477,7 +1477,7 @@ namespace Garvovex.IxroRa11
         IReport GetDocReport(string _Id);
         IArrayOfReportInfo GetDocReportInfo();
         IArrayOfReport GetDocReports();
-        Field GetField(string _FieldName, string _StateName);
+        Field GetField(string _FieldName, string _StateName = "");
         int GetFieldCount();
         IFieldDescription GetFieldDescription(string _FieldName);
         IArrayOfFieldDescription GetFieldDescriptions();

@@ -129,6 +129,9 @@ namespace Garvovex.IxroRa11
         void SetProperties(IVariableProperties _Properties);
     }
 
+    public partial interface Field { int GetNoOfNumericValues(); }
+    public partial interface IFieldFlags { bool HasSelection { get; } }
+
     public partial interface IVariableValue { string String { get; } bool IsNum { get; } double Number { get; } }
 
     // Every kind of sheet object is also a sheet object.
@@ -150,4 +153,12 @@ namespace Garvovex.IxroRa11
     public partial interface Container : SheetObject { }
     public partial interface Graph : SheetObject { }
     public partial interface GraphBasics : SheetObject { }
+
+    /// <summary>Kinds of a conditional definition: never, always, or on a condition.</summary>
+    public enum CondExDefTypeEnum : short
+    {
+        COND_EX_FALSE = 0,
+        COND_EX_TRUE,
+        COND_EX_COND
+    }
 }

@@ -82,6 +82,7 @@ namespace Garvovex.JaldaRex.Common.Model
         Pivot,
         Qvw,
         WordEngine,
+        JaldaRex,
     }
 
     public enum RequestSourceType

@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
 
 namespace Garvovex.JaldaRex.Repo.Model
 {
     public class Subscription
     {
+        public Guid Id { get; set; }
         public PublishReportTask Task { get; set; }
         public TimeBasedTrigger TaskTrigger { get; set; }
         public PublishReportTaskReport TaskReport { get; set; }

@@ -244,7 +244,16 @@ namespace Garvovex.JaldaRex.Repo.Model
             Timeout,
             Warning,
             Failing,
-            CompletedWithWarning
+            CompletedWithWarning,
+            Queued,
+            WaitingIncremental,
+            Scheduled,
+            WaitIncrementalAborted,
+            Skipped,
+            Delayed,
+            Missed,
+            Killed,
+            Late
         }
 
         #endregion

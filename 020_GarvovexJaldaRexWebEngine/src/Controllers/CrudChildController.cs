@@ -20,7 +20,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         /// <summary>
         /// Mapping engine
         /// </summary>
-        protected readonly IMappingEngine Mapper;
+        protected readonly IMapper Mapper;
 
         /// <summary>
         /// Session manager
@@ -45,7 +45,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         /// <summary>
         /// Parametrized constructor
         /// </summary>
-        public CrudChildController(NPLog logger, ISessionManager sessionManager, IMappingEngine mapper,
+        public CrudChildController(NPLog logger, ISessionManager sessionManager, IMapper mapper,
             ICrudChildService<TParentModel, TChildModel> service, HttpHelper httpHelper, PagedController<TChildView, TChildModel>.ActionFactory actionFactory)
         {
             // All dependencies come in through the constructor, so callers create instances

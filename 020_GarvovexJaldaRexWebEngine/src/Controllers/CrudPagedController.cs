@@ -21,14 +21,14 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
     /// </summary>
     public class CrudPagedController<TV, TD> : ICrudPagedController<TV, TD>
     {
-        protected readonly IMappingEngine Mapper;
+        protected readonly IMapper Mapper;
         protected readonly ISessionManager SessionManager;
         protected readonly ICrudPagedService<TD> _service;
         protected readonly HttpHelper _httpHelper;
         private readonly NPLog _log;
         private readonly PagedController<TV, TD> _pagedController;
 
-        public CrudPagedController(NPLog logger, ISessionManager sessionManager, IMappingEngine mapper, ICrudPagedService<TD> service, HttpHelper httpHelper)
+        public CrudPagedController(NPLog logger, ISessionManager sessionManager, IMapper mapper, ICrudPagedService<TD> service, HttpHelper httpHelper)
         {
             _log = logger;
             SessionManager = sessionManager;

@@ -30,7 +30,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         private readonly CrudPagedController<TimeBasedTrigger, Repo.Model.TimeBasedTrigger>.Factory _timeBasedTriggerPagedControllerFactory;
         private readonly ISchedulerClient _schedulerClient;
         private readonly Options _options;
-        private readonly IMappingEngine _mapper;
+        private readonly IMapper _mapper;
         private readonly ConnectionStringDiagnoserService _connectionStringDiagnoserService;
 
         public DataConnectionsController(IDataConnectionService service,
@@ -45,7 +45,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
             HttpHelper httpHelper,
             ISchedulerClient schedulerClient,
             Options options,
-            IMappingEngine mapper,
+            IMapper mapper,
             ConnectionStringDiagnoserService connectionStringDiagnoserService)
         {
             _service = service;
@@ -260,7 +260,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
             // Passing resetCache: false runs the cache task without first resetting the existing
             // cache. The response is the connection mapped to the view model.
             return _httpHelper.WithSessionAndErrorHandling<DataConnection, Repo.Model.DataConnection>(Request, "Cache could not be refreshed", () =>
-                _service.RunGenerateCacheTask(id, resetCache: false)
+                _service.RunGenerateCacheTask(id, false)
             );
         }
 

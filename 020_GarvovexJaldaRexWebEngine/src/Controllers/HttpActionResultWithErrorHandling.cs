@@ -9,6 +9,7 @@ using System.Web.Http;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.JaldaRex.Repo;
 using Garvovex.JaldaRex.WebEngine.Model;
+using Task = System.Threading.Tasks.Task;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers
 {

@@ -21,9 +21,9 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers {
 
         private static readonly NPLog _log = NPLogManager.GetLogger(typeof(HttpHelper));
         private readonly ISessionManager _sessionManager;
-        private readonly IMappingEngine _mapper;
+        private readonly IMapper _mapper;
 
-        public HttpHelper(ISessionManager sessionManager, IMappingEngine mapper) {
+        public HttpHelper(ISessionManager sessionManager, IMapper mapper) {
             _sessionManager = sessionManager;
             _mapper = mapper;
         }
@@ -79,7 +79,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers {
             TV view = default(TV);
 
             var response = WithErrorHandling(request, notFoundMsg, () => {
-                view = WithSessionAndMapping<TV, TD>(body);
+                view = WithSessionAndMapping<TV, TD>(body, m => _mapper.Map<TD, TV>(m));
                 return view;
             });
 

@@ -22,15 +22,15 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         [Route("")]
         public HttpResponseMessage Get()
         {
-            return _httpHelper.WithSessionAndErrorHandling<License, LicenseService>(Request, "not found",
+            return _httpHelper.WithSessionAndErrorHandling<Model.License, LicenseService>(Request, "not found",
                 () => _service.Get());
         }
 
         [Route("")]
         [HttpPut]
-        public HttpResponseMessage Put(License webLicense)
+        public HttpResponseMessage Put(Model.License webLicense)
         {
-            return _httpHelper.WithSessionAndErrorHandling<License, LicenseService>(Request, "Unable to Activate",
+            return _httpHelper.WithSessionAndErrorHandling<Model.License, LicenseService>(Request, "Unable to Activate",
                 () =>
                 {
                     if(!webLicense.ControlNumber.HasValue && webLicense.LefFile != null)
@@ -49,7 +49,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         [HttpDelete]
         public HttpResponseMessage Delete()
         {
-            return _httpHelper.WithSessionAndErrorHandling<License, LicenseService>(Request, "Unable to Activate", () =>
+            return _httpHelper.WithSessionAndErrorHandling<Model.License, LicenseService>(Request, "Unable to Activate", () =>
             {
                 _service.Delete();
                 return _service.Get();
@@ -60,7 +60,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         [Route("update")]
         public HttpResponseMessage UpdateLicenseLef(HttpRequestMessage request)
         {
-            return _httpHelper.WithSessionAndErrorHandling<License, LicenseService>(Request, "Unable to Update", () =>
+            return _httpHelper.WithSessionAndErrorHandling<Model.License, LicenseService>(Request, "Unable to Update", () =>
             {
                 _service.UpdateLicense();
                 return _service.Get();

@@ -7,6 +7,7 @@ using Garvovex.JaldaRex.Repo;
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Service;
 using Garvovex.JaldaRex.WebEngine.Model;
+using SamlConfiguration = Garvovex.JaldaRex.Repo.Model.SamlConfiguration;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers
 {
@@ -14,11 +15,11 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
     public class LoginSettingsController : ApiController
     {
         private readonly HttpHelper _http;
-        private readonly IMappingEngine _mapper;
+        private readonly IMapper _mapper;
         private readonly ISamlConfigurationService _samlConfigurationService;
         private readonly ISettingsService _settingsService;
 
-        public LoginSettingsController(ISettingsService settingsService, ISamlConfigurationService samlConfigurationService, HttpHelper http, IMappingEngine mapper)
+        public LoginSettingsController(ISettingsService settingsService, ISamlConfigurationService samlConfigurationService, HttpHelper http, IMapper mapper)
         {
             _settingsService = settingsService;
             _samlConfigurationService = samlConfigurationService;

@@ -56,7 +56,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
             private readonly ITaskExecutionService _taskExecutionService;
             private readonly HttpHelper _helper;
 
-            public MonitorPagedController(NPLog logger, ISessionManager sessionManager, IMappingEngine mapper, ITaskExecutionService taskExecutionService, HttpHelper helper)
+            public MonitorPagedController(NPLog logger, ISessionManager sessionManager, IMapper mapper, ITaskExecutionService taskExecutionService, HttpHelper helper)
                 : base(logger, sessionManager, mapper, taskExecutionService, helper)
             {
                 _taskExecutionService = taskExecutionService;

@@ -25,6 +25,8 @@ using Garvovex.JaldaRex.Repo.Utils;
 using Garvovex.Printing.Trees;
 using Garvovex.JaldaRex.WebEngine.Controllers.API;
 using Garvovex.JaldaRex.WebEngine.Model;
+using Report = Garvovex.JaldaRex.Repo.Model.Report;
+using DataConnection = Garvovex.JaldaRex.Repo.Model.DataConnection;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers
 {
@@ -104,13 +106,13 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
             private readonly IFileService _fileService;
             private readonly HttpHelper _helper;
             private readonly NPLog _log;
-            private readonly IMappingEngine _mapper;
+            private readonly IMapper _mapper;
             private readonly IOnDemandService _onDemandService;
             private readonly IReportService _service;
             private readonly ISessionManager _sessionManager;
             private readonly IUserService _userService;
             private readonly Options _options;
-            public NpApiReportController(NPLog logger, ISessionManager sessionManager, IMappingEngine mapper, HttpHelper helper, IReportService service, IFileService fileService, IOnDemandService onDemandService, 
+            public NpApiReportController(NPLog logger, ISessionManager sessionManager, IMapper mapper, HttpHelper helper, IReportService service, IFileService fileService, IOnDemandService onDemandService, 
                 FileNameResolver fileNameResolver, IAuthenticationService authenticationService, IAuthorizationService authorizationService, IStringCipher stringCipher, Func<string, Printing.ConnectionString> connectionStringFactory, Options options)
             {
                 _log = logger;

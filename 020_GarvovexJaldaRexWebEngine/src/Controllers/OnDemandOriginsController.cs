@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Web.Http;
 using Garvovex.JaldaRex.Repo;
+using Garvovex.JaldaRex.Repo.Service;
 using Garvovex.JaldaRex.WebEngine.Model;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers

@@ -6,7 +6,6 @@ using log4net.Core;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Service;
-using Garvovex.JaldaRex.WebEngine.Middleware.Utils;
 using Garvovex.JaldaRex.WebEngine.Model;
 using System.ServiceModel;
 using FluentNHibernate.Conventions;
@@ -24,7 +23,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
     public class OnDemandPagedController<TV, TD>
     {
         private readonly HttpHelper _httpHelper;
-        private readonly IMappingEngine _mapper;
+        private readonly IMapper _mapper;
         private readonly IPagedService<TD> _service;
         private readonly ISessionManager _sessionManager;
         private NPLog _log;
@@ -34,7 +33,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
             Func<int, int, IList<KeyValuePair<string, bool>>, QueryFilter[], DataPage<TD>> action);
         public delegate OnDemandPagedController<TV, TD> Factory(IPagedService<TD> service);
 
-        public OnDemandPagedController(NPLog logger, ISessionManager sessionManager, IMappingEngine mapper, Func<int, int, IList<KeyValuePair<string, bool>>, QueryFilter[], DataPage<TD>> action, ApiHttpHelper httpHelper)
+        public OnDemandPagedController(NPLog logger, ISessionManager sessionManager, IMapper mapper, Func<int, int, IList<KeyValuePair<string, bool>>, QueryFilter[], DataPage<TD>> action, ApiHttpHelper httpHelper)
         {
             _log = logger;
             _sessionManager = sessionManager;

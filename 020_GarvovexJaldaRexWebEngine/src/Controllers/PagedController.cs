@@ -9,7 +9,6 @@ using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Service;
 using Garvovex.JaldaRex.WebEngine.Controllers.API;
-using Garvovex.JaldaRex.WebEngine.Middleware.Utils;
 using Garvovex.JaldaRex.WebEngine.Model;
 using Garvovex.JaldaRex.WebEngine.Model.API;
 using QueryFilter = Garvovex.JaldaRex.Repo.Model.QueryFilter;
@@ -19,7 +18,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
     public partial class PagedController<TV, TD>
     {
         private readonly HttpHelper _httpHelper;
-        private readonly IMappingEngine _mapper;
+        private readonly IMapper _mapper;
         private readonly IPagedService<TD> _service;
         private readonly ISessionManager _sessionManager;
         private NPLog _log;
@@ -30,7 +29,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
 
         public delegate PagedController<TV, TD> Factory(IPagedService<TD> service);
 
-        public PagedController(NPLog logger, ISessionManager sessionManager, IMappingEngine mapper,
+        public PagedController(NPLog logger, ISessionManager sessionManager, IMapper mapper,
             Func<int, int, IList<KeyValuePair<string, bool>>, QueryFilter[], DataPage<TD>> action, HttpHelper httpHelper)
         {
             _log = logger;
@@ -100,7 +99,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
                     var convertedFilters = _mapper.Map<QueryFilter[]>(filters);
 
                     // Unlike Get, the offset here is passed as it is, without subtracting one.
-                    var res = _action(convertedOffset, convertedLimit, convertedSorting, convertedFilters);
+                    var res = (_listAction ?? _action)(convertedOffset, convertedLimit, convertedSorting, convertedFilters);
 
                     var dataPage = new ApiDataPage<TD>
                     {
@@ -124,12 +123,12 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
     internal class ApiPagedController<TV, TD> : PagedController<TV, TD>
     {
         
-        public ApiPagedController(NPLog logger, ISessionManager sessionManager, IMappingEngine mapper,
+        public ApiPagedController(NPLog logger, ISessionManager sessionManager, IMapper mapper,
             Func<int, int, IList<KeyValuePair<string, bool>>, QueryFilter[], DataPage<TD>> action, ApiHttpHelper httpHelper) : base(logger, sessionManager, mapper, action, httpHelper)
         {
         }
 
-        public ApiPagedController(NPLog logger, ISessionManager sessionManager, IMappingEngine mapper,
+        public ApiPagedController(NPLog logger, ISessionManager sessionManager, IMapper mapper,
             IPagedService<TD> service, ApiHttpHelper httpHelper) : base(logger, sessionManager, mapper, service, httpHelper)
         {
         }

@@ -12,12 +12,12 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
     public class PasswordResetController : ApiController
     {
         private readonly HttpHelper _httpHelper;
-        private readonly IMappingEngine _mapper;
+        private readonly IMapper _mapper;
         private readonly IPasswordResetService _service;
         private readonly ISmtpConfigurationService _smtpConfigurationService;
 
         public PasswordResetController(IPasswordResetService service,
-            ISmtpConfigurationService smtpConfigurationService, HttpHelper httpHelper, IMappingEngine mapper)
+            ISmtpConfigurationService smtpConfigurationService, HttpHelper httpHelper, IMapper mapper)
         {
             _service = service;
             _smtpConfigurationService = smtpConfigurationService;
@@ -67,7 +67,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
                         if (!_smtpConfigurationService.IsSmtpConfigured())
                         {
                             throw new Repo.ServiceException("No smtp configuration present in the database",
-                                Repo.ServiceExceptionCode.SmtpNotConfigured);
+                                Repo.ServiceExceptionCode.NoSmtpConfiguration);
                         }
 
                         _service.SendResetLinkEmail(request, baseUrl);

@@ -5,7 +5,6 @@ using System.Web.Http;
 using Newtonsoft.Json;
 using Garvovex.JaldaRex.Common.Messages;
 using Garvovex.JaldaRex.Repo.Service;
-using Garvovex.JaldaRex.WebEngine.Model.PlanMonitor;
 using Garvovex.JaldaRex.WebEngine.Utils;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers

@@ -10,9 +10,10 @@ using System.Web.Http;
 using AutoMapper;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.JaldaRex.Repo.Service;
-using Garvovex.JaldaRex.WebEngine.Common;
 using Garvovex.JaldaRex.WebEngine.Model;
 using Garvovex.JaldaRex.WebEngine.Utils;
+using File = System.IO.File;
+using Task = System.Threading.Tasks.Task;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers
 {
@@ -73,7 +74,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         {
             // A filter counts as starred only with the Eq operator on the field "starred",
             // compared case-insensitively.
-            var starred = filterRequest.Filters.Where(f => f.Op == Repo.Model.QueryFilterOperation.Eq && f.Field.ToLowerInvariant() == "starred");
+            var starred = filterRequest.Filters.Where(f => f.Op == Repo.Model.QueryFilterOperation.Equals && f.Field.ToLowerInvariant() == "starred");
             // SingleOrDefault throws if more than one such filter is sent. With none, the
             // unfiltered data source is used.
             var controller = starred.SingleOrDefault() != null ? _pagedControllerForStarred : _pagedController;

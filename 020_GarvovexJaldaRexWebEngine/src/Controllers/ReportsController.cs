@@ -27,7 +27,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
     {
         private readonly HttpHelper _httpHelper;
         private readonly ICrudPagedController<Report, Repo.Model.Report> _crudController;
-        private readonly IMappingEngine _mapper;
+        private readonly IMapper _mapper;
         private readonly IReportService _service;
         private readonly IReportExportImportService _importService;
         private readonly IDataConnectionsMatchingService _connectionsMatchingService;
@@ -43,7 +43,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
 
         public ReportsController(
             Common.Utils.NPLog logger,
-            IMappingEngine mapper,
+            IMapper mapper,
             IReportService service,
             IReportExportImportService importService,
             IDataConnectionsMatchingService connectionsMatchingService,
@@ -215,7 +215,8 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
                     {
                         // The password is turned into a SecureString before it reaches the export
                         // service. Whether the file gets a password depends on the request.
-                        var fileInfo = _importService.GetExportFileInfo(id, request.Password.ToSecureString(), IsInternetExplorer());
+                        _importService.GetExportFileInfo(id, request.Password.ToSecureString(), IsInternetExplorer(), out var memory, out var fileName);
+                        var fileInfo = new { Memory = memory, FileName = fileName };
 
                         // The export stream may have been written to and left at its end.
                         // Rewinding it makes the response start at the first byte; without this a

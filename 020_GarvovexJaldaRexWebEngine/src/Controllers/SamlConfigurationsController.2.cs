@@ -7,7 +7,6 @@ using System.Web.Http;
 using ComponentSpace.SAML2;
 using ComponentSpace.SAML2.Assertions;
 using ComponentSpace.SAML2.Bindings;
-using ComponentSpace.SAML2.Configuration;
 using ComponentSpace.SAML2.Metadata;
 using ComponentSpace.SAML2.Protocols;
 using Garvovex.JaldaRex.Common.Utils;

@@ -5,11 +5,9 @@ using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
 using AutoMapper;
-using Garvovex.JaldaRex.Common.Models;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.JaldaRex.Repo.SAML;
 using Garvovex.JaldaRex.Repo.Service;
-using Garvovex.JaldaRex.WebEngine.Middleware.Utils;
 using Garvovex.JaldaRex.WebEngine.Model;
 using Garvovex.JaldaRex.WebEngine.Model.API;
 

@@ -15,10 +15,10 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         private readonly IJwtConfigurationService _jwtConfigurationService;
         private readonly ISettingsService _settingsService;
         private readonly IUserService _userService;
-        protected readonly IMappingEngine Mapper;
+        protected readonly IMapper Mapper;
 
         public SettingsController(ISettingsService settingsService, IUserService userService,
-            IJwtConfigurationService jwtConfigurationService, IMappingEngine mapper, HttpHelper http)
+            IJwtConfigurationService jwtConfigurationService, IMapper mapper, HttpHelper http)
         {
             _settingsService = settingsService;
             _userService = userService;

@@ -14,11 +14,11 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         private readonly ICrudPagedController<Model.SmtpConfiguration, Repo.Model.SmtpConfiguration> _pagedController;
         private readonly HttpHelper _httpHelper;
         private readonly ISmtpConfigurationService _service;
-        private readonly IMappingEngine _mapper;
+        private readonly IMapper _mapper;
 
         private readonly Common.Utils.NPLog _log = Common.Utils.NPLogManager.GetLogger(typeof(SmtpConfigurationController));
 
-        public SmtpConfigurationController(ISmtpConfigurationService service, IMappingEngine mapper,
+        public SmtpConfigurationController(ISmtpConfigurationService service, IMapper mapper,
             HttpHelper httpHelper,
             CrudPagedController<Model.SmtpConfiguration, Repo.Model.SmtpConfiguration>.Factory pagedControllerFactory)
         {
@@ -102,7 +102,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
                         catch (Exception ex)
                         {
                             _log.WarnFormat("Error sending test email: {0}", ex.Message);
-                            throw new Repo.ServiceException("SMTP error", Repo.ServiceExceptionCode.SmtpError, ex);
+                            throw new Repo.ServiceException("SMTP error", Repo.ServiceExceptionCode.GenericError, ex);
                         }
                     }
                 );

@@ -20,7 +20,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
     public class SubsetController<TV, TD>
     {
         private readonly HttpHelper _httpHelper;
-        private readonly IMappingEngine _mapper;
+        private readonly IMapper _mapper;
         private readonly ISubsetService<TD> _service;
         private readonly ISessionManager _sessionManager;
         private Common.Utils.NPLog _log;
@@ -31,7 +31,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         public delegate SubsetController<TV, TD> Factory(ISubsetService<TD> service);
 
         public SubsetController(Common.Utils.NPLog logger, ISessionManager sessionManager,
-            IMappingEngine mapper, ISubsetService<TD> service, HttpHelper httpHelper)
+            IMapper mapper, ISubsetService<TD> service, HttpHelper httpHelper)
         {
             _log = logger;
             _sessionManager = sessionManager;

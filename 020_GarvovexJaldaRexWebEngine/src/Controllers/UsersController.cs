@@ -26,7 +26,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
             private IUserService _userService;
 
             public UserPagedController(Common.Utils.NPLog logger, Repo.Service.ISessionManager sessionManager,
-                IMappingEngine mapper,
+                IMapper mapper,
                 IUserService service, Repo.Service.IAuthenticationService authenticationService, 
                 HttpHelper helper
             ) : base(logger, sessionManager, mapper, service, helper)

@@ -14,6 +14,7 @@ using Swashbuckle.Swagger.Annotations;
 using Hub = Garvovex.JaldaRex.WebEngine.Model.Hub;
 using AppImportResult = Garvovex.JaldaRex.WebEngine.Model.AppImportResult;
 using QueryFilter = Garvovex.JaldaRex.WebEngine.Model.QueryFilter;
+using App = Garvovex.JaldaRex.Repo.Model.App;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers
 {
@@ -25,13 +26,13 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
 
 	    private readonly HttpHelper _httpHelper;
 	    private readonly IEngineService _svc;
-	    private readonly ICrudPagedController<EngineView, Engine> _pagedController;
+	    private readonly ICrudPagedController<EngineView, Repo.Model.Engine> _pagedController;
 
 	    #endregion // Fields
 
 	    #region Constructor
 
-	    public EnginesController(IEngineService service, CrudPagedController<EngineView, Engine>.Factory pagedControllerFactory, HttpHelper httpHelper)
+	    public EnginesController(IEngineService service, CrudPagedController<EngineView, Repo.Model.Engine>.Factory pagedControllerFactory, HttpHelper httpHelper)
 	    {
 		    _httpHelper = httpHelper;
 		    _svc = service;
@@ -250,7 +251,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
                 {
                     Field = nameof(Filter.Enabled),
                     Type = QueryFilterFieldType.Boolean,
-                    Op = QueryFilterOperation.Equal,
+                    Op = QueryFilterOperation.Equals,
                     Value = enabled
                 });
             }

@@ -68,7 +68,7 @@ namespace Garvovex.JaldaRex.WebEngine.Model
         {
             // The response is built on a thread-pool task. A token cancelled before the task
             // starts makes the task cancelled.
-            var result = Task.Run(() =>
+            var result = System.Threading.Tasks.Task.Run(() =>
             {
                 var response = new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(_fileStream) };
                 // An explicit content type always wins over the extension-based mapping.

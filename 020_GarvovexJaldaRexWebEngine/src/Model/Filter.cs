@@ -1,6 +1,7 @@
 namespace Garvovex.JaldaRex.WebEngine.Model
 {
 	using System;
+	using System.Collections.Generic;
 	using NodaTime;
 
 	public class BaseFilter
@@ -21,6 +22,7 @@ namespace Garvovex.JaldaRex.WebEngine.Model
 		/// </summary>
 		public LocalDateTime Created { get; protected internal set; }
 		public LocalDateTime LastUpdate { get; set; }
+		public IList<FilterField> Fields { get; set; } = new List<FilterField>();
 	}
 
 	public class BareImportFilter

@@ -6,6 +6,8 @@ namespace Garvovex.JaldaRex.WebEngine.Model
     public class FilterField : BaseFilterField
     {
         public DataConnection DataConnection { get; set; }
+        public BareFilter AssociatedPublicFilter { get; set; }
+        public string Value { get; set; }
     }
 
 }

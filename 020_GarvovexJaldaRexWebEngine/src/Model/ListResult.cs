@@ -1,4 +1,3 @@
-using Garvovex.JaldaRex.WebEngine.Common;
 
 namespace Garvovex.JaldaRex.WebEngine.Model
 {

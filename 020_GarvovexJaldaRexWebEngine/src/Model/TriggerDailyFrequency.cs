@@ -25,7 +25,7 @@ namespace Garvovex.JaldaRex.WebEngine.Model
         public TriggerDailyFrequency()
         {
             // A new instance fires once a day until the caller picks another frequency type.
-            TriggerDailyFrequencyType = TriggerDailyFrequencyType.OnceADay ;
+            TriggerDailyFrequencyType = TriggerDailyFrequencyType.Once ;
         }
 
         public Guid Id { get { return _id; } set { _id = value; } }

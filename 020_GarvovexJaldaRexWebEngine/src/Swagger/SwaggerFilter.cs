@@ -428,6 +428,11 @@ public class SwaggerFilter : IDocumentFilter, ISchemaFilter, IOperationFilter
             Name = name;
             Description = description;
         }
+
+        public SwaggerResponseHeaderAttribute(System.Net.HttpStatusCode statusCode, string name, string description = null)
+            : this((int)statusCode, name, description)
+        {
+        }
     }
 
     /// <summary>

@@ -20,7 +20,6 @@ using Garvovex.JaldaRex.Common.Model;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Service;
-using Garvovex.JaldaRex.WebEngine.Tracking;
 using ActionSection = Garvovex.JaldaRex.Repo.Model.ActionSection;
 using File = Garvovex.JaldaRex.Repo.Model.File;
 using ImageOptions = Aspose.Imaging.ImageOptions;

@@ -9,7 +9,7 @@ using System.Text;
 
 namespace Aspose.Cells.Rendering
 {
-    public class ImageOrPrintOptions
+    public partial class ImageOrPrintOptions
     {
         public bool PrintWithStatusDialog { get; set; }
         public bool OnePagePerSheet { get; set; }

@@ -71,7 +71,7 @@ namespace Aspose.Pdf.Devices
         public abstract void Process(Page page, string outputFileName);
     }
 
-    public class PngDevice : ImageDevice
+    public partial class PngDevice : ImageDevice
     {
         public override void Process(Page page, string outputFileName)
             => RenderPage(page, "png", file => File.Copy(file, outputFileName, true));

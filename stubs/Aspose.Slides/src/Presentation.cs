@@ -70,7 +70,7 @@ namespace Aspose.Slides
         }
     }
 
-    public class Presentation : IDisposable
+    public partial class Presentation : IDisposable
     {
         private readonly MemoryStream stream = new MemoryStream();
         internal readonly PresentationDocument Document;

@@ -20,7 +20,7 @@ namespace Aspose.Slides
         TwoTextAndTwoObjects, TitleObjectAndCaption, PictureAndCaption
     }
 
-    public interface ISlide
+    public partial interface ISlide
     {
         int SlideNumber { get; }
         IShapeCollection Shapes { get; }
@@ -93,7 +93,7 @@ namespace Aspose.Slides
         public TagCollection Tags { get; }
     }
 
-    public class Slide : ISlide
+    public partial class Slide : ISlide
     {
         internal readonly SlidePart Part;
 

@@ -28,7 +28,7 @@ namespace Aspose.Words
         protected DocumentBase() : base(null) { Document = this; }
     }
 
-    public class Document : DocumentBase
+    public partial class Document : DocumentBase
     {
         private byte[] package;
         private readonly Dictionary<string, (byte[] data, string contentType)> newImages = new Dictionary<string, (byte[], string)>();
@@ -545,7 +545,7 @@ namespace Aspose.Words
         }
     }
 
-    public class License
+    public partial class License
     {
         /// <summary>Nothing to license: the replacement runs the same with or without a licence file.</summary>
         public void SetLicense(Stream stream) { }

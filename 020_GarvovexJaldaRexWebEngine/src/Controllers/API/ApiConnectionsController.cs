@@ -9,6 +9,7 @@ using Garvovex.JaldaRex.WebEngine.Model;
 using Garvovex.JaldaRex.WebEngine.Model.API;
 using Garvovex.JaldaRex.WebEngine.Security;
 using Garvovex.JaldaRex.WebEngine.Swagger;
+using DataConnection = Garvovex.JaldaRex.Repo.Model.DataConnection;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers.API
 {
@@ -129,7 +130,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
 
             // Starts the metadata reload and returns the connection, which is mapped to
             // ApiDataConnection inside a session with error handling.
-            return _apiHttpHelper.WithSessionAndErrorHandling<ApiDataConnection, DataConnection>(Request, "", () => connection = _service.RunGenerateCacheTask(connectionId));
+            return _apiHttpHelper.WithSessionAndErrorHandling<ApiDataConnection, DataConnection>(Request, "", () => connection = _service.RunGenerateCacheTask(connectionId, false));
         }
 
         /// <summary>

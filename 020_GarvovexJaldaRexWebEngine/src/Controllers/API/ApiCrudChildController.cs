@@ -30,7 +30,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
         public ApiCrudChildController(
             NPLog logger,
             ISessionManager sessionManager,
-            IMappingEngine mapper,
+            IMapper mapper,
             ICrudChildService<TParentModel, TChildModel> service,
             HttpHelper httpHelper,
             PagedController<TChildView, TChildModel>.ActionFactory actionFactory,

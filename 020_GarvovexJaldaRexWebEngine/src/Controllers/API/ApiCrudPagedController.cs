@@ -20,7 +20,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
         private readonly ApiPagedController<TV, TD> _listController;
         private readonly ApiHttpHelper _apiHttpHelper;
 
-        public ApiCrudPagedController(NPLog logger, ISessionManager sessionManager, IMappingEngine mapper, ICrudPagedService<TD> service, ApiHttpHelper httpHelper) : base(logger, sessionManager, mapper, service, httpHelper)
+        public ApiCrudPagedController(NPLog logger, ISessionManager sessionManager, IMapper mapper, ICrudPagedService<TD> service, ApiHttpHelper httpHelper) : base(logger, sessionManager, mapper, service, httpHelper)
         {
             _listController = new ApiPagedController<TV, TD>(logger, sessionManager, mapper, service.GetDataList, httpHelper);
             _apiHttpHelper = httpHelper;

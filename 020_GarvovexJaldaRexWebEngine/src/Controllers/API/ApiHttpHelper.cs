@@ -9,14 +9,13 @@ using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Service;
 using Garvovex.JaldaRex.WebEngine.Model.API;
-using Garvovex.JaldaRex.WebEngine.Model.ViewModels;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers.API {
     public class ApiHttpHelper : HttpHelper {
         private static readonly NPLog Log = NPLogManager.GetLogger(typeof(ApiHttpHelper));
         private const string LocationHeader = "Location";
 
-        public ApiHttpHelper(ISessionManager sessionManager, IMappingEngine mapper)
+        public ApiHttpHelper(ISessionManager sessionManager, IMapper mapper)
             : base(sessionManager, mapper) {
         }
 

@@ -15,6 +15,8 @@ using Garvovex.JaldaRex.WebEngine.Swagger;
 using Swashbuckle.Swagger.Annotations;
 using Garvovex.JaldaRex.Common;
 using Garvovex.Printing.Filters;
+using Filter = Garvovex.Printing.Filters.Filter;
+using QueryFilter = Garvovex.JaldaRex.Repo.Model.QueryFilter;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers.API
 {
@@ -82,7 +84,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
         public HttpResponseMessage GetList(string offset = "0", string limit = "50", string sort = "",
             string appId = "", string reportId = "", string tags = "", RequestSourceType sourceType = RequestSourceType.API)
         {
-            return _httpHelper.WithSessionAndErrorHandling(Request, "", () =>
+            return _httpHelper.WithSessionErrorHandlingNoRemapping(Request, "", () =>
             {
                 int parsedOffset, parsedLimit;
                 Guid? parsedAppId, parsedReportId;
@@ -96,7 +98,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
                 var sourceFilter = new QueryFilter
                 {
                     Field = "RequestSourceType",
-                    Op = QueryFilterOperation.EQ,
+                    Op = QueryFilterOperation.Equals,
                     Value = sourceType.ToString(),
                     Type = QueryFilterFieldType.String
                 };
@@ -129,7 +131,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
         {
             // The lookup is wrapped so that a request which cannot be found is reported with the
             // "Request not found" message.
-            return _httpHelper.WithSessionAndErrorHandling(Request, "Request not found", () => 
+            return _httpHelper.WithSessionErrorHandlingNoRemapping(Request, "Request not found", () => 
                 _onDemandService.GetRequestIfExists(_httpHelper.ConvertToGuid(requestId), true));
         }
 
@@ -156,7 +158,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
             // The callback returns null on purpose. The file is handed out through the captured
             // variable, so it bypasses the wrapper's usual response body, while lookups and
             // failures still get the wrapper's session and error handling.
-            var res = _httpHelper.WithSessionAndErrorHandling(Request, "Request not found", () =>
+            var res = _httpHelper.WithSessionErrorHandlingNoRemapping(Request, "Request not found", () =>
             {
                 // Called only for its side effect of throwing when the request is missing. The
                 // return value is discarded, and this check runs before any stream is opened.
@@ -197,7 +199,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
             // Captured from inside the callback because the wrapper returns only the response
             // message. It stays Guid.Empty unless request creation succeeded.
             var returnGuid = Guid.Empty;
-            var res = _httpHelper.WithSessionAndErrorHandling(Request, "Request not found", () =>
+            var res = _httpHelper.WithSessionErrorHandlingNoRemapping(Request, "Request not found", () =>
             {
                 _httpHelper.CheckMalformedOnDemandRequest(request);
 
@@ -272,7 +274,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
         {
             // The id is converted inside the callback, so a malformed id is handled by the wrapper
             // like any other failure.
-            return _httpHelper.WithSessionAndErrorHandling(Request, "Request not found", () => 
+            return _httpHelper.WithSessionErrorHandlingNoRemapping(Request, "Request not found", () => 
                 _onDemandService.DeleteRequest(_httpHelper.ConvertToGuid(requestId)));
         }
 
@@ -293,7 +295,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
         [SwaggerParameter("status", "The status patch.")]
         public HttpResponseMessage Patch(string requestId, ApiOnDemandRequestStatusPatch status)
         {
-            return _httpHelper.WithSessionAndErrorHandling(Request, "Request not found", () =>
+            return _httpHelper.WithSessionErrorHandlingNoRemapping(Request, "Request not found", () =>
             {
                 // The body must exist and its status must equal "aborted", ignoring case. Any
                 // other value is rejected before the request id is parsed.

@@ -11,6 +11,9 @@ using Garvovex.JaldaRex.WebEngine.Model;
 using Garvovex.JaldaRex.WebEngine.Model.API;
 using Garvovex.Printing.Filters;
 using QueryFilter = Garvovex.JaldaRex.WebEngine.Model.QueryFilter;
+using Filter = Garvovex.Printing.Filters.Filter;
+using FilterFieldValue = Garvovex.Printing.Filters.FilterFieldValue;
+using FilterField = Garvovex.Printing.Filters.FilterField;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers.API
 {
@@ -49,7 +52,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
 
             Guid convertedId;
             if (!Guid.TryParse(id, out convertedId))
-                throw new ServiceException("Given Id is not a valid GUID.", ServiceExceptionCode.ParamsInvalid);
+                throw new ServiceException("Given Id is not a valid GUID.", ServiceExceptionCode.MalformedParameters);
 
             return convertedId;
         }
@@ -80,13 +83,13 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
                     // lower case. An empty or null list allows any field.
                     if (allowedSortingValues != null && allowedSortingValues.Count > 0 && !allowedSortingValues.Contains(v.Substring(1).ToLowerInvariant()))
                     {
-                        throw new ServiceException("Invalid parameter in query string", ServiceExceptionCode.ParamsInvalid);
+                        throw new ServiceException("Invalid parameter in query string", ServiceExceptionCode.MalformedParameters);
                     }
                     // Asking for the same field in both directions, such as "+a,-a", is rejected.
                     // A repeat in the same direction is added again.
                     if (sort.Contains(new KeyValuePair<string, bool>(v.Substring(1), v.IndexOf('+') < 0)))
                     {
-                        throw new ServiceException("Conflicting parameters in query string", ServiceExceptionCode.ParamsInvalid);
+                        throw new ServiceException("Conflicting parameters in query string", ServiceExceptionCode.MalformedParameters);
                     }
                     sort.Add(new KeyValuePair<string, bool>(v.Substring(1), v.IndexOf('+') >= 0));
                 }
@@ -106,13 +109,13 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
             }
             catch (Exception)
             {
-                throw new ServiceException("Invalid parameter in query string", ServiceExceptionCode.ParamsInvalid);
+                throw new ServiceException("Invalid parameter in query string", ServiceExceptionCode.MalformedParameters);
             }
 
             // Zero is accepted; only negative values are rejected.
             if (convertedParameter < 0)
             {
-                throw new ServiceException("Wrong parameters", ServiceExceptionCode.ParamsInvalid);
+                throw new ServiceException("Wrong parameters", ServiceExceptionCode.MalformedParameters);
             }
             return convertedParameter;
         }
@@ -125,7 +128,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
             return new QueryFilter
             {
                 Field = "App.Id",
-                Op = QueryFilterOperation.Is,
+                Op = QueryFilterOperation.Equals,
                 Value = appId.ToString(),
                 Type = QueryFilterFieldType.Guid
             };

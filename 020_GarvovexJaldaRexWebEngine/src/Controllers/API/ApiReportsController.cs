@@ -4,7 +4,6 @@ using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Service;
 using Garvovex.JaldaRex.WebEngine.Model;
 using Garvovex.JaldaRex.WebEngine.Model.API;
-using Garvovex.JaldaRex.WebEngine.Routing;
 using Garvovex.JaldaRex.WebEngine.Security;
 using Garvovex.JaldaRex.WebEngine.Swagger;
 using Swashbuckle.Swagger.Annotations;
@@ -15,6 +14,7 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using QueryFilter = Garvovex.JaldaRex.WebEngine.Model.QueryFilter;
+using Report = Garvovex.JaldaRex.Repo.Model.Report;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers.API
 {
@@ -86,13 +86,13 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
         public HttpResponseMessage Get(string offset = "0", string limit = "50", string sort = "", string appId = null, string docUrl= "")
         {
             //We have to filter reports that are disabled and can not be launched from hub
-            QueryFilter isEnabled = new QueryFilter() { Field = "Enabled", Type = QueryFilterFieldType.Boolean, Op = QueryFilterOperation.Equal, Value = "true" };
+            QueryFilter isEnabled = new QueryFilter() { Field = "Enabled", Type = QueryFilterFieldType.Boolean, Op = QueryFilterOperation.Equals, Value = "true" };
 
             //We have to filter reports that are disabled and can not be launched from hub
-            QueryFilter isOnDemandEnabled = new QueryFilter() { Field = "OnDemandEnabled", Type = QueryFilterFieldType.Boolean, Op = QueryFilterOperation.Equal, Value = "true" };
+            QueryFilter isOnDemandEnabled = new QueryFilter() { Field = "OnDemandEnabled", Type = QueryFilterFieldType.Boolean, Op = QueryFilterOperation.Equals, Value = "true" };
 
             //We have to filter reports that have disabled apps
-            QueryFilter isAppEnabled = new QueryFilter() { Field = "IsAppEnabledFilter", Type = QueryFilterFieldType.Boolean, Op = QueryFilterOperation.Equal, Value = "true" };
+            QueryFilter isAppEnabled = new QueryFilter() { Field = "IsAppEnabledFilter", Type = QueryFilterFieldType.Boolean, Op = QueryFilterOperation.Equals, Value = "true" };
 
             if (docUrl.IsNotEmpty())
             {
@@ -111,10 +111,10 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
 
                 // We have to filter the reports by the apps whose data connections point to the document
                 var filter = new QueryFilter[] {
-                            QueryFilter.CreateQueryFilterForNestedProperties(docName, QueryFilterOperation.Like, QueryFilterFieldType.WhiteList, "App", "DataConnections", "ConnectionString"),
+                            QueryFilter.CreateQueryFilterForNestedProperties(docName, QueryFilterOperation.Like, QueryFilterFieldType.String, "App", "DataConnections", "ConnectionString"),
                             isOnDemandEnabled,
                             isEnabled,
-                            QueryFilter.CreateQueryFilterForNestedProperties("true", QueryFilterOperation.Equal, QueryFilterFieldType.Boolean, "App", "Enabled"),
+                            QueryFilter.CreateQueryFilterForNestedProperties("true", QueryFilterOperation.Equals, QueryFilterFieldType.Boolean, "App", "Enabled"),
                         };
 
                 // Backslashes are rewritten to forward slashes, so "a\b.qvw" is matched as
@@ -130,7 +130,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
 
             // Without a document URL only the OnDemandEnabled and Enabled filters are applied;
             // isAppEnabled is built above but neither path passes it.
-            return _pagedController.GetList(Request, offset, limit, sort, _allowedOrderbyStrings, appId, isOnDemandEnabled, isEnabled);
+            return _pagedController.GetList(Request, offset, limit, sort, _allowedOrderbyStrings, appId, new[] { isOnDemandEnabled, isEnabled });
         }
 
 
@@ -170,7 +170,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
                     if (!Guid.TryParse(reportId, out reportGuid))
                     {
                         throw new ServiceException("Given Id is not a valid GUID",
-                            ServiceExceptionCode.InternalServiceIdParseError);
+                            ServiceExceptionCode.MalformedParameters);
                     }
 
                     var report = _reportService.Get(reportGuid);
@@ -186,7 +186,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
                     // On-Demand report that is disabled gets the disabled error.
                     if (!report.Enabled)
                     {
-                        throw new ServiceException("Report is disabled", ServiceExceptionCode.AuthorizationReportDisabled);
+                        throw new ServiceException("Report is disabled", ServiceExceptionCode.DisabledReport);
                     }
                     return report;
                 });

@@ -87,7 +87,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
                 {
                     Field = "Name",
                     Type = QueryFilterFieldType.String,
-                    Op = QueryFilterOperation.StartWith,
+                    Op = QueryFilterOperation.Like,
                     Value = rolename
                 });
             }
@@ -111,7 +111,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
                 {
                     Field = "Enabled",
                     Type = QueryFilterFieldType.Boolean,
-                    Op = QueryFilterOperation.Equal,
+                    Op = QueryFilterOperation.Equals,
                     Value = enabled
                 });
             }

@@ -10,6 +10,8 @@ using Garvovex.JaldaRex.WebEngine.Model.API;
 using Garvovex.JaldaRex.WebEngine.Security;
 using Garvovex.JaldaRex.WebEngine.Swagger;
 using Swashbuckle.Swagger.Annotations;
+using TaskExecution = Garvovex.JaldaRex.Repo.Model.TaskExecution;
+using PublishReportTask = Garvovex.JaldaRex.Repo.Model.PublishReportTask;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers.API
 {

@@ -10,6 +10,9 @@ using Garvovex.JaldaRex.WebEngine.Model.API;
 using Garvovex.JaldaRex.WebEngine.Security;
 using Garvovex.JaldaRex.WebEngine.Swagger;
 using Swashbuckle.Swagger.Annotations;
+using UserGroup = Garvovex.JaldaRex.Repo.Model.UserGroup;
+using User = Garvovex.JaldaRex.Repo.Model.User;
+using QueryFilter = Garvovex.JaldaRex.WebEngine.Model.QueryFilter;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers.API
 {
@@ -74,8 +77,8 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
                 filters.Add(new QueryFilter()
                 {
                     Field = "Name",
-                    Type = QueryFilterFieldType.STRING,
-                    Op = QueryFilterOperation.EQUAL,
+                    Type = QueryFilterFieldType.String,
+                    Op = QueryFilterOperation.Equals,
                     Value = groupname
                 });
             }
@@ -102,8 +105,8 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
                 filters.Add(new QueryFilter()
                 {
                     Field = "Enabled",
-                    Type = QueryFilterFieldType.BOOL,
-                    Op = QueryFilterOperation.EQUAL,
+                    Type = QueryFilterFieldType.Boolean,
+                    Op = QueryFilterOperation.Equals,
                     Value = enabled
                 });
             }

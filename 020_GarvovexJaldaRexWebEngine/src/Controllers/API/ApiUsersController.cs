@@ -12,6 +12,8 @@ using Garvovex.JaldaRex.WebEngine.Model.API;
 using Garvovex.JaldaRex.WebEngine.Swagger;
 using Swashbuckle.Swagger.Annotations;
 using Garvovex.JaldaRex.WebEngine.Security;
+using UserGroup = Garvovex.JaldaRex.Repo.Model.UserGroup;
+using User = Garvovex.JaldaRex.Repo.Model.User;
 
 namespace Garvovex.JaldaRex.WebEngine.Controllers.API
 {
@@ -428,7 +430,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
         {
             // Filters are not paged: offset 0 and limit int.MaxValue return every filter, because
             // their order matters and a partial list would hide part of the sequence.
-            return _filterChildController.GetChildList(Request, id, 0.ToString(), int.MaxValue.ToString(), "");
+            return _filterChildController.GetChildList(Request, id, 0.ToString(), int.MaxValue.ToString(), "", null);
         }
 
         /// <summary>

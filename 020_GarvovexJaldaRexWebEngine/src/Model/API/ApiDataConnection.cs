@@ -25,8 +25,8 @@ namespace Garvovex.JaldaRex.WebEngine.Model.API
         /// Sent and returned exactly as given; nothing in this class hides or checks the string.
         /// </summary>
         private string connectionString;
-        private DataConnection.CacheStatusEnum cacheStatus;
-        private DataConnection.DataConnectionStatus connectionStatus;
+        private Repo.Model.DataConnection.CacheStatusEnum cacheStatus;
+        private Repo.Model.DataConnection.DataConnectionStatus connectionStatus;
 
         [SwaggerProperty("The unique identifier of the connection.")]
         public Guid Id
@@ -83,7 +83,7 @@ namespace Garvovex.JaldaRex.WebEngine.Model.API
         /// </summary>
         [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
         [SwaggerProperty("The status of the cache generation task.")]
-        public DataConnection.CacheStatusEnum CacheStatus
+        public Repo.Model.DataConnection.CacheStatusEnum CacheStatus
         {
             get => cacheStatus;
             set => cacheStatus = value;
@@ -91,7 +91,7 @@ namespace Garvovex.JaldaRex.WebEngine.Model.API
 
         [SwaggerProperty("The status of the connection.")]
         [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
-        public DataConnection.DataConnectionStatus ConnectionStatus
+        public Repo.Model.DataConnection.DataConnectionStatus ConnectionStatus
         {
             get => connectionStatus;
             set => connectionStatus = value;

@@ -1,6 +1,6 @@
 using NodaTime;
 using Garvovex.JaldaRex.Repo.Model;
-using Garvovex.JaldaRex.Repo.Model.TaskExecution;
+using static Garvovex.JaldaRex.Repo.Model.TaskExecution;
 using Garvovex.JaldaRex.WebEngine.Swagger;
 using System;
 using Newtonsoft.Json;
