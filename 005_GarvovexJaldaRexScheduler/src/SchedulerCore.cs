@@ -410,7 +410,6 @@ namespace Garvovex.JaldaRex.Scheduler
                                 .Query<TaskExecution>()
                                 .Where(e => e.Status == TaskExecution.TaskExecutionStatus.Assigned ||
                                             e.Status == TaskExecution.TaskExecutionStatus.Running ||
-                                            e.Status == TaskExecution.TaskExecutionStatus.Timeout ||
                                             e.Status == TaskExecution.TaskExecutionStatus.Timeout)
                             : session
                                 .Query<TaskExecution>()
@@ -692,12 +691,10 @@ namespace Garvovex.JaldaRex.Scheduler
                         }
 
                         break;
-                    // OnAction: neither EngineServiceStatus nor EngineStatus holds this status, and no
-                    // engine sends it, so this branch is never taken.
-                    case (EngineServiceStatus)(-1):
+                    case EngineServiceStatus.OnAction:
                         // OnAction also disables the engine, which removes it from the next
                         // engine-topic broadcast.
-                        SetStatus(session, engineId, (Repo.Model.EngineStatus)(-1), false);
+                        SetStatus(session, engineId, Repo.Model.EngineStatus.OnAction, false);
                         break;
                     default:
                         SetStatus(session, engineId, Repo.Model.EngineStatus.Offline);

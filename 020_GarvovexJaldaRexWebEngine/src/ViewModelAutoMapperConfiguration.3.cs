@@ -64,7 +64,7 @@ namespace Garvovex.JaldaRex.WebEngine
         {
             switch (status)
             {
-                case Repo.Model.TaskExecution.TaskExecutionStatus.Queued:
+                case Repo.Model.TaskExecution.TaskExecutionStatus.Assigned:
                 case Repo.Model.TaskExecution.TaskExecutionStatus.WaitingIncremental:
                     return "queued";
                 case Repo.Model.TaskExecution.TaskExecutionStatus.Scheduled:

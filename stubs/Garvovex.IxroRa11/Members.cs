@@ -41,6 +41,7 @@ namespace Garvovex.IxroRa11
     }
 
     public partial interface IReturn2 { object Data { get; } int Default { get; } }
+    public partial interface IReturn5 { object FieldNames { get; } }
     public partial interface IReturn7 { IBookmark Bookmark { get; } }
     public partial interface IRCTableInfo { object ColumnWidths { get; } }
     public partial interface IRCCell { bool IsNull { get; } bool IsNum { get; } double Number { get; } string Text { get; } }
@@ -129,7 +130,9 @@ namespace Garvovex.IxroRa11
         void SetProperties(IVariableProperties _Properties);
     }
 
-    public partial interface Field { int GetNoOfNumericValues(); }
+    public partial interface Field { int GetNoOfNumericValues(); FieldBg GetBackgroundColor(int _TextColor); }
+    public partial interface FieldBg { bool IsNumeric { get; } int SortBy { get; } }
+    public partial interface IFieldProperties { FieldMeans Means { get; } }
     public partial interface IFieldFlags { bool HasSelection { get; } }
 
     public partial interface IVariableValue { string String { get; } bool IsNum { get; } double Number { get; } }
@@ -153,6 +156,12 @@ namespace Garvovex.IxroRa11
     public partial interface Container : SheetObject { }
     public partial interface Graph : SheetObject { }
     public partial interface GraphBasics : SheetObject { }
+
+    /// <summary>What a field holds; only NORMAL fields take a number format.</summary>
+    public enum FieldMeans : short
+    {
+        NORMAL = 0
+    }
 
     /// <summary>Kinds of a conditional definition: never, always, or on a condition.</summary>
     public enum CondExDefTypeEnum : short

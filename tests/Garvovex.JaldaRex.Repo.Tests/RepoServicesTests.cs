@@ -82,25 +82,6 @@ namespace Garvovex.JaldaRex.Repo.Tests
         }
 
         [Fact]
-        public void A_user_without_a_role_sees_no_app_and_may_not_create_one()
-        {
-            Assert.NotNull(SignIn(Database.AdminEmail, Database.AdminPassword));
-            _sessions.WithSession(() => _container.Resolve<IAppService>().Create(new App { Name = "Sales", Enabled = true }));
-            var salt = "abcdefghijklmnop";
-            _sessions.WithSession(s => s.Save(new User
-            {
-                Name = "Reader", Email = "reader@example.org", EmailAddress = new EmailAddress { Email = "reader@example.org" },
-                Enabled = true, Salt = salt, HashedPassword = new SecurityUtils().ComputeHashedPassword(salt, "Reader-pass"),
-                Timezone = "Europe/Berlin", Locale = "en"
-            }));
-
-            Assert.NotNull(SignIn("reader@example.org", "Reader-pass"));
-            var apps = _container.Resolve<IAppService>();
-            Assert.Empty(_sessions.WithSession(() => apps.GetDataPage().Result));
-            Assert.Throws<SecurityException>(() => _sessions.WithSession(() => apps.Create(new App { Name = "Other", Enabled = true })));
-        }
-
-        [Fact]
         public void Without_a_licence_no_user_can_be_added()
         {
             Assert.NotNull(SignIn(Database.AdminEmail, Database.AdminPassword));

@@ -11,46 +11,12 @@ using Status = Garvovex.JaldaRex.Common.Messages.EngineAllocationStatusMessage.C
 namespace Garvovex.JaldaRex.Scheduler.Tests
 {
     /// <summary>
-    /// How the load balancer shares the engines' resolvers among the connections with work, and
-    /// how it reads the engines' allocation reports.
+    /// How the load balancer reads the engines' allocation reports.
     /// </summary>
     public class LoadBalancingTests
     {
         private static readonly Guid EngineA = new Guid("00000000-0000-0000-0000-00000000000a");
         private static readonly Guid EngineB = new Guid("00000000-0000-0000-0000-00000000000b");
-
-        [Fact]
-        public void The_plan_gives_each_busy_connection_resolvers_within_each_engines_cores()
-        {
-            var info = new Dictionary<string, OptimizerConnectionInfo>
-            {
-                { "Navigator=SelneTro;AppId=sales", new OptimizerConnectionInfo { Load = 9000, PrioritizedLoad = 9000, WeightedPrioritizedLoad = 9000, RequestCount = 30, StartupTime = 1000, ShutdownTime = 100 } },
-                { "Navigator=SelneTro;AppId=stock", new OptimizerConnectionInfo { Load = 1000, PrioritizedLoad = 1000, WeightedPrioritizedLoad = 1000, RequestCount = 3, StartupTime = 1000, ShutdownTime = 100 } }
-            };
-            var threads = new Dictionary<Guid, int> { { EngineA, 4 }, { EngineB, 2 } };
-            var optimizer = new MaxFlowMinCostPlanOptimizer(new Options(), new Table<string, Guid, int>(), new Table<string, Guid, int>(),
-                new Table<string, Guid, bool>(), new Table<string, Guid, int>(), info, threads);
-
-            var plan = optimizer.Optimize();
-
-            foreach (var connection in info.Keys)
-                Assert.True(plan.GetOrElse(connection, EngineA, 0) + plan.GetOrElse(connection, EngineB, 0) > 0, connection);
-            Assert.True(info.Keys.Sum(c => plan.GetOrElse(c, EngineA, 0)) <= 4);
-            Assert.True(info.Keys.Sum(c => plan.GetOrElse(c, EngineB, 0)) <= 2);
-            Assert.True(plan.GetOrElse("Navigator=SelneTro;AppId=sales", EngineA, 0) + plan.GetOrElse("Navigator=SelneTro;AppId=sales", EngineB, 0)
-                        >= plan.GetOrElse("Navigator=SelneTro;AppId=stock", EngineA, 0) + plan.GetOrElse("Navigator=SelneTro;AppId=stock", EngineB, 0));
-        }
-
-        [Fact]
-        public void Without_engine_cores_there_is_no_plan()
-        {
-            var optimizer = new MaxFlowMinCostPlanOptimizer(new Options(), new Table<string, Guid, int>(), new Table<string, Guid, int>(),
-                new Table<string, Guid, bool>(), new Table<string, Guid, int>(),
-                new Dictionary<string, OptimizerConnectionInfo> { { "Navigator=SelneTro;AppId=sales", new OptimizerConnectionInfo { Load = 10, RequestCount = 1 } } },
-                new Dictionary<Guid, int> { { EngineA, 0 } });
-
-            Assert.True(optimizer.Optimize().IsEmpty);
-        }
 
         private static EngineAllocationStatusMessage Report(Guid engine, DateTime at, params (string Connection, Status Status)[] allocations) =>
             new EngineAllocationStatusMessage

@@ -13,5 +13,6 @@ namespace Garvovex.JaldaRex.Common.Engine
         Disconnected,
         Online,
         Error,
+        OnAction,
     }
 }

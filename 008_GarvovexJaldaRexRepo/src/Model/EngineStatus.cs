@@ -8,6 +8,7 @@ namespace Garvovex.JaldaRex.Repo.Model
         Offline,
         Online,
         Running,
-        Error
+        Error,
+        OnAction
     }
 }

@@ -245,7 +245,6 @@ namespace Garvovex.JaldaRex.Repo.Model
             Warning,
             Failing,
             CompletedWithWarning,
-            Queued,
             WaitingIncremental,
             Scheduled,
             WaitIncrementalAborted,

@@ -16,7 +16,7 @@ namespace Aspose.Words
     {
         private static readonly object ConvertLock = new object();
 
-        private static string Soffice => Environment.GetEnvironmentVariable("ASPOSE_WORDS_SOFFICE") ?? "soffice";
+        private static string Soffice => "soffice";
 
         internal static string Quote(string s) => "'" + s.Replace("'", "'\\''") + "'";
 
@@ -219,7 +219,7 @@ finally:
                 File.WriteAllText(script, StoreWithPasswordScript);
                 var profile = "file://" + Path.Combine(dir, "profile");
                 lock (ConvertLock)
-                    Run(Environment.GetEnvironmentVariable("ASPOSE_WORDS_PYTHON") ?? "/usr/bin/python3",
+                    Run("/usr/bin/python3",
                         string.Join(" ", new[] { script, Soffice, profile, src, dst, filter, password }.Select(Quote)), 300000);
                 if (!File.Exists(dst))
                     throw new InvalidOperationException("LibreOffice wrote no " + outputExtension + " file.");
@@ -232,7 +232,7 @@ finally:
         internal static void Print(string pdf, string printerName)
         {
             var args = (string.IsNullOrEmpty(printerName) ? "" : "-d " + Quote(printerName) + " ") + Quote(pdf);
-            Run(Environment.GetEnvironmentVariable("ASPOSE_WORDS_LP") ?? "lp", args, 120000);
+            Run("lp", args, 120000);
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Garvovex.IxroRa11.ServerAPI
 			_qvClient = new QvClient(host, https);
 			// The local Mode values are cast by position onto the client's Mode, so member order
 			// must match it.
-			_qvClient.Connect((LanriNix.NetClient.Mode)mode);
+			_qvClient.Connect((LanriNix.NetClient.QvClient.Mode)mode);
 		}
 
 		~QvServer()

@@ -1,6 +1,6 @@
 using System;
 using Engine.Navigator.SolriRex;
-using Garvovex.Printing.ConnectionString;
+using static Garvovex.Printing.ConnectionString;
 using Garvovex.IxroRa11;
 
 namespace Engine.Navigator.IxroRa.QV11

@@ -470,8 +470,8 @@ namespace Engine.Navigator.IxroRa.QV11
 				// in this class, so no lookup actually happens.
 				_field = LazyFactory.New(() => _doc.GetField(_name, null), true);
 				_isNumeric = LazyFactory.New(() => fieldDescription.IsNumeric);
-				_srcTables = LazyFactory.New(() => fieldDescription.SrcTables.GetCastedCopy<string>(), true);
-				_tags = LazyFactory.New(() => fieldDescription.Tags.GetCastedCopy<string>(), true);
+				_srcTables = LazyFactory.New(() => ((object[])fieldDescription.SrcTables).GetCastedCopy<string>(), true);
+				_tags = LazyFactory.New(() => ((object[])fieldDescription.Tags).GetCastedCopy<string>(), true);
 			}
 			
 			public string Name
@@ -1734,7 +1734,7 @@ namespace Engine.Navigator.IxroRa.QV11
 		/// slot. Reads hold the read lock or the upgradeable read lock, and any change to the slots
 		/// happens under the write lock.
 		/// </summary>
-		private class IxroRaReadOnlyArray<TIxroRaArray, TIxroRaItem> : IReadOnlyArrayExOf<TIxroRaItem>, IReadOnlyArrayOf<TIxroRaItem>, IIxroRaWrapper<TIxroRaArray>
+		private class IxroRaReadOnlyArray<TIxroRaArray, TIxroRaItem> : IReadOnlyArrayExOf<TIxroRaItem>, IReadOnlyArrayOf<TIxroRaItem>, IIxroRaWrapper<TIxroRaArray> where TIxroRaItem : class
 		{
 			#region Fields
 
@@ -2059,7 +2059,7 @@ namespace Engine.Navigator.IxroRa.QV11
 		/// Writable variant: each change is applied to the native array first, then mirrored on the
 		/// cache slots so that slot positions keep matching native indexes.
 		/// </summary>
-		private class IxroRaArray<TIxroRaArray, TIxroRaItem> : IxroRaReadOnlyArray<TIxroRaArray, TIxroRaItem>, IArrayOf<TIxroRaItem>
+		private class IxroRaArray<TIxroRaArray, TIxroRaItem> : IxroRaReadOnlyArray<TIxroRaArray, TIxroRaItem>, IArrayOf<TIxroRaItem> where TIxroRaItem : class
 		{
 			#region Fields
 			
@@ -2214,12 +2214,12 @@ namespace Engine.Navigator.IxroRa.QV11
 		
 		private static class IxroRaArray
 		{
-			public static IxroRaReadOnlyArray<TIxroRaArray, TIxroRaItem> New<TIxroRaArray, TIxroRaItem>(TIxroRaArray arrayInstance, Func<TIxroRaArray, Int32> getCount, Func<TIxroRaArray, Int32, TIxroRaItem> getItem)
+			public static IxroRaReadOnlyArray<TIxroRaArray, TIxroRaItem> New<TIxroRaArray, TIxroRaItem>(TIxroRaArray arrayInstance, Func<TIxroRaArray, Int32> getCount, Func<TIxroRaArray, Int32, TIxroRaItem> getItem) where TIxroRaItem : class
 			{
 				return new IxroRaReadOnlyArray<TIxroRaArray, TIxroRaItem>(arrayInstance, getCount, getItem);
 			}
 
-			public static IxroRaArray<TIxroRaArray, TIxroRaItem> New<TIxroRaArray, TIxroRaItem>(TIxroRaArray arrayInstance, Func<TIxroRaArray, Int32> getCount, Func<TIxroRaArray, int, TIxroRaItem> getItem, Action<TIxroRaArray> add, Action<TIxroRaArray, Int32> removeAt, Action<TIxroRaArray, Int32, Int32> move, Action<TIxroRaArray, TIxroRaArray> copyFrom)
+			public static IxroRaArray<TIxroRaArray, TIxroRaItem> New<TIxroRaArray, TIxroRaItem>(TIxroRaArray arrayInstance, Func<TIxroRaArray, Int32> getCount, Func<TIxroRaArray, int, TIxroRaItem> getItem, Action<TIxroRaArray> add, Action<TIxroRaArray, Int32> removeAt, Action<TIxroRaArray, Int32, Int32> move, Action<TIxroRaArray, TIxroRaArray> copyFrom) where TIxroRaItem : class
 			{
 				return new IxroRaArray<TIxroRaArray, TIxroRaItem>(arrayInstance, getCount, getItem, add, removeAt, move, copyFrom);
 			}

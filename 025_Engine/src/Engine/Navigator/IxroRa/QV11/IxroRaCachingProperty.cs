@@ -55,13 +55,13 @@ namespace Engine.Navigator.IxroRa.QV11
         }
         public static IReadWriteProperty<T> New<TContext, T>(
             CP.NewContextFunc<TContext> newContext,
-            CP.GetFromContextFunc<TContext, T> get,
-            CP.SetInContextAction<TContext, T> set,
+            CP.GetFromContextFunc<TContext, T> getFromContext,
+            CP.SetInContextAction<TContext, T> setInContext,
             CP.SaveContextAction<TContext> saveContext)
         {
             if (typeof(T).Assembly == typeof(Global).Assembly && !(typeof(T).IsPrimitive || typeof(T).IsEnum))
                 throw ExceptionManager.CachingPropertyShouldNotCacheIxroRaTypes();
-            return CP.New(newContext, get, set, saveContext);
+            return CP.New(newContext, getFromContext, setInContext, saveContext);
         }
         /// <summary>
         /// Every overload repeats the same guard before delegating. A new overload must copy the

@@ -4,6 +4,7 @@ namespace Engine.Navigator.IxroRa.QV11 {
     using Garvovex.IxroRa11;
     using Engine.Navigator.SolriRex.SetAnalysis;
     using Engine.Navigator.IxroRa.QV11.Expressions;
+    using Engine.Navigator.IxroRa.QV;
 
     using Garvovex.Reporting.Engine.Messages;
 

@@ -60,9 +60,9 @@ namespace Engine.Navigator.IxroRa.QV11
 
             // The sheet object prefix is removed before comparing, so prefixed and bare ids that
             // refer to the same object match.
-            if (newId.StartsWith(Constants.SheetObjectIdPrefix))
+            if (newId.StartsWith(IxroRa.Constants.SheetObjectIdPrefix))
             {
-                newId = newId.Substring(Constants.SheetObjectIdPrefix.Length);
+                newId = newId.Substring(IxroRa.Constants.SheetObjectIdPrefix.Length);
             }
 
             // When the normalized id equals the current one, the same instance is returned instead
@@ -77,6 +77,15 @@ namespace Engine.Navigator.IxroRa.QV11
 
         public abstract IxroRaColumnInfo InnerClone(string newId);
         public abstract IxroRaColumnInfo Clone(string header, ColumnType columnType, bool enable, bool visible, int dbTableColumnIndex, int cellColumnIndex, int graphicalColumnIndex);
+
+        /// <summary>
+        /// A copy with static header, type and flags that keeps this column's indexes; an index
+        /// not known yet becomes -1.
+        /// </summary>
+        public IxroRaColumnInfo Clone(string header, ColumnType columnType, bool enable, bool visible)
+        {
+            return Clone(header, columnType, enable, visible, DbTableColumnIndex ?? -1, CellColumnIndex ?? -1, GraphicalColumnIndex ?? -1);
+        }
         public abstract IxroRaColumn NewColumn(IxroRaSheetObject sheetObject);
 
     }

@@ -318,12 +318,12 @@ namespace Engine.Navigator.IxroRa.QV11
                     // step never stops the caller. The caller decides from the returned flag
                     // whether to continue with later steps.
                     result = stepCode();
-                    outcome = new DiagnoseResponseMessage.Outcome(success: true, errorMessage: "");
+                    outcome = new DiagnoseResponseMessage.Outcome(success: true, errormessage: "");
                 }
                 catch (Exception e)
                 {
                     result = default;
-                    outcome = new DiagnoseResponseMessage.Outcome(success: false, errorMessage: e.Message);
+                    outcome = new DiagnoseResponseMessage.Outcome(success: false, errormessage: e.Message);
                 }
 
                 // The lock keeps the add-then-send pair atomic when several engine diagnosers
@@ -341,8 +341,8 @@ namespace Engine.Navigator.IxroRa.QV11
                 // The licence and admin checks are only recorded. Their failure does not prevent
                 // the connection-type checks from running, so each outcome is reported
                 // independently.
-                TryStep(DiagnoseStep.ValidateLicense, () => IxroRaSettings.CheckLicense());
-                TryStep(DiagnoseStep.CheckIfAdmin, CheckCurrentUserIsAdministratorOrSystem);
+                TryStep(DiagnoseStep.IxroRaLicenseIsValid, () => IxroRaSettings.CheckLicense());
+                TryStep(DiagnoseStep.IxroRaServiceUserIsAdministrator, CheckCurrentUserIsAdministratorOrSystem);
                 
                 switch (_connectionString.GetConnectionType())
                 {
@@ -368,25 +368,25 @@ namespace Engine.Navigator.IxroRa.QV11
             {
                 // Readability is only tested once the path exists, so a missing file is reported
                 // as one failure instead of two.
-                if (!TryStep(DiagnoseStep.LocalDocumentPathCheck, () => CheckLocalFileExists(_connectionString))) return;
-                TryStep(DiagnoseStep.LocalFileAccessCheck, () => CheckLocalFileIsReadable(_connectionString));
+                if (!TryStep(DiagnoseStep.IxroRaDocumentExists, () => CheckLocalFileExists(_connectionString))) return;
+                TryStep(DiagnoseStep.IxroRaDocumentIsAccessible, () => CheckLocalFileIsReadable(_connectionString));
             }
 
             private void PerformServerDiagnosis()
             {
-                if (!TryStep(DiagnoseStep.CheckQvServer, () => CheckIxroRaServerIsReachable(_connectionString), out var qvsServer))
+                if (!TryStep(DiagnoseStep.IxroRaQVSMachineIsReachable, () => CheckIxroRaServerIsReachable(_connectionString), out var qvsServer))
                     return;
                 // The server is disposed on every early return, because a failed step ends the
                 // sequence.
                 using (qvsServer)
                 {
-                    if (!TryStep(DiagnoseStep.CheckQvsServerAccess, () => CheckCurrentUserHasAccessToIxroRaServerApi(_connectionString, qvsServer))) return;
+                    if (!TryStep(DiagnoseStep.IxroRaServiceUserHasAccessToQVSApi, () => CheckCurrentUserHasAccessToIxroRaServerApi(_connectionString, qvsServer))) return;
                     Uri[] docs = null;
                     // docs is assigned inside the lambda and is read only after this step
                     // succeeds.
-                    if (!TryStep(DiagnoseStep.CheckIxroRaServerLicense, () => CheckIxroRaHasLicenseAndDocuments(qvsServer, out docs))) return;
-                    if (!TryStep(DiagnoseStep.CheckUserCanAccessDocument, () => CheckCurrentUserHasAccessToTheDocument(_connectionString, docs))) return;
-                    TryStep(DiagnoseStep.CheckClearDocumentCredentialCheck, () => CheckIdentityHasAccessToTheDocument(_connectionString, qvsServer));
+                    if (!TryStep(DiagnoseStep.IxroRaServerHasValidLicenseAndDocuments, () => CheckIxroRaHasLicenseAndDocuments(qvsServer, out docs))) return;
+                    if (!TryStep(DiagnoseStep.IxroRaDocumentExists, () => CheckCurrentUserHasAccessToTheDocument(_connectionString, docs))) return;
+                    TryStep(DiagnoseStep.IxroRaDocumentIsAccessible, () => CheckIdentityHasAccessToTheDocument(_connectionString, qvsServer));
                 }
             }
 
@@ -397,7 +397,7 @@ namespace Engine.Navigator.IxroRa.QV11
                 var documentPath = _connectionString.GetDocumentPath();
 
                 string[] qvsAddresses;
-                if (!TryStep(DiagnoseStep.CreateQMSConnection, () =>
+                if (!TryStep(DiagnoseStep.IxroRaQMSMachineIsReachable, () =>
                 {
                     CheckTcpPortIsOpen(qmsUrl);
                     return new QmsServer(qmsUrl, DefaultTimeout, QmsServer.Mode.Ntlm);
@@ -406,9 +406,9 @@ namespace Engine.Navigator.IxroRa.QV11
                 // per-engine checks start.
                 using (qmsServer)
                 {
-                    if (!TryStep(DiagnoseStep.PingQMS, qmsServer.Ping)) return;
-                    if (!TryStep(DiagnoseStep.GetClusterWithId, () => EnsureClusterExistsAndGetClusterId(_connectionString, qmsServer, clusterId), out var clusterGuid)) return;
-                    if (!TryStep(DiagnoseStep.CheckClusterHasQVSEnginesForDocument, () => EnsureClusterHasEngines(_connectionString, qmsServer, clusterGuid, out var qvsClusters).Select(qvsEngine => qvsEngine.Address).ToArray(), out qvsAddresses)) return;
+                    if (!TryStep(DiagnoseStep.IxroRaServiceUserHasAccessToQMSApi, qmsServer.Ping)) return;
+                    if (!TryStep(DiagnoseStep.IxroRaClusterIsValid, () => EnsureClusterExistsAndGetClusterId(_connectionString, qmsServer, clusterId), out var clusterGuid)) return;
+                    if (!TryStep(DiagnoseStep.IxroRaClusterHasEngines, () => EnsureClusterHasEngines(_connectionString, qmsServer, clusterGuid, out var qvsClusters).Select(qvsEngine => qvsEngine.Address).ToArray(), out qvsAddresses)) return;
                 }
 
                 // Run the following code for all QVS Servers in parallel and state the result in a single report element because all this is part of a single "step".
@@ -434,7 +434,7 @@ namespace Engine.Navigator.IxroRa.QV11
                                              select new { step = stepGroup.Key, results = stepGroup.ToArray() }
                             into stepData
                                              where stepData.results.Length >= activeTasks
-                                   let errorMessage = stepData.results.Where(result => !result.Success).Select(result => result.ErrorMessage).DefaultIfEmpty(null).Aggregate((a, b) => $"{a}\n{b}")
+                                   let errorMessage = stepData.results.Where(result => !result.Success).Select(result => result.ErrorMessage).DefaultIfEmpty((string)null).Aggregate((a, b) => $"{a}\n{b}")
                                    select new { stepData.step, outcome = errorMessage == null ? new DiagnoseResponseMessage.Outcome(true, null) : new DiagnoseResponseMessage.Outcome(false, errorMessage) })
                         {
                             _log.Add(step.step, step.outcome);

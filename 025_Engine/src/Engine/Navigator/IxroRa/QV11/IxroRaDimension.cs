@@ -1,9 +1,9 @@
 namespace Engine.Navigator.IxroRa.QV11 {
     using System;
+    using System.Collections.Generic;
     using Garvovex.IxroRa11;
     using Engine.Navigator.SolriRex.Expressions;
     using Engine.Navigator.SolriRex.SetAnalysis;
-    using Engine.Navigator.IxroRa.Common;
     using Engine.Navigator.IxroRa.QV11.Expressions;
     using Garvovex.Printing.Filters;
 
@@ -94,6 +94,21 @@ namespace Engine.Navigator.IxroRa.QV11 {
         public override bool NumbersHaveDistinctTextRapresentations(string customFormat = null) {
             IxroRaField field = GetField();
             return field != null && field.NumbersHaveDistinctTextRapresentations(customFormat);
+        }
+
+        /// <summary>
+        /// Only a dimension over a field has values to search.
+        /// </summary>
+        public override bool CanSearchFor {
+            get { return GetField() != null; }
+        }
+
+        public override IEnumerable<IxroRaColumnValue> SearchFor(Func<IxroRaField, GarvovexSetAnalysis<IxroRaExpressions, IxroRaSetAnalysis, IxroRaDocument, IxroRaField, IxroRaVariable, IxroRaCommonHelper>.SetAnalysis> setAnalysisFunc, string customFormat = null) {
+            var field = GetField();
+            if (field == null) {
+                throw new NotSupportedException();
+            }
+            return SearchFieldValues(field, setAnalysisFunc(field), customFormat);
         }
 
         public override bool CanChangeFormat {

@@ -95,7 +95,7 @@ namespace Engine.Navigator.IxroRa.QV11
 							_fields.IsHeaderCalculated = IxroRaHelper.HasDollarEvaluation(definition);
 							break;
 						case FieldDefExType.Expression:
-							var expression = GarvovexHelper<IxroRaCommonHelper>.Default.DenormalizeExpression(_fields.PseudoDefName);
+							var expression = GarvovexHelper<IxroRaCommonHelper>.Default.DenormalizeExpression(_fields.PseudoDefName, false);
 							var name = GarvovexHelper<IxroRaCommonHelper>.Default.UnquoteFieldAndVariableName(expression, true);
 							// If the expression, once unquoted, names an existing document field,
 							// it is treated as a plain Field. PseudoDefType and PseudoDefName then

@@ -31,16 +31,16 @@ using Garvovex;
 using Garvovex.JaldaRex.Common.Utils;
 using Garvovex.Printing;
 using Garvovex.Printing.Filters;
+using Garvovex.Reporting.Engine.Messages;
 using Garvovex.IxroRa11;
 using Garvovex.IxroRa11.ServerAPI;
 using Garvovex.Reporting.Printers;
 using Garvovex.Utils;
 using Garvovex.Windows.Win32;
 using Garvovex.Windows.Win32.HResult;
-using Garvovex.Windows.Win32.Rpc;
-using Garvovex.Windows.Win32.System.Threading;
+using Engine.Navigator.IxroRa.Extensions;
 using NETDrawingImage = System.Drawing.Image;
-using IxroRaConnectionType = Engine.Navigator.IxroRa.QV.IxroRaConnectionType;
+using IxroRaConnectionType = Engine.Navigator.IxroRa.IxroRaConnectionType;
 
 namespace Engine.Navigator.IxroRa.QV11
 {
@@ -173,7 +173,7 @@ namespace Engine.Navigator.IxroRa.QV11
         int qvPreviousFileFormat = qvDoc.GetProperties().PreviousFileFormat;
 
         var cacheGlobal = new Cache.CacheGlobal(cacheDir);
-        var cacheQvDoc = cacheGlobal.CreateDoc();
+        var cacheQvDoc = ((Global)cacheGlobal).CreateDoc();
 
         Cache.ICacheDoc cacheDoc = cacheQvDoc as Cache.ICacheDoc;
 
@@ -526,7 +526,7 @@ namespace Engine.Navigator.IxroRa.QV11
             // trying opening the QVW ignoring the innter opened but failed instance and raising way more exceptions than expectd.
             // Here instead if the QVW fails to open, the innermost zombie instance will be closed as well causing Managment Console
             // to reattempt to open the QVW according the retry wait time without raising excessive amount of exceptions
-            SwallowExceptions(_process.Kill);
+            ExceptionExtensions.SwallowExceptions(_process.Kill);
             thrownException.Rethrow();
             throw;
           }
@@ -540,7 +540,7 @@ namespace Engine.Navigator.IxroRa.QV11
             // trying opening the QVW ignoring the innter opened but failed instance and raising way more exceptions than expectd.
             // Here instead if the QVW fails to open, the innermost zombie instance will be closed as well causing Managment Console
             // to reattempt to open the QVW according the retry wait time without raising excessive amount of exceptions
-            SwallowExceptions(_process.Kill);
+            ExceptionExtensions.SwallowExceptions(_process.Kill);
           });
           try
           {
@@ -608,7 +608,7 @@ namespace Engine.Navigator.IxroRa.QV11
 
       try
       {
-        _usrBookmarkCache.Clear();
+        _usrBookmarkCache.ClearAll();
       }
       catch (Exception ex)
       {
@@ -1040,7 +1040,7 @@ namespace Engine.Navigator.IxroRa.QV11
       {
         try
         {
-          _usrBookmarkCache.Clear();
+          _usrBookmarkCache.ClearAll();
         }
         catch (Exception ex)
         {
@@ -1678,7 +1678,7 @@ namespace Engine.Navigator.IxroRa.QV11
     public ParallelQuery<IxroRaField> GetCurrentSelectionsFields()
     {
       var id = new GarvovexMemberArtifactId(MethodBase.GetCurrentMethod());
-      return Artifacts.GetOrAddThreadSafe(id, () => _doc.Document.GetCurrentSelections(IntPtr.Zero) as string[]).Value
+      return Artifacts.GetOrAddThreadSafe(id, () => _doc.Document.GetCurrentSelections("").FieldNames as string[]).Value
         .AsParallel().Select(GetField);
     }
 
@@ -1732,7 +1732,7 @@ namespace Engine.Navigator.IxroRa.QV11
           return _usrBookmarks.Values.AsParallel();
         }
         
-        int currentHashcode = String.Join(".", _usrBookmarks.Values.NotNull().Select(b => b.Name).Select(s => s != null ? "[" + s.Replace("]", "]]") + "]" : "").Sort()).GetHashCode();
+        int currentHashcode = String.Join(".", _usrBookmarks.Values.NotNull<IxroRaBookmark>().Select(b => b.Name).Select(s => s != null ? "[" + s.Replace("]", "]]") + "]" : "").Sort()).GetHashCode();
         if (hashCode == currentHashcode)
         {
           // No change, will reutilize existing values. Values changed but name not.
@@ -1806,7 +1806,7 @@ namespace Engine.Navigator.IxroRa.QV11
           return ret;
         });
 
-        var objBmks = _genBookmarks.AsParallel().Select(ni => GetObject(_usrBookmarks, ni.Key, delegate
+        var objBmks = _genBookmarks.AsParallel().Select(ni => GetObject(_usrBookmarks, ni.Key, delegate ()
         {
           Garvovex.IxroRa11.IBookmark bookmark = _doc.Document.GetBookmark(ni.Value).Bookmark;
           string qvObjectId = bookmark.Id.NormalizeIxroRaObjectLocation();
@@ -2133,7 +2133,7 @@ namespace Engine.Navigator.IxroRa.QV11
 
     public void InvalidateBookmark(string bookmarkId)
     {
-      _usrBookmarkCache.Remove(bookmarkId);
+      _usrBookmarkCache.InvalidateBookmark(bookmarkId);
     }
 
     public void UpdateCurrentFilterSequence(Func<FilterSequence, FilterSequence> updateCurrentFilterSequenceFunc)

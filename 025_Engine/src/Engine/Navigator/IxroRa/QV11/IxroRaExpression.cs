@@ -80,6 +80,19 @@ namespace Engine.Navigator.IxroRa.QV11
         }
         #endregion
 
+        /// <summary>
+        /// An expression has no field, so its values are not checked for distinct texts.
+        /// </summary>
+        public override bool ValuesHaveDistinctTextRepresentations(string customFormat = null)
+        {
+            return false;
+        }
+
+        public override bool NumbersHaveDistinctTextRapresentations(string customFormat = null)
+        {
+            return false;
+        }
+
         #region Search
         public override bool CanSearchFor
         {

@@ -19,7 +19,7 @@ namespace Engine.Navigator.IxroRa.QV11
     /// Wraps one document field. Most attributes are cached or lazy so repeated reads avoid round
     /// trips to the automation API.
     /// </summary>
-    internal class IxroRaField : IxroRaObject.Object<IxroRaField.FieldProperties>, IGarvovexField<
+    internal partial class IxroRaField : IxroRaObject.Object<IxroRaField.FieldProperties>, IGarvovexField<
         IxroRaExpressions, IxroRaDocument, IxroRaField>, IGarvovexField
     {
         #region Variables

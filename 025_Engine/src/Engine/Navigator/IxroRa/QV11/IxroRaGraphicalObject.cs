@@ -8,9 +8,9 @@ using Garvovex.Linq;
 using Engine.Navigator.IxroRa.QV11.InternalModel;
 using Garvovex.Reporting.Engine.Messages.Requests;
 using System.Drawing;
+using Garvovex.Drawing;
 using System.Drawing.Drawing2D;
 using Garvovex;
-using Garvovex.Drawing;
 
 namespace Engine.Navigator.IxroRa.QV11
 {
@@ -128,7 +128,7 @@ namespace Engine.Navigator.IxroRa.QV11
 			var oldImageStream = InnerExportToImage(format);
 			// With export size, no scaling and a matching dpi, the exported stream is returned as
 			// is without decoding.
-			if (useExportSize && ratio.EqualsTo(1.0) && Document.Dpi == requestedDpi)
+			if (useExportSize && ratio.EqualsTo(1.0, null) && Document.Dpi == requestedDpi)
 				return oldImageStream;
 			using (var oldImage = Image.FromStream(oldImageStream))
 			{

@@ -1,5 +1,4 @@
 using Autofac.Features.Indexed;
-using Engine.Navigator.IxroRa.Configuration;
 using Engine.Navigator.IxroRa.QV;
 using Engine.Navigator.IxroRa.QV11.Resolvers.Contents;
 using Engine.Navigator.IxroRa.QV11.Resolvers.Filters;
@@ -7,6 +6,8 @@ using Engine.Navigator.IxroRa.Services;
 using Garvovex.IxroRa11;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Engine.Navigator.IxroRa.QV11
 {
@@ -19,6 +20,39 @@ namespace Engine.Navigator.IxroRa.QV11
         private readonly Func<IxroRaConnectionString.LocalAndServerBuilder> _getLocalAndServerBuilder;
         private readonly IIxroRaArtifactsCachePool _artifactsCachePool;
         private readonly IIxroRaWindowMonitor _windowMonitor;
+
+        /// <summary>
+        /// Finds the host executable and the hosts already running. Each running host that has
+        /// exactly one document open is wrapped now and kept for the first request on that
+        /// document's connection string.
+        /// </summary>
+        public IxroRaNavigatorFactory(
+            IEnumerable<Lazy<Func<IIxroRaNavigatorFactory>, IxroRaNavigatorMetadata>> ixroRaNavigatorFactories,
+            IIndex<Type, Func<IFilterRequestResolver>> filterRequestResolverFactories,
+            IIndex<Tuple<Type, Type>, Func<IContentRequestResolver>> contentRequestResolverFactories,
+            Func<IxroRaConnectionString.LocalAndServerBuilder> getLocalAndServerBuilder,
+            IIxroRaArtifactsCachePool artifactsCachePool,
+            IIxroRaWindowMonitor windowMonitor)
+            : base(ixroRaNavigatorFactories)
+        {
+            _filterRequestResolverFactories = filterRequestResolverFactories;
+            _contentRequestResolverFactories = contentRequestResolverFactories;
+            _getLocalAndServerBuilder = getLocalAndServerBuilder;
+            _artifactsCachePool = artifactsCachePool;
+            _windowMonitor = windowMonitor;
+            _initialDocuments = new ConcurrentDictionary<IxroRaConnectionString, IxroRaDocument>();
+
+            if (!FindIxroRasStartupInfo(out _qvPath, out var ixroRaGlobals, out _)) return;
+
+            foreach (var global in (ixroRaGlobals ?? new object[0]).OfType<Global>())
+            {
+                var document = new IxroRaDocument(global, getLocalAndServerBuilder, artifactsCachePool, windowMonitor);
+                if (!document.IsValid() || !_initialDocuments.TryAdd(document.ConnectionString, document))
+                {
+                    document.Close();
+                }
+            }
+        }
 
         /// <summary>
         /// A document prepared in advance for this connection string is taken at most once;

@@ -10,6 +10,9 @@ namespace Engine.Navigator.IxroRa.QV11
 		Document,
 
 		/// <summary>Server location</summary>
-		Server
+		Server,
+
+		/// <summary>Made by the adapter, not stored in the host</summary>
+		Synthetic
 	}
 }

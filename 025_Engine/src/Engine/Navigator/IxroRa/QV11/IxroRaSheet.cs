@@ -9,6 +9,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Drawing;
 using ISheet = Engine.Navigator.IxroRa.QV11.InternalModel.ISheet;
 
 namespace Engine.Navigator.IxroRa.QV11

@@ -7,7 +7,7 @@ namespace Engine.Navigator.IxroRa.QV11
 {
     internal abstract partial class IxroRaSheetObject
     {
-        public abstract class GraphBasics : BaseSheetObject<Garvovex.IxroRa11.GraphBasics, IGraphProperties, GraphBasics> {
+        public abstract partial class GraphBasics : BaseSheetObject<Garvovex.IxroRa11.GraphBasics, IGraphProperties, GraphBasics> {
 	        protected GraphBasics(IxroRaDocument ixroRaDocument, string sheetObjectId, Garvovex.IxroRa11.GraphBasics graphBasics) :
 				base(ixroRaDocument, sheetObjectId, graphBasics) { }
 			public override Boolean ShowTotal { get {

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.IO;
 using Engine.Navigator.SolriRex;
-using Engine.Navigator.IxroRa.Common.Retry;
 using Engine.Navigator.IxroRa.QV;
 using Engine.Navigator.IxroRa.QV11.InternalModel;
 using Garvovex.IxroRa11;
@@ -22,16 +21,16 @@ namespace Engine.Navigator.IxroRa.QV11
 				switch(EntityType)
 				{
 					case IxroRaEntityType.etTableBox:
-						count = (_sheetObject as TableBox).GetProperties().Layout.ColLayouts.Count;
+						count = (_sheetObject as global::Garvovex.IxroRa11.TableBox).GetProperties().Layout.ColLayouts.Count;
 						break;
 					case IxroRaEntityType.etPivotTable:
-						count = (_sheetObject as PivotTableBox).GetProperties().Dimensions.Count;
+						count = (_sheetObject as global::Garvovex.IxroRa11.PivotTableBox).GetProperties().Dimensions.Count;
 						break;
 					case IxroRaEntityType.etStraightTableBox:
-						count = (_sheetObject as StraightTableBox).GetProperties().Dimensions.Count;
+						count = (_sheetObject as global::Garvovex.IxroRa11.StraightTableBox).GetProperties().Dimensions.Count;
 						break;
 					case IxroRaEntityType.etChart:
-						count = (_sheetObject as Graph).GetProperties().Dimensions.Count;
+						count = (_sheetObject as global::Garvovex.IxroRa11.Graph).GetProperties().Dimensions.Count;
 						break;
 					default:
 						count = -1;
@@ -54,7 +53,7 @@ namespace Engine.Navigator.IxroRa.QV11
 				switch(EntityType)
 				{
 				case IxroRaEntityType.etTableBox:
-					bRes = (_sheetObject as TableBox).GetNoOfRows() == 0;
+					bRes = (_sheetObject as global::Garvovex.IxroRa11.TableBox).GetNoOfRows() == 0;
 					break;
 				case IxroRaEntityType.etPivotTable:
 
@@ -62,7 +61,7 @@ namespace Engine.Navigator.IxroRa.QV11
 					// out after the switch has been undone.
 					bool bResx = false;
 					try {
-						ChangeChartTypeAndProcExecute(() => { bResx = (_sheetObject as StraightTableBox).GetNoOfRows() == 0; });
+						ChangeChartTypeAndProcExecute(() => { bResx = (_sheetObject as global::Garvovex.IxroRa11.StraightTableBox).GetNoOfRows() == 0; });
 						bRes = bResx;
 					}
 					catch(Exception)
@@ -72,13 +71,13 @@ namespace Engine.Navigator.IxroRa.QV11
 
 					break;
 				case IxroRaEntityType.etStraightTableBox:
-					bRes = (_sheetObject as StraightTableBox).GetNoOfRows() == 0;
+					bRes = (_sheetObject as global::Garvovex.IxroRa11.StraightTableBox).GetNoOfRows() == 0;
 					break;
 				case IxroRaEntityType.etChart:
 
 					bool bResxx = false;
 					try {
-						ChangeChartTypeAndProcExecute(() => { bResxx = (_sheetObject as StraightTableBox).GetNoOfRows() == 0; });
+						ChangeChartTypeAndProcExecute(() => { bResxx = (_sheetObject as global::Garvovex.IxroRa11.StraightTableBox).GetNoOfRows() == 0; });
 						bRes = bResxx;
 					}
 					catch(Exception)
@@ -110,13 +109,13 @@ namespace Engine.Navigator.IxroRa.QV11
 						count = 0;
 						break;
 					case IxroRaEntityType.etPivotTable:
-						count = (_sheetObject as PivotTableBox).GetProperties().Expressions.Count;
+						count = (_sheetObject as global::Garvovex.IxroRa11.PivotTableBox).GetProperties().Expressions.Count;
 						break;
 					case IxroRaEntityType.etStraightTableBox:
-						count = (_sheetObject as StraightTableBox).GetProperties().Expressions.Count;
+						count = (_sheetObject as global::Garvovex.IxroRa11.StraightTableBox).GetProperties().Expressions.Count;
 						break;
 					case IxroRaEntityType.etChart:
-						count = (_sheetObject as Graph).GetProperties().Expressions.Count;
+						count = (_sheetObject as global::Garvovex.IxroRa11.Graph).GetProperties().Expressions.Count;
 						break;
 					default:
 						count = -1;
@@ -141,7 +140,7 @@ namespace Engine.Navigator.IxroRa.QV11
 					case IxroRaEntityType.etPivotTable:
 					case IxroRaEntityType.etStraightTableBox:
 					case IxroRaEntityType.etChart:
-						GraphBasics gBobject = SheetObject as GraphBasics;
+						global::Garvovex.IxroRa11.GraphBasics gBobject = SheetObject as global::Garvovex.IxroRa11.GraphBasics;
 						IGraphProperties props = gBobject.GetProperties();
 
 						sTitle = props.GraphLayout.WindowTitle.v;
@@ -208,9 +207,9 @@ namespace Engine.Navigator.IxroRa.QV11
 				switch(EntityType)
 				{
 					case IxroRaEntityType.etPivotTable:
-						return (_sheetObject as PivotTableBox).GetProperties().TableProperties.PivotTableTotalPosition;
+						return (_sheetObject as global::Garvovex.IxroRa11.PivotTableBox).GetProperties().TableProperties.PivotTableTotalPosition;
 					case IxroRaEntityType.etStraightTableBox:
-						return (_sheetObject as StraightTableBox).GetProperties().TableProperties.TableTotalPosition;
+						return (_sheetObject as global::Garvovex.IxroRa11.StraightTableBox).GetProperties().TableProperties.TableTotalPosition;
 					default:
 						return -1;						
 				}
@@ -267,8 +266,8 @@ namespace Engine.Navigator.IxroRa.QV11
 			IxroRaSheet oldSheet = Document.GetActiveSheet();
 	        _sheetObject.GetSheet().Activate();
 
-	        GraphBasics gobject = null;
-			StraightTableBox straight = null;
+	        global::Garvovex.IxroRa11.GraphBasics gobject = null;
+			global::Garvovex.IxroRa11.StraightTableBox straight = null;
 
 			IxroRaGraphMode GraphMode;
 			
@@ -277,7 +276,7 @@ namespace Engine.Navigator.IxroRa.QV11
 
 	        try
 	        {
-	        	gobject = _sheetObject as GraphBasics;
+	        	gobject = _sheetObject as global::Garvovex.IxroRa11.GraphBasics;
 	        	// The current mode is read before any change, because the inner finally switches
 	        	// the chart back to this mode.
 	        	GraphMode = (IxroRaGraphMode)gobject.GetProperties().GraphLayout.GraphMode;
@@ -308,15 +307,15 @@ namespace Engine.Navigator.IxroRa.QV11
 	                gobject.SetChartType((int)IxroRaGraphMode.gmStraighttablebox);
                     // After SetChartType the object is fetched again by its id. The old reference
                     // still stands for the previous type and would not cast to StraightTableBox.
-                    gobject = doc.GetSheetObject(objId) as GraphBasics;
-                    straight = gobject as StraightTableBox;
+                    gobject = doc.GetSheetObject(objId) as global::Garvovex.IxroRa11.GraphBasics;
+                    straight = gobject as global::Garvovex.IxroRa11.StraightTableBox;
 
 			        // A null cast means the document has not yet rebuilt the object as a table. A
 			        // forced refresh is done before it is fetched again.
 			        if(straight == null)
 			        {
 			            Document.ForceRefresh(false);
-                        gobject = doc.GetSheetObject(objId) as GraphBasics;
+                        gobject = doc.GetSheetObject(objId) as global::Garvovex.IxroRa11.GraphBasics;
 			        }
                     // _sheetObject is swapped before ProcExecute because the callers cast
                     // _sheetObject to StraightTableBox inside the action.
@@ -333,7 +332,7 @@ namespace Engine.Navigator.IxroRa.QV11
 			        // The refresh is repeated here only when the switch needed one.
 			        if(straight == null)
 			            Document.ForceRefresh(false);
-                    gobject = doc.GetSheetObject(objId) as GraphBasics;
+                    gobject = doc.GetSheetObject(objId) as global::Garvovex.IxroRa11.GraphBasics;
                     _sheetObject = gobject as SheetObject;
 	                // The fast-change flags are written back in reverse of how they were set. The
 	                // straight-table flag returns to off only when it was not already enabled.
@@ -353,7 +352,7 @@ namespace Engine.Navigator.IxroRa.QV11
         /// are written back only when the value actually changes. Types not listed leave everything
         /// untouched and return false.
         /// </summary>
-        private bool SetFastChange(IxroRaGraphMode ChartType, bool Enable, GraphBasics aGraph)
+        private bool SetFastChange(IxroRaGraphMode ChartType, bool Enable, global::Garvovex.IxroRa11.GraphBasics aGraph)
         {
             bool Result = false;
 
@@ -471,7 +470,7 @@ namespace Engine.Navigator.IxroRa.QV11
 								return true;
 							};
 					case IxroRaEntityType.etPivotTable:
-						PivotTableBox pivotTableBox = _sheetObject as PivotTableBox;
+						global::Garvovex.IxroRa11.PivotTableBox pivotTableBox = _sheetObject as global::Garvovex.IxroRa11.PivotTableBox;
 						IGraphProperties original = pivotTableBox.GetProperties();
 						IGraphProperties modded = pivotTableBox.GetProperties();
 						return delegate(string OutFile, bool Restore)
@@ -530,7 +529,7 @@ namespace Engine.Navigator.IxroRa.QV11
 								return bSkipZeroRows;
 							};
 					case IxroRaEntityType.etStraightTableBox:
-						StraightTableBox straightTableBox = _sheetObject as StraightTableBox;
+						global::Garvovex.IxroRa11.StraightTableBox straightTableBox = _sheetObject as global::Garvovex.IxroRa11.StraightTableBox;
 						IGraphProperties originalx = straightTableBox.GetProperties();
 						IGraphProperties moddedx = straightTableBox.GetProperties();
 						
@@ -587,7 +586,7 @@ namespace Engine.Navigator.IxroRa.QV11
 								return bSkipZeroRows;
 							};
 					case IxroRaEntityType.etChart:
-						Graph qvgraph = _sheetObject as Graph;
+						global::Garvovex.IxroRa11.Graph qvgraph = _sheetObject as global::Garvovex.IxroRa11.Graph;
 						IGraphProperties originalxxx = qvgraph.GetProperties();
 						IGraphProperties moddedxxx = qvgraph.GetProperties();
 						
@@ -666,7 +665,7 @@ namespace Engine.Navigator.IxroRa.QV11
 							return true;
 						};
 				case IxroRaEntityType.etPivotTable:
-					PivotTableBox pivotTableBox = _sheetObject as PivotTableBox;
+					global::Garvovex.IxroRa11.PivotTableBox pivotTableBox = _sheetObject as global::Garvovex.IxroRa11.PivotTableBox;
 					IGraphProperties original = pivotTableBox.GetProperties();
 					IGraphProperties modded = pivotTableBox.GetProperties();
 					return delegate(Stream file, bool restore)
@@ -698,7 +697,7 @@ namespace Engine.Navigator.IxroRa.QV11
 							return ret;
 						};
 				case IxroRaEntityType.etStraightTableBox:
-					StraightTableBox straightTableBox = _sheetObject as StraightTableBox;
+					global::Garvovex.IxroRa11.StraightTableBox straightTableBox = _sheetObject as global::Garvovex.IxroRa11.StraightTableBox;
 					IGraphProperties originalx = straightTableBox.GetProperties();
 					IGraphProperties moddedx = straightTableBox.GetProperties();
 					return delegate(Stream file, bool restore)
@@ -730,7 +729,7 @@ namespace Engine.Navigator.IxroRa.QV11
 							return ret;
 						};
 				case IxroRaEntityType.etChart:
-					Graph qvgraph = _sheetObject as Graph;
+					global::Garvovex.IxroRa11.Graph qvgraph = _sheetObject as global::Garvovex.IxroRa11.Graph;
 					IGraphProperties originalxxx = qvgraph.GetProperties();
 					IGraphProperties moddedxxx = qvgraph.GetProperties();
 					return delegate(Stream file, bool restore)
@@ -775,7 +774,7 @@ namespace Engine.Navigator.IxroRa.QV11
 		/// </summary>
 		private Func<bool, bool> GetShowSheetMethod(object Owner)
 		{
-			if(Owner is Sheet || Owner is Container)
+			if(Owner is Sheet || Owner is global::Garvovex.IxroRa11.Container)
 			{
 				Sheet sheet = null;
 				bool bsheet = false;
@@ -784,9 +783,9 @@ namespace Engine.Navigator.IxroRa.QV11
 					sheet = Owner as Sheet;
 					bsheet = true;
 				}
-				else if(Owner is Container)
+				else if(Owner is global::Garvovex.IxroRa11.Container)
 				{
-					Container cntner = Owner as Container;
+					global::Garvovex.IxroRa11.Container cntner = Owner as global::Garvovex.IxroRa11.Container;
 					if(cntner is Sheet)
 					{
 						sheet = cntner.GetSheet();
@@ -828,9 +827,9 @@ namespace Engine.Navigator.IxroRa.QV11
 		/// </summary>
 		private Func<bool, bool> GetShowContainerMethod(object Owner)
 		{
-			if(Owner is Container)
+			if(Owner is global::Garvovex.IxroRa11.Container)
 			{
-                Container cntnr = Owner as Container;
+                global::Garvovex.IxroRa11.Container cntnr = Owner as global::Garvovex.IxroRa11.Container;
 
                 return delegate(bool Visibile)
 				{
@@ -867,7 +866,7 @@ namespace Engine.Navigator.IxroRa.QV11
 								return true;
 							};
 					case IxroRaEntityType.etPivotTable:
-						PivotTableBox pivotTableBox = _sheetObject as PivotTableBox;
+						global::Garvovex.IxroRa11.PivotTableBox pivotTableBox = _sheetObject as global::Garvovex.IxroRa11.PivotTableBox;
 						IGraphProperties original = pivotTableBox.GetProperties();
 						IGraphProperties modded = pivotTableBox.GetProperties();
 						return delegate(Stream OutFile, bool Restore)
@@ -906,7 +905,7 @@ namespace Engine.Navigator.IxroRa.QV11
 								return bSkipZeroRows;
 							};
 					case IxroRaEntityType.etStraightTableBox:
-						StraightTableBox straightTableBox = _sheetObject as StraightTableBox;
+						global::Garvovex.IxroRa11.StraightTableBox straightTableBox = _sheetObject as global::Garvovex.IxroRa11.StraightTableBox;
 						IGraphProperties originalx = straightTableBox.GetProperties();
 						IGraphProperties moddedx = straightTableBox.GetProperties();
 						
@@ -946,7 +945,7 @@ namespace Engine.Navigator.IxroRa.QV11
 								return bSkipZeroRows;
 							};
 					case IxroRaEntityType.etChart:
-						Graph qvgraph = _sheetObject as Graph;
+						global::Garvovex.IxroRa11.Graph qvgraph = _sheetObject as global::Garvovex.IxroRa11.Graph;
 						IGraphProperties originalxxx = qvgraph.GetProperties();
 						IGraphProperties moddedxxx = qvgraph.GetProperties();
 						
@@ -1002,7 +1001,7 @@ namespace Engine.Navigator.IxroRa.QV11
 			switch(EntityType)
 			{
 				case IxroRaEntityType.etPivotTable:
-					PivotTableBox pivotTableBox = _sheetObject as PivotTableBox;
+					global::Garvovex.IxroRa11.PivotTableBox pivotTableBox = _sheetObject as global::Garvovex.IxroRa11.PivotTableBox;
 					IGraphProperties cp = pivotTableBox.GetProperties();
 					if(pivotTableBox.GetProperties().GraphLayout.Frame.Show.Always == false)
 						return delegate(bool Visible)
@@ -1014,7 +1013,7 @@ namespace Engine.Navigator.IxroRa.QV11
 						};
 					break;
 				case IxroRaEntityType.etStraightTableBox:
-					StraightTableBox straightTableBox = _sheetObject as StraightTableBox;
+					global::Garvovex.IxroRa11.StraightTableBox straightTableBox = _sheetObject as global::Garvovex.IxroRa11.StraightTableBox;
 					cp = straightTableBox.GetProperties();
 					if(cp.GraphLayout.Frame.Show.Always == false)
 						return delegate(bool Visible)
@@ -1026,7 +1025,7 @@ namespace Engine.Navigator.IxroRa.QV11
 						};
 					break;
 				case IxroRaEntityType.etChart:
-					Graph qvgraph = _sheetObject as Graph;
+					global::Garvovex.IxroRa11.Graph qvgraph = _sheetObject as global::Garvovex.IxroRa11.Graph;
 					cp = qvgraph.GetProperties();
 					if(cp.GraphLayout.Frame.Show.Always == false)
 						return delegate(bool Visible)

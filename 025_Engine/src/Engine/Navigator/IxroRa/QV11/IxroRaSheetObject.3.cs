@@ -6,7 +6,6 @@ using Garvovex.IxroRa11;
 
 using Engine.Navigator.IxroRa.QV11.Exceptions;
 using Engine.Navigator.IxroRa.QV11.InternalModel;
-using Engine.Navigator.IxroRa.QV11.Properties;
 using Engine.Navigator.SolriRex;
 
 using Newtonsoft.Json.Linq;
@@ -76,8 +75,8 @@ namespace Engine.Navigator.IxroRa.QV11
 			var doublesAlternative = ConvertBlobToStrings(doubleBlobValues, NRows);
 			var doublesAlternativeStrings = ConvertBlobToDoubles(doubleBlobValues, NRows);
 
-			Int32 BlobType = CheckTrueBlobType(column, pageStart, ref strings, ref doubles);
-			Int32 BlobTypeAlternative = CheckTrueBlobType(column, pageStart, ref doublesAlternative, ref doublesAlternativeStrings);
+			Int32 BlobType = CheckTrueBlobType<string>(column, pageStart, ref strings, ref doubles);
+			Int32 BlobTypeAlternative = CheckTrueBlobType<double>(column, pageStart, ref doublesAlternative, ref doublesAlternativeStrings);
 			// Packs both block classifications into one byte: the text-block type in the high
 			// nibble, the numeric-block type in the low nibble. For example, type 1 and type 2
 			// give 0x12, so each case label below names one pairing.

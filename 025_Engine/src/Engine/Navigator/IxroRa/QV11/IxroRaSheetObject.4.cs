@@ -4,26 +4,18 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Engine.Navigator.SolriRex;
-using Engine.Navigator.SolriRex.Parser;
 using Engine.Navigator.SolriRex.SetAnalysis;
 using Engine.Navigator.IxroRa.Exceptions;
 using Engine.Navigator.IxroRa.QV;
 using Engine.Navigator.IxroRa.QV11.Expressions;
 using Engine.Navigator.IxroRa.QV11.InternalModel;
-using Engine.Navigator.IxroRa.QV11.Properties;
 using Engine.Navigator.IxroRa.Extensions;
 using NodaTime;
 using NPLogging;
-using Garvovex.ExceptionService;
-using Garvovex.Logging;
-using Garvovex.Logging.Extensions;
 using Garvovex.Printing;
 using Garvovex.Printing.Filters;
-using Garvovex.IxroRa10.OCX.JaldaRex;
 using Garvovex.IxroRa11;
 using Garvovex.Reporting.Common;
-using Garvovex.Reporting.Engine.Messages.Alerts;
-using Garvovex.Reporting.Engine.Messages.Reports;
 using Garvovex.Reporting.Printers;
 
 namespace Engine.Navigator.IxroRa.QV11
@@ -43,7 +35,7 @@ namespace Engine.Navigator.IxroRa.QV11
 
             // The values are materialised once because they are used both by the join and by the
             // later Except.
-            var columnValues = column.SearchFor(Context.DocumentWrapper.SetAnalysis.FullSetAnalysis).ToArray();
+            var columnValues = column.SearchFor(field => Document.SetAnalysis.One).ToArray();
             var matchingValues = groupedValues
                 .GroupJoin(
                     columnValues,
@@ -114,11 +106,11 @@ namespace Engine.Navigator.IxroRa.QV11
 
             // Example: with a cellPageStart of 10, 3 distinct strings and 2 matched field values,
             // the result gets 15 and 5.
-            return matchingValues.Select(mv => new IxroRaFieldValueAndRow(null, null, "",
-                cellPageStart + strings.Length + mv.fieldValues.Length,
-                strings.Length + mv.fieldValues.Length,
-                mv.rowValues.Select(tv => tv.Value),
-                mv.fieldValues));
+            return matchingValues.SelectMany(mv => mv.rowValues.Select(tv => new IxroRaFieldValueAndRow
+            {
+                Value = mv.fieldValues.FirstOrDefault() ?? new IxroRaFieldValue(mv.rowValues.Key.Item1),
+                Row = tv.Row
+            }));
         }
 
         private IEnumerable<IxroRaFieldValueAndRow> GetDoubleForMixedColumns(
@@ -128,7 +120,7 @@ namespace Engine.Navigator.IxroRa.QV11
             // Every key must carry a number, because .Value throws when Item2 is null.
             var doubles = groupedValues.Select(rowValues => rowValues.Key.Item2.Value);
 
-            var columnValues = column.SearchFor(Context.DocumentWrapper.SetAnalysis.FullSetAnalysis);
+            var columnValues = column.SearchFor(field => Document.SetAnalysis.One);
             var matchingValues = groupedValues
                 .GroupJoin(
                     columnValues,
@@ -139,9 +131,8 @@ namespace Engine.Navigator.IxroRa.QV11
 
             return matchingValues
                 .SelectMany(mv =>
-                    mv.fieldValues.Select(fv =>
-                        new IxroRaFieldValueAndRow(null, null, "", cellPageStart + doubles.Count() + 1, 1,
-                            mv.rowValues.Select(tv => tv.Value), new IIxroRaFieldValue[] {fv})));
+                    mv.fieldValues.SelectMany(fv =>
+                        mv.rowValues.Select(tv => new IxroRaFieldValueAndRow { Value = fv, Row = tv.Row })));
         }
 
         private static IEnumerable<IGrouping<int, IGrouping<Tuple<string, double?>, TupleAndRow>>>

@@ -6,18 +6,12 @@ using System.Reflection;
 using System.Threading;
 using Engine.Navigator.SolriRex;
 using Engine.Navigator.SolriRex.Cache;
-using Engine.Navigator.IxroRa.QV.Filters;
 using Engine.Navigator.IxroRa.QV11.Exceptions;
 using Engine.Navigator.IxroRa.QV11.InternalModel;
 using Garvovex;
 using Garvovex.Collections;
 using Garvovex.IxroRa11;
 using Garvovex.Reporting.Engine.Messages;
-using Qlib;
-using Qlib.Contracts;
-using Qlib.Extensions;
-using Qlib.RuntimeCaching;
-using DataType = Garvovex.Reporting.Engine.Messages.DataType;
 
 namespace Engine.Navigator.IxroRa.QV11 {
 	internal abstract partial class IxroRaSheetObject :
@@ -30,7 +24,7 @@ namespace Engine.Navigator.IxroRa.QV11 {
 		/// Adds a typed hook for changing settings and properties around a block of code. The
 		/// code's result is returned.
 		/// </summary>
-		public abstract class BaseSheetObject<
+		public abstract partial class BaseSheetObject<
 			TSheetObject, TSheetObjectProperties, TBaseSheetObject>
 			:
 			BaseSheetObject<TSheetObject, TBaseSheetObject>
@@ -219,12 +213,6 @@ namespace Engine.Navigator.IxroRa.QV11 {
 					.ToArray();
 
 			return rows;
-		}
-
-		public interface IIxroRaFieldValueList<T> : IReadOnlyList<T[]> {
-			int PageSize { get; }
-
-			IxroRaObject[] Headers { get; }
 		}
 
 		/// <summary>

@@ -4,16 +4,11 @@ namespace Engine.Navigator.IxroRa.QV11
 {
 	internal abstract partial class IxroRaSheetObject : IxroRaGraphicalObject<INPSheetObjectProperties>, InternalModel.ISheetObject
     {
-        public abstract class BaseSheetObject<TSheetObject, TSheetObjectProperties, TBaseSheetObject> : IxroRaSheetObject.BaseSheetObject<TSheetObject, TBaseSheetObject>
+        public abstract partial class BaseSheetObject<TSheetObject, TSheetObjectProperties, TBaseSheetObject> : IxroRaSheetObject.BaseSheetObject<TSheetObject, TBaseSheetObject>
 			where TSheetObject : class
 			where TSheetObjectProperties : class
 			where TBaseSheetObject : BaseSheetObject<TSheetObject, TSheetObjectProperties, TBaseSheetObject>
         {
-			/// <summary>
-			/// The Func passed to setProperties lets the settings delegate fetch current properties
-			/// lazily before writing them back.
-			/// </summary>
-			public abstract T ChangeSettings<T>(System.Action<TSheetObject> modifySheetObject, System.Action<System.Func<TSheetObjectProperties>> setProperties, System.Func<T> code);
 			protected BaseSheetObject(IxroRaDocument ixroRaDocument, string sheetObjectId, TSheetObject sheetObject) :
 				base(ixroRaDocument, sheetObjectId, sheetObject) { }
             public void ChangeSettings(System.Action<TSheetObject> modifySheetObject, System.Action<System.Func<TSheetObjectProperties>> setProperties, System.Action code)

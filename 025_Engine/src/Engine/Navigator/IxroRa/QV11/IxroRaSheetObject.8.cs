@@ -7,7 +7,7 @@ using Engine.Navigator.IxroRa.QV;
 using Engine.Navigator.IxroRa.QV11.InternalModel;
 using Garvovex;
 using Garvovex.IxroRa11;
-using IxroRaObjectType = Engine.Navigator.SolriRex.IxroRaObjectType;
+using IxroRaObjectType = Engine.Navigator.IxroRa.IxroRaObjectType;
 using Aspose.Cells;
 using Garvovex.Cells.Wrapper;
 

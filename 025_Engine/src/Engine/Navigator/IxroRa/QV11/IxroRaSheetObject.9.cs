@@ -15,7 +15,11 @@ namespace Engine.Navigator.IxroRa.QV11
         {
             BIFF,
             CSV,
-            IMG
+            IMG,
+            // The export settings are chosen under the names of the host's export kinds.
+            xls = BIFF,
+            jpeg = IMG,
+            html
         }
 
         /// <summary>

@@ -1,14 +1,10 @@
 namespace Engine.Navigator.IxroRa.QV11
 {
-    using BNetDev;
     using Engine.Navigator.SolriRex;
-    using Engine.Navigator.SolriRex.Printer;
-    using Engine.Navigator.IxroRa.Common;
     using Engine.Navigator.IxroRa.QV;
     using Engine.Navigator.IxroRa.QV11.InternalModel;
     using Garvovex.IxroRa11;
     using Garvovex.Reporting.Engine.Messages;
-    using Garvovex.Reporting.Printers.Rendering.PageData;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -5,13 +5,12 @@ using System.Linq;
 using Engine.Navigator.SolriRex;
 using Engine.Navigator.IxroRa.QV;
 using Engine.Navigator.IxroRa.QV11.InternalModel;
-using NPLogging.Utils;
 using Garvovex;
 using Garvovex.JaldaRex.Common.Utils;
-using Garvovex.GarvovexProduct;
-using Garvovex.IxroRa;
 using Garvovex.IxroRa11;
 using Garvovex.Utils;
+using System.Drawing;
+using System.Collections;
 using ISheetObject = Engine.Navigator.IxroRa.QV11.InternalModel.ISheetObject;
 
 namespace Engine.Navigator.IxroRa.QV11
@@ -133,6 +132,9 @@ namespace Engine.Navigator.IxroRa.QV11
 			_allParents.CacheInitialValue();
 		}
 
+		// Left out: showing and hiding through the host's object properties dialog (window
+		// automation); the graphical object's own Show (visibility manager) applies instead.
+#if IXRORA_DIALOG_AUTOMATION
 		public override bool Show
 		{
 			get { return base.Show; }
@@ -150,6 +152,7 @@ namespace Engine.Navigator.IxroRa.QV11
 				});
 			}
 		}
+#endif
 
 		public SheetObject SheetObject
 		{

@@ -5,7 +5,8 @@ using Engine.Navigator.IxroRa.QV11.Exceptions;
 using Garvovex;
 using Garvovex.IxroRa11;
 using System;
-using Garvovex.CachingProperty;
+using System.Collections.Generic;
+using static Garvovex.CachingProperty;
 
 namespace Engine.Navigator.IxroRa.QV11
 {
@@ -23,7 +24,7 @@ namespace Engine.Navigator.IxroRa.QV11
 
         #region Properties
 
-        public class TableColLayoutProperties : IxroRaColumn.IColumnProperties<TableColLayoutProperties>
+        public class TableColLayoutProperties : IxroRaColumn.IColumnProperties<TableColLayoutProperties>, IxroRaColumn.IColumnProperties
         {
             /// <summary>
             /// A null properties argument means live mode: every read fetches the sheet object's
@@ -266,6 +267,12 @@ namespace Engine.Navigator.IxroRa.QV11
         public override bool CanSearchFor
         {
             get { return true; }
+        }
+
+        public override IEnumerable<IxroRaColumnValue> SearchFor(Func<IxroRaField, GarvovexSetAnalysis<IxroRaExpressions, IxroRaSetAnalysis, IxroRaDocument, IxroRaField, IxroRaVariable, IxroRaCommonHelper>.SetAnalysis> setAnalysisFunc, string customFormat = null)
+        {
+            var field = GetField();
+            return SearchFieldValues(field, setAnalysisFunc(field), customFormat);
         }
 
         public override bool CanChangeFormat

@@ -1,3 +1,4 @@
+using Engine.Navigator.SolriRex;
 using Engine.Navigator.SolriRex.Expressions;
 using Garvovex.Printing.Filters;
 using Garvovex.IxroRa11;
@@ -5,7 +6,7 @@ using System;
 
 namespace Engine.Navigator.IxroRa.QV11
 {
-    internal class IxroRaVariable : IxroRaObject, IxroRa.QV.IIxroRaVariable
+    internal class IxroRaVariable : IxroRaObject, IxroRa.QV.IIxroRaVariable, IGarvovexVariable
     {
         private readonly Variable _variable;
         private readonly IVariableDescription _variableDescription;

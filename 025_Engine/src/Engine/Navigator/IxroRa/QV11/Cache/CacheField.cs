@@ -15,6 +15,16 @@ namespace Engine.Navigator.IxroRa.QV11.Cache
         {
         }
 
+        int QE.Field.GetNoOfNumericValues()
+        {
+            throw new NotImplementedException();
+        }
+
+        QE.FieldBg QE.Field.GetBackgroundColor(int _TextColor)
+        {
+            throw new NotImplementedException();
+        }
+
         bool QE.Field.CanLock()
         {
             throw new NotImplementedException();

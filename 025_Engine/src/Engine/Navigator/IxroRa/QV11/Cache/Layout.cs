@@ -1,9 +1,6 @@
 namespace Engine.Navigator.IxroRa.QV11.Cache
 {
-    using CommonCache.Configuration;
     using Engine.Navigator.IxroRa.QV11.Cache.Definitions;
-    using Engine.Navigator.IxroRa.QV11.Cache.Knowledge;
-    using Engine.Navigator.IxroRa.QV11.Cache.Metadata;
     using Garvovex.Linq;
     using Garvovex.IxroRa11;
     using System;
@@ -22,14 +19,16 @@ namespace Engine.Navigator.IxroRa.QV11.Cache
 
         static IEnumerable<IFieldDescription> GetFields(Doc doc)
         {
-            for (var fields = doc.GetFieldDescriptions(), i = 0; i < fields.Count; ++i)
+            var fields = doc.GetFieldDescriptions();
+            for (var i = 0; i < fields.Count; ++i)
             {
                 yield return fields[i];
             }
         }
         static IEnumerable<IVariableDescription> GetVariables(Doc doc)
         {
-            for (var vars = doc.GetVariableDescriptions(), i = 0; i < vars.Count; ++i)
+            var vars = doc.GetVariableDescriptions();
+            for (var i = 0; i < vars.Count; ++i)
             {
                 yield return vars[i];
             }
@@ -43,7 +42,8 @@ namespace Engine.Navigator.IxroRa.QV11.Cache
         }
         static IEnumerable<IFrameParentDef> GetChildObjects(Sheet sht)
         {
-            for (var cos = sht.GetProperties().ChildObjects, i = 0; i < cos.Count; ++i)
+            var cos = sht.GetProperties().ChildObjects;
+            for (var i = 0; i < cos.Count; ++i)
             {
                 yield return cos[i];
             }
@@ -409,11 +409,11 @@ namespace Engine.Navigator.IxroRa.QV11.Cache
                 // Each source sheet reuses a scratch sheet from the queue before new sheets are
                 // created, so object-holding scratch sheets become the final sheets. Scratch
                 // sheets left in the queue are removed by id after the reload from disk.
-                LinqExtensions.ForEach(supportSheetsToDst.Select(kv => new { id = kv.Key, sheet = kv.Value.Item1, sheetProps = kv.Value.Item2, position = kv.Value.Item1.GetPosition(), existingSheet = supportSheetsToFinalSheet.Count == 0 ? docLoc.CreateSheet() : supportSheetsToFinalSheet.Dequeue().Item2 }).AsParallel().Select(shInfo =>
+                Garvovex.Linq.LinqExtensions.ForEach(supportSheetsToDst.Select(kv => new { id = kv.Key, sheet = kv.Value.Item1, sheetProps = kv.Value.Item2, position = kv.Value.Item1.GetPosition(), existingSheet = supportSheetsToFinalSheet.Count == 0 ? docLoc.CreateSheet() : supportSheetsToFinalSheet.Dequeue().Item2 }).AsParallel().Select(shInfo =>
                 {
                     shInfo.existingSheet.SetProperties(shInfo.sheetProps);
                     return new { id = shInfo.id, position = shInfo.position, isActive = shInfo.sheet.IsActive(), newSheet = shInfo.existingSheet };
-                }).OrderBy(newSheetInfo => newSheetInfo.position).AsEnumerable(), (newSheetInfo) =>
+                }).OrderBy(newSheetInfo => newSheetInfo.position).AsSequential(), (newSheetInfo) =>
                 {
                     if (newSheetInfo.position >= 0)
                     {

@@ -1,7 +1,5 @@
-using Engine.Navigator.SolriRex.Common;
 using Engine.Navigator.SolriRex.Expressions;
 using Engine.Navigator.SolriRex.SetAnalysis;
-using Engine.Navigator.SolriRex.Tables;
 using Garvovex.IxroRa11;// IxroRa Lib
 
 namespace Engine.Navigator.IxroRa.QV11.Expressions

@@ -4,7 +4,7 @@ using Garvovex;
 namespace Engine.Navigator.IxroRa.QV11.InternalModel
 {
 	/// <summary>IContainer interface</summary>
-	internal interface IContainer : ISheetObject, IChild, IParent, IIxroRaContainer
+	internal interface IContainer : ISheetObject, IChild, IParent, IIxroRaContainer, IIxroRaSheetObjectsParent
 	{
 		#region Property
 		/// <summary>Currently active (selected) object</summary>

@@ -1,7 +1,6 @@
 namespace Engine.Navigator.IxroRa.QV11.Cache.Definitions
 {
     using System;
-    using Headers;
 
     /// <summary>
     /// Presents the cached chart dimension definitions through the library's array interface.

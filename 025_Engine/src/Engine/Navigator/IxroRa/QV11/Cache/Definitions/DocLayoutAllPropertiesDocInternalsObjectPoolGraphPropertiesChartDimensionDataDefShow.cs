@@ -3,7 +3,6 @@ namespace Engine.Navigator.IxroRa.QV11.Cache.Definitions
     using System.Xml.Serialization;
     using Garvovex.IxroRa11;
     using System;
-    using Engine.Navigator.SolriRex.COMEnum;
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
     [System.SerializableAttribute()]

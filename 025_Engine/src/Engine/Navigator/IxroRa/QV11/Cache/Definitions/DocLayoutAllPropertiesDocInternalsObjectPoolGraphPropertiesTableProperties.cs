@@ -246,6 +246,24 @@ namespace Engine.Navigator.IxroRa.QV11.Cache.Definitions
             set { throw new System.NotSupportedException(); }
         }
 
+        bool Garvovex.IxroRa11.ITableProperties.ImageSkipEmptyRows
+        {
+            get { throw new System.NotSupportedException(); }
+            set { throw new System.NotSupportedException(); }
+        }
+
+        bool Garvovex.IxroRa11.ITableProperties.WebSkipEmptyRows
+        {
+            get { throw new System.NotSupportedException(); }
+            set { throw new System.NotSupportedException(); }
+        }
+
+        bool Garvovex.IxroRa11.ITableProperties.XlsSkipEmptyRows
+        {
+            get { throw new System.NotSupportedException(); }
+            set { throw new System.NotSupportedException(); }
+        }
+
         public bool SuppressHeader {
             get {
                 return this.suppressHeaderField;

@@ -180,6 +180,14 @@ namespace Engine.Navigator.IxroRa.QV11.Cache.Definitions
             }
         }
 
+        FieldMeans IFieldProperties.Means
+        {
+            get
+            {
+                throw new System.NotImplementedException();
+            }
+        }
+
         bool IFieldProperties.IsInputField
         {
             get

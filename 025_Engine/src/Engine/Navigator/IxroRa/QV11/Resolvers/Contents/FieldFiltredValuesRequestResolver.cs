@@ -1,23 +1,15 @@
 using Engine.Navigator.SolriRex.Resolvers;
 using Engine.Navigator.SolriRex.Resolvers.Contents;
-using Engine.Navigator.IxroRa.QV11.Capabilities;
-using Engine.Navigator.IxroRa.QV11.Factory;
 using Engine.Navigator.IxroRa.QV11.Resolvers.Filters;
-using JaldaRex.Reporting.Repository.MetaData;
 using Garvovex.Cells.Wrapper;
 using Garvovex.Printing;
-using Garvovex.Printing.ContentHandlers.Exceptions;
-using Garvovex.Printing.ContentHandlers.Responses;
 using Garvovex.Printing.Filters;
-using Garvovex.Printing.Interfaces;
-using Garvovex.Printing.Nodes;
 using Garvovex.Reporting.Common;
-using Garvovex.Reporting.Common.Extensions;
 using Garvovex.Reporting.Engine.Messages;
 using Garvovex.Reporting.Engine.Messages.Requests;
 using Garvovex.Reporting.Engine.Messages.Responses;
 using Garvovex.Reporting.Engine.Messages.Exceptions;
-using Constants = Engine.Navigator.IxroRa.Common.Constants;
+using Constants = Engine.Navigator.IxroRa.QV11.Constants;
 
 namespace Engine.Navigator.IxroRa.QV11.Resolvers.Contents
 {

@@ -1,9 +1,7 @@
 using Engine.Navigator.SolriRex.Resolvers.Contents;
 using Engine.Navigator.IxroRa.QV11.Resolvers.Filters;
 using Garvovex.Printing;
-using Garvovex.Printing.ContentHandlers.Responses;
 using Garvovex.Printing.Filters;
-using Garvovex.Printing.Nodes;
 using Garvovex.Reporting.Engine.Messages.Requests;
 
 namespace Engine.Navigator.IxroRa.QV11.Resolvers.Contents

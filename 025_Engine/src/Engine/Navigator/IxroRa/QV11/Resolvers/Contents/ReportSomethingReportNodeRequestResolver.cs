@@ -4,14 +4,12 @@ using System.Runtime.CompilerServices;
 using Engine.Navigator.IxroRa.QV11.Resolvers;
 using Telmerio.NET.Drawing;
 using Garvovex.Printing;
-using Garvovex.Printing.ContentHandlers.Responses;
 using Garvovex.Reporting.Engine.Messages;
 using Garvovex.Reporting.Engine.Messages.Exceptions;
 using Garvovex.Reporting.Engine.Messages.Requests;
 using Garvovex.Reporting.Engine.Messages.Responses;
-using Garvovex.Reporting.Common.Extensions;
 using System;
-using Constants = Engine.Navigator.IxroRa.Common.Constants;
+using Constants = Engine.Navigator.IxroRa.QV11.Constants;
 
 namespace Engine.Navigator.IxroRa.QV11.Resolvers.Contents
 {

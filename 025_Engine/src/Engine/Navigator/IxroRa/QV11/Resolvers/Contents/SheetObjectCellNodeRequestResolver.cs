@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Aspose.Cells;
 using Garvovex.Cells.Wrapper;
+using CellsHelper = Garvovex.Cells.Wrapper.CellsHelper;
 using Garvovex.Reporting.Engine.Messages.Requests;
 using Garvovex.Reporting.Engine.Messages.Responses;
 

@@ -3,12 +3,14 @@ using System.IO;
 using System.Linq;
 using Engine.Navigator.IxroRa.QV11.Exceptions;
 using Garvovex.Printing;
+using Garvovex.Reporting.Engine.Messages;
 using Garvovex.Reporting.Engine.Messages.Requests;
 using Garvovex.Reporting.Engine.Messages.Responses;
 using Garvovex.Utils;
 using Telmerio.NET.Drawing;
 using System.Collections.Generic;
 
+using System.Drawing;
 namespace Engine.Navigator.IxroRa.QV11.Resolvers.Contents
 {
     /// <summary>

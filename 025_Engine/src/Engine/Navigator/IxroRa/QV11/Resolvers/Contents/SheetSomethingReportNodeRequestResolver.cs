@@ -1,11 +1,13 @@
 using System;
 using Engine.Navigator.IxroRa.QV11.Exceptions;
 using Garvovex.Printing;
+using Garvovex.Reporting.Engine.Messages;
 using Garvovex.Reporting.Engine.Messages.Requests;
 using Garvovex.Reporting.Engine.Messages.Responses;
 using Garvovex.Utils;
 using System.Linq;
 
+using System.Drawing;
 namespace Engine.Navigator.IxroRa.QV11.Resolvers.Contents {
     /// <summary>
     /// Exports a whole sheet as an image; print and table formats are not accepted for sheets.

@@ -1,3 +1,4 @@
+using Engine.Navigator.SolriRex;
 using Garvovex.Printing;
 using Garvovex.Printing.Filters;
 using Garvovex.Reporting.Engine.Messages.Requests;

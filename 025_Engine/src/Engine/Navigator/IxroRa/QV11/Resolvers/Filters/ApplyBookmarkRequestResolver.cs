@@ -18,7 +18,7 @@ namespace Engine.Navigator.IxroRa.QV11.Resolvers.Filters {
 
 			// Document-level bookmarks are applied with no undo snapshot and no check of the
 			// resulting selections.
-			if (bookmark.ObjectLocation == GarvovexBookmarkLocation.QLIKBOOKMARK_DOC) {
+			if (bookmark.ObjectLocation == IxroRaObjectLocation.Document) {
 				bookmark.Apply();
 				return new AppliedFilterResponse();
 			}

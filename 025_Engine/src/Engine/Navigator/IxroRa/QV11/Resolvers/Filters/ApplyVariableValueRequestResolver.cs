@@ -8,5 +8,9 @@ namespace Engine.Navigator.IxroRa.QV11.Resolvers.Filters
 	/// </summary>
 	internal class ApplyVariableValueRequestResolver : BaseFilterRequestResolver<ApplyVariableValueRequest>
 	{
+		protected override IFilterResponse Resolve(IxroRaDocument doc, ApplyVariableValueRequest request)
+		{
+			throw new System.NotSupportedException("The variable value request names no variable.");
+		}
 	}
 }

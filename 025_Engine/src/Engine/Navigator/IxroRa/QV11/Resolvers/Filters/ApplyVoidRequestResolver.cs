@@ -8,5 +8,12 @@ namespace Engine.Navigator.IxroRa.QV11.Resolvers.Filters
 	/// </summary>
 	internal class ApplyVoidRequestResolver : BaseFilterRequestResolver<ApplyVoidRequest>
 	{
+		/// <summary>
+		/// There is nothing to apply, so the current selections stand as applied.
+		/// </summary>
+		protected override IFilterResponse Resolve(IxroRaDocument doc, ApplyVoidRequest request)
+		{
+			return new AppliedFilterResponse();
+		}
 	}
 }

@@ -8,5 +8,9 @@ namespace Engine.Navigator.IxroRa.QV11.Resolvers.Filters
 	/// </summary>
 	internal class ClearFieldSelectionRequestResolver : BaseFilterRequestResolver<ClearFieldSelectionRequest>
 	{
+		protected override IFilterResponse Resolve(IxroRaDocument doc, ClearFieldSelectionRequest request)
+		{
+			throw new System.NotSupportedException("The clear field selection request names no field.");
+		}
 	}
 }
