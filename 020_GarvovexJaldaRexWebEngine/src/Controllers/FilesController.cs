@@ -45,7 +45,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
 
             var extension = _fileService.GetFileExtension(part.FileName);
             return _httpHelper.WithSessionAndErrorHandling<FileUpload, Repo.Model.File>(Request, "Uploaded file is empty.",
-                () => _fileService.SaveOrUpdate(Path.GetFileNameWithoutExtension(part.FileName), extension,
+                () => _fileService.SaveOrUpdate(part.FileName, extension,
                     _fileNameResolver.GetTempFolderName(), Guid.NewGuid().ToString("N") + Path.GetExtension(part.FileName), part.Data));
         }
     }
