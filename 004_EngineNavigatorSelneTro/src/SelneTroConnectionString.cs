@@ -49,17 +49,17 @@ namespace Engine.Navigator.SelneTro
             // ProxyUrl
 
             if (ProxyUrl == null)
-                throw new ArgumentNullException("Missing parameter", ParamterProxyUrl);
+                throw new ArgumentNullException(ParamterProxyUrl, "Missing parameter");
 
             // AppId
 
             if (string.IsNullOrEmpty(AppId))
-                throw new ArgumentNullException("Missing parameter", ParameterAppId);
+                throw new ArgumentNullException(ParameterAppId, "Missing parameter");
 
             // UserId
 
             if (string.IsNullOrEmpty(Identity))
-                throw new ArgumentNullException("Missing parameter", nameof(Identity));
+                throw new ArgumentNullException(nameof(Identity), "Missing parameter");
 
             if (!IsValidIdentity(Identity))
                 throw new ArgumentException("Wrong format", nameof(Identity));

@@ -19,6 +19,10 @@ namespace Garvovex.JaldaRex.WebEngine
 
         public DateTime Convert(LocalDateTime source, DateTime destination, ResolutionContext context)
         {
+            // An absent date (default LocalDateTime, year 1) stays absent: shifted by a zone east
+            // of UTC it would fall before DateTime.MinValue.
+            if (source == default(LocalDateTime))
+                return DateTime.MinValue;
             DateTimeZone dateTimeZone = _dateTimeZoneResolver.GetCurrentDateTimeZone();
             // Leniently resolves gaps and overlaps: a time skipped by a clock change is moved
             // forward, and an ambiguous time takes the earlier offset, so no exception is thrown.

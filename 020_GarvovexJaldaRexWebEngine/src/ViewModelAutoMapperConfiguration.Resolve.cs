@@ -30,7 +30,7 @@ namespace Garvovex.JaldaRex.WebEngine
 
         private Repo.Model.App ResolveApp(Guid appId) => Load<Repo.Model.App>(appId);
 
-        private Repo.Model.TemplateFile ResolveTemplateFile(string reportTypeId, Guid templateFileId) => Load<Repo.Model.TemplateFile>(templateFileId);
+        private Repo.Model.File ResolveTemplateFile(string reportTypeId, Guid templateFileId) => Load<Repo.Model.File>(templateFileId);
 
         private Repo.Model.Report ResolveReport(Model.BareReport report) => report == null ? null : Load<Repo.Model.Report>(report.Id);
 

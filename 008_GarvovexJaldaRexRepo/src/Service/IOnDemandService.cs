@@ -42,7 +42,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             List<Guid> filterIds,
             FilterSequence selections,
             string initialBookmarkId,
-            RequestSourceType sourceType = RequestSourceType.WebApi
+            RequestSourceType sourceType = RequestSourceType.API
         );
 
         /// <summary>

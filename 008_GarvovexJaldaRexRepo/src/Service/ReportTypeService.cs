@@ -92,6 +92,22 @@ namespace Garvovex.JaldaRex.Repo.Service
                         ReportOutputFormatId.IxroRa,
                         ReportOutputFormatId.PPT
                     };
+                // The report types of the reporting apps (016, 028, 029, 038, 031) take the output
+                // formats those apps register; their ".print" pseudo format has no output format id.
+                case ReportTypeId.Excel:
+                    return new[] { ReportOutputFormatId.XLSX, ReportOutputFormatId.HTML, ReportOutputFormatId.PDF, ReportOutputFormatId.XLS, ReportOutputFormatId.TIFF };
+                case ReportTypeId.Word:
+                    return new[] { ReportOutputFormatId.DOCX, ReportOutputFormatId.DOC, ReportOutputFormatId.HTML, ReportOutputFormatId.PDF };
+                case ReportTypeId.Html:
+                    return new[] { ReportOutputFormatId.HTML, ReportOutputFormatId.HTM };
+                case ReportTypeId.PowerPoint:
+                    return new[] { ReportOutputFormatId.PPTX, ReportOutputFormatId.PDF };
+                case ReportTypeId.PixelPerfect:
+                    return new[]
+                    {
+                        ReportOutputFormatId.PDF, ReportOutputFormatId.HTML, ReportOutputFormatId.XLS, ReportOutputFormatId.XLSX,
+                        ReportOutputFormatId.PNG, ReportOutputFormatId.GIF, ReportOutputFormatId.JPEG, ReportOutputFormatId.TIFF
+                    };
                 // Any ReportTypeId without a case here, including a newly added one, throws rather
                 // than returning no formats.
                 default:

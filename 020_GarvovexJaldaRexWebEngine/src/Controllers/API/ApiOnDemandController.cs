@@ -84,7 +84,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
         public HttpResponseMessage GetList(string offset = "0", string limit = "50", string sort = "",
             string appId = "", string reportId = "", string tags = "", RequestSourceType sourceType = RequestSourceType.API)
         {
-            return _httpHelper.WithSessionErrorHandlingNoRemapping(Request, "", () =>
+            return _httpHelper.WithSessionAndErrorHandling<ApiPagedResponse<ApiOnDemandRequestStatus>, ApiPagedResponse<OnDemandRequest>>(Request, "", () =>
             {
                 int parsedOffset, parsedLimit;
                 Guid? parsedAppId, parsedReportId;
@@ -100,7 +100,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
                     Field = "RequestSourceType",
                     Op = QueryFilterOperation.Equals,
                     Value = sourceType.ToString(),
-                    Type = QueryFilterFieldType.String
+                    Type = QueryFilterFieldType.Enum
                 };
                 var page = _onDemandService.GetDataList(parsedOffset, parsedLimit, orderby, parsedAppId, parsedReportId, sourceFilter); 
 
@@ -199,7 +199,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
             // Captured from inside the callback because the wrapper returns only the response
             // message. It stays Guid.Empty unless request creation succeeded.
             var returnGuid = Guid.Empty;
-            var res = _httpHelper.WithSessionErrorHandlingNoRemapping(Request, "Request not found", () =>
+            var res = _httpHelper.WithSessionAndErrorHandling<ApiOnDemandRequestStatus, OnDemandRequest>(Request, "Request not found", () =>
             {
                 _httpHelper.CheckMalformedOnDemandRequest(request);
 
