@@ -291,6 +291,8 @@ namespace Engine.Navigator.IxroRa
 		protected readonly IEnumerable<Lazy<Func<IIxroRaNavigatorFactory>, IxroRaNavigatorMetadata>> IxroRaNavigatorFactories;
 		private readonly NPLog _log = NPLogManager.GetLogger(typeof(IxroRaBaseFactory));
 
+		private static bool ComIsThere => Environment.OSVersion.Platform == PlatformID.Win32NT;
+
 		protected IxroRaBaseFactory(IEnumerable<Lazy<Func<IIxroRaNavigatorFactory>, IxroRaNavigatorMetadata>> ixroRaNavigatorFactories)
 		{
 			IxroRaNavigatorFactories = ixroRaNavigatorFactories;
@@ -298,6 +300,10 @@ namespace Engine.Navigator.IxroRa
 
 		public static object LoadIxroRa(string exePath, string parameters, Guid clsid, int timeOutMilliseconds = Timeout.Infinite)
 		{
+			// Where COM isn't there, exePath is the interop assembly and its coclass is the host, made in process.
+			if (!ComIsThere)
+				return Activator.CreateInstance(Assembly.LoadFrom(exePath).GetTypes().First(type => type.IsClass && type.GUID == clsid));
+
 			// Starts the executable through the offload client on an MTA thread; blank parameters
 			// are sent as an empty string.
 			return ComMTAThread.Exec(() => OffloadClient.WithStartupCode<IxroRaRemoteStartupCode>.Load(exePath, string.IsNullOrWhiteSpace(parameters) ? "" : parameters, clsid, timeOutMilliseconds));
@@ -461,6 +467,15 @@ namespace Engine.Navigator.IxroRa
 					ixroRaPath = null;
 					return true;
 				}
+			}
+
+			// Without COM, the running object table and the registry, the newest adapter's interop assembly stands for the executable.
+			if (!ComIsThere && qvNavigatorSortedFactories.Length > 0)
+			{
+				ixroRaFactoryFactory = qvNavigatorSortedFactories[0].Value;
+				ixroRaPath = qvNavigatorSortedFactories[0].Metadata.CoClassType.Assembly.Location;
+				ixroRaGlobals = null;
+				return true;
 			}
 
 			// MultiQvInstance scenario where no instance is running. We need to find the exe and start one

@@ -1627,7 +1627,12 @@ namespace Engine.Navigator.IxroRa.QV11
 						return mainHandle;
 				}
 
-				return IntPtr.Zero;
+				// Where the process lists no threads (Mono), its top-level windows are found by process id.
+				return Window.GetWindows(wnd =>
+				{
+					NativeMethods.User32.GetWindowThreadProcessId(wnd.Handle, out var processId);
+					return processId == p.Id && NativeMethods.FindWindowEx(wnd.Handle, IntPtr.Zero, "MDIClient", null) != IntPtr.Zero;
+				}).Select(wnd => wnd.Handle).FirstOrDefault();
 			}
 		}
 		
@@ -1640,7 +1645,11 @@ namespace Engine.Navigator.IxroRa.QV11
 
 				var thread = p.Threads.OfType<ProcessThread>().FirstOrDefault();
 				if (thread == null)
-					return null;
+				{
+					// Where the process lists no threads (Mono), its main window is found by process id.
+					var handle = @this.GetWindowHandle();
+					return handle == IntPtr.Zero ? null : new Window(handle);
+				}
 
 				return thread.GetWindows(wnd =>
 				{

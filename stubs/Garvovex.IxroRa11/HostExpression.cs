@@ -1,0 +1,373 @@
+// Stands in for the expression engine of the IxroRa host, for the formulas that the navigator writes:
+// numbers, 'texts', fields ([Name] or Name), $(variable) expansion, & + - * / comparisons and/or/not,
+// aggregations (Sum, Count, Avg, Min, Max, Only, Concat, MinString, MaxString) with distinct/total and
+// a set modifier ({1}, {$}, {<Field={'a',2}, Other=>}), and the scalar functions If, Chr, Num, Text,
+// Dual, Replace, Len, Upper, Lower, IsNull, Round, Now, Today, DocumentPath, DocumentName,
+// ComputerName and GetFieldSelections. Values are numbers (double), texts or null.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+
+namespace Garvovex.IxroRa11
+{
+    internal sealed class HostExpression
+    {
+        private static readonly string[] Aggregations = { "sum", "count", "avg", "min", "max", "only", "concat", "minstring", "maxstring" };
+        private readonly HostDocument _document;
+        private string _text;
+        private int _at;
+
+        public HostExpression(HostDocument document)
+        {
+            _document = document;
+        }
+
+        public static string ToText(object value)
+            => value is double d ? d.ToString("R", CultureInfo.InvariantCulture) : (string)value;
+
+        private static double? ToNumber(object value)
+            => value is double d ? d : double.TryParse(value as string, NumberStyles.Float, CultureInfo.InvariantCulture, out var n) ? n : (double?)null;
+
+        public string EvaluateText(string expression) => ToText(Evaluate(expression)) ?? "-";
+
+        /// <summary>The value of the expression (with or without its leading '=') over rows (the selected rows by default).</summary>
+        public object Evaluate(string expression, List<JObject> rows = null)
+        {
+            lock (this)
+            {
+                var text = Expand(expression.Trim());
+                var parser = new HostExpression(_document) { _text = text.StartsWith("=") ? text.Substring(1) : text };
+                var node = parser.Expression();
+                parser.Skip();
+                if (parser._at < parser._text.Length)
+                    throw new ArgumentException("Error in expression: " + expression);
+                return node(new Scope(rows ?? _document.SelectedRows().ToList(), null));
+            }
+        }
+
+        private string Expand(string text)
+            => Regex.Replace(text, @"\$\(([^()]+)\)", m => _document.Variables.TryGetValue(m.Groups[1].Value, out var v) ? ToText(v.GetContentValue()) : "");
+
+        private sealed class Scope
+        {
+            public readonly List<JObject> Rows;
+            public readonly JObject Row;
+            public Scope(List<JObject> rows, JObject row) { Rows = rows; Row = row; }
+        }
+
+        private void Skip()
+        {
+            while (_at < _text.Length && char.IsWhiteSpace(_text[_at])) _at++;
+        }
+
+        private bool Take(string token)
+        {
+            Skip();
+            if (string.Compare(_text, _at, token, 0, token.Length, StringComparison.OrdinalIgnoreCase) != 0)
+                return false;
+            if (char.IsLetter(token[0]) && _at + token.Length < _text.Length && (char.IsLetterOrDigit(_text[_at + token.Length]) || _text[_at + token.Length] == '_'))
+                return false;
+            _at += token.Length;
+            return true;
+        }
+
+        private void Expect(string token)
+        {
+            if (!Take(token))
+                throw new ArgumentException("Error in expression: '" + token + "' expected at " + _at + " in " + _text);
+        }
+
+        private Func<Scope, object> Expression()
+        {
+            var left = And();
+            while (Take("or")) { var l = left; var r = And(); left = s => Truth(l(s)) || Truth(r(s)) ? -1d : 0d; }
+            return left;
+        }
+
+        private Func<Scope, object> And()
+        {
+            var left = Not();
+            while (Take("and")) { var l = left; var r = Not(); left = s => Truth(l(s)) && Truth(r(s)) ? -1d : 0d; }
+            return left;
+        }
+
+        private Func<Scope, object> Not()
+        {
+            if (Take("not")) { var inner = Not(); return s => Truth(inner(s)) ? 0d : -1d; }
+            return Comparison();
+        }
+
+        private static bool Truth(object value) => ToNumber(value) is double d && d != 0;
+
+        private Func<Scope, object> Comparison()
+        {
+            var left = Concatenation();
+            foreach (var op in new[] { "<>", "<=", ">=", "=", "<", ">" })
+            {
+                if (!Take(op)) continue;
+                var right = Concatenation();
+                return s =>
+                {
+                    object a = left(s), b = right(s);
+                    var order = ToNumber(a) is double x && ToNumber(b) is double y ? x.CompareTo(y) : string.Compare(ToText(a), ToText(b), StringComparison.OrdinalIgnoreCase);
+                    var result = op == "=" ? order == 0 : op == "<>" ? order != 0 : op == "<" ? order < 0 : op == ">" ? order > 0 : op == "<=" ? order <= 0 : order >= 0;
+                    return result ? -1d : 0d;
+                };
+            }
+            return left;
+        }
+
+        private Func<Scope, object> Concatenation()
+        {
+            var left = Sum();
+            while (Take("&")) { var l = left; var r = Sum(); left = s => ToText(l(s)) + ToText(r(s)); }
+            return left;
+        }
+
+        private Func<Scope, object> Sum()
+        {
+            var left = Product();
+            while (true)
+            {
+                var l = left;
+                if (Take("+")) { var r = Product(); left = s => Arithmetic(l(s), r(s), (a, b) => a + b); }
+                else if (Take("-")) { var r = Product(); left = s => Arithmetic(l(s), r(s), (a, b) => a - b); }
+                else return left;
+            }
+        }
+
+        private Func<Scope, object> Product()
+        {
+            var left = Unary();
+            while (true)
+            {
+                var l = left;
+                if (Take("*")) { var r = Unary(); left = s => Arithmetic(l(s), r(s), (a, b) => a * b); }
+                else if (Take("/")) { var r = Unary(); left = s => Arithmetic(l(s), r(s), (a, b) => b == 0 ? double.NaN : a / b); }
+                else return left;
+            }
+        }
+
+        private static object Arithmetic(object a, object b, Func<double, double, double> op)
+            => ToNumber(a) is double x && ToNumber(b) is double y && !double.IsNaN(op(x, y)) ? op(x, y) : (object)null;
+
+        private Func<Scope, object> Unary()
+        {
+            if (Take("-")) { var inner = Unary(); return s => Arithmetic(0d, inner(s), (a, b) => a - b); }
+            return Primary();
+        }
+
+        private Func<Scope, object> Primary()
+        {
+            Skip();
+            if (_at >= _text.Length)
+                throw new ArgumentException("Error in expression: " + _text);
+            var c = _text[_at];
+            if (Take("("))
+            {
+                var inner = Expression();
+                Expect(")");
+                return inner;
+            }
+            if (c == '\'')
+            {
+                var value = Quoted('\'');
+                return s => value;
+            }
+            if (char.IsDigit(c) || c == '.')
+            {
+                var match = Regex.Match(_text.Substring(_at), @"^\d*\.?\d+([eE][-+]?\d+)?");
+                _at += match.Length;
+                var value = double.Parse(match.Value, CultureInfo.InvariantCulture);
+                return s => value;
+            }
+            string name;
+            if (c == '[' || c == '"')
+                name = Quoted(c == '[' ? ']' : '"');
+            else
+            {
+                var match = Regex.Match(_text.Substring(_at), @"^[\w.#%$]+");
+                if (!match.Success)
+                    throw new ArgumentException("Error in expression: " + _text);
+                _at += match.Length;
+                name = match.Value;
+                if (Take("("))
+                    return Function(name.ToLowerInvariant());
+            }
+            return s => Field(name, s);
+        }
+
+        private string Quoted(char end)
+        {
+            var open = _text[_at++];
+            var text = new StringBuilder();
+            while (true)
+            {
+                if (_at >= _text.Length)
+                    throw new ArgumentException("Error in expression: unterminated " + open + " in " + _text);
+                if (_text[_at] == end)
+                {
+                    if (_at + 1 < _text.Length && _text[_at + 1] == end) { text.Append(end); _at += 2; continue; }
+                    _at++;
+                    return text.ToString();
+                }
+                text.Append(_text[_at++]);
+            }
+        }
+
+        private object Field(string name, Scope scope)
+        {
+            if (!_document.Fields.ContainsKey(name))
+                throw new ArgumentException("Error in expression: no field " + name);
+            if (scope.Row != null)
+                return Value(scope.Row[name]);
+            var values = scope.Rows.Select(r => Value(r[name])).Where(v => v != null).Distinct().ToList();
+            return values.Count == 1 ? values[0] : null;
+        }
+
+        private static object Value(JToken token)
+            => token == null || token.Type == JTokenType.Null ? null : token.Type == JTokenType.Integer || token.Type == JTokenType.Float ? (object)(double)token : (string)token;
+
+        private List<Func<Scope, object>> Arguments()
+        {
+            var arguments = new List<Func<Scope, object>>();
+            if (Take(")"))
+                return arguments;
+            do arguments.Add(Expression()); while (Take(","));
+            Expect(")");
+            return arguments;
+        }
+
+        private Func<Scope, object> Function(string name)
+        {
+            if (Aggregations.Contains(name))
+                return Aggregation(name);
+            var a = Arguments();
+            object Arg(int i, Scope s) => i < a.Count ? a[i](s) : null;
+            switch (name)
+            {
+                case "if": return s => Truth(Arg(0, s)) ? Arg(1, s) : Arg(2, s);
+                case "chr": return s => ((char)(int)(ToNumber(Arg(0, s)) ?? 0)).ToString();
+                case "num": return s => ToNumber(Arg(0, s));
+                case "text": return s => ToText(Arg(0, s));
+                case "dual": return s => Arg(1, s);
+                case "replace": return s => ToText(Arg(0, s))?.Replace(ToText(Arg(1, s)), ToText(Arg(2, s)));
+                case "len": return s => (double)(ToText(Arg(0, s)) ?? "").Length;
+                case "upper": return s => ToText(Arg(0, s))?.ToUpperInvariant();
+                case "lower": return s => ToText(Arg(0, s))?.ToLowerInvariant();
+                case "isnull": return s => Arg(0, s) == null ? -1d : 0d;
+                case "round": return s => ToNumber(Arg(0, s)) is double d ? Math.Round(d / (ToNumber(Arg(1, s)) ?? 1)) * (ToNumber(Arg(1, s)) ?? 1) : (object)null;
+                case "now": return s => DateTime.Now.ToOADate();
+                case "today": return s => DateTime.Today.ToOADate();
+                case "documentpath": return s => _document.GetPathName();
+                case "documentname": return s => System.IO.Path.GetFileName(_document.GetPathName());
+                case "computername": return s => Environment.MachineName;
+                case "getfieldselections":
+                    return s => _document.Selections.TryGetValue(ToText(Arg(0, s)) ?? "", out var selected) ? string.Join(ToText(Arg(1, s)) ?? ", ", selected.OrderBy(v => v, StringComparer.Ordinal)) : null;
+                default: throw new ArgumentException("Error in expression: unknown function " + name);
+            }
+        }
+
+        private Func<Scope, object> Aggregation(string name)
+        {
+            var distinct = Take("distinct");
+            var total = Take("total");
+            var set = Take("{") ? SetModifier() : null;
+            var a = Arguments();
+            return s =>
+            {
+                var rows = set != null ? set() : total ? _document.SelectedRows().ToList() : s.Rows;
+                var values = rows.Select(r => a[0](new Scope(rows, r))).Where(v => v != null).ToList();
+                if (distinct) values = values.Distinct().ToList();
+                var numbers = values.Select(ToNumber).Where(n => n != null).Select(n => n.Value).ToList();
+                switch (name)
+                {
+                    case "sum": return numbers.Sum();
+                    case "count": return (double)values.Count;
+                    case "avg": return numbers.Count == 0 ? null : (object)numbers.Average();
+                    case "min": return numbers.Count == 0 ? null : (object)numbers.Min();
+                    case "max": return numbers.Count == 0 ? null : (object)numbers.Max();
+                    case "minstring": return values.Select(ToText).OrderBy(v => v, StringComparer.Ordinal).FirstOrDefault();
+                    case "maxstring": return values.Select(ToText).OrderBy(v => v, StringComparer.Ordinal).LastOrDefault();
+                    case "only": return values.Distinct().Count() == 1 ? values[0] : null;
+                    default:
+                        var separator = a.Count > 1 ? ToText(a[1](s)) : "";
+                        var order = a.Count > 2 ? rows.Select(r => a[2](new Scope(rows, r))).ToList() : null;
+                        var texts = order == null ? values.Select(ToText) : rows.Select((r, i) => new { v = a[0](new Scope(rows, r)), o = order[i] }).Where(x => x.v != null).OrderBy(x => ToNumber(x.o) ?? 0).Select(x => ToText(x.v));
+                        return string.Join(separator, distinct ? texts.Distinct() : texts);
+                }
+            };
+        }
+
+        /// <summary>A set modifier after '{': the rows of the identifier (1: all rows, $: selections) with the fields' selections changed.</summary>
+        private Func<List<JObject>> SetModifier()
+        {
+            var all = Take("1");
+            Take("$");
+            var modifiers = new List<Tuple<string, Func<IEnumerable<string>>>>();
+            if (Take("<"))
+            {
+                do
+                {
+                    var field = Word(@"^[\w.#%$]+");
+                    Expect("=");
+                    var values = new List<string>();
+                    if (Take("{"))
+                    {
+                        if (!Take("}"))
+                        {
+                            do
+                            {
+                                values.Add(Word(@"^[^,}\s]+"));
+                            } while (Take(","));
+                            Expect("}");
+                        }
+                    }
+                    modifiers.Add(Tuple.Create(field, values.Count == 0 ? (Func<IEnumerable<string>>)null : () => values));
+                } while (Take(","));
+                Expect(">");
+            }
+            Expect("}");
+            return () =>
+            {
+                var selections = all ? new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase)
+                    : _document.Selections.ToDictionary(x => x.Key, x => x.Value, StringComparer.OrdinalIgnoreCase);
+                foreach (var modifier in modifiers)
+                {
+                    if (modifier.Item2 == null) { selections.Remove(modifier.Item1); continue; }
+                    var wanted = modifier.Item2().ToList();
+                    var known = _document.Rows.Select(r => HostDocument.Text(r[modifier.Item1])).Where(v => v != null).Distinct();
+                    selections[modifier.Item1] = new HashSet<string>(known.Where(v => wanted.Any(w => Matches(v, w))));
+                }
+                return _document.SelectedRows(selections).ToList();
+            };
+        }
+
+        /// <summary>A quoted name or text ([..], "..", '..'), or the word the pattern matches.</summary>
+        private string Word(string pattern)
+        {
+            Skip();
+            var c = _text[_at];
+            if (c == '[' || c == '"' || c == '\'')
+                return Quoted(c == '[' ? ']' : c);
+            var word = Regex.Match(_text.Substring(_at), pattern).Value;
+            _at += word.Length;
+            return word;
+        }
+
+        /// <summary>A value matches a modifier's value as text, as number, or as a search with * and ?.</summary>
+        private static bool Matches(string value, string wanted)
+        {
+            if (string.Equals(value, wanted, StringComparison.OrdinalIgnoreCase))
+                return true;
+            if (ToNumber(value) is double a && ToNumber(wanted) is double b)
+                return a == b;
+            return (wanted.Contains("*") || wanted.Contains("?"))
+                && Regex.IsMatch(value, "^" + Regex.Escape(wanted).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
+        }
+    }
+}

@@ -1,0 +1,236 @@
+// Stands in for the sheets, sheet objects, fields and variables of a document of the stand-in IxroRa
+// host (see HostDocument.cs): objects answer their rows from the document's selected rows, and
+// images are drawn with System.Drawing (the object's title and its rows as text).
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace Garvovex.IxroRa11
+{
+    internal sealed class HostSheet : HostObject
+    {
+        private readonly HostDocument _document;
+
+        public HostSheet(HostDocument document, JObject json)
+        {
+            _document = document;
+            Id = (string)json["id"];
+            Name = (string)json["name"] ?? Id;
+            Objects = (json["objects"] as JArray ?? new JArray()).Cast<JObject>().Select(o => new HostSheetObject(document, this, o)).ToList();
+        }
+
+        protected override Type[] Interfaces => new[] { typeof(Sheet) };
+
+        internal string Id { get; }
+        internal string Name { get; }
+        internal List<HostSheetObject> Objects { get; }
+
+        public void Activate() { }
+        public int NoOfSheetObjects() => Objects.Count;
+        public object GetSheetObjects() => Objects.Select(o => As<SheetObject>(o)).ToArray();
+        public SheetObject SheetObjects(string _NameOrNumber)
+            => As<SheetObject>(int.TryParse(_NameOrNumber, out var index) ? Objects.ElementAtOrDefault(index) : Objects.FirstOrDefault(o => o.Id == _NameOrNumber));
+        public ISheetProperties GetProperties() => HostBag.New<ISheetProperties>(("Name", Name), ("SheetId", @"Document\" + Id));
+
+        public bool ExportBitmapToFile(string _FileName, bool _DrawBackground)
+            => HostSheetObject.Draw(_FileName, Name, Objects.Select(o => o.Title));
+    }
+
+    internal sealed class HostSheetObject : HostObject
+    {
+        private readonly HostDocument _document;
+        private readonly string _type;
+
+        public HostSheetObject(HostDocument document, HostSheet sheet, JObject json)
+        {
+            _document = document;
+            Sheet = sheet;
+            Id = (string)json["id"];
+            Title = (string)json["title"] ?? Id;
+            _type = (string)json["type"] ?? "table";
+            Columns = (json["columns"] as JArray ?? new JArray()).Select(c => (string)c).ToList();
+        }
+
+        protected override Type[] Interfaces
+            => _type == "chart" ? new[] { typeof(Graph), typeof(GraphBasics) }
+               : _type == "straight" ? new[] { typeof(StraightTableBox), typeof(GraphBasics) }
+               : _type == "list" ? new[] { typeof(ListBox) }
+               : new[] { typeof(TableBox) };
+
+        internal HostSheet Sheet { get; }
+        internal string Id { get; }
+        internal string Title { get; }
+        internal List<string> Columns { get; }
+
+        /// <summary>The object's rows on the selected rows: distinct dimension values, expressions computed per row.</summary>
+        internal List<string[]> Table()
+        {
+            var dimensions = Columns.Where(c => !c.StartsWith("=")).ToList();
+            var groups = _document.SelectedRows().GroupBy(r => string.Join("\u0001", dimensions.Select(d => HostDocument.Text(r[d]))));
+            return groups.Select(g => Columns.Select(c => c.StartsWith("=")
+                    ? HostExpression.ToText(_document.Expressions.Evaluate(c, g.ToList()))
+                    : HostDocument.Text(g.First()[c])).ToArray())
+                .OrderBy(r => r.FirstOrDefault(), StringComparer.Ordinal).ToList();
+        }
+
+        public void Activate() { }
+        public string GetObjectId() => @"Document\" + Id;
+        public short GetObjectType() => (short)(_type == "chart" ? 12 : _type == "straight" ? 11 : _type == "list" ? 1 : 4);
+        public Sheet GetSheet() => As<Sheet>(Sheet);
+        public ICaption GetCaption() => HostBag.New<ICaption>(("Name", HostBag.New<IStringValue>(("v", Title))));
+        public int GetRowCount() => Table().Count + 1;
+        public int GetColumnCount() => Columns.Count;
+
+        public IRCCell GetCell(int _Row, int _Column)
+        {
+            var text = _Row == 0 ? Columns[_Column].TrimStart('=') : Table()[_Row - 1][_Column];
+            var isNumber = double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var number);
+            return HostBag.New<IRCCell>(("Text", text), ("IsNull", text == null), ("IsNum", isNumber), ("Number", number));
+        }
+
+        public IReturn2 DbGetTableData(object _Columns_ArrayOfInt, object _ForceText_ArrayOfBool, int _StartRow, int _NoOfRows)
+        {
+            var columns = ((Array)_Columns_ArrayOfInt).Cast<object>().Select(Convert.ToInt32).ToArray();
+            var rows = Table().Skip(_StartRow).Take(_NoOfRows < 0 ? int.MaxValue : _NoOfRows).ToList();
+            var data = new object[rows.Count, columns.Length];
+            for (var r = 0; r < rows.Count; r++)
+                for (var c = 0; c < columns.Length; c++)
+                    data[r, c] = rows[r][columns[c]];
+            return HostBag.New<IReturn2>(("Data", data));
+        }
+
+        public bool ExportBitmapToFile(string _FileName)
+            => Draw(_FileName, Title, new[] { string.Join(" | ", Columns.Select(c => c.TrimStart('='))) }.Concat(Table().Select(r => string.Join(" | ", r))));
+
+        internal static bool Draw(string fileName, string title, IEnumerable<string> lines)
+        {
+            var all = new[] { title }.Concat(lines).ToList();
+            using (var bitmap = new Bitmap(400, 20 * all.Count + 10))
+            using (var graphics = Graphics.FromImage(bitmap))
+            using (var font = new Font(FontFamily.GenericSansSerif, 10))
+            {
+                graphics.Clear(Color.White);
+                for (var i = 0; i < all.Count; i++)
+                    graphics.DrawString(all[i], font, i == 0 ? Brushes.Navy : Brushes.Black, 5, 5 + 20 * i);
+                var extension = System.IO.Path.GetExtension(fileName).ToLowerInvariant();
+                bitmap.Save(fileName, extension == ".jpg" || extension == ".jpeg" ? ImageFormat.Jpeg : extension == ".bmp" ? ImageFormat.Bmp : extension == ".gif" ? ImageFormat.Gif : ImageFormat.Png);
+            }
+            return true;
+        }
+    }
+
+    internal sealed class HostField : HostObject
+    {
+        private readonly HostDocument _document;
+
+        public HostField(HostDocument document, string name)
+        {
+            _document = document;
+            Name = name;
+        }
+
+        protected override Type[] Interfaces => new[] { typeof(Field) };
+
+        internal string Name { get; }
+
+        private IEnumerable<string> Values(IEnumerable<JObject> rows)
+            => rows.Select(r => HostDocument.Text(r[Name])).Where(v => v != null).Distinct().OrderBy(v => v, StringComparer.Ordinal);
+
+        /// <summary>The values the other fields' selections leave.</summary>
+        private IEnumerable<string> Possible()
+            => Values(_document.SelectedRows(_document.Selections.Where(s => !string.Equals(s.Key, Name, StringComparison.OrdinalIgnoreCase)).ToDictionary(s => s.Key, s => s.Value)));
+
+        private IArrayOfFieldValue Array(IEnumerable<string> values, int max)
+            => HostArray.New<IArrayOfFieldValue, IFieldValue>(values.Take(max < 0 ? int.MaxValue : max).Select(v =>
+            {
+                var isNumber = double.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var number);
+                return HostBag.New<IFieldValue>(("Text", v), ("IsNumeric", isNumber), ("Number", number));
+            }));
+
+        public int GetCardinal() => Values(_document.Rows).Count();
+        public IArrayOfFieldValue GetPossibleValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(_document.Selections.ContainsKey(Name) ? Possible().Where(_document.Selections[Name].Contains) : Possible(), _MaxNoOfValues);
+        public IArrayOfFieldValue GetSelectedValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(_document.Selections.TryGetValue(Name, out var s) ? Values(_document.Rows).Where(s.Contains) : Enumerable.Empty<string>(), _MaxNoOfValues);
+        public IArrayOfFieldValue GetExcludedValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(Values(_document.Rows).Except(Values(_document.SelectedRows())), _MaxNoOfValues);
+        public IArrayOfFieldValue GetOptionalValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(Possible().Where(v => !_document.Selections.ContainsKey(Name) || !_document.Selections[Name].Contains(v)), _MaxNoOfValues);
+        public IFieldFlags GetFieldFlags(bool get_backend) => HostBag.New<IFieldFlags>(("HasSelection", _document.Selections.ContainsKey(Name)));
+        public bool Lock() => true;
+        public bool Unlock() => true;
+
+        public bool Clear() => _document.Selections.Remove(Name) || true;
+
+        public bool Select(string _Match, bool toggleMode, int noEvents) => Keep(Values(_document.Rows).Where(v => v == _Match));
+
+        public bool SelectValues(IArrayOfFieldValue _FieldValues, bool softLock, bool noEvents)
+            => Keep(Enumerable.Range(0, _FieldValues.Count).Select(i => _FieldValues[i]).Select(v => v.IsNumeric ? v.Number.ToString("R", System.Globalization.CultureInfo.InvariantCulture) : v.Text));
+
+        private bool Keep(IEnumerable<string> values)
+        {
+            var kept = new HashSet<string>(values.Where(Values(_document.Rows).Contains));
+            if (kept.Count == 0)
+                return false;
+            _document.Selections[Name] = kept;
+            return true;
+        }
+    }
+
+    internal sealed class HostVariable : HostObject
+    {
+        private readonly HostDocument _document;
+        private string _content;
+
+        public HostVariable(HostDocument document, string name, string content)
+        {
+            _document = document;
+            Name = name;
+            _content = content;
+        }
+
+        protected override Type[] Interfaces => new[] { typeof(Variable) };
+
+        internal string Name { get; }
+
+        public string GetRawContent() => _content;
+        public void SetContent(string _Content, bool _Recalculate) => _content = _Content;
+
+        internal object GetContentValue()
+            => _content != null && _content.StartsWith("=") ? _document.Expressions.Evaluate(_content) : _content;
+
+        public IVariableValue GetContent()
+        {
+            var value = GetContentValue();
+            var isNumber = value is double || double.TryParse(value as string, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _);
+            return HostBag.New<IVariableValue>(("String", HostExpression.ToText(value)), ("IsNum", isNumber), ("Number", isNumber ? Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture) : 0d));
+        }
+    }
+
+    /// <summary>An array of the type library (Count, items by index, Add).</summary>
+    internal sealed class HostArray : HostObject
+    {
+        private readonly Type _type, _item;
+        private readonly List<object> _items;
+
+        private HostArray(Type type, Type item, IEnumerable<object> items)
+        {
+            _type = type;
+            _item = item;
+            _items = items.ToList();
+        }
+
+        protected override Type[] Interfaces => new[] { _type };
+
+        public static T New<T, TItem>(IEnumerable<TItem> items) where T : class => As<T>(new HostArray(typeof(T), typeof(TItem), items.Cast<object>()));
+
+        public int get_Count() => _items.Count;
+        public object get_Item(int Index) => _items[Index];
+
+        public object Add()
+        {
+            var item = new HostBag(_item).Proxy;
+            _items.Add(item);
+            return item;
+        }
+    }
+}
