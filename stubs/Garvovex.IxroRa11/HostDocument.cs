@@ -75,6 +75,7 @@ namespace Garvovex.IxroRa11
         public Sheet Sheets(string _SheetNameOrNumber) => GetSheet(_SheetNameOrNumber);
         public Sheet GetSheetById(string _SheetId) => As<Sheet>(AllSheets.FirstOrDefault(s => string.Equals(s.Id, _SheetId, StringComparison.OrdinalIgnoreCase)));
         public SheetObject GetSheetObject(string _ObjectId) => As<SheetObject>(SheetObjects.FirstOrDefault(o => string.Equals(o.Id, _ObjectId, StringComparison.OrdinalIgnoreCase)));
+        public SheetObject GetSheetObjectByInternalCtlNo(int _InternalCtlNo) => As<SheetObject>(SheetObjects.ElementAtOrDefault(_InternalCtlNo));
         public Field GetField(string _FieldName, string _StateName) => As<Field>(Fields.TryGetValue(_FieldName, out var field) ? field : null);
         public Variable GetVariable(string _Name) => As<Variable>(Variables.TryGetValue(_Name, out var variable) ? variable : null);
 

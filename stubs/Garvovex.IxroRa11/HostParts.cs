@@ -30,6 +30,7 @@ namespace Garvovex.IxroRa11
 
         public void Activate() { }
         public int NoOfSheetObjects() => Objects.Count;
+        public int GetPosition() => _document.AllSheets.IndexOf(this);
         public object GetSheetObjects() => Objects.Select(o => As<SheetObject>(o)).ToArray();
         public SheetObject SheetObjects(string _NameOrNumber)
             => As<SheetObject>(int.TryParse(_NameOrNumber, out var index) ? Objects.ElementAtOrDefault(index) : Objects.FirstOrDefault(o => o.Id == _NameOrNumber));
@@ -116,7 +117,25 @@ namespace Garvovex.IxroRa11
                 for (var i = 0; i < all.Count; i++)
                     graphics.DrawString(all[i], font, i == 0 ? Brushes.Navy : Brushes.Black, 5, 5 + 20 * i);
                 var extension = System.IO.Path.GetExtension(fileName).ToLowerInvariant();
-                bitmap.Save(fileName, extension == ".jpg" || extension == ".jpeg" ? ImageFormat.Jpeg : extension == ".bmp" ? ImageFormat.Bmp : extension == ".gif" ? ImageFormat.Gif : ImageFormat.Png);
+                var image = new System.IO.MemoryStream();
+                bitmap.Save(image, extension == ".jpg" || extension == ".jpeg" ? ImageFormat.Jpeg : extension == ".bmp" ? ImageFormat.Bmp : extension == ".gif" ? ImageFormat.Gif : ImageFormat.Png);
+                return Write(fileName, image.ToArray());
+            }
+        }
+
+        /// <summary>Writes a file, or into a named pipe (\\.\pipe\name), as the host does for exports.</summary>
+        internal static bool Write(string fileName, byte[] content)
+        {
+            const string pipePrefix = @"\\.\pipe\";
+            if (!fileName.StartsWith(pipePrefix, StringComparison.OrdinalIgnoreCase))
+            {
+                System.IO.File.WriteAllBytes(fileName, content);
+                return true;
+            }
+            using (var pipe = new System.IO.Pipes.NamedPipeClientStream(".", fileName.Substring(pipePrefix.Length), System.IO.Pipes.PipeDirection.Out))
+            {
+                pipe.Connect(10000);
+                pipe.Write(content, 0, content.Length);
             }
             return true;
         }

@@ -4,13 +4,15 @@
  * "user32.dll" and "kernel32.dll" beside the program.
  * It also keeps a plain table of windows, made by CreateWindowExW, for the window calls of the
  * IxroRa navigator: parents and children, z-order, class names, extended styles and the owning
- * process; no window is drawn and no message is delivered. */
+ * process; no window is drawn and no message is delivered. CreateFileW opens a file for its
+ * identity only (GetFileInformationByHandle: device and inode), as Garvovex.System compares paths. */
 #define _GNU_SOURCE
 #include <stdint.h>
 #include <string.h>
 #include <unistd.h>
 #include <sys/syscall.h>
 #include <stdlib.h>
+#include <sys/stat.h>
 
 #define UOI_NAME 2
 #define ERROR_INSUFFICIENT_BUFFER 122
@@ -230,4 +232,38 @@ int SetWindowPos(intptr_t hwnd, intptr_t after, int x, int y, int cx, int cy, ui
 {
     (void)after; (void)x; (void)y; (void)cx; (void)cy; (void)flags;
     return find(hwnd) != 0;
+}
+
+/* Files opened for their identity: a handle is 0x20000 + slot of a ring of the last stats. */
+#define MAX_FILES 64
+static struct stat files[MAX_FILES];
+static unsigned file_count;
+
+intptr_t CreateFileW(const uint16_t *name, uint32_t access, uint32_t share, void *security, uint32_t disposition,
+                     uint32_t flags, intptr_t template_file)
+{
+    (void)access; (void)share; (void)security; (void)disposition; (void)flags; (void)template_file;
+    char path[4096];
+    narrow(name, path, sizeof path);
+    unsigned slot = file_count++ % MAX_FILES;
+    return stat(path, &files[slot]) == 0 ? 0x20000 + (intptr_t)slot : -1;
+}
+
+typedef struct { uint32_t attributes; uint32_t times[6]; uint32_t volume, size_high, size_low, links, index_high, index_low; } file_information_t;
+
+int GetFileInformationByHandle(intptr_t handle, file_information_t *info)
+{
+    intptr_t slot = handle - 0x20000;
+    if (slot < 0 || slot >= MAX_FILES || !info)
+        return 0;
+    struct stat *st = &files[slot];
+    memset(info, 0, sizeof *info);
+    info->attributes = S_ISDIR(st->st_mode) ? 0x10 : 0x80;
+    info->volume = (uint32_t)st->st_dev;
+    info->size_high = (uint32_t)((uint64_t)st->st_size >> 32);
+    info->size_low = (uint32_t)st->st_size;
+    info->links = (uint32_t)st->st_nlink;
+    info->index_high = (uint32_t)((uint64_t)st->st_ino >> 32);
+    info->index_low = (uint32_t)st->st_ino;
+    return 1;
 }
