@@ -79,6 +79,12 @@ namespace Garvovex.IxroRa11
         public Field GetField(string _FieldName, string _StateName) => As<Field>(Fields.TryGetValue(_FieldName, out var field) ? field : null);
         public Variable GetVariable(string _Name) => As<Variable>(Variables.TryGetValue(_Name, out var variable) ? variable : null);
 
+        public IArrayOfVariableDescription GetVariableDescriptions()
+            => HostArray.New<IArrayOfVariableDescription, IVariableDescription>(Variables.Keys.Select(n => HostBag.New<IVariableDescription>(("Name", n))));
+
+        public IArrayOfFieldDescription GetFieldDescriptions()
+            => HostArray.New<IArrayOfFieldDescription, IFieldDescription>(Fields.Keys.Select(n => HostBag.New<IFieldDescription>(("Name", n))));
+
         public bool CreateVariable(string _Name)
         {
             if (Variables.ContainsKey(_Name))
@@ -108,5 +114,12 @@ namespace Garvovex.IxroRa11
         }
 
         public void RemoveDocBookmark(string _Name) => Bookmarks.Remove(_Name);
+
+        public void CreateUserBookmark(string _Name, bool _LayoutState, bool _Additive, bool _ShowPopupInfo, string _InfoMessage, bool _ExcludeSelections, bool _InputFieldValuesFlag)
+            => CreateDocBookmark(_Additive, _Name, _Name, 0, _ExcludeSelections, _LayoutState, false, _ShowPopupInfo, _InfoMessage, _InputFieldValuesFlag);
+
+        public void RecallUserBookmark(string _Name) => RecallDocBookmark(_Name);
+
+        public void RemoveUserBookmark(string _Name) => Bookmarks.Remove(_Name);
     }
 }

@@ -137,6 +137,9 @@ namespace Garvovex.IxroRa11
                 pipe.Connect(10000);
                 pipe.Write(content, 0, content.Length);
             }
+            // The reader checks its accepted connection right after the export returns: let its
+            // accept complete first, as a connection to a Windows pipe does at once.
+            System.Threading.Thread.Sleep(100);
             return true;
         }
     }

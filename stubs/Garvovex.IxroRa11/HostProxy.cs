@@ -14,6 +14,7 @@ namespace Garvovex.IxroRa11
     internal abstract class HostObject
     {
         private object _proxy;
+        private HostObject _properties;
 
         /// <summary>The interfaces of the type library that this object answers for.</summary>
         protected abstract Type[] Interfaces { get; }
@@ -64,11 +65,22 @@ namespace Garvovex.IxroRa11
                 {
                     var name = call.MethodName.Substring(4);
                     if (call.MethodName.StartsWith("set_"))
+                    {
                         bag.Values[name] = args[0];
+                        return new ReturnMessage(null, args, args.Length, call.LogicalCallContext, call);
+                    }
                     var type = ((MethodInfo)call.MethodBase).ReturnType;
-                    if (!bag.Values.TryGetValue(name, out var value) && type.IsValueType && type != typeof(void))
-                        value = Activator.CreateInstance(type);
+                    if (!bag.Values.TryGetValue(name, out var value) && type != typeof(void))
+                        value = type.IsValueType ? Activator.CreateInstance(type) : type.IsInterface ? bag.Values[name] = new HostBag(type) : type == typeof(string) ? "" : null;
                     return new ReturnMessage(value is HostObject held ? held.Proxy : value, args, args.Length, call.LogicalCallContext, call);
+                }
+                // An object's properties are kept as they were last set (all defaults at first).
+                if (method == null && call.MethodName == "GetProperties")
+                    return new ReturnMessage((_target._properties ?? (_target._properties = new HostBag(((MethodInfo)call.MethodBase).ReturnType))).Proxy, args, args.Length, call.LogicalCallContext, call);
+                if (method == null && call.MethodName == "SetProperties")
+                {
+                    _target._properties = (HostObject)((HostProxy)RemotingServices.GetRealProxy(args[0]))._target;
+                    return new ReturnMessage(null, args, args.Length, call.LogicalCallContext, call);
                 }
                 if (method == null)
                     return new ReturnMessage(new NotImplementedException(call.MethodBase.DeclaringType.Name + "." + call.MethodName), call);

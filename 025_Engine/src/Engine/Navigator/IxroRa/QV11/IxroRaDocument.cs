@@ -422,7 +422,9 @@ namespace Engine.Navigator.IxroRa.QV11
         }
         finally
         {
-          Marshal.ReleaseComObject(docProperties);
+          // The in-process stand-in host's properties are no COM object to release.
+          if (Marshal.IsComObject(docProperties))
+            Marshal.ReleaseComObject(docProperties);
         }
       }));
     }
