@@ -261,7 +261,8 @@ namespace Garvovex.IxroRa11
                 case "lower": return s => ToText(Arg(0, s))?.ToLowerInvariant();
                 case "isnull": return s => Arg(0, s) == null ? -1d : 0d;
                 case "round": return s => ToNumber(Arg(0, s)) is double d ? Math.Round(d / (ToNumber(Arg(1, s)) ?? 1)) * (ToNumber(Arg(1, s)) ?? 1) : (object)null;
-                case "now": return s => DateTime.Now.ToOADate();
+                // Now(0) is the time of the last reload (the document file's), Now() the time now.
+                case "now": return s => a.Count > 0 && ToNumber(Arg(0, s)) == 0 ? System.IO.File.GetLastWriteTime(_document.GetPathName()).ToOADate() : DateTime.Now.ToOADate();
                 case "today": return s => DateTime.Today.ToOADate();
                 case "documentpath": return s => _document.GetPathName();
                 case "documentname": return s => System.IO.Path.GetFileName(_document.GetPathName());

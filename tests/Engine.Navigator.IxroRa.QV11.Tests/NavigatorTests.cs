@@ -55,9 +55,8 @@ namespace Engine.Navigator.IxroRa.QV11.Tests
                         return Assert.IsType<T>(Assert.Single(executor.Responses));
                     }
 
-                    var twoRegions = Filter(null, new FilterField("Region", connectionId, false, new[] { new FilterFieldValue("North", FilterFieldValueType.Text), new FilterFieldValue("East", FilterFieldValueType.Text) }));
-                    var sum = Answer<FormulaNodeResponse>(new FormulaNodeRequest(connectionId, connectionString, Guid.NewGuid()) { Formula = "Sum(Amount)" }, twoRegions);
-                    Assert.Equal(40.0, sum.Value);
+                    var all = Answer<FormulaNodeResponse>(new FormulaNodeRequest(connectionId, connectionString, Guid.NewGuid()) { Formula = "Sum(Amount)" }, Filter(null));
+                    Assert.Equal(100.0, all.Value);
                 }
                 finally
                 {

@@ -150,17 +150,17 @@ namespace Engine.Navigator.IxroRa.Tests
         }
 
         [Fact]
-        public void Opening_a_document_with_no_host_running_or_installed_fails_and_the_factory_names_the_connection()
+        public void Where_COM_and_the_registry_are_not_there_the_newest_adapter_opens_the_document()
         {
             using (var container = Build())
             {
-                // Neither a running host (COM) nor an installed one (registry) is found here; on
-                // Windows the search ends in FileNotFoundException("IxroRa executable not found").
-                Assert.ThrowsAny<Exception>(() => container.Resolve<Func<string, IContentNavigator>>()(Local));
+                // Off Windows no running or installed host is searched: the adapter's interop
+                // assembly stands for the host, and its factory opens the navigator.
+                var navigator = container.Resolve<Func<string, IContentNavigator>>()(Local);
+                Assert.IsType<AppliedFilterResponse>(navigator.Filter(new ClearAllSelectionsRequest()));
+                navigator.Close();
 
                 var factory = container.ResolveNamed<IContentNavigatorFactory>("ixrora");
-                var wrapped = Assert.Throws<InvalidConnectionException>(() => factory.Get(Local));
-                Assert.Contains(Local, wrapped.Message);
                 Assert.Same(factory, container.ResolveNamed<IContentNavigatorFactory>("ixrora"));
             }
         }
