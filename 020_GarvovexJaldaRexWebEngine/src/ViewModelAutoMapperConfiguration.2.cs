@@ -122,6 +122,10 @@ namespace Garvovex.JaldaRex.WebEngine
                .ReverseMap();
             c.CreateMap<ChartRuleItem, WebEngine.Model.ConditionRuleItem>().ReverseMap();
             c.CreateMap<ExpressionRuleItem, WebEngine.Model.ConditionRuleItem>().ReverseMap();
+            // Rule items are held as the base type; each is mapped by its runtime type.
+            c.CreateMap<Repo.Model.ConditionRuleItem, WebEngine.Model.ConditionRuleItem>()
+                .Include<ChartRuleItem, WebEngine.Model.ConditionRuleItem>()
+                .Include<ExpressionRuleItem, WebEngine.Model.ConditionRuleItem>();
             
             c.CreateMap<Repo.Model.TaskToConditionEvaluation, WebEngine.Model.TaskToConditionEvaluation>().IncludePagedResultMapping(c);
             c.CreateMap<WebEngine.Model.TaskToConditionEvaluation, Repo.Model.TaskToConditionEvaluation>();
@@ -477,7 +481,8 @@ namespace Garvovex.JaldaRex.WebEngine
             c.CreateMap<Repo.Model.ImportReportTask, WebEngine.Model.ImportReportTask>()
                 .IncludePagedResultMapping(c);
             c.CreateMap<WebEngine.Model.ImportReportTask, Repo.Model.ImportReportTask>()
-                .ForMember(d => d.App, opt => opt.MapFrom(r => ResolveApp(r.App)));
+                .ForMember(d => d.App, opt => opt.MapFrom(r => ResolveApp(r.App)))
+                .ForMember(d => d.NpProjectPath, opt => opt.MapFrom(r => r.App.NpProjectPath));
             
             // Reports
             c.CreateMap<WebEngine.Model.QueryFilter, Repo.Model.QueryFilter>()
@@ -570,7 +575,7 @@ namespace Garvovex.JaldaRex.WebEngine
             c.CreateMap<Repo.Model.SamlConfiguration, WebEngine.Model.SamlConfiguration>()
                 .IncludePagedResultMapping(c);
             c.CreateMap<WebEngine.Model.SamlConfiguration, Repo.Model.SamlConfiguration>()
-                .ForMember(r => r.IdentityProviderMetadata, opt => opt.Ignore());
+                .ForMember(r => r.IdentityProviderMetadata, opt => MapSamlConfiguration(opt));
 
             // Authentication Settings
             c.CreateMap<Repo.Model.AuthenticationSettings, WebEngine.Model.AuthenticationSettings>().ReverseMap();
@@ -620,11 +625,11 @@ namespace Garvovex.JaldaRex.WebEngine
                 .ForMember(d => d.Type, s => s.MapFrom(v => MapFilterFieldValueToValueType(v)));
 
             c.CreateMap<ApiFilter, Filter>()
-                .ForMember(d => d.App, s => s.Ignore());
+                .ForMember(d => d.App, s => MapApiFilterToApp(s));
             c.CreateMap<ApiFilterRequest, Filter>()
-                .ForMember(d => d.App, s => s.Ignore());
+                .ForMember(d => d.App, s => MapApiFilterRequestToApp(s));
             c.CreateMap<ApiFilterField, Repo.Model.FilterField>()
-                .ForMember(d => d.DataConnection, s => s.Ignore());
+                .ForMember(d => d.DataConnection, s => MapApiFilterFieldToConnection(s));
             c.CreateMap<ApiFilterFieldValue, Repo.Model.FilterFieldValue>()
                 .ForMember(d => d.DisplayValue, s => s.MapFrom(i => i.Value))
                 .ForMember(d => d.IsNumeric, s => s.Ignore())

@@ -39,10 +39,11 @@ namespace Garvovex.JaldaRex.Repo.Service
         public override DataPage<DataConnectionFieldValue> GetDataPage(int page = 0, int pageSize = 50, IList<KeyValuePair<string, bool>> sorting = null, QueryFilter[] filters = null)
         {
             var session = GetSession();
-            var query = session.QueryOver<DataConnectionFieldValue>()
-                .JoinQueryOver(v => v.DataConnectionField)
+            var query = session.QueryOver<DataConnectionFieldValue>();
+            query.JoinQueryOver(v => v.DataConnectionField)
                 .Where(f => f.Id == _fieldId)
                 .Where(f => f.DataConnection.Id == _connectionId);
+            // Sorting and filters apply to the values themselves, not to the joined field.
             return QueryUtils.GetDataPage(query, page, pageSize, sorting, filters);
         }
 

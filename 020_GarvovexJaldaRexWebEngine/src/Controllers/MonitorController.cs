@@ -65,7 +65,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
 
             public virtual HttpResponseMessage Kill(HttpRequestMessage request, Guid executionId)
             {
-                return _helper.WithErrorHandling(request, "Task not found", () =>
+                return _helper.WithSessionErrorHandlingNoRemapping(request, "Task not found", () =>
                 {
                     var response = _taskExecutionService.Kill(executionId);
                     return response.Status == Repo.Model.TaskExecution.TaskExecutionStatus.Killed || response.Status == Repo.Model.TaskExecution.TaskExecutionStatus.Late;

@@ -212,10 +212,9 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         [HttpPost]
         public HttpResponseMessage KillTaskExecution(Guid tid, Guid eid)
         {
-            // The Kill result is returned as is, without AutoMapper remapping. The execution id
-            // goes to the service as a string, and the service is resolved for the task in the
-            // route.
-            return _helper.WithSessionErrorHandlingNoRemapping(Request, "No feedback from scheduler", () => GetPublishTaskExecutionService(tid).Kill(eid.ToString()));
+            // The execution id goes to the service as a string, and the service is resolved for
+            // the task in the route.
+            return _helper.WithSessionAndErrorHandling<TaskExecution, Repo.Model.TaskExecution>(Request, "No feedback from scheduler", () => GetPublishTaskExecutionService(tid).Kill(eid.ToString()));
         }
         
         #region Reports
