@@ -1,0 +1,300 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Text;
+using System.Xml;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Garvovex.JaldaRex.WebEngine.Tests
+{
+    /// <summary>
+    /// Filters, SAML, condition rules, kills, import-report tasks, field values and JWT, called
+    /// behind the licence gate; rows are checked in the engine's database after each write.
+    /// </summary>
+    public class RoutesBehindTheGateTests : IClassFixture<GateFixture>
+    {
+        readonly GateFixture gate;
+
+        public RoutesBehindTheGateTests(GateFixture gate) => this.gate = gate;
+
+        static string Id(HttpResponseMessage r) => (string)GateFixture.Body(r)["result"]["id"];
+
+        static void AssertStatus(HttpStatusCode expected, HttpResponseMessage response)
+            => Assert.True(expected == response.StatusCode, response.StatusCode + " " + response.Content?.ReadAsStringAsync().Result);
+
+        void Exec(string sql, params (string, object)[] parameters) => gate.Scalar(sql, parameters);
+
+        long Count(string sql, params (string, object)[] parameters) => Convert.ToInt64(gate.Scalar(sql, parameters));
+
+        Guid NewApp()
+        {
+            var id = Guid.NewGuid();
+            Exec("INSERT INTO app (id, version, name, enabled) VALUES (@id, 1, @name, true)", ("id", id), ("name", "app " + id));
+            return id;
+        }
+
+        /// <summary>A connection whose field cache is generated, holding one field with the given values.</summary>
+        (Guid connection, Guid field) NewConnection(Guid app, string fieldName, params string[] values)
+        {
+            Guid connection = Guid.NewGuid(), field = Guid.NewGuid(), cacheTask = Guid.NewGuid(), cacheFile = Guid.NewGuid();
+            Exec("INSERT INTO task (id, version, task_type, name, enabled) VALUES (@id, 1, 'Garvovex.JaldaRex.Task.GenerateConnectionCacheEngineTask', 'cache', true)", ("id", cacheTask));
+            Exec("INSERT INTO app_task (task_id, app_id) VALUES (@t, @a)", ("t", cacheTask), ("a", app));
+            Exec("INSERT INTO file (id, version, file_name, folder, disk_file_name, file_size, digest, deleted) VALUES (@id, 1, 'cache', 'connections', @id::text, 0, '', false)", ("id", cacheFile));
+            Exec("INSERT INTO data_connection (id, version, name, app_id, connection_string, apply_user_session_access, connection_status, cache_file_id) " +
+                 "VALUES (@id, 1, @name, @app, 'Navigator=SelneTro;ProxyUrl=http://localhost:1/;AppId=a1;Identity=LAB\\u1', false, 'Ok', @file)",
+                ("id", connection), ("name", "connection " + connection), ("app", app), ("file", cacheFile));
+            Exec("INSERT INTO generate_connection_cache_task (app_task_id, connection_id) VALUES (@t, @c)", ("t", cacheTask), ("c", connection));
+            Exec("UPDATE data_connection SET cache_task_id = @t WHERE id = @c", ("t", cacheTask), ("c", connection));
+            Exec("INSERT INTO data_connection_field (id, qv_id, qv_name, is_system, is_fully_cached, data_connection_id) VALUES (@id, @name, @name, false, true, @c)",
+                ("id", field), ("name", fieldName), ("c", connection));
+            foreach (var v in values)
+                Exec("INSERT INTO data_connection_field_value (id, data_connection_field_id, display_value) VALUES (@id, @f, @v)", ("id", Guid.NewGuid()), ("f", field), ("v", v));
+            return (connection, field);
+        }
+
+        [Fact]
+        public void ApiFilters_CreateAndUpdate_LinkTheAppAndEachFieldsConnection()
+        {
+            var app = NewApp();
+            var (connection, _) = NewConnection(app, "Region", "North");
+            JObject Request(string name, params string[] values) => new JObject
+            {
+                ["appId"] = app, ["name"] = name, ["enabled"] = true,
+                ["fields"] = new JArray(new JObject
+                {
+                    ["connectionId"] = connection, ["name"] = "Region", ["overrideValues"] = false,
+                    ["values"] = new JArray(values.Select(v => new JObject { ["value"] = v, ["type"] = "text" })),
+                }),
+            };
+
+            var ids = new[] { "east", "west" }.Select(name =>
+            {
+                var created = gate.Send(HttpMethod.Post, "api/v1/filters", Request(name, "North"));
+                AssertStatus(HttpStatusCode.OK, created);
+                return Guid.Parse((string)GateFixture.Body(created)["result"]);
+            }).ToList();
+            Assert.Equal(2L, Count("SELECT count(*) FROM filter_field ff JOIN filter f ON f.id = ff.filter_id WHERE f.app_id = @a AND ff.data_connection_id = @c", ("a", app), ("c", connection)));
+
+            var updated = gate.Send(HttpMethod.Put, "api/v1/filters/" + ids[1], Request("west 2", "North", "South"));
+            AssertStatus(HttpStatusCode.OK, updated);
+            Assert.Equal(1L, Count("SELECT count(*) FROM filter_field WHERE filter_id = @f AND data_connection_id = @c", ("f", ids[1]), ("c", connection)));
+            Assert.Equal("west 2", gate.Scalar("SELECT name FROM filter WHERE id = @f", ("f", ids[1])));
+        }
+
+        [Fact]
+        public void NpeFilters_CreateAndUpdate_WithoutDates()
+        {
+            var app = NewApp();
+            var filters = new[] { "one", "two" }.Select(name =>
+            {
+                var created = gate.Send(HttpMethod.Post, "npe/filters", new JObject { ["name"] = name, ["enabled"] = true, ["app"] = new JObject { ["id"] = app } });
+                AssertStatus(HttpStatusCode.OK, created);
+                return (JObject)GateFixture.Body(created)["result"];
+            }).ToList();
+            Assert.Equal(2L, Count("SELECT count(*) FROM filter WHERE app_id = @a", ("a", app)));
+
+            // An update carries the stored lastUpdate, as read back, or is refused as stale.
+            var update = (JObject)GateFixture.Body(gate.Send(HttpMethod.Get, "npe/filters/" + filters[0]["id"]))["result"];
+            update["name"] = "one 2";
+            AssertStatus(HttpStatusCode.OK, gate.Send(HttpMethod.Put, "npe/filters/" + filters[0]["id"], update));
+            Assert.Equal("one 2", gate.Scalar("SELECT name FROM filter WHERE id = @f", ("f", Guid.Parse((string)filters[0]["id"]))));
+        }
+
+        [Fact]
+        public void ValuesCache_SortedByDisplayValue_BothWays()
+        {
+            var (connection, field) = NewConnection(NewApp(), "City", "Oslo", "Bergen", "Tromsø");
+            string[] Values(string orderBy)
+            {
+                var response = gate.Send(HttpMethod.Get, $"npe/connections/{connection}/fields/{field}/valuescache?page=1&count=10&orderBy={orderBy}");
+                AssertStatus(HttpStatusCode.OK, response);
+                return GateFixture.Body(response)["result"]["list"].Select(v => (string)v["displayValue"]).ToArray();
+            }
+
+            Assert.Equal(new[] { "Bergen", "Oslo", "Tromsø" }, Values("displayValue"));
+            Assert.Equal(new[] { "Tromsø", "Oslo", "Bergen" }, Values("-displayValue"));
+        }
+            [Fact]
+        public void ConditionRule_WithAChartAndAnExpressionItem_IsSavedAndAnsweredWithBoth()
+        {
+            var app = NewApp();
+            var (connection, _) = NewConnection(app, "Region");
+            Guid condition = Guid.NewGuid(), chart = Guid.NewGuid(), variable = Guid.NewGuid();
+            Exec("INSERT INTO condition (id, last_update, name, enabled, app_id) VALUES (@id, now(), 'stock', true, @a)", ("id", condition), ("a", app));
+            Exec("INSERT INTO ixro_ra_entity (id, version, name, qv_id, object_type, deleted_from_document, data_connection_id) VALUES (@id, 1, 'Sales', 'CH01', 'Chart', false, @c)", ("id", chart), ("c", connection));
+            Exec("INSERT INTO variable (id, variabletype, version, name, created, last_update, is_system, data_connection_id, deleted_from_document) VALUES (@id, 'IxroRa', 1, 'vStock', now(), now(), false, @c, false)", ("id", variable), ("c", connection));
+
+            var response = gate.Send(HttpMethod.Post, $"npe/conditions/{condition}/rules", new JObject
+            {
+                ["name"] = "low stock", ["conditionId"] = condition, ["dataConnection"] = new JObject { ["id"] = connection },
+                ["ruleItems"] = new JArray(
+                    new JObject { ["ruleItemType"] = "Chart", ["chart"] = new JObject { ["id"] = chart, ["qvId"] = "CH01" }, ["hasValues"] = "HasValues" },
+                    new JObject { ["ruleItemType"] = "Expression", ["leftOperand"] = new JObject { ["id"] = variable }, ["operator"] = "LessThan", ["rightConstant"] = "10" }),
+            });
+
+            AssertStatus(HttpStatusCode.OK, response);
+            var items = GateFixture.Body(response)["result"]["ruleItems"];
+            Assert.Equal("CH01", (string)items.Single(i => (string)i["ruleItemType"] == "Chart")["chart"]["qvId"]);
+            Assert.Equal("LessThan", (string)items.Single(i => (string)i["ruleItemType"] == "Expression")["operator"]);
+            Assert.Equal(2L, Count("SELECT count(*) FROM condition_rule_item i JOIN condition_rule r ON r.id = i.rule_id WHERE r.condition_id = @c", ("c", condition)));
+        }
+
+        [Fact]
+        public void Kill_ThroughTheMonitorAndThePublishTaskRoutes_AnswersTheResult()
+        {
+            var app = NewApp();
+            var task = Guid.NewGuid();
+            Exec("INSERT INTO task (id, version, task_type, name, enabled) VALUES (@id, 1, 'Garvovex.JaldaRex.Task.PublishReportsEngineTask', 'publish', true)", ("id", task));
+            Exec("INSERT INTO app_task (task_id, app_id) VALUES (@t, @a)", ("t", task), ("a", app));
+            Exec("INSERT INTO publish_report_task (app_task_id) VALUES (@t)", ("t", task));
+            Guid Execution(string status)
+            {
+                var id = Guid.NewGuid();
+                Exec("INSERT INTO task_execution (id, version, task_type, task_id, status, priority) VALUES (@id, 1, 'Garvovex.JaldaRex.Task.PublishReportsEngineTask', @t, @s, 0)",
+                    ("id", id), ("t", task), ("s", status));
+                return id;
+            }
+            Guid running = Execution("Running"), late = Execution("Late"), other = Execution("Running");
+
+            var monitor = gate.Send(HttpMethod.Get, "npe/monitor/kill/" + running);
+            AssertStatus(HttpStatusCode.OK, monitor);
+            Assert.False((bool)GateFixture.Body(monitor)["result"]);
+            Assert.True((bool)GateFixture.Body(gate.Send(HttpMethod.Get, "npe/monitor/kill/" + late))["result"]);
+
+            var publish = gate.Send(HttpMethod.Post, $"npe/tasks/publish/{task}/executions/{other}/kill");
+            AssertStatus(HttpStatusCode.OK, publish);
+            Assert.Equal(other, Guid.Parse((string)GateFixture.Body(publish)["result"]["id"]));
+        }
+
+        [Fact]
+        public void ImportReportTasks_Create_StoresTheProjectPathOfEach()
+        {
+            var app = NewApp();
+            foreach (var n in new[] { 1, 2 })
+            {
+                var response = gate.Send(HttpMethod.Post, "npe/tasks/import-reports", new JObject
+                {
+                    ["name"] = "import " + n, ["enabled"] = true, ["appId"] = app, ["importCreated"] = true,
+                    ["app"] = new JObject { ["id"] = app, ["npProjectPath"] = $"/srv/projects/p{n}.nsq" },
+                });
+                AssertStatus(HttpStatusCode.OK, response);
+                Assert.Equal($"/srv/projects/p{n}.nsq", gate.Scalar("SELECT np_project_path FROM import_report_task WHERE app_task_id = @t", ("t", Guid.Parse(Id(response)))));
+            }
+            Assert.Equal(2L, Count("SELECT count(*) FROM import_report_task i JOIN app_task a ON a.task_id = i.app_task_id WHERE a.app_id = @a", ("a", app)));
+        }
+
+        /// <summary>A self-signed RSA key pair made by openssl: the certificate's base64 DER, and the key.</summary>
+        static (X509Certificate2 certificate, RSA key) KeyPair()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "web2-keys-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            void OpenSsl(string args)
+            {
+                using (var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
+                {
+                    p.StandardError.ReadToEnd();
+                    p.WaitForExit();
+                }
+            }
+            OpenSsl("req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 2 -subj /CN=idp.example.org");
+            OpenSsl("pkcs12 -export -inkey key.pem -in cert.pem -out key.pfx -passout pass:p -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
+            var withKey = new X509Certificate2(Path.Combine(dir, "key.pfx"), "p", X509KeyStorageFlags.Exportable);
+            var certificate = new X509Certificate2(withKey.Export(X509ContentType.Cert));
+            var key = withKey.GetRSAPrivateKey();
+            Directory.Delete(dir, true);
+            return (certificate, key);
+        }
+
+        [Fact]
+        public void SamlLogin_WithTheIdpMetadataLinked_SignsInASignedResponseAndRefusesATamperedOne()
+        {
+            var (certificate, key) = KeyPair();
+            var metadata = $@"<md:EntityDescriptor xmlns:md=""urn:oasis:names:tc:SAML:2.0:metadata"" entityID=""https://idp.example.org"">
+  <md:IDPSSODescriptor protocolSupportEnumeration=""urn:oasis:names:tc:SAML:2.0:protocol"">
+    <md:KeyDescriptor use=""signing""><ds:KeyInfo xmlns:ds=""http://www.w3.org/2000/09/xmldsig#""><ds:X509Data><ds:X509Certificate>{Convert.ToBase64String(certificate.RawData)}</ds:X509Certificate></ds:X509Data></ds:KeyInfo></md:KeyDescriptor>
+    <md:SingleSignOnService Binding=""urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Redirect"" Location=""https://idp.example.org/sso""/>
+  </md:IDPSSODescriptor>
+</md:EntityDescriptor>";
+            var upload = new MultipartFormDataContent { { new StringContent(metadata), "file", "idp.xml" } };
+            var uploadRequest = new HttpRequestMessage(HttpMethod.Post, "npe/files") { Content = upload };
+            uploadRequest.Headers.Add("X-USERID", gate.AdminId);
+            var metadataId = Id(gate.Client.SendAsync(uploadRequest).Result);
+
+            foreach (var entity in new[] { "urn:sp:one", "urn:sp:two" })
+            {
+                var created = gate.Send(HttpMethod.Post, "npe/saml/configurations", new JObject
+                {
+                    ["name"] = entity, ["entityId"] = entity, ["portal"] = "WebConsole", ["serviceProviderUri"] = "https://sp.example.org/",
+                    ["strategy"] = "Email", ["emailAttribute"] = "mail", ["signingAlgorithm"] = "SHA-256",
+                    ["identityProviderMetadata"] = new JObject { ["id"] = metadataId },
+                });
+                AssertStatus(HttpStatusCode.OK, created);
+                Assert.Equal(Guid.Parse(metadataId), gate.Scalar("SELECT identity_provider_metadata_id FROM saml_configuration WHERE entity_id = @e", ("e", entity)));
+            }
+
+            var response = new XmlDocument { PreserveWhitespace = true };
+            response.LoadXml($@"<samlp:Response xmlns:samlp=""urn:oasis:names:tc:SAML:2.0:protocol"" xmlns:saml=""urn:oasis:names:tc:SAML:2.0:assertion"" ID=""_r1"" Version=""2.0""><saml:Assertion ID=""_a1"" Version=""2.0""><saml:AttributeStatement><saml:Attribute Name=""mail""><saml:AttributeValue>{EngineFixture.AdminEmail}</saml:AttributeValue></saml:Attribute></saml:AttributeStatement></saml:Assertion></samlp:Response>");
+            var signer = new SignedXml(response) { SigningKey = key };
+            var reference = new Reference("");
+            reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+            signer.AddReference(reference);
+            signer.ComputeSignature();
+            response.DocumentElement.AppendChild(response.ImportNode(signer.GetXml(), true));
+            HttpResponseMessage Post(string xml) => gate.Client.PostAsync("login/saml/urn:sp:two", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["SAMLResponse"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(xml)),
+            })).Result;
+
+            var signedIn = Post(response.OuterXml);
+            AssertStatus(HttpStatusCode.Found, signedIn);
+            Assert.Equal(gate.AdminId, signedIn.Headers.GetValues("X-USERID").Single());
+            var tampered = Post(response.OuterXml.Replace(EngineFixture.AdminEmail, "other@example.org"));
+            Assert.False(tampered.Headers.Contains("X-USERID"));
+        }
+
+        [Fact]
+        public void JwtSignIn_WithAValidRs256Token_SignsInAndRefusesATamperedOne()
+        {
+            var (certificate, key) = KeyPair();
+            var settings = gate.Send(HttpMethod.Put, "npe/settings/authentication", new JObject
+            {
+                ["auth"] = new JObject { ["web-auth-jaldarex-enabled"] = true, ["web-auth-jwt-enabled"] = true },
+                ["jwt"] = new JObject
+                {
+                    ["certificate"] = "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(certificate.RawData) + "\n-----END CERTIFICATE-----",
+                    ["strategy"] = "Email", ["emailAttribute"] = "email",
+                },
+            });
+            AssertStatus(HttpStatusCode.OK, settings);
+            Assert.Equal(1L, Count("SELECT count(*) FROM jwt_configuration"));
+
+            string B64(byte[] b) => Convert.ToBase64String(b).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            string Token(string email)
+            {
+                var unsigned = B64(Encoding.UTF8.GetBytes("{\"alg\":\"RS256\",\"typ\":\"JWT\"}")) + "." + B64(Encoding.UTF8.GetBytes(new JObject { ["email"] = email }.ToString()));
+                return unsigned + "." + B64(key.SignData(Encoding.ASCII.GetBytes(unsigned), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+            }
+            HttpResponseMessage Current(string token)
+            {
+                var request = new HttpRequestMessage(HttpMethod.Get, "npe/users/current");
+                request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+                return gate.Client.SendAsync(request).Result;
+            }
+
+            var valid = Current(Token(EngineFixture.AdminEmail));
+            AssertStatus(HttpStatusCode.OK, valid);
+            Assert.Equal(EngineFixture.AdminEmail, (string)GateFixture.Body(valid)["result"]["email"]);
+            var parts = Token(EngineFixture.AdminEmail).Split('.');
+            var tampered = parts[0] + "." + B64(Encoding.UTF8.GetBytes(new JObject { ["email"] = "other@example.org" }.ToString())) + "." + parts[2];
+            Assert.Equal(HttpStatusCode.Unauthorized, Current(tampered).StatusCode);
+        }
+    }
+}
