@@ -43,22 +43,9 @@ namespace Garvovex.JaldaRex.WebEngine.Tests
                 "--webconsole-proxy-off", "--webconsole-proxy-path", "none",
             });
             Client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
-            BehindTheGate = new HttpClient(new BehindTheGate(starter)) { BaseAddress = Client.BaseAddress };
         }
 
         public HttpClient Client { get; }
-
-        /// <summary>Calls that begin behind the licence filter (see <see cref="Tests.BehindTheGate"/>).</summary>
-        public HttpClient BehindTheGate { get; }
-
-        /// <summary>Runs a query on the engine's database with its values as @p0, @p1…, answering the first cell.</summary>
-        public object Scalar(string sql, params object[] values)
-            => NHibernateUtils.ExecuteCmd(sql, $"Host={PgHost};Port={PgPort};Username={PgUser};Password={PgPassword};Database={database}", c =>
-            {
-                for (var i = 0; i < values.Length; i++)
-                    c.Parameters.AddWithValue("p" + i, values[i]);
-                return c.ExecuteScalar();
-            });
 
         static int FreePort()
         {
@@ -72,7 +59,6 @@ namespace Garvovex.JaldaRex.WebEngine.Tests
         public void Dispose()
         {
             Client.Dispose();
-            BehindTheGate.Dispose();
             starter.Stop();
             NpgsqlConnection.ClearAllPools();
             NHibernateUtils.ExecuteCmd("SELECT pg_terminate_backend(pid) FROM pg_stat_activity WHERE datname = @db AND pid <> pg_backend_pid()",

@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Reflection;
 using System.Text;
 using System.Web.Http;
-using Autofac;
 using Autofac.Integration.WebApi;
 using Garvovex.JaldaRex.Repo.Utils;
 using Garvovex.JaldaRex.WebEngine.License;
@@ -21,36 +20,32 @@ namespace Garvovex.JaldaRex.WebEngine.Tests
     {
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
+        readonly EngineFixture engine = new EngineFixture();
+        readonly Starter starter;
+
         public GateFixture()
         {
-            Engine = new EngineFixture();
-            Starter = (Starter)typeof(EngineFixture).GetField("starter", Private).GetValue(Engine);
-            var listening = (HttpServer)typeof(Starter).GetField("_server", Private).GetValue(Starter);
+            starter = (Starter)typeof(EngineFixture).GetField("starter", Private).GetValue(engine);
+            var listening = (HttpServer)typeof(Starter).GetField("_server", Private).GetValue(starter);
             var resolver = (AutofacWebApiDependencyResolver)listening.Configuration.DependencyResolver;
-            Container = resolver.Container;
             var server = (HttpServer)typeof(Starter).GetMethod("CreateServer", Private)
-                .Invoke(Starter, new object[] { resolver, Starter.GetOptions(), null });
+                .Invoke(starter, new object[] { resolver, starter.GetOptions(), null });
             var gate = server.Configuration.Filters.Single(f => f.Instance is LicenseHandler);
             server.Configuration.Filters.Remove(gate.Instance);
-            Client = new HttpClient(server) { BaseAddress = Engine.Client.BaseAddress };
-            AdminId = Login(EngineFixture.AdminEmail, EngineFixture.AdminPassword).Headers.GetValues("X-USERID").Single();
+            Client = new HttpClient(server) { BaseAddress = engine.Client.BaseAddress };
+            AdminId = Client.PostAsync("login", new StringContent(
+                new JObject { ["username"] = EngineFixture.AdminEmail, ["password"] = EngineFixture.AdminPassword }.ToString(), Encoding.UTF8, "application/json"))
+                .Result.Headers.GetValues("X-USERID").Single();
         }
 
-        public EngineFixture Engine { get; }
-        public Starter Starter { get; }
-        public ILifetimeScope Container { get; }
         public HttpClient Client { get; }
         public string AdminId { get; }
 
-        public HttpResponseMessage Login(string username, string password)
-            => Client.PostAsync("login", new StringContent(
-                new JObject { ["username"] = username, ["password"] = password }.ToString(), Encoding.UTF8, "application/json")).Result;
-
         /// <summary>Sends a call as the signed-in administrator; a body is sent as JSON.</summary>
-        public HttpResponseMessage Send(HttpMethod method, string path, JToken body = null, string userId = null)
+        public HttpResponseMessage Send(HttpMethod method, string path, JToken body = null)
         {
             var request = new HttpRequestMessage(method, path);
-            request.Headers.Add("X-USERID", userId ?? AdminId);
+            request.Headers.Add("X-USERID", AdminId);
             if (body != null)
                 request.Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
             return Client.SendAsync(request).Result;
@@ -58,10 +53,10 @@ namespace Garvovex.JaldaRex.WebEngine.Tests
 
         public static JObject Body(HttpResponseMessage response) => JObject.Parse(response.Content.ReadAsStringAsync().Result);
 
-        /// <summary>Runs a scalar query on the engine's database.</summary>
+        /// <summary>Runs a query on the engine's database with the named values, answering the first cell.</summary>
         public object Scalar(string sql, params (string name, object value)[] parameters)
         {
-            var o = Starter.GetOptions();
+            var o = starter.GetOptions();
             return NHibernateUtils.ExecuteCmd(sql, $"Host={o.PgHost};Port={o.PgPort};Username={o.PgUsername};Password={o.PgPassword};Database={o.PgDatabase}", c =>
             {
                 foreach (var p in parameters)
@@ -73,7 +68,7 @@ namespace Garvovex.JaldaRex.WebEngine.Tests
         public void Dispose()
         {
             Client.Dispose();
-            Engine.Dispose();
+            engine.Dispose();
         }
     }
 }
