@@ -252,6 +252,23 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Tests
             Assert.Contains("Quarterly report", text);
         }
 
+        [Fact]
+        public void SavesHtmlWithItsPicturesInItsFilesFolder()
+        {
+            var template = MakeTemplate(ws => { ws.Cell("A1").Value = "<title>"; ws.Cell("A3").Value = "<logo>"; });
+            var (produced, engine) = Produce(template, new Value("title", () => "Quarterly report"), new Image("logo", MakePng(40, 30)));
+
+            var output = PathOf("page.html");
+            engine.SaveProducedReport(produced, Registry.GetFileFormat("html"), output, null);
+
+            var html = File.ReadAllText(output);
+            Assert.Contains("Quarterly report", html);
+            // The zip the composer makes holds the page and its "<name>_files" folder only.
+            var picture = System.Text.RegularExpressions.Regex.Match(html, "<img[^>]* src=\"([^\"]+)\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Groups[1].Value;
+            Assert.StartsWith("page_files/", picture);
+            Assert.True(File.Exists(PathOf(picture)), picture);
+        }
+
         static int PdfToText(string pdf, string password, out string text)
         {
             var args = (password == null ? "" : "-upw " + password + " ") + "\"" + pdf + "\" -";

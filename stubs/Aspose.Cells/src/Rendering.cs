@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Aspose.Cells.Rendering
 {
@@ -152,13 +153,22 @@ namespace Aspose.Cells
                     File.Copy(tif, target, true);
                     return;
                 }
-                File.Copy(produced, target, true);
                 if (format == SaveFormat.Html)
                 {
-                    // Pictures LibreOffice wrote beside the page go along with it.
-                    foreach (var f in Directory.GetFiles(dir).Where(f => f != produced && f != src && !f.EndsWith(".html")))
-                        File.Copy(f, Path.Combine(targetDir, Path.GetFileName(f)), true);
+                    // Pictures LibreOffice wrote beside the page go into "<name>_files" and the page refers to them there.
+                    var html = File.ReadAllText(produced);
+                    var folder = Path.GetFileNameWithoutExtension(target) + "_files";
+                    foreach (var f in Directory.GetFiles(dir).Where(f => f != produced && f != src))
+                    {
+                        var name = Path.GetFileName(f);
+                        Directory.CreateDirectory(Path.Combine(targetDir, folder));
+                        File.Copy(f, Path.Combine(targetDir, folder, name), true);
+                        html = Regex.Replace(html, "(src|href)=\"" + Regex.Escape(name) + "\"", m => m.Groups[1].Value + "=\"" + folder + "/" + name + "\"", RegexOptions.IgnoreCase);
+                    }
+                    File.WriteAllText(target, html);
                 }
+                else
+                    File.Copy(produced, target, true);
             }
             finally
             {
