@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ClosedXML.Excel;
+using DocumentFormat.OpenXml;
 
 namespace Aspose.Cells
 {
@@ -175,7 +176,7 @@ namespace Aspose.Cells
                 case SaveFormat.Xltx:
                 case SaveFormat.Xltm:
                 case SaveFormat.Auto:
-                    var bytes = SaveOoxml();
+                    var bytes = AsType(SaveOoxml(), saveFormat);
                     if (!string.IsNullOrEmpty(Settings.Password))
                         bytes = Crypto.Encrypt(bytes, Settings.Password);
                     stream.Write(bytes, 0, bytes.Length);
@@ -197,6 +198,26 @@ namespace Aspose.Cells
                     finally { if (File.Exists(tmp)) File.Delete(tmp); }
                     break;
             }
+        }
+
+        /// <summary>
+        /// Gives the package the content type of the format it is saved as; a plain workbook or
+        /// template keeps no macros (an xlsm template saved as xlsx).
+        /// </summary>
+        static byte[] AsType(byte[] package, SaveFormat format)
+        {
+            if (format == SaveFormat.Auto) return package;
+            var ms = new MemoryStream();
+            ms.Write(package, 0, package.Length);
+            using (var doc = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(ms, true))
+            {
+                var type = format == SaveFormat.Xlsm ? SpreadsheetDocumentType.MacroEnabledWorkbook : format == SaveFormat.Xltx ? SpreadsheetDocumentType.Template
+                    : format == SaveFormat.Xltm ? SpreadsheetDocumentType.MacroEnabledTemplate : SpreadsheetDocumentType.Workbook;
+                if (doc.DocumentType != type) doc.ChangeDocumentType(type);
+                var vba = doc.WorkbookPart.VbaProjectPart;
+                if (vba != null && (format == SaveFormat.Xlsx || format == SaveFormat.Xltx)) doc.WorkbookPart.DeletePart(vba);
+            }
+            return ms.ToArray();
         }
 
         /// <summary>
