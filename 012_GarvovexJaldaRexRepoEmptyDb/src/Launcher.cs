@@ -26,10 +26,10 @@ namespace Garvovex.JaldaRex.Repo.EmptyDb
                 // setting's default.
                 if (!args.Any(s => s.Contains(key)))
                 {
-                    // Each missing setting is appended as a "--key value" pair, so command-line
-                    // values win and settings only fill the gaps.
-                    argsList.Add("--" + key);
-                    argsList.Add($"{ConfigurationManager.AppSettings.Get(key)}");
+                    // Each missing setting goes in front as a "--key value" pair, so command-line
+                    // values win, settings only fill the gaps, and a user's option given without
+                    // its value cannot take a setting's name as that value.
+                    argsList.InsertRange(0, new[] { "--" + key, $"{ConfigurationManager.AppSettings.Get(key)}" });
                 }
             }
 
