@@ -60,13 +60,13 @@ namespace Garvovex.JaldaRex.Scheduler
 
             // Fetching the queue list is outside the loop's try, so a broker error here reaches
             // the caller.
-            var queues = managementClient.GetQueues().ToList();
+            var queues = managementClient.GetQueues(_options.RabbitVirtualHost).ToList();
             foreach (var queue in queues)
             {
                 try
                 {
                     //Only purge queues created by our application to avoid affecting other application requests
-                    if (!queue.Name.StartsWith("navigator"))
+                    if (!queue.Name.StartsWith("CNR-"))
                         continue;
 
                     try

@@ -122,7 +122,7 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
                 Assert.IsType<UnappliedFilterResponse>(navigator.Filter(new ApplyBookmarkRequest("none")));
                 Assert.IsType<UnappliedFilterResponse>(navigator.Filter(new ApplyFilterRequest { Filter = absentValue }));
                 Assert.IsType<UnappliedFilterResponse>(navigator.Filter(new ApplyFilterRequest { Filter = absentField }));
-                Assert.IsType<UnappliedFilterResponse>(navigator.Filter(new ApplyFilterRequest { Filter = new Filter() }));
+                Assert.IsType<UnappliedFilterResponse>(navigator.Filter(new ApplyFilterRequest { Filter = new Filter(new[] { new FilterField("Region", Guid.Empty, true) }) }));
             });
         }
 

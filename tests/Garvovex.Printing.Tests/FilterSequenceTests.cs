@@ -42,13 +42,11 @@ namespace Garvovex.Printing.Tests
         }
 
         [Fact]
-        public void Void_only_without_bookmark_and_fields()
+        public void Void_when_a_filter_selects_nothing()
         {
-            Assert.True(new FilterSequence().IsVoid);
-            Assert.True(new FilterSequence((string)null).AddFilters(new Filter(), new Filter(null)).IsVoid);
-            Assert.False(new FilterSequence("bm").IsVoid);
-            Assert.False(new FilterSequence().AddFilters(Select("Country")).IsVoid);
-            Assert.True(new Filter().IsVoid);
+            Assert.False(new FilterSequence().IsVoid);
+            Assert.False(new FilterSequence((string)null).AddFilters(new Filter()).IsVoid);
+            Assert.True(new FilterSequence("bm").AddFilters(Select("Year", "2020"), Select("Country")).IsVoid);
         }
 
         [Fact]

@@ -39,7 +39,7 @@ namespace Garvovex.Printing
 
         public bool CanTriggerMoreRequests { get; set; }
 
-        public FilterSequence Filter { get; set; }
+        public FilterSequence Filter { get; set; } = new FilterSequence();
 
         public ContentReqestMetadata ResponseMetadata { get; set; }
     }

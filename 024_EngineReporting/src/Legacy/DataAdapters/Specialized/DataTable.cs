@@ -81,7 +81,7 @@ namespace Engine.Reporting.Legacy.DataAdapters.Specialized
             {
                 dynamic exportTo = null;
 
-                if (CurrentNode.ExportedFormat == TableExportedFormat.Biff)
+                if (CurrentNode.ExportedFormat == TableExportedFormat.Biff || CurrentNode.ExportedFormat == TableExportedFormat.Xlsx)
                     exportTo = new ImplementExportToBiff(this);
 
                 if (CurrentNode.ExportedFormat == TableExportedFormat.Csv)

@@ -6,8 +6,8 @@ using Newtonsoft.Json;
 namespace Garvovex.Printing.Filters
 {
     /// <summary>
-    /// One step of a filter sequence: fields whose selections are applied together. A filter with
-    /// no fields changes nothing and is void. Immutable: AddFields returns a new filter.
+    /// One step of a filter sequence: fields whose selections are applied together. A filter with a
+    /// field that has no values to select selects nothing and is void. Immutable: AddFields returns a new filter.
     /// </summary>
     public partial class Filter : IEquatable<Filter>
     {
@@ -32,7 +32,7 @@ namespace Garvovex.Printing.Filters
         [JsonIgnore]
         public bool IsVoid
         {
-            get { return _fields.Length == 0; }
+            get { return _fields.Any(f => f.Values.Count == 0); }
         }
 
         public Filter AddFields(params FilterField[] fields)

@@ -7,8 +7,8 @@ namespace Garvovex.Printing.Filters
 {
     /// <summary>
     /// The selections to make before content is read: first the bookmark InitialBookmarkId (when
-    /// set), then each filter in order. A sequence with no bookmark and only void filters changes
-    /// nothing and is void. Immutable: AddFilters and Concat return new sequences. Sequences compare
+    /// set), then each filter in order. A sequence holding a void filter selects nothing and is
+    /// void. Immutable: AddFilters and Concat return new sequences. Sequences compare
     /// by content, so they can key caches.
     /// </summary>
     public partial class FilterSequence : IEquatable<FilterSequence>
@@ -42,7 +42,7 @@ namespace Garvovex.Printing.Filters
         [JsonIgnore]
         public bool IsVoid
         {
-            get { return InitialBookmarkId == null && _filters.All(f => f.IsVoid); }
+            get { return _filters.Any(f => f.IsVoid); }
         }
 
         public FilterSequence AddFilters(params Filter[] filters)
