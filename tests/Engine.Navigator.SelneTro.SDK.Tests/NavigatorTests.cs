@@ -20,7 +20,7 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
         public NavigatorTests(SelneTroHost host)
         {
             _host = host;
-            _host.AllowHttp = true;
+            _host.Services.AllowHttp = true;
         }
 
         private static void WithNavigator(Action<IContentNavigator> test, string connectionString = SelneTroHost.ConnectionString)
@@ -202,7 +202,7 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
         [Fact]
         public void Metadata_import_over_http_is_refused_when_the_proxy_allows_only_https()
         {
-            _host.AllowHttp = false;
+            _host.Services.AllowHttp = false;
             WithNavigator(navigator =>
                 Process<FailureContentResponse>(navigator, new IxroRaDocumentMetadataRequest(Guid.NewGuid(), SelneTroHost.ConnectionString, Guid.NewGuid())));
         }
