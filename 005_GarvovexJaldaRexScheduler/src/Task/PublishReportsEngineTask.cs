@@ -913,7 +913,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                throw new ArgumentException(String.Format("No executor found for root node of type {0}", node.GetType()));
            nodeExecutor.StartProcessing(node);
         }
-        return node != null ? ExecutionComputationStatus.Completed : ExecutionComputationStatus.Aborted;
+        return node != null ? ExecutionComputationStatus.Running : ExecutionComputationStatus.Aborted;
     }
   }
 }
