@@ -20,7 +20,7 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
         public NavigatorTests(SelneTroHost host)
         {
             _host = host;
-            _host.AllowHttp = true;
+            _host.Services.AllowHttp = true;
         }
 
         private static void WithNavigator(Action<IContentNavigator> test, string connectionString = SelneTroHost.ConnectionString)
@@ -122,7 +122,7 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
                 Assert.IsType<UnappliedFilterResponse>(navigator.Filter(new ApplyBookmarkRequest("none")));
                 Assert.IsType<UnappliedFilterResponse>(navigator.Filter(new ApplyFilterRequest { Filter = absentValue }));
                 Assert.IsType<UnappliedFilterResponse>(navigator.Filter(new ApplyFilterRequest { Filter = absentField }));
-                Assert.IsType<UnappliedFilterResponse>(navigator.Filter(new ApplyFilterRequest { Filter = new Filter() }));
+                Assert.IsType<UnappliedFilterResponse>(navigator.Filter(new ApplyFilterRequest { Filter = new Filter(new[] { new FilterField("Region", Guid.Empty, true) }) }));
             });
         }
 
@@ -202,7 +202,7 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
         [Fact]
         public void Metadata_import_over_http_is_refused_when_the_proxy_allows_only_https()
         {
-            _host.AllowHttp = false;
+            _host.Services.AllowHttp = false;
             WithNavigator(navigator =>
                 Process<FailureContentResponse>(navigator, new IxroRaDocumentMetadataRequest(Guid.NewGuid(), SelneTroHost.ConnectionString, Guid.NewGuid())));
         }
