@@ -25,7 +25,7 @@ namespace Garvovex.IxroRa11
         internal readonly List<JObject> Rows;
         internal readonly Dictionary<string, HashSet<string>> Selections = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
         internal readonly Dictionary<string, HostVariable> Variables = new Dictionary<string, HostVariable>(StringComparer.OrdinalIgnoreCase);
-        internal readonly Dictionary<string, Dictionary<string, HashSet<string>>> Bookmarks = new Dictionary<string, Dictionary<string, HashSet<string>>>(StringComparer.OrdinalIgnoreCase);
+        internal readonly List<HostBookmark> Bookmarks = new List<HostBookmark>();
         internal readonly List<HostSheet> AllSheets;
         internal readonly Dictionary<string, HostField> Fields = new Dictionary<string, HostField>(StringComparer.OrdinalIgnoreCase);
         internal readonly HostExpression Expressions;
@@ -42,8 +42,12 @@ namespace Garvovex.IxroRa11
             foreach (var variable in (json["variables"] as JObject ?? new JObject()).Properties())
                 Variables[variable.Name] = new HostVariable(this, variable.Name, Text(variable.Value));
             foreach (JObject bookmark in json["bookmarks"] as JArray ?? new JArray())
-                Bookmarks[(string)bookmark["id"]] = ((JObject)bookmark["selections"]).Properties()
-                    .ToDictionary(p => p.Name, p => new HashSet<string>(p.Value.Select(Text)), StringComparer.OrdinalIgnoreCase);
+                Bookmarks.Add(new HostBookmark
+                {
+                    Id = @"Document\" + (string)bookmark["id"],
+                    Name = (string)bookmark["name"] ?? (string)bookmark["id"],
+                    Selections = ((JObject)bookmark["selections"]).Properties().ToDictionary(p => p.Name, p => new HashSet<string>(p.Value.Select(Text)), StringComparer.OrdinalIgnoreCase)
+                });
             AllSheets = (json["sheets"] as JArray ?? new JArray()).Cast<JObject>().Select(s => new HostSheet(this, s)).ToList();
             Expressions = new HostExpression(this);
         }
@@ -79,6 +83,8 @@ namespace Garvovex.IxroRa11
         public Field GetField(string _FieldName, string _StateName) => As<Field>(Fields.TryGetValue(_FieldName, out var field) ? field : null);
         public Variable GetVariable(string _Name) => As<Variable>(Variables.TryGetValue(_Name, out var variable) ? variable : null);
 
+        public IReturn5 GetCurrentSelections(string _StateName) => HostBag.New<IReturn5>(("FieldNames", Selections.Keys.ToArray()));
+
         public IArrayOfVariableDescription GetVariableDescriptions()
             => HostArray.New<IArrayOfVariableDescription, IVariableDescription>(Variables.Keys.Select(n => HostBag.New<IVariableDescription>(("Name", n))));
 
@@ -101,25 +107,72 @@ namespace Garvovex.IxroRa11
             return HostBag.New<IFieldValue>(("Text", HostExpression.ToText(value)), ("IsNumeric", value is double), ("Number", value is double d ? d : 0d));
         }
 
-        public void CreateDocBookmark(bool _Additive, string _Name, string _Id, short _Type, bool _ExcludeSelections, bool _LayoutState, bool _Hide, bool _ShowPopupInfo, string _InfoMsg, bool _InputFieldValuesFlag)
-            => Bookmarks[_Id ?? _Name] = Selections.ToDictionary(s => s.Key, s => new HashSet<string>(s.Value), StringComparer.OrdinalIgnoreCase);
+        /// <summary>A bookmark of the document or of the user, by its id (with or without its location), or by its name.</summary>
+        private HostBookmark FindBookmark(string key, string location)
+            => Bookmarks.FirstOrDefault(b => b.Id == key || b.Id == location + "\\" + key)
+               ?? Bookmarks.FirstOrDefault(b => b.Name == key && b.Id.StartsWith(location + "\\"));
 
-        public void RecallDocBookmark(string _Name)
+        private void Recall(HostBookmark bookmark, string key)
         {
-            if (!Bookmarks.TryGetValue(_Name, out var bookmark))
-                throw new ArgumentException("No bookmark " + _Name);
-            Selections.Clear();
-            foreach (var selection in bookmark)
+            if (bookmark == null)
+                throw new ArgumentException("No bookmark " + key);
+            if (!bookmark.Additive)
+                Selections.Clear();
+            foreach (var selection in bookmark.Selections)
                 Selections[selection.Key] = new HashSet<string>(selection.Value);
         }
 
-        public void RemoveDocBookmark(string _Name) => Bookmarks.Remove(_Name);
+        private void CreateBookmark(string location, string id, string name, bool additive, bool excludeSelections, string infoText)
+        {
+            var index = Bookmarks.Where(b => b.Id.StartsWith(location + "\\BM")).Select(b => int.TryParse(b.Id.Substring(location.Length + 3), out var i) ? i : 0).DefaultIfEmpty(0).Max() + 1;
+            Bookmarks.Add(new HostBookmark
+            {
+                Id = location + "\\" + (id ?? "BM" + index.ToString("00", CultureInfo.InvariantCulture)),
+                Name = name,
+                Additive = additive,
+                InfoText = infoText,
+                Selections = excludeSelections ? new Dictionary<string, HashSet<string>>() : Selections.ToDictionary(s => s.Key, s => new HashSet<string>(s.Value), StringComparer.OrdinalIgnoreCase)
+            });
+        }
+
+        /// <summary>Writes the bookmarks of a location as the host's XML export (Bookmark: Id, Name).</summary>
+        private int ExportBookmarks(string fileName, string location)
+        {
+            var bookmarks = Bookmarks.Where(b => b.Id.StartsWith(location + "\\")).ToList();
+            var xml = new System.Xml.Linq.XElement("Bookmarks", bookmarks.Select(b => new System.Xml.Linq.XElement("Bookmark", new System.Xml.Linq.XElement("Id", b.Id), new System.Xml.Linq.XElement("Name", b.Name))));
+            HostSheetObject.Write(fileName, System.Text.Encoding.UTF8.GetBytes(xml.ToString()));
+            return bookmarks.Count;
+        }
+
+        public IReturn7 GetBookmark(string _Id)
+        {
+            var bookmark = FindBookmark(_Id, "Document") ?? FindBookmark(_Id, "User");
+            return HostBag.New<IReturn7>(("Bookmark", HostBag.New<IBookmark>(("Id", bookmark?.Id ?? ""), ("Name", bookmark?.Name ?? ""), ("InfoText", bookmark?.InfoText ?? ""), ("ApplyAdditive", bookmark?.Additive ?? false))));
+        }
+
+        public object GetDocBookmarkNames() => Bookmarks.Where(b => b.Id.StartsWith("Document\\")).Select(b => (object)b.Name).ToArray();
+        public object GetUserBookmarkNames() => Bookmarks.Where(b => b.Id.StartsWith("User\\")).Select(b => (object)b.Name).ToArray();
+        public int ExportBookmarks(string _FileName) => ExportBookmarks(_FileName, "Document");
+        public int ExportUserBookmarks(string _FileName) => ExportBookmarks(_FileName, "User");
+
+        public void CreateDocBookmark(bool _Additive, string _Name, string _Id, short _Type, bool _ExcludeSelections, bool _LayoutState, bool _Hide, bool _ShowPopupInfo, string _InfoMsg, bool _InputFieldValuesFlag)
+            => CreateBookmark("Document", _Id, _Name, _Additive, _ExcludeSelections, _InfoMsg);
 
         public void CreateUserBookmark(string _Name, bool _LayoutState, bool _Additive, bool _ShowPopupInfo, string _InfoMessage, bool _ExcludeSelections, bool _InputFieldValuesFlag)
-            => CreateDocBookmark(_Additive, _Name, _Name, 0, _ExcludeSelections, _LayoutState, false, _ShowPopupInfo, _InfoMessage, _InputFieldValuesFlag);
+            => CreateBookmark("User", null, _Name, _Additive, _ExcludeSelections, _InfoMessage);
 
-        public void RecallUserBookmark(string _Name) => RecallDocBookmark(_Name);
+        public void RecallDocBookmark(string _Name) => Recall(FindBookmark(_Name, "Document"), _Name);
+        public void RecallDocBookmarkById(string _BookmarkId) => Recall(FindBookmark(_BookmarkId, "Document"), _BookmarkId);
+        public void RecallUserBookmark(string _Name) => Recall(FindBookmark(_Name, "User"), _Name);
+        public void RemoveDocBookmark(string _Name) => Bookmarks.Remove(FindBookmark(_Name, "Document"));
+        public void RemoveUserBookmark(string _Name) => Bookmarks.Remove(FindBookmark(_Name, "User"));
+    }
 
-        public void RemoveUserBookmark(string _Name) => Bookmarks.Remove(_Name);
+    /// <summary>A bookmark: its id with its location (Document\BM01, User\BM02), name and the selections it recalls.</summary>
+    internal sealed class HostBookmark
+    {
+        public string Id, Name, InfoText;
+        public bool Additive;
+        public Dictionary<string, HashSet<string>> Selections;
     }
 }

@@ -49,8 +49,20 @@ namespace Garvovex.IxroRa11
             }
         }
 
+        /// <summary>Dollar expansions, before the expression is read: $(name) gives the variable's value, $(=expression) the expression's.</summary>
         private string Expand(string text)
-            => Regex.Replace(text, @"\$\(([^()]+)\)", m => _document.Variables.TryGetValue(m.Groups[1].Value, out var v) ? ToText(v.GetContentValue()) : "");
+        {
+            var start = text.IndexOf("$(", StringComparison.Ordinal);
+            if (start < 0)
+                return text;
+            int end = start + 2, depth = 1;
+            for (; end < text.Length && depth > 0; end++)
+                depth += text[end] == '(' ? 1 : text[end] == ')' ? -1 : 0;
+            var inner = Expand(text.Substring(start + 2, end - start - 3));
+            var value = inner.StartsWith("=") ? ToText(Evaluate(inner))
+                : _document.Variables.TryGetValue(inner, out var variable) ? ToText(variable.GetContentValue()) : "";
+            return text.Substring(0, start) + value + Expand(text.Substring(end));
+        }
 
         private sealed class Scope
         {
@@ -253,6 +265,10 @@ namespace Garvovex.IxroRa11
                 case "if": return s => Truth(Arg(0, s)) ? Arg(1, s) : Arg(2, s);
                 case "chr": return s => ((char)(int)(ToNumber(Arg(0, s)) ?? 0)).ToString();
                 case "num": return s => ToNumber(Arg(0, s));
+                // Num#(text, '(HEX)', '.', ',') reads a hexadecimal number with a point, as the navigator writes exact numbers.
+                case "num#": return s => ToText(Arg(1, s)) == "(HEX)" ? HexNumber(ToText(Arg(0, s))) : ToNumber(Arg(0, s));
+                case "pow": return s => Arithmetic(Arg(0, s), Arg(1, s), Math.Pow);
+                case "log": return s => ToNumber(Arg(0, s)) is double d ? Math.Log(d) : (object)null;
                 case "text": return s => ToText(Arg(0, s));
                 case "dual": return s => Arg(1, s);
                 case "replace": return s => ToText(Arg(0, s))?.Replace(ToText(Arg(1, s)), ToText(Arg(2, s)));
@@ -273,11 +289,26 @@ namespace Garvovex.IxroRa11
             }
         }
 
+        private static object HexNumber(string text)
+        {
+            var parts = (text ?? "").Split('.');
+            var digits = parts[0] + (parts.Length > 1 ? parts[1] : "");
+            if (digits.Length == 0 || !digits.All(Uri.IsHexDigit))
+                return null;
+            return digits.Aggregate(0d, (n, c) => n * 16 + Convert.ToInt32(c.ToString(), 16)) / Math.Pow(16, parts.Length > 1 ? parts[1].Length : 0);
+        }
+
         private Func<Scope, object> Aggregation(string name)
         {
-            var distinct = Take("distinct");
-            var total = Take("total");
-            var set = Take("{") ? SetModifier() : null;
+            bool distinct = false, total = false;
+            Func<List<JObject>> set = null;
+            while (true)
+            {
+                if (Take("distinct")) distinct = true;
+                else if (Take("total")) total = true;
+                else if (Take("{")) set = SetExpression();
+                else break;
+            }
             var a = Arguments();
             return s =>
             {
@@ -304,48 +335,169 @@ namespace Garvovex.IxroRa11
             };
         }
 
-        /// <summary>A set modifier after '{': the rows of the identifier (1: all rows, $: selections) with the fields' selections changed.</summary>
-        private Func<List<JObject>> SetModifier()
+        /// <summary>A set after its '{', up to its '}': identifiers with modifiers, joined by + (union), - (exclusion), * (intersection) and / (symmetric difference).</summary>
+        private Func<List<JObject>> SetExpression()
         {
+            var set = SetTerms(SetOperand);
+            Expect("}");
+            return set;
+        }
+
+        private Func<List<JObject>> SetTerms(Func<Func<List<JObject>>> operand)
+        {
+            Func<List<JObject>> Product()
+            {
+                var left = operand();
+                while (true)
+                {
+                    var l = left;
+                    if (Take("*")) { var r = operand(); left = () => l().Intersect(r()).ToList(); }
+                    else if (Take("/")) { var r = operand(); left = () => { var x = l(); var y = r(); return x.Except(y).Concat(y.Except(x)).ToList(); }; }
+                    else return left;
+                }
+            }
+            var sum = Product();
+            while (true)
+            {
+                var l = sum;
+                if (Take("+")) { var r = Product(); sum = () => l().Union(r()).ToList(); }
+                else if (Take("-")) { var r = Product(); sum = () => l().Except(r()).ToList(); }
+                else return () => { var rows = new HashSet<JObject>(l()); return _document.Rows.Where(rows.Contains).ToList(); };
+            }
+        }
+
+        /// <summary>An identifier (1: all rows, $ or none: the selections) with its modifiers (Field=elements, Field= to clear, +=, -=, *=, /=).</summary>
+        private Func<List<JObject>> SetOperand()
+        {
+            if (Take("("))
+            {
+                var inner = SetTerms(SetOperand);
+                Expect(")");
+                return inner;
+            }
             var all = Take("1");
-            Take("$");
-            var modifiers = new List<Tuple<string, Func<IEnumerable<string>>>>();
+            if (!all) Take("$");
+            var modifiers = new List<Action<Dictionary<string, HashSet<string>>>>();
             if (Take("<"))
             {
                 do
                 {
                     var field = Word(@"^[\w.#%$]+");
-                    Expect("=");
-                    var values = new List<string>();
-                    if (Take("{"))
+                    if (!_document.Fields.ContainsKey(field))
+                        throw new ArgumentException("Error in expression: no field " + field + " in " + _text);
+                    var op = new[] { "+=", "-=", "*=", "/=", "=" }.First(Take);
+                    Skip();
+                    if (op == "=" && (_text[_at] == ',' || _text[_at] == '>'))
                     {
-                        if (!Take("}"))
-                        {
-                            do
-                            {
-                                values.Add(Word(@"^[^,}\s]+"));
-                            } while (Take(","));
-                            Expect("}");
-                        }
+                        modifiers.Add(selections => selections.Remove(field));
+                        continue;
                     }
-                    modifiers.Add(Tuple.Create(field, values.Count == 0 ? (Func<IEnumerable<string>>)null : () => values));
+                    var elements = Elements(field);
+                    modifiers.Add(selections =>
+                    {
+                        var values = elements(selections);
+                        var current = selections.TryGetValue(field, out var selected) ? selected : FieldValues(field, _document.Rows);
+                        if (values == null && op == "=") selections.Remove(field);
+                        else selections[field] = op == "=" ? values
+                            : new HashSet<string>(op == "+=" ? current.Union(values ?? current) : op == "-=" ? current.Except(values ?? current) : op == "*=" ? current.Intersect(values ?? current) : current.Except(values ?? current).Concat((values ?? current).Except(current)));
+                    });
                 } while (Take(","));
                 Expect(">");
             }
-            Expect("}");
             return () =>
             {
                 var selections = all ? new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase)
                     : _document.Selections.ToDictionary(x => x.Key, x => x.Value, StringComparer.OrdinalIgnoreCase);
                 foreach (var modifier in modifiers)
-                {
-                    if (modifier.Item2 == null) { selections.Remove(modifier.Item1); continue; }
-                    var wanted = modifier.Item2().ToList();
-                    var known = _document.Rows.Select(r => HostDocument.Text(r[modifier.Item1])).Where(v => v != null).Distinct();
-                    selections[modifier.Item1] = new HashSet<string>(known.Where(v => wanted.Any(w => Matches(v, w))));
-                }
+                    modifier(selections);
                 return _document.SelectedRows(selections).ToList();
             };
+        }
+
+        private static HashSet<string> FieldValues(string field, IEnumerable<JObject> rows)
+            => new HashSet<string>(rows.Select(r => HostDocument.Text(r[field])).Where(v => v != null));
+
+        /// <summary>
+        /// The element set of a modifier of field: {'text', 2, "search*", "=condition"}, P(set) and E(set) (the
+        /// possible and excluded values of the field, or of the field named after the set), joined by + - * /.
+        /// The empty list {} leaves the field free (null), as the navigator writes it for "every value".
+        /// </summary>
+        private Func<Dictionary<string, HashSet<string>>, HashSet<string>> Elements(string field)
+        {
+            Func<Dictionary<string, HashSet<string>>, HashSet<string>> Operand()
+            {
+                if (Take("("))
+                {
+                    var inner = Elements(field);
+                    Expect(")");
+                    return inner;
+                }
+                var function = Take("P(") ? "P" : Take("E(") ? "E" : null;
+                if (function != null)
+                {
+                    Expect("{");
+                    var set = SetExpression();
+                    Skip();
+                    var of = _text[_at] == ')' ? field : Word(@"^[\w.#%$]+");
+                    Expect(")");
+                    return selections =>
+                    {
+                        var possible = FieldValues(of, set());
+                        return function == "P" ? possible : new HashSet<string>(FieldValues(of, _document.Rows).Except(possible));
+                    };
+                }
+                Expect("{");
+                var matches = new List<Func<string, bool>>();
+                if (!Take("}"))
+                {
+                    do matches.Add(Element(field)); while (Take(","));
+                    Expect("}");
+                }
+                return selections => matches.Count == 0 ? null : new HashSet<string>(FieldValues(field, _document.Rows).Where(v => matches.Any(m => m(v))));
+            }
+            HashSet<string> Combine(HashSet<string> x, HashSet<string> y, string op)
+            {
+                var all = FieldValues(field, _document.Rows);
+                x = x ?? all;
+                y = y ?? all;
+                return new HashSet<string>(op == "+" ? x.Union(y) : op == "-" ? x.Except(y) : op == "*" ? x.Intersect(y) : x.Except(y).Concat(y.Except(x)));
+            }
+            Func<Dictionary<string, HashSet<string>>, HashSet<string>> Product()
+            {
+                var left = Operand();
+                while (true)
+                {
+                    var l = left;
+                    var op = Take("*") ? "*" : Take("/") ? "/" : null;
+                    if (op == null) return left;
+                    var r = Operand();
+                    left = s => Combine(l(s), r(s), op);
+                }
+            }
+            var sum = Product();
+            while (true)
+            {
+                var l = sum;
+                var op = Take("+") ? "+" : Take("-") ? "-" : null;
+                if (op == null) return sum;
+                var r = Product();
+                sum = s => Combine(l(s), r(s), op);
+            }
+        }
+
+        /// <summary>One element of a list: 'text' or a number matches that value; "text" is a search (* and ?), "=condition" keeps the values it holds true for.</summary>
+        private Func<string, bool> Element(string field)
+        {
+            Skip();
+            if (_text[_at] == '"')
+            {
+                var search = Quoted('"');
+                if (search.StartsWith("="))
+                    return value => Truth(Evaluate(search, _document.Rows.Where(r => HostDocument.Text(r[field]) == value).ToList()));
+                return value => Regex.IsMatch(value, "^" + Regex.Escape(search).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
+            }
+            var wanted = Word(@"^-?[^,}\s]+");
+            return value => value == wanted || ToNumber(value) is double a && ToNumber(wanted) is double b && a == b;
         }
 
         /// <summary>A quoted name or text ([..], "..", '..'), or the word the pattern matches.</summary>
@@ -358,17 +510,6 @@ namespace Garvovex.IxroRa11
             var word = Regex.Match(_text.Substring(_at), pattern).Value;
             _at += word.Length;
             return word;
-        }
-
-        /// <summary>A value matches a modifier's value as text, as number, or as a search with * and ?.</summary>
-        private static bool Matches(string value, string wanted)
-        {
-            if (string.Equals(value, wanted, StringComparison.OrdinalIgnoreCase))
-                return true;
-            if (ToNumber(value) is double a && ToNumber(wanted) is double b)
-                return a == b;
-            return (wanted.Contains("*") || wanted.Contains("?"))
-                && Regex.IsMatch(value, "^" + Regex.Escape(wanted).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
         }
     }
 }

@@ -172,12 +172,21 @@ namespace Garvovex.IxroRa11
                 return HostBag.New<IFieldValue>(("Text", v), ("IsNumeric", isNumber), ("Number", number));
             }));
 
+        public IArrayOfFieldValue GetNoValues() => Array(Enumerable.Empty<string>(), -1);
         public int GetCardinal() => Values(_document.Rows).Count();
         public IArrayOfFieldValue GetPossibleValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(_document.Selections.ContainsKey(Name) ? Possible().Where(_document.Selections[Name].Contains) : Possible(), _MaxNoOfValues);
         public IArrayOfFieldValue GetSelectedValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(_document.Selections.TryGetValue(Name, out var s) ? Values(_document.Rows).Where(s.Contains) : Enumerable.Empty<string>(), _MaxNoOfValues);
         public IArrayOfFieldValue GetExcludedValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(Values(_document.Rows).Except(Values(_document.SelectedRows())), _MaxNoOfValues);
         public IArrayOfFieldValue GetOptionalValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(Possible().Where(v => !_document.Selections.ContainsKey(Name) || !_document.Selections[Name].Contains(v)), _MaxNoOfValues);
         public IFieldFlags GetFieldFlags(bool get_backend) => HostBag.New<IFieldFlags>(("HasSelection", _document.Selections.ContainsKey(Name)));
+        /// <summary>The field's look: numeric when all its values are numbers, sorted by number or else by text.</summary>
+        public FieldBg GetBackgroundColor(int _TextColor)
+        {
+            var numeric = GetNoOfNumericValues() == GetCardinal();
+            return HostBag.New<FieldBg>(("IsNumeric", numeric), ("SortBy", numeric ? 1 : 2));
+        }
+
+        public int GetNoOfNumericValues() => Values(_document.Rows).Count(v => double.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _));
         public bool Lock() => true;
         public bool Unlock() => true;
 

@@ -47,7 +47,7 @@ namespace Engine.Navigator.IxroRa.QV11.Tests
                 {
                     var executor = new ContentRequestExecutor(navigator);
                     FilterSequence Filter(string bookmark, params FilterField[] fields) => new FilterSequence(new[] { new Filter(fields) }, bookmark);
-                    T Answer<T>(ReportingNodeRequest request, FilterSequence filter)
+                    T Answer<T>(BaseContentRequest request, FilterSequence filter)
                     {
                         request.Filter = filter;
                         executor.Responses.Clear();
@@ -55,8 +55,31 @@ namespace Engine.Navigator.IxroRa.QV11.Tests
                         return Assert.IsType<T>(Assert.Single(executor.Responses));
                     }
 
-                    var all = Answer<FormulaNodeResponse>(new FormulaNodeRequest(connectionId, connectionString, Guid.NewGuid()) { Formula = "Sum(Amount)" }, Filter(null));
-                    Assert.Equal(100.0, all.Value);
+                    FormulaNodeRequest Formula(string formula) => new FormulaNodeRequest(connectionId, connectionString, Guid.NewGuid()) { Formula = formula };
+                    var regions = Filter(null, new FilterField("Region", connectionId, true, new[] { new FilterFieldValue("North", FilterFieldValueType.Text), new FilterFieldValue("East", FilterFieldValueType.Text) }));
+
+                    Assert.Equal(100.0, Answer<FormulaNodeResponse>(Formula("Sum(Amount)"), Filter(null)).Value);
+                    Assert.Equal(40.0, Answer<FormulaNodeResponse>(Formula("Sum(Amount)"), regions).Value);
+                    Assert.Equal(70.0, Answer<FormulaNodeResponse>(Formula("Sum(Amount)"), Filter("BM01")).Value);
+
+                    var table = Answer<TableNodeResponse>(new TableNodeRequest(@"O\TB01", connectionId, connectionString, Guid.NewGuid()), regions);
+                    var cells = new Aspose.Cells.Workbook(new MemoryStream(table.RawBytes)).Worksheets[0].Cells;
+                    Assert.Equal(new[] { "Region", "East", "North" }, Enumerable.Range(0, 3).Select(r => cells[r, 0].StringValue));
+                    Assert.Equal(new[] { "Amount", "30", "10" }, Enumerable.Range(0, 3).Select(r => cells[r, 1].StringValue));
+                    Assert.Equal("", cells[3, 0].StringValue);
+
+                    var values = Answer<FieldFiltredValuesResponse>(new FieldFiltredValuesRequest(connectionId, @"F\Region", connectionString, Guid.NewGuid()) { FilterText = "th" }, Filter(null));
+                    Assert.Equal(new[] { "North", "South" }, values.Values.Select(v => v.DisplayValue));
+
+                    var target = Answer<SingleValueNodeResponse>(new SingleValueNodeRequest(@"V\vTarget", connectionId, connectionString, Guid.NewGuid()), Filter(null));
+                    Assert.Equal("75", target.DisplayValue);
+
+                    var image = Answer<ImageNodeResponse>(new ImageNodeRequest(@"O\CH01", connectionId, connectionString, Guid.NewGuid()), regions);
+                    using (var bitmap = new System.Drawing.Bitmap(new MemoryStream(image.RawBytes)))
+                        Assert.True(bitmap.Width > 0 && bitmap.Height > 0);
+
+                    var unknown = Answer<FailureContentNodeResponse>(Formula("Sum(Amount)"), Filter(null, new FilterField("Country", connectionId, true, new[] { new FilterFieldValue("Italy", FilterFieldValueType.Text) })));
+                    Assert.Contains("Country", unknown.Exception.Message);
                 }
                 finally
                 {
