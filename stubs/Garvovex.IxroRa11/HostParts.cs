@@ -103,8 +103,67 @@ namespace Garvovex.IxroRa11
             return HostBag.New<IReturn2>(("Data", data));
         }
 
+        /// <summary>A table box's columns: each with its field as label, the field's type.</summary>
+        protected override void FillProperties(HostBag properties)
+        {
+            if (_type != "table")
+                return;
+            var layouts = Columns.Select(c => HostBag.New<ILTableColLayout>(("Label", HostBag.New<IStringExpr>(("v", c))), ("Field", HostBag.New<IFieldDefEx>(("Name", c), ("Type", (short)1)))));
+            properties.Values["Layout"] = new HostBag(typeof(ITableBoxLayout), ("ColLayouts", HostArray.New<IArrayOfLTableColLayout, ILTableColLayout>(layouts)));
+        }
+
+        public IRCTableInfo GetTableInfo() => HostBag.New<IRCTableInfo>(("ColumnWidths", Columns.Select(c => (object)100).ToArray()));
+
+        /// <summary>The columns' names and types: numeric (Real) when all the column's values are numbers, else text.</summary>
+        public IReturn1 DbGetTableInfo()
+        {
+            var rows = Table();
+            var attributes = Columns.Select((c, i) => HostBag.New<IFieldAttributes>(("Type", (short)(rows.All(r => r[i] == null || IsNumber(r[i])) ? 2 : 1))));
+            return HostBag.New<IReturn1>(("ColumnNames", Columns.Select(c => (object)c.TrimStart('=')).ToArray()), ("ColumnAttrs", HostArray.New<IArrayOfFieldAttributes, IFieldAttributes>(attributes)));
+        }
+
+        private static bool IsNumber(string text)
+            => double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _);
+
+        /// <summary>The header (column labels) and the rows, as the exports write them.</summary>
+        private IEnumerable<string[]> Lines() => new[] { Columns.Select(c => c.TrimStart('=')).ToArray() }.Concat(Table());
+
+        /// <summary>Exports the object's table: mode 5 as an Excel 97 (BIFF) workbook, others as delimited text.</summary>
+        public bool ExportEx(string _FileName, int _Mode, bool _Append, string _Separator, int _CodePage)
+            => Write(_FileName, _Mode == 5 ? Biff() : Csv(_Separator));
+
+        public void ExportBiff(string _Path) => Write(_Path, Biff());
+
+        public void Export(string _FileName, string _Separator, int _CodePage, bool _Append) => Write(_FileName, Csv(_Separator));
+
+        private byte[] Csv(string separator)
+            => System.Text.Encoding.UTF8.GetBytes(string.Concat(Lines().Select(l => string.Join(separator, l.Select(v => v == null ? "" : v.Contains(separator) || v.Contains("\"") ? "\"" + v.Replace("\"", "\"\"") + "\"" : v)) + "\r\n")));
+
+        private byte[] Biff()
+        {
+            var workbook = new NPOI.HSSF.UserModel.HSSFWorkbook();
+            var sheet = workbook.CreateSheet(Title);
+            var lines = Lines().ToList();
+            for (var r = 0; r < lines.Count; r++)
+            {
+                var row = sheet.CreateRow(r);
+                for (var c = 0; c < lines[r].Length; c++)
+                {
+                    if (lines[r][c] == null)
+                        continue;
+                    if (r > 0 && IsNumber(lines[r][c]))
+                        row.CreateCell(c).SetCellValue(double.Parse(lines[r][c], System.Globalization.CultureInfo.InvariantCulture));
+                    else
+                        row.CreateCell(c).SetCellValue(lines[r][c]);
+                }
+            }
+            var stream = new System.IO.MemoryStream();
+            workbook.Write(stream);
+            return stream.ToArray();
+        }
+
         public bool ExportBitmapToFile(string _FileName)
-            => Draw(_FileName, Title, new[] { string.Join(" | ", Columns.Select(c => c.TrimStart('='))) }.Concat(Table().Select(r => string.Join(" | ", r))));
+            => Draw(_FileName, Title, Lines().Select(l => string.Join(" | ", l)));
 
         internal static bool Draw(string fileName, string title, IEnumerable<string> lines)
         {

@@ -23,6 +23,9 @@ namespace Garvovex.IxroRa11
 
         public static T As<T>(HostObject target) where T : class => (T)target?.Proxy;
 
+        /// <summary>Fills an object's properties when they are first read (all defaults unless the object knows better).</summary>
+        protected virtual void FillProperties(HostBag properties) { }
+
         /// <summary>A value of the type library (properties, layouts, cells): its properties in a dictionary.</summary>
         internal sealed class HostBag : HostObject
         {
@@ -75,8 +78,10 @@ namespace Garvovex.IxroRa11
                     return new ReturnMessage(value is HostObject held ? held.Proxy : value, args, args.Length, call.LogicalCallContext, call);
                 }
                 // An object's properties are kept as they were last set (all defaults at first).
+                if (method == null && call.MethodName == "GetProperties" && _target._properties == null)
+                    _target.FillProperties((HostBag)(_target._properties = new HostBag(((MethodInfo)call.MethodBase).ReturnType)));
                 if (method == null && call.MethodName == "GetProperties")
-                    return new ReturnMessage((_target._properties ?? (_target._properties = new HostBag(((MethodInfo)call.MethodBase).ReturnType))).Proxy, args, args.Length, call.LogicalCallContext, call);
+                    return new ReturnMessage(_target._properties.Proxy, args, args.Length, call.LogicalCallContext, call);
                 if (method == null && call.MethodName == "SetProperties")
                 {
                     _target._properties = (HostObject)((HostProxy)RemotingServices.GetRealProxy(args[0]))._target;
