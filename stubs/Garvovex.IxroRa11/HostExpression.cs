@@ -231,8 +231,16 @@ namespace Garvovex.IxroRa11
             }
         }
 
+        /// <summary>A field's value (in the row, or the only value of the rows), or else a variable's value (a number where its text is one).</summary>
         private object Field(string name, Scope scope)
         {
+            if (!_document.Fields.ContainsKey(name) && _document.Variables.TryGetValue(name, out var variable))
+            {
+                var value = variable.GetContentValue();
+                return ToNumber(value) ?? value;
+            }
+            if (!_document.Fields.ContainsKey(name) && string.Equals(name, "null", StringComparison.OrdinalIgnoreCase))
+                return null;
             if (!_document.Fields.ContainsKey(name))
                 throw new ArgumentException("Error in expression: no field " + name);
             if (scope.Row != null)
@@ -494,11 +502,15 @@ namespace Garvovex.IxroRa11
                 var search = Quoted('"');
                 if (search.StartsWith("="))
                     return value => Truth(Evaluate(search, _document.Rows.Where(r => HostDocument.Text(r[field]) == value).ToList()));
-                return value => Regex.IsMatch(value, "^" + Regex.Escape(search).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
+                return value => Search(value, search);
             }
             var wanted = Word(@"^-?[^,}\s]+");
             return value => value == wanted || ToNumber(value) is double a && ToNumber(wanted) is double b && a == b;
         }
+
+        /// <summary>Whether a value matches a search text, ignoring case, where * stands for any text and ? for one character.</summary>
+        internal static bool Search(string value, string search)
+            => Regex.IsMatch(value, "^" + Regex.Escape(search).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
 
         /// <summary>A quoted name or text ([..], "..", '..'), or the word the pattern matches.</summary>
         private string Word(string pattern)

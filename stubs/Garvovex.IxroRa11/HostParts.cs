@@ -251,7 +251,14 @@ namespace Garvovex.IxroRa11
 
         public bool Clear() => _document.Selections.Remove(Name) || true;
 
-        public bool Select(string _Match, bool toggleMode, int noEvents) => Keep(Values(_document.Rows).Where(v => v == _Match));
+        /// <summary>Selects the values that the search text matches; in toggle mode they are toggled in the field's selection.</summary>
+        public bool Select(string _Match, bool toggleMode, int noEvents)
+        {
+            var matched = Values(_document.Rows).Where(v => HostExpression.Search(v, _Match)).ToList();
+            if (toggleMode && _document.Selections.TryGetValue(Name, out var selected))
+                matched = selected.Except(matched).Concat(matched.Except(selected)).ToList();
+            return Keep(matched);
+        }
 
         public bool SelectValues(IArrayOfFieldValue _FieldValues, bool softLock, bool noEvents)
             => Keep(Enumerable.Range(0, _FieldValues.Count).Select(i => _FieldValues[i]).Select(v => v.IsNumeric ? v.Number.ToString("R", System.Globalization.CultureInfo.InvariantCulture) : v.Text));

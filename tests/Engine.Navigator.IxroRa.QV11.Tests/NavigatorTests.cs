@@ -56,7 +56,8 @@ namespace Engine.Navigator.IxroRa.QV11.Tests
                     }
 
                     FormulaNodeRequest Formula(string formula) => new FormulaNodeRequest(connectionId, connectionString, Guid.NewGuid()) { Formula = formula };
-                    var regions = Filter(null, new FilterField("Region", connectionId, true, new[] { new FilterFieldValue("North", FilterFieldValueType.Text), new FilterFieldValue("East", FilterFieldValueType.Text) }));
+                    var region = new FilterField("Region", connectionId, true, new[] { new FilterFieldValue("North", FilterFieldValueType.Text), new FilterFieldValue("East", FilterFieldValueType.Text) });
+                    var regions = Filter(null, region);
 
                     Assert.Equal(100.0, Answer<FormulaNodeResponse>(Formula("Sum(Amount)"), Filter(null)).Value);
                     Assert.Equal(40.0, Answer<FormulaNodeResponse>(Formula("Sum(Amount)"), regions).Value);
@@ -74,12 +75,14 @@ namespace Engine.Navigator.IxroRa.QV11.Tests
                     var target = Answer<SingleValueNodeResponse>(new SingleValueNodeRequest(@"V\vTarget", connectionId, connectionString, Guid.NewGuid()), Filter(null));
                     Assert.Equal("75", target.DisplayValue);
 
-                    var image = Answer<ImageNodeResponse>(new ImageNodeRequest(@"O\CH01", connectionId, connectionString, Guid.NewGuid()), regions);
+                    var image = Answer<ImageNodeResponse>(new ImageNodeRequest(@"O\CH01", connectionId, connectionString, Guid.NewGuid()) { Width = 300, Height = 200, KeepAspectRatioStrategy = KeepAspectRatioStrategy.Fit, FallbackStrategy = FallbackStrategy.FallbackToBestFit }, regions);
                     using (var bitmap = new System.Drawing.Bitmap(new MemoryStream(image.RawBytes)))
-                        Assert.True(bitmap.Width > 0 && bitmap.Height > 0);
+                        Assert.True(bitmap.Width == 300 || bitmap.Height == 200);
 
-                    var unknown = Answer<FailureContentNodeResponse>(Formula("Sum(Amount)"), Filter(null, new FilterField("Country", connectionId, true, new[] { new FilterFieldValue("Italy", FilterFieldValueType.Text) })));
-                    Assert.Contains("Country", unknown.Exception.Message);
+                    // An unknown field fails the whole filter (the navigator's MissingFieldException
+                    // leaves it unapplied), also the part on a known field: no content comes back.
+                    var unknown = Filter(null, new FilterField("Country", connectionId, true, new[] { new FilterFieldValue("Italy", FilterFieldValueType.Text) }), region);
+                    Answer<EmptyContentNodeResponse>(Formula("Sum(Amount)"), unknown);
                 }
                 finally
                 {

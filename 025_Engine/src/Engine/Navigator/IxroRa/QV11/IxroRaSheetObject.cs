@@ -17,7 +17,7 @@ namespace Engine.Navigator.IxroRa.QV11
 {
 	[CLSCompliant(false)]
 	internal abstract partial class IxroRaSheetObject :
-				IxroRaGraphicalObject<INPSheetObjectProperties>, ISheetObject, IIxroRaSheetObject
+				IxroRaGraphicalObject<INPSheetObjectProperties>, ISheetObject, IIxroRaSheetObject, IIxroRaExportableAsImage
 	{
 		private readonly NPLog _log = NPLogManager.GetLogger(typeof(IxroRaSheetObject));
 		private const int DbGetTableDataMaxBlobRows = 100;
