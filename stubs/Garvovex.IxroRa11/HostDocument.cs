@@ -8,7 +8,9 @@
 //        {"id": "LB01", "type": "list", "title": "Region", "columns": ["Region"]}]}]}
 // Object types: table (table box), straight (straight table), chart, list (list box). A column is a
 // field, or an expression ("=...") computed per row of the object's dimensions. Selections keep the
-// rows whose values are selected in every field with a selection; bookmarks recall saved selections.
+// rows whose values are selected in every field with a selection. The file's bookmarks are document
+// bookmarks (Document\BM01); those the navigator makes are user bookmarks (User\BM01, ...); both
+// recall the selections saved in them.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,9 +1,11 @@
 // Stands in for the expression engine of the IxroRa host, for the formulas that the navigator writes:
-// numbers, 'texts', fields ([Name] or Name), $(variable) expansion, & + - * / comparisons and/or/not,
-// aggregations (Sum, Count, Avg, Min, Max, Only, Concat, MinString, MaxString) with distinct/total and
-// a set modifier ({1}, {$}, {<Field={'a',2}, Other=>}), and the scalar functions If, Chr, Num, Text,
-// Dual, Replace, Len, Upper, Lower, IsNull, Round, Now, Today, DocumentPath, DocumentName,
-// ComputerName and GetFieldSelections. Values are numbers (double), texts or null.
+// numbers, 'texts', fields ([Name] or Name) and variables by name, $(variable) and $(=expression)
+// expansion, & + - * / comparisons and/or/not, aggregations (Sum, Count, Avg, Min, Max, Only, Concat,
+// MinString, MaxString) with distinct/total and a set ({1}, {$}, {$<Field={'a',2,"b*","=cond"},
+// Other=, Third*=P({1<A={x}>})>}, joined by + - * /, with P()/E() and the += -= *= /= modifiers), and
+// the scalar functions If, Chr, Num, Num# (hexadecimal), Pow, Log, Text, Dual, Replace, Len, Upper,
+// Lower, IsNull, Round, Now, Today, DocumentPath, DocumentName, ComputerName and GetFieldSelections.
+// Values are numbers (double), texts or null.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -56,7 +56,7 @@ namespace Engine.Navigator.IxroRa.QV11.Tests
                     }
 
                     FormulaNodeRequest Formula(string formula) => new FormulaNodeRequest(connectionId, connectionString, Guid.NewGuid()) { Formula = formula };
-                    var region = new FilterField("Region", connectionId, true, new[] { new FilterFieldValue("North", FilterFieldValueType.Text), new FilterFieldValue("East", FilterFieldValueType.Text) });
+                    var region = new FilterField("Region", connectionId, false, new[] { new FilterFieldValue("North", FilterFieldValueType.Text), new FilterFieldValue("East", FilterFieldValueType.Text) });
                     var regions = Filter(null, region);
 
                     Assert.Equal(100.0, Answer<FormulaNodeResponse>(Formula("Sum(Amount)"), Filter(null)).Value);
