@@ -103,8 +103,67 @@ namespace Garvovex.IxroRa11
             return HostBag.New<IReturn2>(("Data", data));
         }
 
+        /// <summary>A table box's columns: each with its field as label, the field's type.</summary>
+        protected override void FillProperties(HostBag properties)
+        {
+            if (_type != "table")
+                return;
+            var layouts = Columns.Select(c => HostBag.New<ILTableColLayout>(("Label", HostBag.New<IStringExpr>(("v", c))), ("Field", HostBag.New<IFieldDefEx>(("Name", c), ("Type", (short)1)))));
+            properties.Values["Layout"] = new HostBag(typeof(ITableBoxLayout), ("ColLayouts", HostArray.New<IArrayOfLTableColLayout, ILTableColLayout>(layouts)));
+        }
+
+        public IRCTableInfo GetTableInfo() => HostBag.New<IRCTableInfo>(("ColumnWidths", Columns.Select(c => (object)100).ToArray()));
+
+        /// <summary>The columns' names and types: numeric (Real) when all the column's values are numbers, else text.</summary>
+        public IReturn1 DbGetTableInfo()
+        {
+            var rows = Table();
+            var attributes = Columns.Select((c, i) => HostBag.New<IFieldAttributes>(("Type", (short)(rows.All(r => r[i] == null || IsNumber(r[i])) ? 2 : 1))));
+            return HostBag.New<IReturn1>(("ColumnNames", Columns.Select(c => (object)c.TrimStart('=')).ToArray()), ("ColumnAttrs", HostArray.New<IArrayOfFieldAttributes, IFieldAttributes>(attributes)));
+        }
+
+        private static bool IsNumber(string text)
+            => double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _);
+
+        /// <summary>The header (column labels) and the rows, as the exports write them.</summary>
+        private IEnumerable<string[]> Lines() => new[] { Columns.Select(c => c.TrimStart('=')).ToArray() }.Concat(Table());
+
+        /// <summary>Exports the object's table: mode 5 as an Excel 97 (BIFF) workbook, others as delimited text.</summary>
+        public bool ExportEx(string _FileName, int _Mode, bool _Append, string _Separator, int _CodePage)
+            => Write(_FileName, _Mode == 5 ? Biff() : Csv(_Separator));
+
+        public void ExportBiff(string _Path) => Write(_Path, Biff());
+
+        public void Export(string _FileName, string _Separator, int _CodePage, bool _Append) => Write(_FileName, Csv(_Separator));
+
+        private byte[] Csv(string separator)
+            => System.Text.Encoding.UTF8.GetBytes(string.Concat(Lines().Select(l => string.Join(separator, l.Select(v => v == null ? "" : v.Contains(separator) || v.Contains("\"") ? "\"" + v.Replace("\"", "\"\"") + "\"" : v)) + "\r\n")));
+
+        private byte[] Biff()
+        {
+            var workbook = new NPOI.HSSF.UserModel.HSSFWorkbook();
+            var sheet = workbook.CreateSheet(Title);
+            var lines = Lines().ToList();
+            for (var r = 0; r < lines.Count; r++)
+            {
+                var row = sheet.CreateRow(r);
+                for (var c = 0; c < lines[r].Length; c++)
+                {
+                    if (lines[r][c] == null)
+                        continue;
+                    if (r > 0 && IsNumber(lines[r][c]))
+                        row.CreateCell(c).SetCellValue(double.Parse(lines[r][c], System.Globalization.CultureInfo.InvariantCulture));
+                    else
+                        row.CreateCell(c).SetCellValue(lines[r][c]);
+                }
+            }
+            var stream = new System.IO.MemoryStream();
+            workbook.Write(stream);
+            return stream.ToArray();
+        }
+
         public bool ExportBitmapToFile(string _FileName)
-            => Draw(_FileName, Title, new[] { string.Join(" | ", Columns.Select(c => c.TrimStart('='))) }.Concat(Table().Select(r => string.Join(" | ", r))));
+            => Draw(_FileName, Title, Lines().Select(l => string.Join(" | ", l)));
 
         internal static bool Draw(string fileName, string title, IEnumerable<string> lines)
         {
@@ -172,18 +231,34 @@ namespace Garvovex.IxroRa11
                 return HostBag.New<IFieldValue>(("Text", v), ("IsNumeric", isNumber), ("Number", number));
             }));
 
+        public IArrayOfFieldValue GetNoValues() => Array(Enumerable.Empty<string>(), -1);
         public int GetCardinal() => Values(_document.Rows).Count();
         public IArrayOfFieldValue GetPossibleValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(_document.Selections.ContainsKey(Name) ? Possible().Where(_document.Selections[Name].Contains) : Possible(), _MaxNoOfValues);
         public IArrayOfFieldValue GetSelectedValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(_document.Selections.TryGetValue(Name, out var s) ? Values(_document.Rows).Where(s.Contains) : Enumerable.Empty<string>(), _MaxNoOfValues);
         public IArrayOfFieldValue GetExcludedValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(Values(_document.Rows).Except(Values(_document.SelectedRows())), _MaxNoOfValues);
         public IArrayOfFieldValue GetOptionalValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(Possible().Where(v => !_document.Selections.ContainsKey(Name) || !_document.Selections[Name].Contains(v)), _MaxNoOfValues);
         public IFieldFlags GetFieldFlags(bool get_backend) => HostBag.New<IFieldFlags>(("HasSelection", _document.Selections.ContainsKey(Name)));
+        /// <summary>The field's look: numeric when all its values are numbers, sorted by number or else by text.</summary>
+        public FieldBg GetBackgroundColor(int _TextColor)
+        {
+            var numeric = GetNoOfNumericValues() == GetCardinal();
+            return HostBag.New<FieldBg>(("IsNumeric", numeric), ("SortBy", numeric ? 1 : 2));
+        }
+
+        public int GetNoOfNumericValues() => Values(_document.Rows).Count(v => double.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _));
         public bool Lock() => true;
         public bool Unlock() => true;
 
         public bool Clear() => _document.Selections.Remove(Name) || true;
 
-        public bool Select(string _Match, bool toggleMode, int noEvents) => Keep(Values(_document.Rows).Where(v => v == _Match));
+        /// <summary>Selects the values that the search text matches; in toggle mode they are toggled in the field's selection.</summary>
+        public bool Select(string _Match, bool toggleMode, int noEvents)
+        {
+            var matched = Values(_document.Rows).Where(v => HostExpression.Search(v, _Match)).ToList();
+            if (toggleMode && _document.Selections.TryGetValue(Name, out var selected))
+                matched = selected.Except(matched).Concat(matched.Except(selected)).ToList();
+            return Keep(matched);
+        }
 
         public bool SelectValues(IArrayOfFieldValue _FieldValues, bool softLock, bool noEvents)
             => Keep(Enumerable.Range(0, _FieldValues.Count).Select(i => _FieldValues[i]).Select(v => v.IsNumeric ? v.Number.ToString("R", System.Globalization.CultureInfo.InvariantCulture) : v.Text));
