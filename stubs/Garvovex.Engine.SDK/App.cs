@@ -134,7 +134,8 @@ namespace Garvovex.Engine
         public bool ApplyGenericBookmark(string id)
         {
             Check();
-            var bookmark = Data.Json["bookmarks"]?[id] as JObject;
+            JObject bookmark;
+            lock (Data.Bookmarks) bookmark = Data.Bookmarks[id] as JObject;
             if (bookmark == null) return false;
             lock (Data.Sync)
             {
@@ -151,21 +152,16 @@ namespace Garvovex.Engine
             Check();
             var bookmark = new JObject();
             lock (Data.Sync)
-            {
                 foreach (var selection in Data.Selections)
                     bookmark[selection.Key] = new JArray(selection.Value.ToArray());
-                if (!(Data.Json["bookmarks"] is JObject bookmarks))
-                    Data.Json["bookmarks"] = bookmarks = new JObject();
-                bookmarks[id] = bookmark;
-            }
+            lock (Data.Bookmarks) Data.Bookmarks[id] = bookmark;
             return true;
         }
 
         public bool DestroyBookmark(string id)
         {
             Check();
-            lock (Data.Sync)
-                return Data.Json["bookmarks"] is JObject bookmarks && bookmarks.Remove(id);
+            lock (Data.Bookmarks) return Data.Bookmarks.Remove(id);
         }
 
         public ISheet GetSheet(string id) => (ISheet)GetGenericObject(id);

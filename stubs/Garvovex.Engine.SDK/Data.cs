@@ -45,9 +45,23 @@ namespace Garvovex.Engine
             };
         }
 
+        // The bookmarks of each app opened in this process: the engine keeps those made in a
+        // session for the app, so every later opening of the app sees them.
+        static readonly Dictionary<string, JObject> OpenedBookmarks = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
+        public JObject Bookmarks;
+
         public static AppData Open(string appId)
-            => All().FirstOrDefault(a => string.Equals(a.Id, appId, StringComparison.OrdinalIgnoreCase))
-               ?? throw new MethodInvocationException("App not found: " + appId);
+        {
+            var data = All().FirstOrDefault(a => string.Equals(a.Id, appId, StringComparison.OrdinalIgnoreCase))
+                       ?? throw new MethodInvocationException("App not found: " + appId);
+            var key = Path.Combine(Folder, data.Id);
+            lock (OpenedBookmarks)
+            {
+                if (!OpenedBookmarks.TryGetValue(key, out data.Bookmarks))
+                    OpenedBookmarks[key] = data.Bookmarks = (JObject)(data.Json["bookmarks"] as JObject ?? new JObject()).DeepClone();
+            }
+            return data;
+        }
 
         public IEnumerable<JObject> Items(string key) => (Json[key] as JArray ?? new JArray()).Cast<JObject>();
 

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Autofac;
 using Garvovex.Printing;
@@ -9,6 +12,7 @@ using Garvovex.Printing.Filters;
 using Garvovex.Reporting.Engine.Messages.Diagnostics;
 using Garvovex.Reporting.Engine.Messages.Requests;
 using Garvovex.Reporting.Engine.Messages.Responses;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Engine.Navigator.SelneTro.SDK.Tests
@@ -197,6 +201,56 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
                 Assert.True(metadata.Fields.Single(f => f.Name == "Amount").IsNumeric);
                 Assert.NotEmpty(response.Cache);
             });
+        }
+
+        [Fact]
+        public void Bookmarks_made_in_the_session_outlive_the_reconnect_of_a_metadata_request()
+        {
+            WithNavigator(navigator =>
+            {
+                Assert.IsType<AppliedFilterResponse>(navigator.Filter(new CreateBookmarkRequest("start")));
+                Process<IxroRaDocumentMetadataResponse>(navigator, new IxroRaDocumentMetadataRequest(Guid.NewGuid(), SelneTroHost.ConnectionString, Guid.NewGuid()));
+
+                Assert.IsType<AppliedFilterResponse>(navigator.Filter(new DeleteBookmarkRequest("start")));
+            });
+        }
+
+        [Fact]
+        public void A_web_socket_client_reaches_the_app_of_a_navigator_opened_by_name_through_the_proxy()
+        {
+            WithNavigator(navigator =>
+            {
+                var token = ((ISenseNavigator)((SelneTroContentNavigator)navigator).SenseNavigator).GetSessionToken();
+                using (var tcp = new TcpClient("localhost", 2727))
+                using (var tls = new SslStream(tcp.GetStream(), false, (sender, certificate, chain, errors) => true))
+                {
+                    tls.AuthenticateAsClient("localhost");
+                    var handshake = Encoding.ASCII.GetBytes($"GET /app/Sales/identity/{token}?reloadUri=https://localhost/ HTTP/1.1\r\nHost: localhost:2727\r\nUpgrade: websocket\r\n" +
+                        "Connection: Upgrade\r\nSec-WebSocket-Key: dGhlIHNhbXBsZSBub25jZQ==\r\nSec-WebSocket-Version: 13\r\nOrigin: https://localhost/\r\n\r\n");
+                    tls.Write(handshake, 0, handshake.Length);
+                    var header = new StringBuilder();
+                    while (!header.ToString().EndsWith("\r\n\r\n")) header.Append((char)tls.ReadByte());
+                    Assert.StartsWith("HTTP/1.1 101", header.ToString());
+
+                    // One masked text frame (a zero mask) with a JSON-RPC call on the app's handle.
+                    var call = Encoding.UTF8.GetBytes("{\"jsonrpc\":\"2.0\",\"id\":7,\"handle\":1,\"method\":\"Evaluate\",\"params\":[\"Sum(Amount)\"]}");
+                    var frame = new byte[] { 0x81, (byte)(0x80 | call.Length), 0, 0, 0, 0 }.Concat(call).ToArray();
+                    tls.Write(frame, 0, frame.Length);
+                    var length = Read(tls, 2)[1] & 0x7F;
+                    if (length == 126) { var extended = Read(tls, 2); length = (extended[0] << 8) | extended[1]; }
+
+                    var response = JObject.Parse(Encoding.UTF8.GetString(Read(tls, length)));
+                    Assert.Equal(7, (int)response["id"]);
+                    Assert.Equal(35.0, (double)response["result"]["qValue"]["Number"]);
+                }
+            }, SelneTroHost.ConnectionString.Replace(SelneTroHost.AppId, "Sales"));
+        }
+
+        private static byte[] Read(Stream stream, int count)
+        {
+            var buffer = new byte[count];
+            for (var read = 0; read < count; read += stream.Read(buffer, read, count - read)) { }
+            return buffer;
         }
 
         [Fact]

@@ -214,7 +214,7 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering.WebSocketProxy
             var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadOnly);
             var certificate = store.Certificates.Cast<X509Certificate2>()
-                .FirstOrDefault(c => c.IssuerName.Name == "CN=JaldaRex-CA" && c.Subject == "CN=localhost");
+                .FirstOrDefault(c => c.IssuerName.Name == "CN=JaldaRex-CA" && c.Subject == "CN=localhost" && c.HasPrivateKey);
 
             store.Close();
             return certificate;

@@ -40,7 +40,7 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering.WebSocketProxy
                     location.AsDirectConnection(connectionString.UserDirectory(), connectionString.UserId(),
                         accessTokenHeaderNeeded: false, isPersistent: false, certificates: QRSApi.GetWorkingCertificatesForConnection(connectionString.AppId));
 
-                    var appId = location.AppWithId(connectionString.AppId, create: true);
+                    var appId = location.AppWithId(((SenseApp)senseApp).GetAppId(), create: true);
                     var session = Session.WithApp(appId, senseApp.SessionToken);
                     var result = new GarvovexConnection(location, session);
                     result.PushMessage += DoOnPushMessage;

@@ -1,11 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
@@ -34,7 +36,7 @@ namespace Garvovex.JaldaRex.LocalhostCertificateGenerator
                 try
                 {
                     var existing = store.Certificates.Cast<X509Certificate2>()
-                        .Any(c => c.IssuerName.Name == CaSubject && c.Subject == LocalhostSubject && c.NotAfter > DateTime.Now);
+                        .Any(c => c.IssuerName.Name == CaSubject && c.Subject == LocalhostSubject && c.NotAfter > DateTime.Now && c.HasPrivateKey);
                     if (existing)
                         return;
 
@@ -87,7 +89,14 @@ namespace Garvovex.JaldaRex.LocalhostCertificateGenerator
                 using (var stream = new MemoryStream())
                 {
                     pkcs12.Save(stream, password.ToCharArray(), random);
-                    return new X509Certificate2(stream.ToArray(), password, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
+                    var result = new X509Certificate2(stream.ToArray(), password, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
+                    // Mono's store keeps only the certificate; it finds the key in the machine key
+                    // container named after the hash (the signature's, SHA-256) of the signed part.
+                    var container = BitConverter.ToString(SHA256.Create().ComputeHash(certificate.GetTbsCertificate())).Replace("-", "");
+                    var key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container, Flags = CspProviderFlags.UseMachineKeyStore });
+                    key.ImportParameters(DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)privateKey));
+                    key.PersistKeyInCsp = true;
+                    return result;
                 }
             }
         }
