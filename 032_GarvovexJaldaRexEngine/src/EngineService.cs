@@ -80,7 +80,9 @@ namespace Garvovex.JaldaRex.Engine
                 }
             }
 
-            var parsed = CommandLine.Parser.Default.ParseArguments<Options>(arguments.ToArray());
+            // The app settings also carry the navigator plug-ins' own settings (webrenderer-*), which
+            // are no engine options.
+            var parsed = new CommandLine.Parser(s => { s.IgnoreUnknownArguments = true; s.HelpWriter = Console.Error; }).ParseArguments<Options>(arguments.ToArray());
             _options = (parsed as CommandLine.Parsed<Options>)?.Value ?? new Options();
             // A parse failure is only logged, and startup goes on with whatever options were
             // parsed plus their defaults.

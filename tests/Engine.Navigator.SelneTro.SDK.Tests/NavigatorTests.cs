@@ -221,7 +221,7 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
             WithNavigator(navigator =>
             {
                 var token = ((ISenseNavigator)((SelneTroContentNavigator)navigator).SenseNavigator).GetSessionToken();
-                using (var tcp = new TcpClient("localhost", 2727))
+                using (var tcp = new TcpClient("localhost", 2727) { ReceiveTimeout = 10000 })
                 using (var tls = new SslStream(tcp.GetStream(), false, (sender, certificate, chain, errors) => true))
                 {
                     tls.AuthenticateAsClient("localhost");
@@ -249,7 +249,8 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
         private static byte[] Read(Stream stream, int count)
         {
             var buffer = new byte[count];
-            for (var read = 0; read < count; read += stream.Read(buffer, read, count - read)) { }
+            for (int read = 0, n; read < count; read += n)
+                if ((n = stream.Read(buffer, read, count - read)) == 0) throw new EndOfStreamException();
             return buffer;
         }
 
