@@ -339,10 +339,10 @@ namespace Garvovex.JaldaRex.WebEngine.Tests
             Assert.Equal(2L, Count("SELECT count(*) FROM import_report_task i JOIN app_task a ON a.task_id = i.app_task_id WHERE a.app_id = @a", ("a", app)));
         }
 
-        /// <summary>A self-signed RSA key pair made by openssl: the certificate's base64 DER, and the key.</summary>
+        /// <summary>A self-signed RSA key pair made by openssl: the certificate, and its key.</summary>
         static (X509Certificate2 certificate, RSA key) KeyPair()
         {
-            var dir = Path.Combine(Path.GetTempPath(), "web2-keys-" + Guid.NewGuid().ToString("N"));
+            var dir = Path.Combine(Path.GetTempPath(), "jaldarex-keys-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             void OpenSsl(string args)
             {
