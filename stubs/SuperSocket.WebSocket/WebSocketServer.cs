@@ -99,7 +99,8 @@ namespace SuperSocket.WebSocket
         public void Close(CloseReason reason)
         {
             if (Interlocked.Exchange(ref _closed, 1) != 0) return;
-            try { Write(0x8, new byte[] { 0x03, 0xE8 }); } catch (IOException) { } catch (ObjectDisposedException) { }
+            // A peer that has already gone fails the close frame; Mono's SslStream wraps that in an AggregateException.
+            try { Write(0x8, new byte[] { 0x03, 0xE8 }); } catch (IOException) { } catch (ObjectDisposedException) { } catch (AggregateException) { }
             _client.Close();
             Closed?.Invoke(reason);
         }
