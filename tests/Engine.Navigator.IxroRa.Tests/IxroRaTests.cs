@@ -10,10 +10,6 @@ using Garvovex.Reporting.Engine.Messages.Diagnostics;
 using Garvovex.Reporting.Engine.Messages.Exceptions;
 using Xunit;
 
-// The navigator module makes an AppDomain when it loads; Mono 6.8 now and then fails making two at once
-// (a null reference in AppDomain.DefaultDomain), so the classes run one after another.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Engine.Navigator.IxroRa.Tests
 {
     public class ConnectionStringTests

@@ -3,11 +3,6 @@ using System.Collections.Generic;
 using Engine.Navigator.SolriRex;
 using Engine.Navigator.SolriRex.Expressions;
 using Engine.Navigator.SolriRex.SetAnalysis;
-using Xunit;
-
-// Mono 6.8 now and then aborts the test host when these recursive generic types are first loaded
-// from several test classes at once, so the classes run one after another.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Engine.Navigator.SolriRex.Tests
 {
