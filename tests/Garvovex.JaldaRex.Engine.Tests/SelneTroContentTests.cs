@@ -31,7 +31,7 @@ namespace Garvovex.JaldaRex.Engine.Tests
             ""qDimensions"": [ { ""qDef"": { ""qFieldDefs"": [ ""Region"" ], ""qFieldLabels"": [ ""Region"" ] } } ], ""qMeasures"": [ { ""qDef"": { ""qDef"": ""Sum(Amount)"", ""qLabel"": ""Total"" } } ] } } ] }";
 
         [Fact]
-        public void Resolves_a_table_a_value_and_an_image_and_keeps_the_start_bookmark_across_a_metadata_request()
+        public void Resolves_a_table_a_value_and_an_image_after_a_field_value_search_and_keeps_the_start_bookmark_across_a_metadata_request()
         {
             var folder = Path.Combine(Path.GetTempPath(), "selnetro-engine-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -57,6 +57,9 @@ namespace Garvovex.JaldaRex.Engine.Tests
                     navigator.Filter(new CreateBookmarkRequest("start"));
 
                     Assert.IsType<IxroRaDocumentMetadataResponse>(Resolve(new IxroRaDocumentMetadataRequest(Guid.NewGuid(), ConnectionString, Guid.NewGuid())));
+                    // The search selects what it finds; the content after it is still computed on no selections.
+                    var found = Assert.IsType<FieldFiltredValuesResponse>(Resolve(new FieldFiltredValuesRequest(Guid.NewGuid(), @"F\Region", ConnectionString, Guid.NewGuid()) { FilterText = "S" }));
+                    Assert.Equal("South", Assert.Single(found.Values).DisplayValue);
                     var table = Assert.IsType<TableNodeResponse>(Resolve(new TableNodeRequest(@"O\tb1", Guid.NewGuid(), ConnectionString, Guid.NewGuid())));
                     var value = Assert.IsType<SingleValueNodeResponse>(Resolve(new SingleValueNodeRequest(@"V\vTotal", Guid.NewGuid(), ConnectionString, Guid.NewGuid())));
                     var image = Assert.IsType<ImageNodeResponse>(Resolve(new ImageNodeRequest(@"O\tb1", Guid.NewGuid(), ConnectionString, Guid.NewGuid())));

@@ -50,6 +50,13 @@ namespace Garvovex.JaldaRex.Engine.Consumer
 			{
 				ProcessContent(request);
 			}
+
+			// A field-value search clears the selections and leaves its matches selected: a bookmark
+			// that no request names keeps the next request from counting its filters as applied.
+			if (request is FieldFiltredValuesRequest)
+			{
+				CurrentFilters = new FilterSequence(Guid.NewGuid().ToString("N"));
+			}
 		}
 
 		public FilterSequence CurrentFilters { get; set; }
