@@ -4,7 +4,8 @@
 // The class is a plain stand-in of the host program, made in process where COM isn't there: it opens
 // documents from JSON files (see HostDocument.cs), shows each in an MDI child window of its main
 // window (a window table of stubs/user32), and its process is a waiting child process of its own
-// ("cat" on its input), which ends when the host quits or is killed or the program ends.
+// ("cat" on its input), which ends when the host quits or is killed or the program ends; its
+// process handle is named to stubs/user32, which answers the program path of it.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -47,6 +48,7 @@ namespace Garvovex.IxroRa11
         public ApplicationClass()
         {
             _process = Process.Start(new ProcessStartInfo("cat") { UseShellExecute = false, RedirectStandardInput = true });
+            SetProcessHandleId(_process.Handle, (uint)_process.Id);
             _mdiClient = CreateWindow("MDIClient", CreateWindow("IxroRaMain", IntPtr.Zero, 0), 0);
         }
 
@@ -158,5 +160,8 @@ namespace Garvovex.IxroRa11
 
         [DllImport("user32.dll")]
         private static extern bool SetWindowProcessId(IntPtr window, uint processId);
+
+        [DllImport("user32.dll")]
+        private static extern bool SetProcessHandleId(IntPtr process, uint processId);
     }
 }

@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace Garvovex.IxroRa11
@@ -54,7 +55,7 @@ namespace Garvovex.IxroRa11
             Expressions = new HostExpression(this);
         }
 
-        protected override Type[] Interfaces => new[] { typeof(Doc) };
+        protected override Type[] Interfaces => new[] { typeof(Doc), typeof(Document) };
 
         internal IntPtr Window { get; }
 
@@ -144,6 +145,35 @@ namespace Garvovex.IxroRa11
             var xml = new System.Xml.Linq.XElement("Bookmarks", bookmarks.Select(b => new System.Xml.Linq.XElement("Bookmark", new System.Xml.Linq.XElement("Id", b.Id), new System.Xml.Linq.XElement("Name", b.Name))));
             HostSheetObject.Write(fileName, System.Text.Encoding.UTF8.GetBytes(xml.ToString()));
             return bookmarks.Count;
+        }
+
+        /// <summary>The document has no reports.</summary>
+        public IArrayOfReport GetDocReports() => HostArray.New<IArrayOfReport, IReport>(Enumerable.Empty<IReport>());
+
+        /// <summary>
+        /// Writes the document's layout as the host's XML (DocLayout): each object's properties with
+        /// its frame (id without its location, title), the document bookmarks, the fields, the
+        /// sheets with their objects, and the variables.
+        /// </summary>
+        public void ExportLayoutFile(string _FileName, string _CovertScriptPassword, string _ModulePassword)
+        {
+            XElement E(string name, params object[] content) => new XElement(name, content);
+            XElement Frame(HostSheetObject o) => E("Frame", E("Name", E("v", o.Title)), E("ObjectId", o.Id));
+            XElement Pool(string name, Func<short, bool> ofType, Func<HostSheetObject, XElement> layout)
+                => E(name, SheetObjects.Where(o => ofType(o.GetObjectType())).Select(o => E(name, layout(o))));
+            var layoutXml = E("DocLayout", E("AllProperties",
+                E("DocInternals",
+                    E("ObjectPool",
+                        Pool("GraphProperties", t => t == 11 || t == 12, o => E("GraphLayout", Frame(o), E("WindowTitle", E("v", o.Title)))),
+                        Pool("TableBoxProperties", t => t == 4, o => E("Layout", Frame(o))),
+                        Pool("ListBoxProperties", t => t == 1, o => E("Layout", Frame(o))),
+                        E("ContainerProperties")),
+                    E("Bookmarks", Bookmarks.Where(b => b.Id.StartsWith("Document\\")).Select(b => E("Bookmark", E("Name", b.Name))))),
+                E("FieldProperties", Fields.Keys.Select(n => E("FieldProperties", E("Name", n)))),
+                E("LayoutProperties", AllSheets.Select(s => E("LayoutProperties", E("SheetProperties", E("Name", s.Name), E("SheetId", @"Document\" + s.Id),
+                    E("ChildObjects", s.Objects.Select(o => E("FrameParentDef", E("ObjectId", o.GetObjectId())))))))),
+                E("VariableProperties", Variables.Keys.Select(n => E("VariableProperties", E("Name", n))))));
+            HostSheetObject.Write(_FileName, System.Text.Encoding.UTF8.GetBytes(layoutXml.ToString()));
         }
 
         public IReturn7 GetBookmark(string _Id)

@@ -106,6 +106,9 @@ namespace Garvovex.IxroRa11
         /// <summary>A table box's columns: each with its field as label, the field's type.</summary>
         protected override void FillProperties(HostBag properties)
         {
+            // A chart's or straight table's window title is its title.
+            if (_type == "chart" || _type == "straight")
+                properties.Values["GraphLayout"] = new HostBag(typeof(IGraphLayout), ("WindowTitle", HostBag.New<IStringExpr>(("v", Title))));
             if (_type != "table")
                 return;
             var layouts = Columns.Select(c => HostBag.New<ILTableColLayout>(("Label", HostBag.New<IStringExpr>(("v", c))), ("Field", HostBag.New<IFieldDefEx>(("Name", c), ("Type", (short)1)))));
@@ -121,6 +124,9 @@ namespace Garvovex.IxroRa11
             var attributes = Columns.Select((c, i) => HostBag.New<IFieldAttributes>(("Type", (short)(rows.All(r => r[i] == null || IsNumber(r[i])) ? 2 : 1))));
             return HostBag.New<IReturn1>(("ColumnNames", Columns.Select(c => (object)c.TrimStart('=')).ToArray()), ("ColumnAttrs", HostArray.New<IArrayOfFieldAttributes, IFieldAttributes>(attributes)));
         }
+
+        /// <summary>An object with columns has table data (DbGetTableInfo, DbGetTableData).</summary>
+        public bool DbIsTable() => Columns.Count > 0;
 
         private static bool IsNumber(string text)
             => double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _);
@@ -232,11 +238,16 @@ namespace Garvovex.IxroRa11
             }));
 
         public IArrayOfFieldValue GetNoValues() => Array(Enumerable.Empty<string>(), -1);
+        /// <summary>System fields are the host's own, named with a leading "$".</summary>
+        public IFieldDescription GetDescription() => HostBag.New<IFieldDescription>(("Name", Name), ("IsSystem", Name.StartsWith("$")));
         public int GetCardinal() => Values(_document.Rows).Count();
         public IArrayOfFieldValue GetPossibleValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(_document.Selections.ContainsKey(Name) ? Possible().Where(_document.Selections[Name].Contains) : Possible(), _MaxNoOfValues);
         public IArrayOfFieldValue GetSelectedValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(_document.Selections.TryGetValue(Name, out var s) ? Values(_document.Rows).Where(s.Contains) : Enumerable.Empty<string>(), _MaxNoOfValues);
+        public IArrayOfFieldValue GetExcludedSelectedValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(_document.Selections.TryGetValue(Name, out var s) ? Values(_document.Rows).Where(s.Contains).Except(Possible()) : Enumerable.Empty<string>(), _MaxNoOfValues);
         public IArrayOfFieldValue GetExcludedValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(Values(_document.Rows).Except(Values(_document.SelectedRows())), _MaxNoOfValues);
         public IArrayOfFieldValue GetOptionalValues(int _MaxNoOfValues, bool _UseDefaultSortOrder) => Array(Possible().Where(v => !_document.Selections.ContainsKey(Name) || !_document.Selections[Name].Contains(v)), _MaxNoOfValues);
+        /// <summary>The field's properties: its number of distinct values.</summary>
+        protected override void FillProperties(HostBag properties) => properties.Values["NoOfValues"] = GetCardinal();
         public IFieldFlags GetFieldFlags(bool get_backend) => HostBag.New<IFieldFlags>(("HasSelection", _document.Selections.ContainsKey(Name)));
         /// <summary>The field's look: numeric when all its values are numbers, sorted by number or else by text.</summary>
         public FieldBg GetBackgroundColor(int _TextColor)

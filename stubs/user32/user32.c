@@ -5,14 +5,19 @@
  * It also keeps a plain table of windows, made by CreateWindowExW, for the window calls of the
  * IxroRa navigator: parents and children, z-order, class names, extended styles and the owning
  * process; no window is drawn and no message is delivered. CreateFileW opens a file for its
- * identity only (GetFileInformationByHandle: device and inode), as Garvovex.System compares paths. */
+ * identity only (GetFileInformationByHandle: device and inode), as Garvovex.System compares paths.
+ * QueryFullProcessImageNameW answers the program path (/proc/<pid>/exe) of a process handle that
+ * SetProcessHandleId has named (Mono's config maps kernel32.dll into the program itself, where the
+ * exports of the loaded libuser32.so are found: both calls share its table). */
 #define _GNU_SOURCE
 #include <stdint.h>
+#include <stdio.h>
 #include <string.h>
 #include <unistd.h>
 #include <sys/syscall.h>
 #include <stdlib.h>
 #include <sys/stat.h>
+#include <errno.h>
 
 #define UOI_NAME 2
 #define ERROR_INSUFFICIENT_BUFFER 122
@@ -265,5 +270,57 @@ int GetFileInformationByHandle(intptr_t handle, file_information_t *info)
     info->links = (uint32_t)st->st_nlink;
     info->index_high = (uint32_t)((uint64_t)st->st_ino >> 32);
     info->index_low = (uint32_t)st->st_ino;
+    return 1;
+}
+
+/* Process handles are the runtime's own (Mono's), which name no pid here: a table of the handles
+ * whose process is known. Mono hands out one handle per process, so the handle that
+ * Process.GetProcessById gives for the host's pid is the one its stand-in named. */
+#define MAX_PROCESSES 64
+static struct { intptr_t handle; uint32_t pid; } processes[MAX_PROCESSES];
+static unsigned process_count;
+
+/* Not a Win32 call: the stand-in IxroRa host names the process (its own) that a handle of the
+ * runtime stands for; a handle named again takes the new process. */
+int SetProcessHandleId(intptr_t handle, uint32_t pid)
+{
+    unsigned n = process_count < MAX_PROCESSES ? process_count : MAX_PROCESSES, i = 0;
+    while (i < n && processes[i].handle != handle)
+        i++;
+    if (i == n)
+        i = process_count++ % MAX_PROCESSES;
+    processes[i].handle = handle;
+    processes[i].pid = pid;
+    return 1;
+}
+
+/* Writes the program path of the process as UTF-16 with its terminator and its length (without
+ * it) in *size; fails with ERROR_INSUFFICIENT_BUFFER when *size characters can't hold it. */
+int QueryFullProcessImageNameW(intptr_t process, uint32_t flags, uint16_t *name, uint32_t *size)
+{
+    (void)flags;
+    char link[64], path[4096];
+    ssize_t length = -1;
+    for (unsigned i = 0; i < process_count && i < MAX_PROCESSES; i++)
+        if (processes[i].handle == process)
+        {
+            snprintf(link, sizeof link, "/proc/%u/exe", processes[i].pid);
+            length = readlink(link, path, sizeof path);
+            break;
+        }
+    if (length < 0)
+    {
+        errno = EINVAL;
+        return 0;
+    }
+    if (!size || (uint32_t)length + 1 > *size)
+    {
+        errno = ERROR_INSUFFICIENT_BUFFER;
+        return 0;
+    }
+    for (ssize_t i = 0; i < length; i++)
+        name[i] = (uint8_t)path[i];
+    name[length] = 0;
+    *size = (uint32_t)length;
     return 1;
 }

@@ -3,9 +3,11 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Autofac;
+using Engine.Navigator.IxroRa.QV11.Cache.Definitions;
 using Garvovex.JaldaRex.Engine.Consumer;
 using Garvovex.Printing;
 using Garvovex.Printing.Filters;
+using Garvovex.Reporting.Engine.Messages.Diagnostics;
 using Garvovex.Reporting.Engine.Messages.Requests;
 using Garvovex.Reporting.Engine.Messages.Responses;
 using Newtonsoft.Json.Linq;
@@ -35,7 +37,7 @@ namespace Engine.Navigator.IxroRa.QV11.Tests
         {
             var path = Path.Combine(Path.GetTempPath(), "ixrora-" + Guid.NewGuid().ToString("N") + ".qvw");
             File.WriteAllText(path, Document.ToString());
-            var connectionString = "Navigator=IxroRa;DocumentPath=" + new Uri(path).AbsoluteUri;
+            var connectionString = "Navigator=IxroRa;DocumentPath=" + path;
             var connectionId = Guid.NewGuid();
             var builder = new ContainerBuilder();
             builder.RegisterModule<Garvovex.JaldaRex.Common.CommonModule>();
@@ -83,6 +85,52 @@ namespace Engine.Navigator.IxroRa.QV11.Tests
                     // leaves it unapplied), also the part on a known field: no content comes back.
                     var unknown = Filter(null, new FilterField("Country", connectionId, true, new[] { new FilterFieldValue("Italy", FilterFieldValueType.Text) }), region);
                     Answer<EmptyContentNodeResponse>(Formula("Sum(Amount)"), unknown);
+                }
+                finally
+                {
+                    navigator.Close();
+                    File.Delete(path);
+                }
+            }
+        }
+
+        [Fact]
+        public void Engine_diagnoses_a_document_of_the_stand_in_host_by_its_path_and_gives_its_connection_cache()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "ixrora-" + Guid.NewGuid().ToString("N") + ".qvw");
+            File.WriteAllText(path, Document.ToString());
+            var connectionString = "Navigator=IxroRa;DocumentPath=" + path;
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<Garvovex.JaldaRex.Common.CommonModule>();
+            builder.RegisterModule<global::Engine.Navigator.Module>();
+            builder.RegisterModule(new global::Engine.Navigator.IxroRa.Module());
+            using (var container = builder.Build())
+            {
+                // Every step passes but the host's licence, which stays in force.
+                var parsed = container.Resolve<Func<string, ConnectionString>>()(connectionString);
+                var log = new DiagnoseResponseMessage.EngineLog();
+                container.Resolve<global::Engine.Navigator.ConnectionStringDiagnoserFactory>()(parsed).PerformDiagnosis(parsed, new DiagnoseRequestMessage(Guid.NewGuid(), connectionString), log, l => { });
+                Assert.Contains(DiagnoseStep.IxroRaDocumentIsAccessible, log.Keys);
+                Assert.Equal(DiagnoseStep.IxroRaLicenseIsValid, Assert.Single(log, step => !step.Value.Success).Key);
+
+                var navigator = container.Resolve<Func<string, CancellationToken, IContentNavigator>>()(connectionString, CancellationToken.None);
+                try
+                {
+                    var executor = new ContentRequestExecutor(navigator);
+                    executor.Process(new IxroRaDocumentMetadataRequest(Guid.NewGuid(), connectionString, Guid.NewGuid()));
+                    var response = Assert.IsType<IxroRaDocumentMetadataResponse>(Assert.Single(executor.Responses));
+
+                    Assert.Equal(new[] { @"F\Amount 10 20 30 40", @"F\Region East North South West", @"F\Year 2020 2021" },
+                        response.Metadata.Fields.OrderBy(f => f.Id).Select(f => f.Id + " " + string.Join(" ", f.Values.Select(v => v.DisplayValue))));
+                    Assert.Equal(new[] { @"O\Document\CH01 By year", @"O\Document\TB01 Rows", @"S\Document\SH01 Sales" }, response.Metadata.Objects.Select(o => o.Id + " " + o.Name).OrderBy(o => o));
+                    Assert.Contains(response.Metadata.Variables, v => v.Name == "vTarget");
+
+                    // The cache is the document's layout, with the objects' table columns added.
+                    var layout = BaseElement.Deserialize(null, new MemoryStream(response.Cache)).AllProperties;
+                    Assert.Equal(new[] { "Year 2021" }, layout.DocInternals.Bookmarks.Select(b => b.Name));
+                    Assert.Equal(new[] { "Region", "Year", "Amount" }, layout.FieldProperties.Select(f => f.Name));
+                    Assert.Contains(layout.VariableProperties, v => v.Name == "vTarget");
+                    Assert.Equal(new[] { "CH01 Year", "TB01 Region" }, layout.DocInternals.ObjectPool.AllSheetObjectProperties.Select(o => o.GetFrame().ObjectId + " " + o.DbGetTableInfo.ColumnNames[0]));
                 }
                 finally
                 {
