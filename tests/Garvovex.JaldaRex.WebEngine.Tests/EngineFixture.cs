@@ -46,6 +46,7 @@ namespace Garvovex.JaldaRex.WebEngine.Tests
         }
 
         public HttpClient Client { get; }
+        public string Database => database;
 
         static int FreePort()
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -15,9 +16,14 @@ namespace Garvovex.JaldaRex.WebEngine.Tests
     /// </summary>
     public class WebEngineTests : IClassFixture<EngineFixture>
     {
+        readonly EngineFixture engine;
         readonly HttpClient client;
 
-        public WebEngineTests(EngineFixture engine) => client = engine.Client;
+        public WebEngineTests(EngineFixture engine)
+        {
+            this.engine = engine;
+            client = engine.Client;
+        }
 
         HttpResponseMessage Login(string username, string password)
             => client.PostAsync("login", new StringContent(
@@ -115,6 +121,41 @@ namespace Garvovex.JaldaRex.WebEngine.Tests
 
             // Routing ignores case; the licence filter's exclusions do not.
             Assert.Equal(HttpStatusCode.Forbidden, Get("NPE/LICENSE", AdminId).StatusCode);
+        }
+
+        [Fact]
+        public void Program_OnceItHoldsABrokerConnection_EndsOnSigterm()
+        {
+            // The program as README starts it (127.0.0.1:4996), on the fixture's database; the
+            // connections controller opens the broker connection of the connection diagnosis.
+            var info = new ProcessStartInfo("mono", "Garvovex.JaldaRex.WebEngine.exe -pgDatabase:" + engine.Database)
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (var program = Process.Start(info))
+            using (var web = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:4996/") })
+            {
+                program.OutputDataReceived += (s, e) => { };
+                program.ErrorDataReceived += (s, e) => { };
+                program.BeginOutputReadLine();
+                program.BeginErrorReadLine();
+                try
+                {
+                    HttpResponseMessage answer = null;
+                    for (var i = 0; i < 300 && answer == null; i++)
+                        try { answer = web.GetAsync("npe/connections").Result; } catch (AggregateException) { System.Threading.Thread.Sleep(100); }
+                    Assert.NotNull(answer);
+
+                    Process.Start("kill", "-TERM " + program.Id).WaitForExit();
+                    Assert.True(program.WaitForExit(10000), "The WebEngine did not end on SIGTERM");
+                }
+                finally
+                {
+                    if (!program.HasExited)
+                        program.Kill();
+                }
+            }
         }
 
         [Fact]

@@ -38,7 +38,8 @@ namespace Garvovex.JaldaRex.Common.Messaging.RabbitMQClient
                     UserName = _options.RabbitUsername,
                     Password = _options.RabbitPassword,
                     AutomaticRecoveryEnabled = true,
-                    TopologyRecoveryEnabled = true
+                    TopologyRecoveryEnabled = true,
+                    UseBackgroundThreadsForIO = true
                 };
                 var endpoints = _options.RabbitHost
                     .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
