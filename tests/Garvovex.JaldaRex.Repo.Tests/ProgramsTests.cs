@@ -52,13 +52,17 @@ namespace Garvovex.JaldaRex.Repo.Tests
         }
 
         [Fact]
-        public void UpgradeDb_exports_a_current_database_and_leaves_it_as_it_is()
+        public void UpgradeDb_exports_a_current_database_and_leaves_it_as_it_is_and_upgrades_one_from_17_3_0()
         {
             var run = Database.Run("Garvovex.JaldaRex.Repo.UpgradeDb.exe", $"-x -u -p {PgBin} {_db.ConnectionArguments}");
             var export = Path.Combine(_db.RootFolder, $"{_db.Name}_v18.9.5.0.sql");
             Assert.True(File.Exists(export), run.Output);
             Assert.Contains("CREATE TABLE public.app", File.ReadAllText(export));
             Assert.Equal(5, _db.Scalar<int>("SELECT release_version FROM database_schema_info"));
+
+            _db.Scalar<object>("UPDATE database_schema_info SET major_version = 17, minor_version = 3, release_version = 0");
+            run = Database.Run("Garvovex.JaldaRex.Repo.UpgradeDb.exe", $"-u {_db.ConnectionArguments}");
+            Assert.True(_db.Scalar<string>("SELECT CONCAT(major_version, '.', minor_version, '.', release_version) FROM database_schema_info") == "18.9.5", run.Output);
         }
 
         public void Dispose() => _db.Dispose();

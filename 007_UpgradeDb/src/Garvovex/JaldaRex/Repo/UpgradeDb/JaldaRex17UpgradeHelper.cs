@@ -277,8 +277,8 @@ namespace Garvovex.JaldaRex.Repo.UpgradeDb
 
                         var reader = command.ExecuteReader();
 
-                        // Every row is buffered before any update is sent, so the reader has
-                        // finished before new commands are issued on the same connection.
+                        // Every row is buffered and the reader closed before any update is sent,
+                        // as no new command can be issued on the connection while it is open.
                         var dataConnections = new List<DataConnectionParameters>();
 
                         while (reader.Read())
@@ -292,6 +292,8 @@ namespace Garvovex.JaldaRex.Repo.UpgradeDb
                                 Password = reader["encrypted_password"]?.ToString()
                             });
                         }
+
+                        reader.Close();
 
                         foreach (var dataConnection in dataConnections)
                         {
@@ -412,6 +414,8 @@ namespace Garvovex.JaldaRex.Repo.UpgradeDb
 
                                 _upgradeHelper.DeleteFile(Path.Combine(folder, fileName));
                             }
+
+                            reader.Close();
 
                             _upgradeHelper.RunAlterScript(scriptPath, 2);
                         }
