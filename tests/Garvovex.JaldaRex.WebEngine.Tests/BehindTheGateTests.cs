@@ -139,28 +139,49 @@ namespace Garvovex.JaldaRex.WebEngine.Tests
             Assert.NotEqual(reportId, imported);
             Assert.Equal(2L, Count("SELECT count(*) FROM report WHERE app_id = @a AND title = 'Exported'", ("a", appId)));
 
-            var nsq = new MemoryStream();
-            var head = Encoding.ASCII.GetBytes("NSQFILE0000000000");
-            nsq.Write(head, 0, head.Length);
-            var xml = Encoding.UTF8.GetBytes(
-                "<root><properties><property name=\"OfficeReports\">" +
-                string.Concat(new[] { "Imported one", "Imported two" }.Select(t =>
-                    $"<class classname=\"TNSCOfficeReport\"><properties><property name=\"ID\">{Guid.NewGuid():B}</property>" +
-                    $"<property name=\"Label_\">{t}</property><property name=\"ReportType\">xlsx</property><property name=\"Entities\"><class/></property></properties></class>")) +
-                "</property></properties></root>");
-            nsq.Write(xml, 0, xml.Length);
-            var zip = new MemoryStream();
-            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
-            using (var entry = archive.CreateEntry("app.nsq").Open())
-                entry.Write(nsq.ToArray(), 0, (int)nsq.Length);
+            // An app archive as zip tools make it: app.nsq, and a templates folder holding each template as {ID}.<type>.
+            byte[] AppZip(params (string title, string type, byte[] template)[] reports)
+            {
+                var zip = new MemoryStream();
+                using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+                {
+                    if (reports.Any(r => r.template != null))
+                        archive.CreateEntry("templates/");
+                    var nsq = new MemoryStream();
+                    var head = Encoding.ASCII.GetBytes("NSQFILE0000000000");
+                    nsq.Write(head, 0, head.Length);
+                    var xml = Encoding.UTF8.GetBytes("<root><properties><property name=\"OfficeReports\">" + string.Concat(reports.Select(r =>
+                    {
+                        var id = Guid.NewGuid().ToString("B").ToUpperInvariant();
+                        if (r.template != null)
+                            using (var entry = archive.CreateEntry($"templates/{id}.{r.type}").Open())
+                                entry.Write(r.template, 0, r.template.Length);
+                        return $"<class classname=\"TNSCOfficeReport\"><properties><property name=\"ID\">{id}</property>" +
+                            $"<property name=\"Label_\">{r.title}</property><property name=\"ReportType\">{r.type}</property><property name=\"Entities\"><class/></property></properties></class>";
+                    })) + "</property></properties></root>");
+                    nsq.Write(xml, 0, xml.Length);
+                    using (var entry = archive.CreateEntry("app.nsq").Open())
+                        entry.Write(nsq.ToArray(), 0, (int)nsq.Length);
+                }
+                return zip.ToArray();
+            }
+            var appFile = Guid.Empty;
+            JToken ImportApp(string name, byte[] zip)
+                => Call(HttpMethod.Post, "npe/import/app", new JObject { ["fileId"] = appFile = Upload("app.zip", zip), ["name"] = name })["result"];
 
-            var appFile = Upload("app.zip", zip.ToArray());
-            var result = Call(HttpMethod.Post, "npe/import/app", new JObject { ["fileId"] = appFile, ["name"] = "Imported app" })["result"];
+            var template = Encoding.UTF8.GetBytes("the Word template of Imported two");
+            var result = ImportApp("Imported app", AppZip(("Imported one", "xlsx", null), ("Imported two", "docx", template)));
 
             Assert.Equal(2, (int)result["stats"]["importedReports"]);
             Assert.Equal(new[] { "Imported one", "Imported two" }, Enumerable.Range(0, 2).Select(i => (string)gate.Scalar(
                 "SELECT r.title FROM report r JOIN app a ON a.id = r.app_id WHERE a.name = 'Imported app' ORDER BY r.title OFFSET @i LIMIT 1", ("i", i))));
+            Assert.Equal((long)template.Length, gate.Scalar("SELECT f.file_size FROM report r JOIN app a ON a.id = r.app_id JOIN file f ON f.id = r.template_file_id " +
+                "WHERE a.name = 'Imported app' AND r.title = 'Imported two'"));
             Assert.Equal(0L, Count("SELECT count(*) FROM file WHERE id = @f AND NOT deleted", ("f", appFile)));
+
+            // Without a templates folder a Word report is imported with the default template and a warning.
+            var bare = ImportApp("Bare app", AppZip(("Untemplated", "docx", null)))["stats"];
+            Assert.Equal(new[] { 1, 1 }, new[] { (int)bare["importedReports"], (int)bare["warnings"] });
         }
 
         [Fact]

@@ -130,8 +130,9 @@ namespace Garvovex.JaldaRex.Repo.Service
                     {
                         // Templates are looked up by the original report id in braced upper-case
                         // form, so the file for id 1a2b... must be named like "{1A2B...}.docx" in
-                        // the templates folder.
-                        string[] templateFilesArray = Directory.GetFiles(_templatesDir, id.ToString("B").ToUpperInvariant() + ".*");
+                        // the templates folder; an archive without that folder has no templates.
+                        string[] templateFilesArray = Directory.Exists(_templatesDir)
+                            ? Directory.GetFiles(_templatesDir, id.ToString("B").ToUpperInvariant() + ".*") : new string[0];
 
                         if (templateFilesArray.Length == 0)
                         {
@@ -554,9 +555,10 @@ namespace Garvovex.JaldaRex.Repo.Service
                     {
                         throw new InvalidOperationException($"Archive entry '{entry.FullName}' is outside of the unpack directory");
                     }
-                    // Overwrites existing files; entries inside subfolders need those folders to
-                    // exist already.
-                    entry.ExtractToFile(destinationPath, true);
+                    // Overwrites existing files; the entry's folder is made first, for entries
+                    // inside subfolders such as templates, and a folder's own entry is no file.
+                    Directory.CreateDirectory(Path.GetDirectoryName(destinationPath));
+                    if (entry.Name.Length > 0) entry.ExtractToFile(destinationPath, true);
                 }
             }
 
