@@ -174,7 +174,7 @@ namespace Garvovex.JaldaRex.WebEngine.Tests
 
             Assert.Equal(2, (int)result["stats"]["importedReports"]);
             Assert.Equal(new[] { "Imported one", "Imported two" }, Enumerable.Range(0, 2).Select(i => (string)gate.Scalar(
-                "SELECT r.title FROM report r JOIN app a ON a.id = r.app_id WHERE a.name = 'Imported app' ORDER BY r.title OFFSET @i LIMIT 1", ("i", i))));
+                "SELECT r.title FROM report r WHERE r.app_id = @a ORDER BY r.title OFFSET @i LIMIT 1", ("a", (Guid)result["appId"]), ("i", i))));
             Assert.Equal((long)template.Length, gate.Scalar("SELECT f.file_size FROM report r JOIN app a ON a.id = r.app_id JOIN file f ON f.id = r.template_file_id " +
                 "WHERE a.name = 'Imported app' AND r.title = 'Imported two'"));
             Assert.Equal(0L, Count("SELECT count(*) FROM file WHERE id = @f AND NOT deleted", ("f", appFile)));

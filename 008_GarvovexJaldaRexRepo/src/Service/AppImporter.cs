@@ -443,6 +443,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                 Enabled = true
             };
             _app = AppService.Create(app);
+            Result.AppId = _app.Id;
 
             // Flushing here makes the app row exist before filters and reports that reference it
             // are saved.
