@@ -58,6 +58,9 @@ namespace Garvovex.IxroRa11
 
         internal IntPtr Window { get; }
 
+        /// <summary>The active sheet; the first until another is activated.</summary>
+        internal HostSheet Active { get; set; }
+
         internal static string Text(JToken token)
             => token == null || token.Type == JTokenType.Null ? null
                : token.Type == JTokenType.Float || token.Type == JTokenType.Integer ? ((double)token).ToString("R", CultureInfo.InvariantCulture) : (string)token;
@@ -75,7 +78,17 @@ namespace Garvovex.IxroRa11
         public void UnlockAll(string _StateName) { }
         public void ClearAll(bool _LockedAlso, string _StateName) => Selections.Clear();
         public int NoOfSheets() => AllSheets.Count;
-        public Sheet ActiveSheet() => As<Sheet>(AllSheets.FirstOrDefault());
+        public Sheet ActiveSheet() => As<Sheet>(Active ?? AllSheets.FirstOrDefault());
+
+        /// <summary>Makes a sheet the active one, found by its id with its location (Document\SH02).</summary>
+        public Sheet ActivateSheet(string _SheetNameOrNumber)
+        {
+            var sheet = AllSheets.FirstOrDefault(s => @"Document\" + s.Id == _SheetNameOrNumber);
+            if (sheet != null)
+                Active = sheet;
+            return As<Sheet>(sheet);
+        }
+
         public Sheet GetSheet(string _SheetNameOrNumber)
             => As<Sheet>(int.TryParse(_SheetNameOrNumber, out var index) && index >= 0 && index < AllSheets.Count ? AllSheets[index] : AllSheets.FirstOrDefault(s => s.Name == _SheetNameOrNumber));
         public Sheet Sheets(string _SheetNameOrNumber) => GetSheet(_SheetNameOrNumber);

@@ -28,7 +28,7 @@ namespace Garvovex.IxroRa11
         internal string Name { get; }
         internal List<HostSheetObject> Objects { get; }
 
-        public void Activate() { }
+        public void Activate() => _document.Active = this;
         public int NoOfSheetObjects() => Objects.Count;
         public int GetPosition() => _document.AllSheets.IndexOf(this);
         public object GetSheetObjects() => Objects.Select(o => As<SheetObject>(o)).ToArray();
@@ -92,15 +92,23 @@ namespace Garvovex.IxroRa11
             return HostBag.New<IRCCell>(("Text", text), ("IsNull", text == null), ("IsNum", isNumber), ("Number", number));
         }
 
+        /// <summary>One column's rows (the column and its force-text flag are passed as one int and one bool) as
+        /// the host's blob: per row a 0 (null), or a 1 and the value: text as UTF-8 ending in a 0, or, unless
+        /// forced to text, a number as its 8 bytes. Default is the number of rows.</summary>
         public IReturn2 DbGetTableData(object _Columns_ArrayOfInt, object _ForceText_ArrayOfBool, int _StartRow, int _NoOfRows)
         {
-            var columns = ((Array)_Columns_ArrayOfInt).Cast<object>().Select(Convert.ToInt32).ToArray();
+            var column = (int)_Columns_ArrayOfInt;
             var rows = Table().Skip(_StartRow).Take(_NoOfRows < 0 ? int.MaxValue : _NoOfRows).ToList();
-            var data = new object[rows.Count, columns.Length];
-            for (var r = 0; r < rows.Count; r++)
-                for (var c = 0; c < columns.Length; c++)
-                    data[r, c] = rows[r][columns[c]];
-            return HostBag.New<IReturn2>(("Data", data));
+            var blob = new List<byte>();
+            foreach (var value in rows.Select(r => r[column]))
+            {
+                blob.Add((byte)(value == null ? 0 : 1));
+                if (value != null && !(bool)_ForceText_ArrayOfBool && IsNumber(value))
+                    blob.AddRange(BitConverter.GetBytes(double.Parse(value, System.Globalization.CultureInfo.InvariantCulture)));
+                else if (value != null)
+                    blob.AddRange(System.Text.Encoding.UTF8.GetBytes(value + "\0"));
+            }
+            return HostBag.New<IReturn2>(("Default", rows.Count), ("Data", blob.Select(b => (object)b).ToArray()));
         }
 
         /// <summary>A table box's columns: each with its field as label, the field's type.</summary>

@@ -27,6 +27,8 @@ namespace Engine.Navigator.IxroRa.QV11.Tests
             sheets: [ { id: 'SH01', name: 'Sales', objects: [
                 { id: 'TB01', type: 'table', title: 'Rows', columns: [ 'Region', 'Amount' ] },
                 { id: 'CH01', type: 'chart', title: 'By year', columns: [ 'Year', '=Sum(Amount)' ] }
+            ] }, { id: 'SH02', name: 'Detail', objects: [
+                { id: 'CH02', type: 'chart', title: 'By region', columns: [ 'Region', '=Sum(Amount)' ] }
             ] } ]
         }");
 
@@ -83,6 +85,46 @@ namespace Engine.Navigator.IxroRa.QV11.Tests
                     // leaves it unapplied), also the part on a known field: no content comes back.
                     var unknown = Filter(null, new FilterField("Country", connectionId, true, new[] { new FilterFieldValue("Italy", FilterFieldValueType.Text) }), region);
                     Answer<EmptyContentNodeResponse>(Formula("Sum(Amount)"), unknown);
+                }
+                finally
+                {
+                    navigator.Close();
+                    File.Delete(path);
+                }
+            }
+        }
+
+        [Fact]
+        public void Engine_resolves_a_dataset_of_a_table_and_an_image_of_a_chart_on_another_sheet()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "ixrora-" + Guid.NewGuid().ToString("N") + ".qvw");
+            File.WriteAllText(path, Document.ToString());
+            var connectionString = "Navigator=IxroRa;DocumentPath=" + new Uri(path).AbsoluteUri;
+            var connectionId = Guid.NewGuid();
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<Garvovex.JaldaRex.Common.CommonModule>();
+            builder.RegisterModule(new global::Engine.Navigator.IxroRa.Module());
+            using (var container = builder.Build())
+            {
+                var navigator = container.Resolve<Func<string, CancellationToken, IContentNavigator>>()(connectionString, CancellationToken.None);
+                try
+                {
+                    var executor = new ContentRequestExecutor(navigator);
+                    T Answer<T>(BaseContentRequest request)
+                    {
+                        request.Filter = new FilterSequence(new[] { new Filter(new[] { new FilterField("Year", connectionId, false, new[] { new FilterFieldValue("2021", FilterFieldValueType.Number) }) }) }, null);
+                        executor.Responses.Clear();
+                        executor.Process(request);
+                        return Assert.IsType<T>(Assert.Single(executor.Responses));
+                    }
+
+                    var dataset = Answer<DatasetNodeResponse>(new DatasetNodeRequest(connectionId, connectionString, @"O\TB01", 0, null, Guid.NewGuid()));
+                    Assert.Equal(new[] { @"F\Region", @"F\Amount" }, dataset.DatasetFieldIds);
+                    Assert.Equal(new[] { "East|30", "West|40" }, dataset.DatasetFieldValues.Select(row => string.Join("|", row.Select(v => (object)v.StringValue ?? v.DoubleValue))));
+
+                    var image = Answer<ImageNodeResponse>(new ImageNodeRequest(@"O\CH02", connectionId, connectionString, Guid.NewGuid()) { Width = 300, Height = 200, KeepAspectRatioStrategy = KeepAspectRatioStrategy.Fit, FallbackStrategy = FallbackStrategy.FallbackToBestFit });
+                    using (var bitmap = new System.Drawing.Bitmap(new MemoryStream(image.RawBytes)))
+                        Assert.True(bitmap.Width == 300 || bitmap.Height == 200);
                 }
                 finally
                 {
