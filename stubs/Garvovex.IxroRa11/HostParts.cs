@@ -111,9 +111,27 @@ namespace Garvovex.IxroRa11
             return HostBag.New<IReturn2>(("Default", rows.Count), ("Data", blob.Select(b => (object)b).ToArray()));
         }
 
-        /// <summary>A table box's columns: each with its field as label, the field's type.</summary>
+        /// <summary>A table box's columns: each with its field as label, the field's type. A chart's or straight
+        /// table's dimensions (its fields) and expressions (its "=..." columns), all enabled and shown, and their
+        /// display order: the columns' runs of dimensions and of expressions by turns, dimensions first.</summary>
         protected override void FillProperties(HostBag properties)
         {
+            if (_type == "chart" || _type == "straight")
+            {
+                HostBag Always() => new HostBag(typeof(ICondExDef), ("Type", (short)1));
+                var dimensions = Columns.Where(c => !c.StartsWith("=")).Select(c => HostBag.New<IChartDimensionDataDef>(("PseudoDef", HostBag.New<IFieldDefEx>(("Name", c), ("Type", (short)1))), ("EnableCondition", Always()), ("Show", Always())));
+                var expressions = Columns.Where(c => c.StartsWith("=")).Select(c => HostArray.New<IArrayOfMainExpressionData, IMainExpressionData>(new[] { HostBag.New<IMainExpressionData>(("Data", HostBag.New<IExpressionDataEx>(("EnableCondition", Always()),
+                    ("ExpressionData", HostBag.New<IExpressionData>(("Definition", HostBag.New<IValueExpr>(("v", c.Substring(1)))), ("Enable", true), ("Show", Always())))))) }));
+                var runs = new List<int> { 0 };
+                foreach (var isExpression in Columns.Select(c => c.StartsWith("=")))
+                    if (isExpression == (runs.Count % 2 == 0))
+                        runs[runs.Count - 1]++;
+                    else
+                        runs.Add(1);
+                properties.Values["Dimensions"] = HostArray.New<IArrayOfChartDimensionDataDef, IChartDimensionDataDef>(dimensions);
+                properties.Values["Expressions"] = HostArray.New<IArrayOfArrayOfMainExpressionData, IArrayOfMainExpressionData>(expressions);
+                properties.Values["TableProperties"] = new HostBag(typeof(ITableProperties), ("DisplayOrder", runs.Select(r => (object)r).ToArray()));
+            }
             if (_type != "table")
                 return;
             var layouts = Columns.Select(c => HostBag.New<ILTableColLayout>(("Label", HostBag.New<IStringExpr>(("v", c))), ("Field", HostBag.New<IFieldDefEx>(("Name", c), ("Type", (short)1)))));
