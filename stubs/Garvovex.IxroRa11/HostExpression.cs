@@ -4,7 +4,7 @@
 // MinString, MaxString) with distinct/total and a set ({1}, {$}, {$<Field={'a',2,"b*","=cond"},
 // Other=, Third*=P({1<A={x}>})>}, joined by + - * /, with P()/E() and the += -= *= /= modifiers), and
 // the scalar functions If, Chr, Num, Num# (hexadecimal), Pow, Log, Text, Dual, Replace, Len, Upper,
-// Lower, IsNull, Round, Now, Today, DocumentPath, DocumentName, ComputerName and GetFieldSelections.
+// Lower, IsNull, IsText, Round, Now, Today, DocumentPath, DocumentName, ComputerName and GetFieldSelections.
 // Values are numbers (double), texts or null.
 using System;
 using System.Collections.Generic;
@@ -286,6 +286,7 @@ namespace Garvovex.IxroRa11
                 case "upper": return s => ToText(Arg(0, s))?.ToUpperInvariant();
                 case "lower": return s => ToText(Arg(0, s))?.ToLowerInvariant();
                 case "isnull": return s => Arg(0, s) == null ? -1d : 0d;
+                case "istext": return s => Arg(0, s) is string ? -1d : 0d;
                 case "round": return s => ToNumber(Arg(0, s)) is double d ? Math.Round(d / (ToNumber(Arg(1, s)) ?? 1)) * (ToNumber(Arg(1, s)) ?? 1) : (object)null;
                 // Now(0) is the time of the last reload (the document file's), Now() the time now.
                 case "now": return s => a.Count > 0 && ToNumber(Arg(0, s)) == 0 ? System.IO.File.GetLastWriteTime(_document.GetPathName()).ToOADate() : DateTime.Now.ToOADate();

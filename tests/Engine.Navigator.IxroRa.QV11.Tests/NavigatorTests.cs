@@ -28,7 +28,8 @@ namespace Engine.Navigator.IxroRa.QV11.Tests
                 { id: 'TB01', type: 'table', title: 'Rows', columns: [ 'Region', 'Amount' ] },
                 { id: 'CH01', type: 'chart', title: 'By year', columns: [ 'Year', '=Sum(Amount)' ] }
             ] }, { id: 'SH02', name: 'Detail', objects: [
-                { id: 'CH02', type: 'chart', title: 'By region', columns: [ 'Region', '=Sum(Amount)' ] }
+                { id: 'CH02', type: 'chart', title: 'By region', columns: [ 'Region', '=Sum(Amount)' ] },
+                { id: 'ST01', type: 'straight', title: 'Regions', columns: [ 'Region', '=Sum(Amount)' ] }
             ] } ]
         }");
 
@@ -95,7 +96,7 @@ namespace Engine.Navigator.IxroRa.QV11.Tests
         }
 
         [Fact]
-        public void Engine_resolves_a_dataset_of_a_table_and_an_image_of_a_chart_on_another_sheet()
+        public void Engine_resolves_datasets_and_table_exports_of_tables_and_charts_and_an_image_on_another_sheet()
         {
             var path = Path.Combine(Path.GetTempPath(), "ixrora-" + Guid.NewGuid().ToString("N") + ".qvw");
             File.WriteAllText(path, Document.ToString());
@@ -121,6 +122,15 @@ namespace Engine.Navigator.IxroRa.QV11.Tests
                     var dataset = Answer<DatasetNodeResponse>(new DatasetNodeRequest(connectionId, connectionString, @"O\TB01", 0, null, Guid.NewGuid()));
                     Assert.Equal(new[] { @"F\Region", @"F\Amount" }, dataset.DatasetFieldIds);
                     Assert.Equal(new[] { "East|30", "West|40" }, dataset.DatasetFieldValues.Select(row => string.Join("|", row.Select(v => (object)v.StringValue ?? v.DoubleValue))));
+
+                    // A straight table's dataset (its field, and its expression from the host's table and cells); a straight table's and a chart's table export.
+                    var straight = Answer<DatasetNodeResponse>(new DatasetNodeRequest(connectionId, connectionString, @"O\ST01", 0, new[] { @"O\Document\ST01.med.Sum(Amount)" }, Guid.NewGuid()));
+                    Assert.Equal(new[] { "East|30|30", "West|40|40" }, straight.DatasetFieldValues.Zip(straight.OptionalFieldValues, (d, o) => d[0].StringValue + "|" + o[0].DoubleValue + "|" + o[0].DisplayValue));
+                    foreach (var (id, header, rows) in new[] { (@"O\ST01", "Region", new[] { "East|30", "West|40" }), (@"O\CH01", "Year", new[] { "2021|70" }) })
+                    {
+                        var cells = new Aspose.Cells.Workbook(new MemoryStream(Answer<TableNodeResponse>(new TableNodeRequest(id, connectionId, connectionString, Guid.NewGuid())).RawBytes)).Worksheets[0].Cells;
+                        Assert.Equal(new[] { header + "|Sum(Amount)" }.Concat(rows), Enumerable.Range(0, cells.MaxDataRow + 1).Select(r => cells[r, 0].StringValue + "|" + cells[r, 1].StringValue));
+                    }
 
                     var image = Answer<ImageNodeResponse>(new ImageNodeRequest(@"O\CH02", connectionId, connectionString, Guid.NewGuid()) { Width = 300, Height = 200, KeepAspectRatioStrategy = KeepAspectRatioStrategy.Fit, FallbackStrategy = FallbackStrategy.FallbackToBestFit });
                     using (var bitmap = new System.Drawing.Bitmap(new MemoryStream(image.RawBytes)))

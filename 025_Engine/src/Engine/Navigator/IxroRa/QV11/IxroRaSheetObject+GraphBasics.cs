@@ -79,6 +79,26 @@ namespace Engine.Navigator.IxroRa.QV11
 				return ret;
 			}
 
+			protected override IxroRaColumnInfo[] GenerateCurrentColumnInfos(IxroRaColumnInfo[][] allColumnInfos) {
+				// Each group shows one column: its dimension (a cyclic or drill-down group's active
+				// field is read through the column), or the first enabled expression of the group.
+				// A group with no enabled column is not in the object's table.
+				var current = allColumnInfos
+					.Select(group => group.FirstOrDefault(ci => ci.GetCurrentEnable(Document)))
+					.Where(ci => ci != null)
+					.Select(ci => new { ci, visible = ci.GetCurrentVisible(Document) })
+					.ToArray();
+				var columnAttrs = SheetObject.DbGetTableInfo().ColumnAttrs;
+
+				// Every current column is in the host's data table, in display order; only the
+				// visible ones are in its cell grid, so a hidden column has no cell index (-1).
+				var shown = current.Where(c => c.visible).Select(c => c.ci).ToList();
+				return current.Select((c, dbIndex) => {
+					var cellIndex = shown.IndexOf(c.ci);
+					return c.ci.Clone(c.ci.GetCurrentHeader(Document), columnAttrs[dbIndex].GetTypeEx().ToColumnType(), true, c.visible, dbIndex, cellIndex, cellIndex);
+				}).ToArray();
+			}
+
 		    protected override Engine.Navigator.SolriRex.IxroRaFieldValue GetCorrectedFieldValue(
 		        IxroRaColumn column, int cellRow,
 		        System.Tuple<string, double?> obtainedValues) {
