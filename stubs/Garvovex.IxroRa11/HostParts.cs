@@ -116,11 +116,10 @@ namespace Garvovex.IxroRa11
         /// display order: the columns' runs of dimensions and of expressions by turns, dimensions first.</summary>
         protected override void FillProperties(HostBag properties)
         {
-            // A chart's or straight table's window title is its title.
-            if (_type == "chart" || _type == "straight")
-                properties.Values["GraphLayout"] = new HostBag(typeof(IGraphLayout), ("WindowTitle", HostBag.New<IStringExpr>(("v", Title))));
             if (_type == "chart" || _type == "straight")
             {
+                // A chart's or straight table's window title is its title.
+                properties.Values["GraphLayout"] = new HostBag(typeof(IGraphLayout), ("WindowTitle", HostBag.New<IStringExpr>(("v", Title))));
                 HostBag Always() => new HostBag(typeof(ICondExDef), ("Type", (short)1));
                 var dimensions = Columns.Where(c => !c.StartsWith("=")).Select(c => HostBag.New<IChartDimensionDataDef>(("PseudoDef", HostBag.New<IFieldDefEx>(("Name", c), ("Type", (short)1))), ("EnableCondition", Always()), ("Show", Always())));
                 var expressions = Columns.Where(c => c.StartsWith("=")).Select(c => HostArray.New<IArrayOfMainExpressionData, IMainExpressionData>(new[] { HostBag.New<IMainExpressionData>(("Data", HostBag.New<IExpressionDataEx>(("EnableCondition", Always()),
