@@ -50,7 +50,7 @@ namespace Engine.Navigator.SolriRex.Cache
             // The capacity defaults to 0, which resolves to the minimum through Max.
             _capacity = Math.Max(minimumCapacity, capacity);
 
-            // Preallocated to the minimum capacity, the size at which eviction starts.
+            // Preallocated to the minimum capacity.
             _filterSeqBookmarkMap = new Dictionary<FilterSequence, CacheableBookmarkWithTimestamp>(minimumCapacity);
             _filterSeqPermanentBookmarkMap = new Dictionary<FilterSequence, List<T>>();
         }
@@ -126,7 +126,7 @@ namespace Engine.Navigator.SolriRex.Cache
 
             // Eviction runs before the add, so after the add the evictable map holds at most this
             // many entries. Permanent entries never take part in eviction.
-            if (_filterSeqBookmarkMap.Count == _minimumCapacity)
+            if (_filterSeqBookmarkMap.Count >= _capacity)
             { // Evict least-recently-used cache entry
                 KeyValuePair<FilterSequence, CacheableBookmarkWithTimestamp> lruCacheEntry;
                 TryFindLastRecentlyUsedCacheEntry(out lruCacheEntry);
