@@ -29,7 +29,7 @@ namespace Engine.Navigator.SolriRex.Cache
 		public static MemberInfo GetCallingMemberInfo(Type type, int frameToSkip, [System.Runtime.CompilerServices.CallerMemberName] string memberName = null)
 		{
 			if (memberName == null) throw new ArgumentNullException("memberName");
-			if (frameToSkip <= 0) throw new ArgumentOutOfRangeException("frameToSkip");
+			if (frameToSkip < 0) throw new ArgumentOutOfRangeException("frameToSkip");
 
 			var key = Tuple.Create(type, memberName);
 			var getMember = MemberInfos.GetOrAdd(key, _ => {
