@@ -150,7 +150,7 @@ namespace Engine.Navigator.SolriRex.Expressions {
                 // is expr inside the no-aggregation function, so the value is wrapped in
                 // parentheses before each arithmetic step.
                 return new RuntimeFuncDual(
-                    s => s.CallFunction("chr", s.Func(() => s.Parenthesis(s.Append(expr, " + 48"))).Append(s.Func(() => "+"), s.Func(() => s.Parenthesis("floor(3 * " + Aggregation.NO_AGGR.ArgName + "(") + s.Append(expr, "/65536)"))).Append(s.Func(() => "-"), s.Func(() => s.Parenthesis("floor(2 * " + Aggregation.NO_AGGR.ArgName + "(") + s.Append(expr, "/65536)*32768)"))) + " + 48"),
+                    s => s.CallFunction("chr", s.Func(() => s.Parenthesis(s.Append(expr, " + 48"))).Append(s.Func(() => "+"), s.Func(() => s.Parenthesis("floor(3 * " + Aggregation.NO_AGGR.ArgName + "(") + s.Append(expr, "/65536))"))).Append(s.Func(() => "-"), s.Func(() => s.Parenthesis("floor(2 * " + Aggregation.NO_AGGR.ArgName + "(") + s.Append(expr, "/65536)*32768)"))) + " + 48"),
                     false);
             }
 
