@@ -390,7 +390,12 @@ namespace Engine.Navigator.SolriRex.Expressions
                 // how the unary, raw-text and re-precedenced forms share this one method.
                 var result = ReferenceEquals(_x, null) ? writer : _x.AppendTo(writer, Precedence);
                 result = _operator == null ? result : result.Append(_operator);
-                result = ReferenceEquals(_y, null) ? result : _y.AppendTo(result, Precedence);
+                // The right operand of a binary operator is bracketed when it sits at the same
+                // level, so an operand such as b-c in a-(b-c) or a&(b-c) keeps its grouping.
+                var rightPrecedence = !ReferenceEquals(_x, null)
+                    ? Precedence - 1
+                    : Precedence;
+                result = ReferenceEquals(_y, null) ? result : _y.AppendTo(result, rightPrecedence);
 
                 return result;
             }
