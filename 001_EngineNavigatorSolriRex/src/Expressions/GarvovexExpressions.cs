@@ -143,12 +143,20 @@ namespace Engine.Navigator.SolriRex.Expressions
                         : serializer.Deserialize(reader, contractResolver.DualValueExType);
                     return result;
                 }
-                // The resolver stays on the serializer after this call, so later reads with the
-                // same serializer take the branch above.
+                // The resolver is set on the serializer only for this call and the previous one
+                // is put back afterwards.
                 var contractType = typeof(ContractResolver<>).MakeGenericType(objectType);
-                var resolver = (ContractResolver)Activator.CreateInstance(contractType, serializer.ContractResolver);
+                var previousResolver = serializer.ContractResolver;
+                var resolver = (ContractResolver)Activator.CreateInstance(contractType, previousResolver);
                 serializer.ContractResolver = resolver;
-                return ReadJson(reader, objectType, existingValue, serializer);
+                try
+                {
+                    return ReadJson(reader, objectType, existingValue, serializer);
+                }
+                finally
+                {
+                    serializer.ContractResolver = previousResolver;
+                }
             }
 
 
