@@ -371,10 +371,10 @@ namespace Engine.Navigator.SolriRex
                         if (genericStart < i)
                             AddToken(ref insertIndex,new RuntimeToken(TokenType.Generic, this, genericStart, i - genericStart));
                         AddToken(ref insertIndex,new RuntimeToken(TokenType.Whitespace, this, i, wh - i));
-                        if (wh >= contentEnd)
-                            break;
                         i = wh;
                         genericStart = i;
+                        if (wh >= contentEnd)
+                            break;
                     }
 
                     int dg = i;
@@ -388,10 +388,10 @@ namespace Engine.Navigator.SolriRex
                         if (genericStart < i)
                             AddToken(ref insertIndex,new RuntimeToken(TokenType.Generic, this, genericStart, i - genericStart));
                         AddToken(ref insertIndex,new RuntimeToken(TokenType.Digit, this, i, dg - i));
-                        if (dg >= contentEnd)
-                            break;
                         i = dg;
                         genericStart = i;
+                        if (dg >= contentEnd)
+                            break;
                     }
 
                     // When a whitespace or digit run ended before contentEnd, i already points at
@@ -567,9 +567,9 @@ namespace Engine.Navigator.SolriRex
                     {
                         if (TokensEquals(expression, i, endIndex, escapedClosingQuote))
                         {
-                            // Jumps past the pair; the loop's i++ then moves one further, so the
+                            // Moves to the pair's last token; the loop's i++ then moves one further, so the
                             // next token checked is the one after the escaped sequence.
-                            i += escapedClosingQuoteLength;
+                            i += escapedClosingQuoteLength - 1;
                             continue;
                         }
                         if (TokensEquals(expression, i, endIndex, escapedEscape))
@@ -1143,8 +1143,8 @@ namespace Engine.Navigator.SolriRex
             if (!errorResilient)
                 return QuoteString(expression,Tuple.Create(')', (int)')'),Tuple.Create('(', (int)'(')).
                     Insert(0, "$(=").Append(")").ToString();
-            // Runs before building the expression, so errorText is already quoted; the later check
-            // for null on it can never be true.
+            // Runs before building the expression, so errorText is already quoted when it is used
+            // below.
             errorText = errorText == null ? "null()" : QuoteString(errorText);
             var e = QuoteString(nullIsError
                                     ? string.Format(CultureInfo.InvariantCulture, "If(IsNull({0}),{1},{0})", expression, errorText)
@@ -1154,7 +1154,7 @@ namespace Engine.Navigator.SolriRex
                 new StringBuilder().
                 AppendFormat(CultureInfo.InvariantCulture,
                              "(\n$(=Pick(If(Mid('$(=Replace('_'&(\n$(={0})\n/**/),chr(39),chr(39)&chr(39))) ',1,1)<>'_',1,2),{1},{0}))\n/**/)"
-                             ,e,errorText==null?"null()":QuoteString(errorText));
+                             ,e,errorText);
             return builder.ToString();
         }
 
@@ -1215,7 +1215,7 @@ namespace Engine.Navigator.SolriRex
                 {
                     if (sub.StartsWith(escapedClosingQuote, StringComparison.Ordinal))
                     {
-                        i += escapedClosingQuoteLength;
+                        i += escapedClosingQuoteLength - 1;
                         continue;
                     }
                     if (sub.StartsWith(escapedEscape, StringComparison.Ordinal))
