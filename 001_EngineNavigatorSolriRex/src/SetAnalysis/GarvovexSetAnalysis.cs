@@ -105,7 +105,7 @@ namespace Engine.Navigator.SolriRex.SetAnalysis
                         throw new NotSupportedException();
                 }
 
-                // Parentheses go only around a + or - that sits under * or /, since those bind
+                // Parentheses go around a + or - that sits under * or /, since those bind
                 // tighter in the rendered text. For example a*(b+c) keeps its brackets, while
                 // (a*b)+c is written a*b+c with none.
                 bool b = (be.NodeType == ExpressionType.Add || be.NodeType == ExpressionType.Subtract) &&
@@ -115,9 +115,20 @@ namespace Engine.Navigator.SolriRex.SetAnalysis
                     writer = writer.Append("(");
 
                 // The left side is written, then the operator, then the right side, each with this
-                // node's type as the parent. A - or / chain on the right is not bracketed, so
-                // a-(b-c) renders as a-b-c.
-                writer = ExpressionToString(ExpressionToString(writer, be.Left, expression.NodeType).Append(@operator), be.Right, expression.NodeType);
+                // node's type as the parent. A right side at the same level is bracketed unless
+                // both are the same +, * or /, so a-(b-c) and a+(b-c) keep their brackets.
+                var right = be.Right
+                    .Y(e => e.NodeType == ExpressionType.Convert ? ((UnaryExpression)e).Operand.ToEnumerable() : null)
+                    .First(e => e.NodeType != ExpressionType.Convert);
+                bool rb = right is BinaryExpression && (right.NodeType != be.NodeType || be.NodeType == ExpressionType.Subtract) &&
+                          (be.NodeType == ExpressionType.Add || be.NodeType == ExpressionType.Subtract) == (right.NodeType == ExpressionType.Add || right.NodeType == ExpressionType.Subtract);
+
+                writer = ExpressionToString(writer, be.Left, expression.NodeType).Append(@operator);
+                if (rb)
+                    writer = writer.Append("(");
+                writer = ExpressionToString(writer, be.Right, expression.NodeType);
+                if (rb)
+                    writer = writer.Append(")");
 
                 if (b)
                     writer = writer.Append(")");
@@ -325,7 +336,7 @@ namespace Engine.Navigator.SolriRex.SetAnalysis
 
                 // The stored expression is returned converted to a FieldModifier when present,
                 // otherwise a plain modifier on the field.
-                return _fieldModifiers.TryGetValue(field.IxroRaExpressionId, out fieldModifier) ? (FieldModifier)fieldModifier : new FieldModifier(field);
+                return _fieldModifiers.TryGetValue(field.IxroRaExpressionId, out fieldModifier) && fieldModifier != null ? (FieldModifier)fieldModifier : new FieldModifier(field);
             }
 
             public Boolean HasSelectionsFor(TGarvovexField field)
@@ -1201,7 +1212,16 @@ namespace Engine.Navigator.SolriRex.SetAnalysis
                 if (b)
                     writer = writer.Append("(");
 
-                writer = ExpressionToString(ExpressionToString(writer, be.Left, expression.NodeType).Append(@operator), be.Right, expression.NodeType);
+                var right = RemoveConvertExpression(be.Right);
+                var rb = right is BinaryExpression && (right.NodeType != be.NodeType || be.NodeType == ExpressionType.Subtract) &&
+                         (be.NodeType == ExpressionType.Add || be.NodeType == ExpressionType.Subtract) == (right.NodeType == ExpressionType.Add || right.NodeType == ExpressionType.Subtract);
+
+                writer = ExpressionToString(writer, be.Left, expression.NodeType).Append(@operator);
+                if (rb)
+                    writer = writer.Append("(");
+                writer = ExpressionToString(writer, be.Right, expression.NodeType);
+                if (rb)
+                    writer = writer.Append(")");
 
                 if (b)
                     writer = writer.Append(")");
