@@ -421,6 +421,7 @@ namespace Garvovex.JaldaRex.Common.Messages
                     catch (Exception ex)
                     {
                         Log.Info(ex.GetErrorMessage("Error while requesting message to purge from queue"));
+                        rabbitMessage = _bus.Get(requestQueue);
                     }
                 }
 
