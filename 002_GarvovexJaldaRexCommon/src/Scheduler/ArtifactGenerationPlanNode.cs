@@ -315,14 +315,14 @@ namespace Garvovex.JaldaRex.Common.Scheduler
                     {
                         if (duplicateCounter == 2)
                         {
-                            name = Path.GetFileNameWithoutExtension(name) +
-                                   patternFile + Path.GetExtension(name);
+                            name = EscapeFormatBraces(Path.GetFileNameWithoutExtension(name)) +
+                                   patternFile + EscapeFormatBraces(Path.GetExtension(name));
                         }
 
                         // The first pass rewrites name into a format pattern once, so "a.pdf"
                         // yields "a__(2).pdf", then "a__(3).pdf", and so on until no cached file
-                        // has that name. Braces already present in the name would be read as
-                        // format items.
+                        // has that name. Braces already present in the name are escaped so they
+                        // stay literal.
                         resultFilename = string.Format(name, duplicateCounter);
                         duplicateCounter++;
                     }
@@ -378,6 +378,11 @@ namespace Garvovex.JaldaRex.Common.Scheduler
 
             throw new ArgumentException("Cannot process response in ArtifactGenerationPlanNode", "response");
         }
+
+		private static string EscapeFormatBraces(string text)
+		{
+			return text.Replace("{", "{{").Replace("}", "}}");
+		}
 
 		private NextPlanStep BuildSuccess(byte[] fileContent, string fileName, bool completedWithWarnings)
 		{
