@@ -240,7 +240,7 @@ namespace Garvovex.JaldaRex.Common.Scheduler
                     newSuccessors.Add(node);
                 }
 
-                if (canProceed())
+                if (canProceed() && newSuccessors.All(n => Successors.Contains(n)))
                 {
                     // Or and And successors are forwarded without content, while
                     // DestinationPublishing successors carry the file.
