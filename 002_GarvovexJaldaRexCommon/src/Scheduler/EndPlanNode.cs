@@ -42,7 +42,7 @@ namespace Garvovex.JaldaRex.Common.Scheduler
         public override NextPlanStep ApplyResponse(IContentNodeResponse response)
         {
             var successResponse = response as EndPlanNodeResponse;
-            if (successResponse != null)
+            if (successResponse != null || response is FailureContentNodeResponse)
             {
                 // An empty node list ends this branch of the plan.
                 return new ExecuteNextStep
@@ -51,8 +51,8 @@ namespace Garvovex.JaldaRex.Common.Scheduler
                        };
             }
 
-            // A failure response is accepted by Accepts but reaches this throw, because only
-            // EndPlanNodeResponse is handled above.
+            // Only responses that Accepts rejects reach this throw, because both accepted types
+            // are handled above.
             throw new ArgumentException("Cannot process response in EndPlanNode. Type is not supported.");
         }
 
