@@ -20,7 +20,7 @@ namespace Garvovex.JaldaRex.Common.Scheduler
 
             set
             {
-                if (value != null && (_priority < 0 || Priority > 1000))
+                if (value != null && (value < 0 || value > 1000))
                     throw new ArgumentException("Priority must be in [0, 1000] inclusive range");
 
                 _priority = value;
@@ -65,7 +65,7 @@ namespace Garvovex.JaldaRex.Common.Scheduler
 
             set
             {
-                if (value != null && _runTimeout < 0)
+                if (value != null && value < 0)
                     throw new ArgumentException("RunTimeout should be greater than or equal to 0");
 
                 _runTimeout = value;
