@@ -123,19 +123,21 @@ namespace Garvovex.JaldaRex.Common.Task
             {
                 // The AbortException's stored result is not used here; only Aborted is reported.
                 SendResult(ExecutionComputationStatus.Aborted);
+                return;
             }
             catch (Exception e)
             {
                 _log.Warn(e.GetErrorMessage($"Cannot run Scheduler task {ExecutionId} due to an exception", true),new NPLoggingContext() { ExecutionId = ExecutionId});
                 SendResult(e);
+                return;
             }
             finally
             {
                 StopExecutionHeartbeat();
                 _log.Debug("Stopped heart beat");
             }
-            // This runs after the catch blocks too: after an abort or failure, taskResultStatus is
-            // still NotStarted, so a second result goes out, and SendResult turns it into Failed.
+            // Reached only when the try block finished; after an abort or failure the catch
+            // blocks have already sent the result and returned.
             SendResult(taskResultStatus);
 
             _log.Debug("Results sent to master");
