@@ -74,14 +74,14 @@ namespace Garvovex.JaldaRex.Scheduler
             {
                 if (Start.CompareTo(other.Start) == 0)
                 {
-                    if (LowerInclusive != other.LowerInclusive)
+                    if (other.LowerInclusive && !LowerInclusive)
                         return false;
                 }
 
                 if (End.CompareTo(other.End) == 0)
                 {
 
-                    if (UpperInclusive != other.UpperInclusive)
+                    if (other.UpperInclusive && !UpperInclusive)
                         return false;
                 }
                 return true;
