@@ -291,9 +291,16 @@ namespace Garvovex.JaldaRex.Scheduler
             // Duration() makes the gap absolute, so a backwards clock change cannot hold off the
             // periodic pass. Within 10 s of any other reschedule the pass is skipped, because that
             // pass already picked up the ready work.
-            if ((DateTime.UtcNow - _lastReschedule).Duration() > TimeSpan.FromSeconds(10))
+            try
             {
-                Reschedule();
+                if ((DateTime.UtcNow - _lastReschedule).Duration() > TimeSpan.FromSeconds(10))
+                {
+                    Reschedule();
+                }
+            }
+            catch (Exception ex)
+            {
+                _log.Error("Error running periodic reschedule.", ex);
             }
 
             // The delay is scheduled whether or not a pass ran. Cancelling the service-stop token
