@@ -35,6 +35,7 @@ namespace Garvovex.JaldaRex.Scheduler
     private IContainer _container;
     private readonly NameValueCollection _configValues = ConfigurationManager.AppSettings;
     private Options _options;
+    private HttpSelfHostServer _server;
     private readonly NPLog _log = NPLogManager.GetLogger(typeof (SchedulerHttpService));
 
     public void Start(string[] args)
@@ -121,6 +122,10 @@ namespace Garvovex.JaldaRex.Scheduler
         _log.Debug("Container built");
 
         var resolver = new AutofacWebApiDependencyResolver(_container);
+        string absoluteUri;
+        _server = CreateServer(resolver, _options, out absoluteUri);
+        _server.OpenAsync().Wait();
+        _log.InfoFormat("Listening on {0}", absoluteUri);
       }
       catch (Exception e)
       {
@@ -140,6 +145,8 @@ namespace Garvovex.JaldaRex.Scheduler
 
       // The shutdown runs before the container is disposed so that stoppable components can still
       // use their dependencies.
+      if (_server != null)
+        _server.CloseAsync().Wait();
       var stoppable = _container.Resolve<IStoppable>();
       stoppable.Shutdown();
       _container.Dispose();
