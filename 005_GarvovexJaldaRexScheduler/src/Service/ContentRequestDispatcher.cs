@@ -173,7 +173,24 @@ namespace Garvovex.JaldaRex.Scheduler.Service
                     // so the next attempt carries them.
                     requeuedRequest.ResponseMetadata.RetriesAttempt = retryCount;
                     requeuedRequest.Priority = requeuedResponse.Priority;
-                    _resolutionRabbitTopology.SendRequestToEngine(new Message<IContentRequest>(requeuedRequest));
+                    try
+                    {
+                        _resolutionRabbitTopology.SendRequestToEngine(new Message<IContentRequest>(requeuedRequest));
+                    }
+                    catch (Exception e)
+                    {
+                        // Case where connection to the message bus fails: route a failure response
+                        // so the request's waiters are completed.
+                        var node = requeuedRequest as IContentNodeRequest;
+                        if (node != null)
+                        {
+                            ProcessResponse(new FailureContentNodeResponse(node, e));
+                        }
+                        else
+                        {
+                            ProcessResponse(new FailureContentResponse(requeuedRequest, e));
+                        }
+                    }
                 }
                 else
                 {
