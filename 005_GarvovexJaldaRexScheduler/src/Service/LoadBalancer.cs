@@ -464,12 +464,13 @@ namespace Garvovex.JaldaRex.Scheduler.Service
 								// map entirely.
 								if( threadsForCurrentEngineAndConnection > 0 ) {
 									DateTime expectedNavTimestamp;
+									Guid mappedConnectionId;
 
 									var threadsForCurrentConnection = threadsByConnection[connString];
 									// maximum number of requests buffered on the engine, counting also the ones in execution
 									var requestBufferMaxSize = CalculateRequestBufferMaxSize( connString, threadsForCurrentEngineAndConnection, threadsForCurrentConnection );
 									var connAlloc = new EngineAllocationMapMessage.ConnectionAllocation {
-										ConnectionId = _connectionStringsToIds[connString],
+										ConnectionId = _connectionStringsToIds.TryGetValue( connString, out mappedConnectionId ) ? mappedConnectionId : Guid.Empty,
 										ConnectionString = connString,
 										ResolversCount = threadsForCurrentEngineAndConnection,
 										BufferMaxSize = requestBufferMaxSize,
