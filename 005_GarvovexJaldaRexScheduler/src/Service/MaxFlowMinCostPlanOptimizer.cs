@@ -90,8 +90,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
         }
 
         /// <summary>
-        /// Works on instance fields and adds to _cores rather than resetting it, so each call after
-        /// the first starts from the counts left by the previous one. It returns an empty table
+        /// Works on instance fields and recounts _cores from zero on each call. It returns an empty table
         /// when no engine has threads, and it throws ImpossibleOptimizationException when the
         /// solver finds no solution.
         /// </summary>
@@ -103,6 +102,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
             //engines and cores
             var enginesWithMaxThreads = new List<KeyValuePair<Guid, int>>(_engineMaxThreads.Count);
             _validEngineThreads = new Dictionary<Guid, int>(_engineMaxThreads.Count);
+            _cores = 0;
 
             foreach (var kv in _engineMaxThreads)
             {
@@ -224,7 +224,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
             }
 
             if (_options.ForceUnusedResolversClosurePolicy != Options.ForceUnusedResolversClosure.OnlyForConnectionsWithNoLoad
-                ||
+                &&
                 _options.ForceUnusedResolversClosurePolicy != Options.ForceUnusedResolversClosure.AggressivelyBasedOnConnectionLoad)
             {
                 // Idle connections that still hold resolvers on a valid engine are added to the
@@ -350,7 +350,7 @@ namespace Garvovex.JaldaRex.Scheduler.Service
                     // Marks one core per existing resolver as already bound to this connection,
                     // filling cores in order and never past the engine's core count. The binding
                     // lets the graph favour keeping a core on its current connection.
-                    while (i < coreNodeRange.Item2 && i < connectingOrConnectedCount)
+                    while (coreIdxInEngine + i < coreNodeRange.Item2 && i < connectingOrConnectedCount)
                     {
                         _coreNodeConnNodeUseStatus[coreIdxInEngineStart + i, connIdx] = true;
                         i++;
