@@ -66,26 +66,26 @@ namespace Garvovex.JaldaRex.Scheduler
             if (other.LowerInclusive)
             {
                 var iOtherStart = other.Start;
-                if (iOtherStart.CompareTo(_value) < 0)
+                if (iOtherStart.CompareTo(_value) > 0)
                     return false;
             }
             if (!other.LowerInclusive)
             {
                 var otherStart = other.Start;
-                if (otherStart.CompareTo(_value) <= 0)
+                if (otherStart.CompareTo(_value) >= 0)
                     return false;
             }
 
             if (other.UpperInclusive)
             {
                 var iOtherEnd = other.End;
-                if (iOtherEnd.CompareTo(_value) > 0)
+                if (iOtherEnd.CompareTo(_value) < 0)
                     return false;
             }
             if (!other.UpperInclusive)
             {
                 var otherEnd = other.End;
-                if (otherEnd.CompareTo(_value) >= 0)
+                if (otherEnd.CompareTo(_value) <= 0)
                     return false;
             }
 
