@@ -121,6 +121,8 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                     {
                         // A node that fails, for example on an unsupported report type, is skipped
                         // so the remaining reports are still imported.
+                        if (report != null)
+                            session.Evict(report);
                         continue;
                     }
                 }
