@@ -68,11 +68,15 @@ namespace Garvovex.JaldaRex.Scheduler.Task
             }
             _log.DebugFormat("Search values for field {0}", searchRequest.FieldQvName);
             var priority = 5;
-            // dc is used below without a null check, so the connection must still exist.
+            // The data connection may be gone; the task is then aborted without contacting the engine.
             var dc = _sessionManager.WithStatelessSession(session =>
             {
                 return session.Get<DataConnection>(searchRequest.ConnectionId);
             }, IsolationLevel.ReadCommitted);
+            if (dc == null)
+            {
+                return ExecutionComputationStatus.Aborted;
+            }
 
             TimeSpan timeout = TimeSpan.FromMinutes(_options.SearchFieldValueTimeoutInMinutes);
             // The engine addresses fields with an "F\" prefix before the field name.
@@ -135,8 +139,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                             _progressService.OnExecutionLog(_executionId, TaskExecutionLogLevel.Info, message);
                         };
                     }
-                    // With no values, Results is left as it was rather than set to an empty array,
-                    // yet the status is still Completed.
+                    // With no values, Results is set to an empty array and the status is Completed.
                     if (resp.Values.Count > 0)
                     {
                         // The counter lets the ForEach lambda fill the array in response order.
@@ -151,6 +154,10 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                             };
                             i++;
                         });
+                    }
+                    else
+                    {
+                        _searchRequest.Results = new FieldValueSearchResultItem[] { };
                     }
                     _searchRequest.Status = FieldValueSearchRequestStatus.Completed;
                     _requestCache.Put(_searchRequest);
