@@ -65,8 +65,8 @@ namespace Garvovex.JaldaRex.Repo.Model
         {
             Id(x => x.Id).GeneratedBy.Guid();
 
-            // ReadOnly, so NHibernate never writes this column and it keeps the insert default.
-            Map(x => x.LastUpdate).Not.Nullable().Default("current_timestamp").ReadOnly();
+            // Not inserted, so a new row takes the column default; updates write the value.
+            Map(x => x.LastUpdate).Not.Nullable().Default("current_timestamp").Not.Insert();
             Map(x => x.Name).CustomSqlType("text");
             Map(x => x.Description).CustomSqlType("text").Nullable();
             Map(x => x.Enabled).Not.Nullable();
