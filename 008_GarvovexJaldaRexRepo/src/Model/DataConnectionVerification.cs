@@ -46,7 +46,7 @@ namespace Garvovex.JaldaRex.Repo.Model {
                 ?? new Dictionary<string, DiagnoseResponseMessage.EngineLog>();
             // If the engine has an old log, merge the logs
 
-            if (engineList.TryGetValue(engineId, out DiagnoseResponseMessage.EngineLog logsOld)) {
+            if (engineList.TryGetValue(engineId, out DiagnoseResponseMessage.EngineLog logsOld) && logsOld != null) {
                 // A null new log keeps the stored log unchanged rather than erasing the engine.
                 if (logs == null) {
                     logs = logsOld;
@@ -95,6 +95,7 @@ namespace Garvovex.JaldaRex.Repo.Model {
            
             // Based on the combination of logs we can set the verification `Status`
             var inProgress = engineList.Values.Any(log =>
+                log == null ||
                 !log.ContainsKey(DiagnoseStep.DecryptionOfPasswords) ||
                 !log[DiagnoseStep.DecryptionOfPasswords].Success
             );
