@@ -36,11 +36,15 @@ namespace Garvovex.JaldaRex.Repo.Model {
         /// untouched.
         /// </summary>
         public virtual void RemoveFilterValue(FilterFieldValue f) {
-            if (!Values.Contains(f)) return;
+            int index = -1;
+            for (int i = 0; i < Values.Count; i++) {
+                if (ReferenceEquals(Values[i], f)) { index = i; break; }
+            }
+            if (index < 0) return;
 
             // Removing from the list orphans the value, which the cascade then deletes.
             f.FilterField = null;
-            Values.Remove(f);
+            Values.RemoveAt(index);
         }
     }
 
