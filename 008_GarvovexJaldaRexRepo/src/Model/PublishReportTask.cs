@@ -138,16 +138,16 @@ namespace Garvovex.JaldaRex.Repo.Model
         }
 
         /// <summary>
-        /// Replaces any destination with the same Id, so saving an edited copy does not leave a
+        /// Replaces the existing web destination, so saving an edited copy does not leave a
         /// duplicate; a null argument is ignored.
         /// </summary>
         public virtual void SetWebDestination(WebDestination d)
         {
             if (d == null) { return; }
             d.PublishReportTask = this;
-            // A new, unsaved destination usually has an empty Id and may match another unsaved
-            // one.
-            var toRemove = Destinations.FirstOrDefault(o => o.Id == d.Id);
+            // Matched by type, since a new, unsaved destination usually has an empty Id and may
+            // match another unsaved one.
+            var toRemove = Destinations.FirstOrDefault(o => o is WebDestination);
 
             if (toRemove != null)
             {
