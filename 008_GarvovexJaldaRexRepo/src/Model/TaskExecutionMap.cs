@@ -10,7 +10,7 @@ namespace Garvovex.JaldaRex.Repo.Model
         /// </summary>
         public static string IndexesCreateSql = "CREATE INDEX idx_task_execution_enqueud_by_prio_created ON task_execution (priority DESC NULLS FIRST, created ASC NULLS LAST) WHERE status = 'Enqueued'; ";
 
-        public static string IndexesDropSql =  "DROP INDEX idx_task_execution_enqueued_by_prio_created; DROP INDEX idx_task_execution_assigned_by_engine_status;";
+        public static string IndexesDropSql =  "DROP INDEX idx_task_execution_enqueud_by_prio_created;";
 
         public TaskExecutionMap()
         {
