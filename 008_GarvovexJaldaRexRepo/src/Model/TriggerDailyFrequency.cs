@@ -112,6 +112,11 @@ namespace Garvovex.JaldaRex.Repo.Model
                 throw new InvalidOperationException("period must be less than 24h");
             }
 
+            if (_periodMillis < 60000)
+            {
+                throw new InvalidOperationException("period must be at least one minute");
+            }
+
           
             var startHour = StartTime.Value.Hours;
             var endHour = EndTime.Value.Hours;
