@@ -60,16 +60,16 @@ namespace Garvovex.JaldaRex.Repo.SAML {
         }
 
         /// <summary>
-        /// Collects every X509 certificate from key descriptors whose use is exactly "signing";
-        /// descriptors with no use attribute or "encryption" are skipped. Returns an empty list
-        /// when none match.
+        /// Collects every X509 certificate from key descriptors whose use is "signing" or is not
+        /// set; descriptors with any other use, such as "encryption", are skipped. Returns an
+        /// empty list when none match.
         /// </summary>
         public static IList<X509Certificate2> ReadX509Certificates(
             RoleDescriptorType roleDescriptor) {
             var certificates = new List<X509Certificate2>();
 
             foreach (var keyDescriptor in roleDescriptor.KeyDescriptors) {
-                if (keyDescriptor.Use != "signing")
+                if (!string.IsNullOrEmpty(keyDescriptor.Use) && keyDescriptor.Use != "signing")
                     continue;
 
                 var keyInfo = new KeyInfo();
