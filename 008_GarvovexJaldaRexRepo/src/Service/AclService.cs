@@ -23,14 +23,16 @@ namespace Garvovex.JaldaRex.Repo.Service
         }
 
          /// <summary>
-         /// SaveOrUpdate gets a new entry whose Id is unset, so whether it inserts or updates
-         /// depends on the Id mapping, not on an existing row for the same principal and action.
+         /// An existing entry for the same principal, resource and action gets the new value;
+         /// otherwise a new entry is saved.
          /// </summary>
          public Guid CreateOrUpdate(Guid principalId, Guid resourceId, string action, string value)
         {
             var session = GetSession();
 
-            var obj = new AclEntry { PrincipalId = principalId, ResourceId = resourceId, Action = action, Value = value };
+            var obj = session.Query<AclEntry>().FirstOrDefault(a => a.PrincipalId == principalId && a.ResourceId == resourceId && a.Action == action)
+                ?? new AclEntry { PrincipalId = principalId, ResourceId = resourceId, Action = action, Value = value };
+            obj.Value = value;
             session.SaveOrUpdate(obj);
             return obj.Id;
         }
@@ -52,7 +54,9 @@ namespace Garvovex.JaldaRex.Repo.Service
         {
             var session = GetSession();
 
-            var obj = new AclEntry { PrincipalId = principalId, ResourceId = null, Action = action, Value = value };
+            var obj = session.Query<AclEntry>().FirstOrDefault(a => a.PrincipalId == principalId && a.ResourceId == null && a.Action == action)
+                ?? new AclEntry { PrincipalId = principalId, ResourceId = null, Action = action, Value = value };
+            obj.Value = value;
             session.SaveOrUpdate(obj);
             return obj.Id;
         }
