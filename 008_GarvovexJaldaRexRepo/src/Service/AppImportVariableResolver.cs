@@ -67,6 +67,7 @@ namespace Garvovex.JaldaRex.Repo.Service
 
             const string sectionName = @"\Software\JaldaRex\Options";
             var section = data.Sections.GetSectionData(sectionName);
+            if (section == null) return;
 
             var keys = section.Keys;
             // Only keys listed in SystemKeys are taken from the system ini; any others are
@@ -95,7 +96,7 @@ namespace Garvovex.JaldaRex.Repo.Service
         }
 
         /// <summary>
-        /// Substitutes %name% references until no value holds a '%'. With a = "%b%\x" and b = "C:",
+        /// Substitutes %name% references until no value holding a '%' changes. With a = "%b%\x" and b = "C:",
         /// pass one gives a = "C:\x".
         /// </summary>
         private void ResolveAllVars()
@@ -125,9 +126,9 @@ namespace Garvovex.JaldaRex.Repo.Service
                         // New values are gathered and written after the pass because the
                         // dictionary cannot change while it is being enumerated.
                         replacements.Add(new Tuple<string, string>(key, value));
-                        // Any '%' that is left, even a literal one or a reference to an unknown
-                        // name, causes another pass.
-                        needToContinue |= value.Contains('%');
+                        // A '%' that is left causes another pass only if this pass changed the
+                        // value; a literal one or a reference to an unknown name is kept as is.
+                        needToContinue |= value.Contains('%') && value != _varsMap[key];
                     }
                 }
                 foreach (var replacement in replacements)
