@@ -145,7 +145,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             ISession s = GetSession();
             // Enabled is read before the base change runs; comparing afterwards shows whether the
             // change toggled it.
-            var persistedApp = s.Load<App>(app.Id);
+            var persistedApp = s.Load<App>(id);
             bool enabledBefore = persistedApp.Enabled;
             var changedApp =  base.ChangeAction(id, app, changeAction);
 
