@@ -176,12 +176,16 @@ namespace Garvovex.JaldaRex.Repo.Service
             var user = _authenticationService.GetCurrentUser();
             if (user != null && user.IsAdminFromRoles())
             {
-                // Add throws if TaskExecution was already filled by the queries above, which
-                // happens when an admin also holds a TaskExecution permission row.
-                permissions.Add(ActionSection.TaskExecution, new System.Collections.Generic.Dictionary<ActionName, bool>
+                // TaskExecution may already be filled by the queries above, which happens when an
+                // admin also holds a TaskExecution permission row; View is merged into it.
+                System.Collections.Generic.Dictionary<ActionName, bool> taskDict;
+                if (!permissions.TryGetValue(ActionSection.TaskExecution, out taskDict))
                 {
-                    { ActionName.View, true }
-                });
+                    taskDict = new System.Collections.Generic.Dictionary<ActionName, bool>();
+                    permissions[ActionSection.TaskExecution] = taskDict;
+                }
+
+                taskDict[ActionName.View] = true;
             }
             return permissions;
         }
