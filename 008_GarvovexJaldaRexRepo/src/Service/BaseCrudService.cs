@@ -193,7 +193,7 @@ namespace Garvovex.JaldaRex.Repo.Service
         }
 
         /// <summary>
-        /// Permission is checked on the incoming model, not on the loaded entity; changeAction
+        /// Permission is checked on the incoming model and on the loaded entity; changeAction
         /// copies from domainModel into entity.
         /// </summary>
         public virtual T ChangeAction(Guid id, T domainModel, Action<T, T> changeAction)
@@ -202,6 +202,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             if (_crudPermissionFilter != null)
             {
                 _crudPermissionFilter.CheckUpdate(domainModel);
+                _crudPermissionFilter.CheckUpdate(entity);
             }
             changeAction(domainModel, entity);
             return entity;
