@@ -106,6 +106,10 @@ namespace Garvovex.JaldaRex.Repo.Service
             // Only the name and the item set are copied onto the stored rule; its other fields
             // keep their stored values.
             var dbRule = s.Load<ConditionRule>(t.Id);
+            if (dbRule.Condition == null || dbRule.Condition.Id != _conditionId)
+            {
+                return false;
+            }
             dbRule.Name = t.Name;
             var webItems = t.RuleItems.ToList();
             var currentItems = dbRule.RuleItems.ToList();
