@@ -88,7 +88,11 @@ namespace Garvovex.JaldaRex.Repo.Service
         public FieldValueSearchRequestStatus SearchStatus(Guid searchId)
         {
             var r = _requestCache.Get(searchId);
-            // An expired or unknown id makes Get return null here, and reading Status then throws.
+            // An expired or unknown id makes Get return null here.
+            if (r == null)
+            {
+                throw new KeyNotFoundException("Search request " + searchId + " was not found or has expired.");
+            }
             return r.Status;
         }
 
