@@ -123,6 +123,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             {
                 if (file != null)
                 {
+                    conn.CacheFile = null;
                     try
                     {
                         _fileService.Delete(file.Id);
@@ -290,6 +291,8 @@ namespace Garvovex.JaldaRex.Repo.Service
             {
                 db.LastCacheUpdateStart = DateTime.UtcNow;
             }
+
+            db.CacheStatus = status;
 
             // The description is always overwritten, so omitting it clears any earlier message.
             db.StatusDescription = statusDescription;
