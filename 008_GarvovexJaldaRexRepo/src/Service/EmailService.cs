@@ -46,9 +46,14 @@ namespace Garvovex.JaldaRex.Repo.Service
         public EmailAddress FindByEmailOrException(string email)
         {
             var emailAddress = FindByEmail(email);
-            // Unlike FindByEmailOrNew, there is no empty check here, so a null email reaches
-            // ToLowerInvariant when nothing is found.
-            return emailAddress ?? new EmailAddress { Email = email.ToLowerInvariant() };
+            // Unlike FindByEmailOrNew, there is no empty check here, so a null or empty email
+            // throws because nothing is found.
+            if (emailAddress == null)
+            {
+                throw new InvalidOperationException("Email address not found.");
+            }
+
+            return emailAddress;
         }
     }
 }
