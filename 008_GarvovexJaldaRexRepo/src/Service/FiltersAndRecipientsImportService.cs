@@ -717,6 +717,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                     user.Password = u.Password;
                     user.Timezone = u.Timezone;
                     user.Title = u.Title;
+                    user.Deleted = false;
 
                     var filters = new List<Filter>();
                     
