@@ -226,8 +226,8 @@ namespace Garvovex.JaldaRex.Repo.Service
 
             var taskId = updatedTask.Id.ToString("N");
             var webDestination = updatedTask.GetWebDestination();
-            var daysToKeep = webDestination.KeepPreviousNDays;
-            var reportsToKeep = webDestination.KeepPreviousNReports;
+            var daysToKeep = webDestination.KeepPreviousNDays ?? 1;
+            var reportsToKeep = webDestination.KeepPreviousNReports ?? 1;
 
             System.Threading.Tasks.Task.Run(() => {
                 var sharedContents = _hubPublishingService.GetPublishedReports(hub, new Dictionary<string, string>()
@@ -285,7 +285,6 @@ namespace Garvovex.JaldaRex.Repo.Service
             // We got changes in the website publish task, we will update the shared content meta data 
             if (existingDaysToKeep != daysToKeep || existingReportsToKeep != reportsToKeep)
             {
-                // Value throws when the new setting is null.
                 metaData[HubMetadataKey.DaysToKeep] = $"P{daysToKeep.Value}D";
                 metaData[HubMetadataKey.ReportsToKeep] = reportsToKeep.Value.ToString();
 
