@@ -29,14 +29,15 @@ namespace Garvovex.JaldaRex.Repo.Service.ImportExport
         public List<string> MissingCycleFieldsIds { get; protected set; }
 
         /// <summary>
-        /// True only when all four lists checked below are empty.
+        /// True only when all five lists checked below are empty.
         /// </summary>
         public bool ConnectionMatches()
         {
             return MissingTemplateObjectIds.IsEmpty()
                 && MissingFilterFieldIds.IsEmpty()
                 && MissingVariableIds.IsEmpty()
-                && MissingIxroRaEntityIds.IsEmpty();
+                && MissingIxroRaEntityIds.IsEmpty()
+                && MissingCycleFieldsIds.IsEmpty();
         }
     }
 }
