@@ -99,10 +99,10 @@ namespace Garvovex.JaldaRex.Repo.Service.ImportExport
 
                 foreach (var importFilterField in filterToImport.Fields)
                 {
-                    // Reached only when every imported field matched by name, but this lookup
-                    // pairs fields by QvId instead, so First throws if no stored field shares the
-                    // QvId and OverrideValues.
-                    var matchingDbFilterField = dbFilter.Fields.First(f => importFilterField.QvId == f.QvId && importFilterField.OverrideValues == f.OverrideValues);
+                    // Reached only when every imported field matched by name and values, so a
+                    // stored field with the same name, connection and values always exists here.
+                    var matchingDbFilterField = dbFilter.Fields.First(f => importFilterField.OverrideValues == f.OverrideValues && importFilterField.Name == f.Name &&
+                                                                           reportToDbConnectionIds[importFilterField.DataConnection.Id] == f.DataConnection.Id && FilterFieldValuesExactMatch(importFilterField, f));
 
                     // More stored values than imported values lowers the result to fields match,
                     // even though every imported value was found.
