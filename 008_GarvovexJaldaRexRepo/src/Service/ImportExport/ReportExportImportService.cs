@@ -121,6 +121,7 @@ namespace Garvovex.JaldaRex.Repo.Service.ImportExport
                 tempFileEntry.FileName = String.Format("{0}.{1}", "metadata", "json");
 
                 output.Save(stream);
+                System.IO.File.Delete(tempFilePath);
 
 
                 downloadFileName = ExportFileName(report);
@@ -468,6 +469,7 @@ namespace Garvovex.JaldaRex.Repo.Service.ImportExport
                 // A wrong password becomes a service error with its own code.
                 if (e is BadPasswordException)
                     throw new ServiceException("Wrong password", ServiceExceptionCode.WrongZipPassword);
+                throw;
             }
             finally
             {
