@@ -27,7 +27,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             var taskConditions = session.QueryOver<TaskToConditionEvaluation>()
                 .Where(c => c.PublishReportTask.Id == _taskId);
 
-            return QueryUtils.GetDataPage(taskConditions, page, pageSize, sorting);
+            return QueryUtils.GetDataPage(taskConditions, page, pageSize, sorting, filters);
         }
 
         public override TaskToConditionEvaluation Create(TaskToConditionEvaluation c)
