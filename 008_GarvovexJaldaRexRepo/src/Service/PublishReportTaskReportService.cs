@@ -62,6 +62,12 @@ namespace Garvovex.JaldaRex.Repo.Service
                 _permissionFilter.CheckUpdate(publishReportTask);
             }
 
+            var existing = GetSession().Get<PublishReportTaskReport>(id);
+            if (existing != null && existing.PublishReportTask?.Id != _taskId)
+            {
+                throw new ArgumentException("Task report does not belong to this task", nameof(id));
+            }
+
             return base.OnDelete(id);
         }
 
@@ -99,6 +105,11 @@ namespace Garvovex.JaldaRex.Repo.Service
             }
 
             var dbTaskReport = session.Get<PublishReportTaskReport>(pr.Id);
+
+            if (dbTaskReport != null && dbTaskReport.PublishReportTask?.Id != _taskId)
+            {
+                throw new ArgumentException("Task report does not belong to this task", nameof(pr));
+            }
 
             if (dbTaskReport != null)
             {
