@@ -196,7 +196,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                 {
                     // Each sent recipient must already exist under its id; only its flags and
                     // destination links are copied.
-                    var dbRecipient = session.Get<PublishReportTaskRecipient>(recipient.Id);
+                    var dbRecipient = dbTask.Recipients.First(r => r.Id == recipient.Id);
                     dbRecipient.SmtpDestinationActive = recipient.SmtpDestinationActive;
                     dbRecipient.WebDestinationActive  = recipient.WebDestinationActive;
 
@@ -279,7 +279,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             // changes none.
             t.Reports?.ForEach(v =>
             {
-                var report = session.Load<PublishReportTaskReport>(v.Id);
+                var report = dbTask.Reports.First(r => r.Id == v.Id);
                 report.IsEmailAttachment = v.IsEmailAttachment;
             });
 
@@ -527,7 +527,7 @@ namespace Garvovex.JaldaRex.Repo.Service
 			Action<PublishReportTask,PublishReportTask> changeAction)
 		{
 			var session = GetSession();
-            var oldTask = session.Load<PublishReportTask>(t.Id);
+            var oldTask = session.Load<PublishReportTask>(id);
             // The old Enabled value is read before the base change, which may alter the same
             // loaded instance.
             var wasEnabled = oldTask.Enabled;
