@@ -40,12 +40,11 @@ namespace Garvovex.JaldaRex.Repo.Service
                            };
             }
  
-            return _queryUtils.GetDataPage(GetDataPageQuery(pr), page, pageSize, sorting, filters, _permissionFilter);
+            return _queryUtils.GetDataPage(GetDataPageQuery(pr, sorting), page, pageSize, sorting, filters, _permissionFilter);
         }
 
         /// <summary>
-        /// Same result as GetDataPage; offset and limit are passed into the page and page-size
-        /// positions unchanged.
+        /// Same result as GetDataPage; offset and limit select the rows directly.
         /// </summary>
         public DataPage<PublishedReport> GetDataList(int offset = 0, int limit = 50, System.Collections.Generic.IList<System.Collections.Generic.KeyValuePair<string, bool>> sorting = null, QueryFilter[] filters = null)
         {
@@ -59,21 +58,20 @@ namespace Garvovex.JaldaRex.Repo.Service
                 };
             }
 
-            return _queryUtils.GetDataPage(GetDataPageQuery(pr), offset, limit, sorting, filters, _permissionFilter);
+            return _queryUtils.GetDataList(GetDataPageQuery(pr, sorting), offset, limit, sorting, filters, _permissionFilter);
         }
 
         /// <summary>
         /// Builds the history query as an id subquery so the permission filter and paging can be
-        /// applied to the outer query.
+        /// applied to the outer query; newest first unless the caller sorts.
         /// </summary>
-        private IQueryOver<PublishedReport, PublishedReport> GetDataPageQuery(PublishedReport pr)
+        private IQueryOver<PublishedReport, PublishedReport> GetDataPageQuery(PublishedReport pr, System.Collections.Generic.IList<System.Collections.Generic.KeyValuePair<string, bool>> sorting)
         {
             var session = GetSession();
             var currentUser = _auth.GetCurrentUser();
             // All five conditions must match, so previews differing only in output format or
             // advanced settings are kept in separate histories.
             var filterCondition = QueryOver.Of<PublishedReport>()
-                .OrderBy(r => r.Created).Desc
                 .Where(t => t.User == currentUser)
                 .And(t => t.TaskId == pr.TaskId)
                 .And(r => r.Report.Id == pr.Report.Id)
@@ -84,7 +82,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             PublishedReport publishedReportAlias = null;
             var query = session.QueryOver(() => publishedReportAlias)
               .WithSubquery.WhereProperty(c => c.Id).In(filterCondition);
-            return query;
+            return sorting == null || sorting.Count == 0 ? query.OrderBy(r => r.Created).Desc : query;
         }
     }
 }
