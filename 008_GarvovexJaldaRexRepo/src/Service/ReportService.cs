@@ -74,6 +74,8 @@ namespace Garvovex.JaldaRex.Repo.Service
 			// stream is passed on, and the default template is used instead.
 			if (t.TemplateFile != null && _templateFileService.CanUpload(t.ReportTypeId))
 				templateStream = _fileService.Read(t.TemplateFile.Id);
+			else
+				t.TemplateFile = null;
 
 			return OnCreate(t, templateStream);
         }
