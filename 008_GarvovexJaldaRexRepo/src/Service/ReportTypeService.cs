@@ -67,9 +67,9 @@ namespace Garvovex.JaldaRex.Repo.Service
                         var formatList = new List<ReportOutputFormatId>();
                         // Object type helpers report extensions with a leading dot, for example
                         // ".pdf"; the dot is trimmed and the rest upper-cased before parsing, so
-                        // each must match a ReportOutputFormatId name exactly or Enum.Parse
+                        // each must match a ReportOutputFormatId name, ignoring case, or Enum.Parse
                         // throws.
-                        supportedFormat.ForEach(f => formatList.Add((ReportOutputFormatId) Enum.Parse(typeof(ReportOutputFormatId), f.TrimStart('.').ToUpperInvariant())));
+                        supportedFormat.ForEach(f => formatList.Add((ReportOutputFormatId) Enum.Parse(typeof(ReportOutputFormatId), f.TrimStart('.').ToUpperInvariant(), true)));
                         return formatList.ToArray();
                     }
                 case ReportTypeId.Qvf:
