@@ -149,13 +149,15 @@ namespace Garvovex.JaldaRex.Repo.Service
                 return false;
             }
 
-            // Both readers receive the stream that Load has already consumed; a stream that isn't
-            // rewound gives them no remaining data. A throw here returns false with no error
+            // Both readers receive the stream that Load has already consumed, so it is rewound
+            // before each one. A throw here returns false with no error
             // message.
             try
             {
                 //just make sure these methods doesn't throw while reading
+                stream.Position = 0;
                 SamlSupport.ReadHttpRedirectUrl(stream);
+                stream.Position = 0;
                 SamlSupport.ReadX509Certificates(stream);
                 
             }
