@@ -13,9 +13,10 @@ namespace Garvovex.JaldaRex.Repo.Service
 {
     public class SettingsService : BaseService, ISettingsService
     {
-        public class SaveException : Exception
+        public class SaveException : ServiceException
         {
             public SaveException(List<string> errors)
+                : base("Cannot save settings: " + string.Join("; ", errors), ServiceExceptionCode.GenericError)
             {
                 Errors = errors;
             }
@@ -79,7 +80,7 @@ namespace Garvovex.JaldaRex.Repo.Service
 
             if (!errors.IsEmpty())
             {
-                var ex = new ServiceException("Cannot save settings", ServiceExceptionCode.GenericError);
+                var ex = new SaveException(errors);
                 _log.Error("Cannot save settings", ex);
                 throw ex;
             }
