@@ -30,6 +30,7 @@ namespace Garvovex.JaldaRex.Repo.Service
 
         public override SmtpConfiguration Create(SmtpConfiguration t)
         {
+            _authorizationService.CheckPermission(ActionSection.Settings, ActionName.Edit);
             if (string.IsNullOrEmpty(t.Username))
             {
                 t.EncryptedPassword = null;
