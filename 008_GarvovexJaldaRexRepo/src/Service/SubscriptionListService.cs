@@ -69,12 +69,17 @@ namespace Garvovex.JaldaRex.Repo.Service
 			PublishReportTaskRecipient prtAlias = null;
 			Recipient recAlias = null;
 			             
-			// Joining through Recipients can yield one row per matching recipient, so a task
-			// reached both directly and via a group may appear more than once.
-			var senderSubquery = session.QueryOver<PublishReportTask>(() => taskAlias)
+			// Joining through Recipients can yield one row per matching recipient, so the join is
+			// kept in a subquery of task ids and each task appears once.
+			PublishReportTask matchedTaskAlias = null;
+			var matchedTaskIds = QueryOver.Of(() => matchedTaskAlias)
 								 .JoinAlias(t => t.Recipients, () => prtAlias)
 								 .JoinAlias(() => prtAlias.Recipient, () => recAlias)
-								 .WithSubquery.WhereProperty(() => recAlias.Id).In(usersPerTaskSubquery);
+								 .WithSubquery.WhereProperty(() => recAlias.Id).In(usersPerTaskSubquery)
+								 .Select(t => t.Id);
+
+			var senderSubquery = session.QueryOver<PublishReportTask>(() => taskAlias)
+								 .WithSubquery.WhereProperty(() => taskAlias.Id).In(matchedTaskIds);
 
 			var disjunction = Restrictions.Disjunction();
 
