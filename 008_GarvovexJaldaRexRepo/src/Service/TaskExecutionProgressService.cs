@@ -61,9 +61,11 @@ namespace Garvovex.JaldaRex.Repo.Service
                 float newProgress = oldProgress + progressPct;
 
                 //If completed with warning, change status
-                if ((result != null) && (result.ToString() == TaskExecution.TaskExecutionStatus.CompletedWithWarning.ToString()))
+                if ((result != null) && (result.ToString() == TaskExecution.TaskExecutionStatus.CompletedWithWarning.ToString())
+                    && (execution.Status == TaskExecution.TaskExecutionStatus.Assigned || execution.Status == TaskExecution.TaskExecutionStatus.Running))
                 {
-                    execution.Status = TaskExecution.TaskExecutionStatus.CompletedWithWarning;
+                    execution.LastHearthBeat = nowUtc;
+                    execution.Status = TaskExecution.TaskExecutionStatus.Warning;
                 }
                 // Statuses not listed here, such as Completed or Failed, leave the row unchanged,
                 // so progress reported after the run ended is ignored.
@@ -234,6 +236,10 @@ namespace Garvovex.JaldaRex.Repo.Service
 					return;
                 }
 
+                //the execution row may have been removed!
+                if (execution == null)
+                    return;
+
                 // Terminal statuses are kept, so a late abort cannot overwrite the recorded
                 // outcome.
                 switch (execution.Status)
@@ -277,6 +283,10 @@ namespace Garvovex.JaldaRex.Repo.Service
                     _log.WarnFormat("Cannot reset execution {0} :{1}", executionId, ex.Message);
 					return;
                 }
+
+                //the execution row may have been removed!
+                if (execution == null)
+                    return;
 
                 // Progress is cleared in both branches: a retried run starts again from 0, and a
                 // run out of retries is marked Failed with 0 progress.
