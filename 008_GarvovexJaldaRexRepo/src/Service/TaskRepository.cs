@@ -166,21 +166,31 @@ namespace Garvovex.JaldaRex.Repo.Service
             byte[] templateFileBytes = null;
             if (report.ReportTypeId != ReportTypeId.Report2)
             {
+                bool ownsTemplateStream = false;
                 if (templateStream == null)
                 {
                     // When the caller passes no template, the stored template file is read
                     // instead.
                     templateStream = _fileService.Read(report.TemplateFile.Id);
+                    ownsTemplateStream = true;
                 }
 
-                // Rewinds the stream so a caller-supplied stream that has already been read is
-                // copied from the start.
-                templateStream.Seek(0, System.IO.SeekOrigin.Begin);
-                using (var ms = new System.IO.MemoryStream())
+                try
                 {
+                    // Rewinds the stream so a caller-supplied stream that has already been read is
+                    // copied from the start.
+                    templateStream.Seek(0, System.IO.SeekOrigin.Begin);
+                    using (var ms = new System.IO.MemoryStream())
+                    {
 
-                    templateStream.CopyTo(ms);
-                    templateFileBytes = ms.ToArray();
+                        templateStream.CopyTo(ms);
+                        templateFileBytes = ms.ToArray();
+                    }
+                }
+                finally
+                {
+                    if (ownsTemplateStream)
+                        templateStream.Dispose();
                 }
             }
             OnDemandPreviewRequest message = new OnDemandPreviewRequest(request.Id)
