@@ -85,7 +85,7 @@ namespace Garvovex.JaldaRex.Repo.Utils
                 case DbAction.Regenerate:
                     // A fresh database has no tables to drop, so the drop step only runs for
                     // Regenerate on a database that already existed; Update on an existing
-                    // database still runs the full export below.
+                    // database only updates the schema below.
                     if (isNewDb)
                     {
                         CreateNewDb(host, port, username, password, database);
@@ -97,7 +97,10 @@ namespace Garvovex.JaldaRex.Repo.Utils
                     // The factory must be built before the export because GenerateNewSchema takes
                     // its connection from a session of this factory.
                     var sessionFactory = configuration.BuildSessionFactory();
-                    GenerateNewSchema(configuration, sessionFactory);
+                    if (dbAction == DbAction.Update && !isNewDb)
+                        new SchemaUpdate(configuration).Execute(false, true);
+                    else
+                        GenerateNewSchema(configuration, sessionFactory);
                     return sessionFactory;
 
                 case DbAction.ValidateSchema:
@@ -142,11 +145,11 @@ namespace Garvovex.JaldaRex.Repo.Utils
             // create db
             string sql = $"CREATE DATABASE {QuoteIdentifier(database)};";
             // CREATE DATABASE cannot run inside the target database, so both statements use the
-            // server connection that names no database.
-            ExecuteCmd(sql, serverConn, c => c.ExecuteNonQuery());
+            // "postgres" maintenance database connection.
+            ExecuteCmd(sql, mainDbConn, c => c.ExecuteNonQuery());
             // alter db
             sql = $"ALTER DATABASE {QuoteIdentifier(database)} SET timezone TO 'utc';";
-            ExecuteCmd(sql, serverConn, c => c.ExecuteNonQuery());
+            ExecuteCmd(sql, mainDbConn, c => c.ExecuteNonQuery());
             return true;
         }
 
