@@ -161,12 +161,12 @@ namespace Garvovex.JaldaRex.Repo.Utils
 
                 foreach (var f in filters.Where(f => f.Op == QueryFilterOperation.LessThanEquals && !string.IsNullOrEmpty(f.Value)))
                 {
-                    q.Where(Restrictions.Lt(f.Field, f.CastValue(rootType)));
+                    q.Where(Restrictions.Le(f.Field, f.CastValue(rootType)));
                 }
 
                 foreach (var f in filters.Where(f => f.Op == QueryFilterOperation.GreaterThanEquals && !string.IsNullOrEmpty(f.Value)))
                 {
-                    q.Where(Restrictions.Gt(f.Field, f.CastValue(rootType)));
+                    q.Where(Restrictions.Ge(f.Field, f.CastValue(rootType)));
                 }
 
                 foreach (var f in filters.Where(f => f.Op == QueryFilterOperation.HasChildren))
@@ -293,7 +293,7 @@ namespace Garvovex.JaldaRex.Repo.Utils
                 var subPropertyName = path.Substring(0, firstDotIndex);
                 tableAlias = subPropertyName + "_alias";
 
-                var jc = c.CreateCriteria(subPropertyName, tableAlias, JoinType.LeftOuterJoin);
+                var jc = c.GetCriteriaByAlias(tableAlias) ?? c.CreateCriteria(subPropertyName, tableAlias, JoinType.LeftOuterJoin);
                 AddSortingCritera(jc, path.Substring(firstDotIndex + 1), asc, tableAlias);
                 return;
             }
