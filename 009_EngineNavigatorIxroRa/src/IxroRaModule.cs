@@ -137,9 +137,20 @@ namespace Engine.Navigator.IxroRa
 						}
 					}
 
-					// GetTypes can throw for assemblies with unresolved dependencies; that
-					// exception is not caught here.
-					if (assembly.GetTypes().Any(type => typeof(IIxroRaNavigator).IsAssignableFrom(type)))
+					// GetTypes can throw for assemblies with unresolved dependencies; such
+					// files are skipped.
+					bool hasNavigator;
+					try
+					{
+						hasNavigator = assembly.GetTypes().Any(type => typeof(IIxroRaNavigator).IsAssignableFrom(type));
+					}
+					catch (ReflectionTypeLoadException)
+					{
+						_log.DebugFormat("Skipping assembly {0} in module scanner", possibleFile);
+						continue;
+					}
+
+					if (hasNavigator)
 						assemblyFilesToLoad.Add(possibleFile);
 				}
 
@@ -170,7 +181,7 @@ namespace Engine.Navigator.IxroRa
 				_factory = new Lazy<IIxroRaNavigatorFactory>(FindIxroRaNavigatorFactory, LazyThreadSafetyMode.ExecutionAndPublication);
 
 				// Yields null when neither a running instance nor an installed executable is
-				// found.
+				// found, or when only a running instance is found and no path is known.
 				_version = new Lazy<Version>(() =>
 				{
 					string ixroRaPath;
@@ -178,6 +189,7 @@ namespace Engine.Navigator.IxroRa
 					object[] ixroRaGlobals;
 
 					if (!FindIxroRasStartupInfo(out ixroRaPath, out ixroRaGlobals, out ixroRaFactoryFactory)) return null;
+					if (ixroRaPath == null) return null;
 
 					var fileInfo = FileVersionInfo.GetVersionInfo(ixroRaPath);
 
