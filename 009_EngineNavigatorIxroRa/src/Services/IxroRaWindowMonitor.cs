@@ -125,10 +125,9 @@ namespace Engine.Navigator.IxroRa.Services
                 // Hide runs after the loop has stopped, so the loop cannot show this handle again
                 // once it has been hidden.
                 _backgroundThread.Hide(this);
-                Handle handle;
-                // Removing the window entry lets a later MonitorWindowBlockingDialogs call for the
-                // same window start a fresh Handle.
-                _backgroundThread.WindowHandles.TryRemove(_window, out handle);
+                // Removing the window entry, only while it still maps to this handle, lets a later
+                // MonitorWindowBlockingDialogs call for the same window start a fresh Handle.
+                ((ICollection<KeyValuePair<Window, Handle>>)_backgroundThread.WindowHandles).Remove(new KeyValuePair<Window, Handle>(_window, this));
                 monitor.Dispose();
                 _cancellationTokenSource.Dispose();
                 _window.Dispose();
