@@ -35,12 +35,12 @@ namespace Garvovex.JaldaRex.Repo.EmptyDb
 
             var parsed = CommandLine.Parser.Default.ParseArguments<Options>(argsList.ToArray());
             var argumentOptions = (parsed as CommandLine.Parsed<Options>)?.Value ?? new Options();
-            // A parse failure is only logged; Launch still runs with whatever the options object
-            // holds.
+            // A parse failure is logged and Launch is not run.
             if (parsed.Tag != CommandLine.ParserResultType.Parsed)
             {
                 _log.Info("Some arguments could not be parsed.", null);
                 _log.Info("Use --help for help with the command line arguments.", null);
+                return;
             }
         
             /* run */
