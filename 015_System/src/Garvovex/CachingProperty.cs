@@ -381,7 +381,7 @@ namespace Garvovex
 					// This first comparison is made without the lock, so writing an unchanged
 					// value never waits on _sync. It applies only while a value is cached.
 					var cache = _cache;
-					if (cache != null)
+					if (cache != null && _initialValue != null)
 					{
 						{
 							newCache = new ValueCache(gv(cache.Value, _initialValue.Value));
@@ -406,7 +406,7 @@ namespace Garvovex
 						if (!ReferenceEquals(cache, _cache))
 						{
 							var ic = _cache;
-							if (ic != null)
+							if (ic != null && _initialValue != null)
 							{
 								if (newCache == null)
 								{
