@@ -151,7 +151,9 @@ namespace Garvovex.Collections
 
         private void DiscardDeathItems()
         {
-            if (_oldestUsageTime == null)
+            var oldestUsageTime = _oldestUsageTime;
+
+            if (oldestUsageTime == null)
             {
                 return;
             }
@@ -160,12 +162,12 @@ namespace Garvovex.Collections
 
             // Example: with ttl 1000 and the oldest use at 5000, nothing is evicted until the
             // clock passes 6000.
-            if (currentTime - _oldestUsageTime.Value <= _ttl)
+            if (currentTime - oldestUsageTime.Value <= _ttl)
             {
                 return;
             }
 
-            var items = new List<LRUItem>();
+            var items = new List<LinkedListNode<LRUItem>>();
             LinkedListNode<LRUItem> current;
             var lockTaken = false;
 
@@ -179,7 +181,7 @@ namespace Garvovex.Collections
                 // It is correct only because usage times rise toward the head.
                 while (current != null && currentTime - current.Value.UsageTime > _ttl)
                 {
-                    items.Add(current.Value);
+                    items.Add(current);
                     _lruQueue.Remove(current);
                     current = _lruQueue.Last;
                 }
@@ -198,7 +200,8 @@ namespace Garvovex.Collections
             // these keys, and the List check in TryGetValue is what guards against that.
             foreach (var item in items)
             {
-                _items.TryRemove(item.Key, out _);
+                ((ICollection<KeyValuePair<object, LinkedListNode<LRUItem>>>) _items).Remove(
+                    new KeyValuePair<object, LinkedListNode<LRUItem>>(item.Value.Key, item));
             }
         }
 
