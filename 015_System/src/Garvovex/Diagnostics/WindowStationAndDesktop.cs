@@ -216,7 +216,7 @@ namespace Garvovex.Diagnostics
                 throw;
             }
 
-            if (currentDesktop != null)
+            if (currentDesktop != null && currentDesktop != _defaultHDesktop)
             {
                 currentDesktop.Dispose();
             }
@@ -243,7 +243,7 @@ namespace Garvovex.Diagnostics
                 throw;
             }
 
-            if (currentWindowStation != null)
+            if (currentWindowStation != null && currentWindowStation != _defaultHWindowStation)
             {
                 currentWindowStation.Dispose();
             }
@@ -283,7 +283,7 @@ namespace Garvovex.Diagnostics
             AddAllowedACEToUserObj(usrObj, acl =>
             {
                 var newAce = new CommonAce(AceFlags.None, AceQualifier.AccessAllowed,
-                accessMask: 0xF01F9,
+                accessMask: 0xF01FF,
                     sid: currentUser, isCallback: false, opaque: null);
                 // The entry is appended at the end of the list rather than at the front.
                 acl.InsertAce(acl.Count, newAce);
