@@ -98,22 +98,17 @@ namespace Garvovex
             {
                 return EmptyWeakReference;
             }
-            finally
-            {
-                // The strong reference is cleared whether or not the weak reference could be made.
-                _object = null;
-            }
         }
 
         private WeakReference ConvertToWeakReference(bool drop)
         {
-            if (drop)
-            {
-                _object = null;
-            }
             // EnsureInitialized makes sure only one weak reference is ever published, even under
             // concurrent calls.
-            return _wr ?? LazyInitializer.EnsureInitialized(ref _wr, UnsafeCreateWeakReference);
+            var wr = _wr ?? LazyInitializer.EnsureInitialized(ref _wr, UnsafeCreateWeakReference);
+            // The strong reference is cleared once the weak reference is published, whether or not
+            // the weak reference could be made.
+            _object = null;
+            return wr;
         }
 
         public object Object
