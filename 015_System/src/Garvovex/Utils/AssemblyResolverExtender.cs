@@ -75,6 +75,10 @@ namespace Garvovex.Utils {
 						// Full name
 						references.FirstOrDefault(ran => ran.FullName.Equals(args.Name, StringComparison.OrdinalIgnoreCase))
 
+						// Any version when none is requested
+						??
+						(argsName.Version == null ? references.FirstOrDefault() : null)
+
 						// Same assembly version and greater or equal
 						??
 						references.FirstOrDefault(ran =>
