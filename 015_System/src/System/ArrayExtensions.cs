@@ -77,10 +77,10 @@ namespace System
                 return new long[] { elementArrays.LongLength };
             }
 
-            // Aggregate with no seed throws on an empty sequence, so an empty outer array at rank
-            // 2 or more cannot be measured this way.
+            // Aggregate is seeded with zero lengths, so an empty outer array at rank 2 or more
+            // measures as zero in every inner dimension.
             var ranksLenghts = elementArrays.Cast<Array>().Select(subArray => subArray.GetLengths(rank - 1))
-                .Aggregate((a, b) => a.Select((l, i) => Math.Max(l, b[i])).ToArray());
+                .Aggregate(Enumerable.Repeat<long>(0, rank - 1).ToArray(), (a, b) => a.Select((l, i) => Math.Max(l, b[i])).ToArray());
 
             return new long[] { elementArrays.LongLength }.Concat(ranksLenghts).ToArray();
         }
@@ -144,10 +144,12 @@ namespace System
 
             Func<Array, int, IEnumerable<TElement>> getAllElements = null;
             // When remainingRanks reaches 1, the array is cast straight to TElement[], which
-            // yields its elements in order.
+            // yields its elements in order. Null or short sub-arrays are padded to the measured
+            // lengths with default values.
             getAllElements = (array, remainingRanks) => remainingRanks == 1
-                ? (TElement[])array
-                : array.Cast<Array>().SelectMany(arr => getAllElements(arr, remainingRanks - 1));
+                ? ((TElement[])array ?? new TElement[0]).Concat(Enumerable.Repeat(default(TElement), (int)(lengths[lastRank] - (array == null ? 0 : array.LongLength))))
+                : (array == null ? new Array[0] : array.Cast<Array>()).Concat(Enumerable.Repeat<Array>(null, (int)(lengths[ranks - remainingRanks] - (array == null ? 0 : array.LongLength))))
+                    .SelectMany(arr => getAllElements(arr, remainingRanks - 1));
 
             Action<IEnumerator<TElement>, Array, long[], int> copyElements = null;
             copyElements = (src, dst, currentPos, currentRank) =>
@@ -160,8 +162,8 @@ namespace System
                 if (currentRank == lastRank)
                 {
                     currentPos[currentRank] = 0;
-                    // Reads exactly lengths[currentRank] items per row; a sub-array shorter than
-                    // the maximum length leaves the enumerator out of step with the position.
+                    // Reads exactly lengths[currentRank] items per row; shorter sub-arrays are
+                    // padded by getAllElements, so the enumerator stays in step with the position.
                     while (currentPos[currentRank] < lengths[currentRank])
                     {
                         src.MoveNext();
