@@ -197,6 +197,7 @@ namespace System.Linq.Expressions
             // A separate visitor per lambda keeps its required parameters and replaced constants
             // apart from the parent's until they are merged below.
             var p = New();
+            p._rewriteImpossible = _rewriteImpossible;
             Expression v = p.VisitLambda(expectedReturnType, lambda, true);
             // The child's failure is copied up, so one lambda that cannot be rewritten stops
             // rewriting in every enclosing lambda too.
@@ -369,9 +370,9 @@ namespace System.Linq.Expressions
                 var asConst = arg as ConstantExpression;
                 if (asConst != null)
                 {
-                    // IndexOf compares with Equals, so the first equal value in the constant array
-                    // is taken.
-                    return Array.IndexOf(constants, asConst.Value);
+                    // Constants are matched by reference, so each captured object keeps its own
+                    // position in the constant array.
+                    return Array.FindIndex(constants, c => ReferenceEquals(c, asConst.Value));
                 }
                 return -1;
             }).ToArray();
