@@ -282,9 +282,10 @@ namespace System.Linq.Expressions
 
 		internal static IEnumerable<Expression> ToExpressionEnumerable(this Expression @this)
 		{
-			// The set is created once per call, so only the first enumeration of the result yields
-			// nodes.
-			return Enumerate(@this, new HashSet<Expression>());
+			// The set is created once per enumeration, so every enumeration of the result yields
+			// all nodes.
+			foreach (var expression in Enumerate(@this, new HashSet<Expression>()))
+				yield return expression;
 		}
 
 		/// <summary>
