@@ -120,7 +120,7 @@ namespace System
       /// </summary>
       protected TResult End()
       {
-        return _cases.TryGetValue(Value, out Func<TResult> code)
+        return Value != null && _cases.TryGetValue(Value, out Func<TResult> code)
           ? code()
           : _default == null
             ? default
