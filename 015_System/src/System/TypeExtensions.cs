@@ -307,7 +307,7 @@ namespace System
 					return _type.GetElementType().IsFullStructType();
 
 				if(_type.IsValueType)
-					return _type.GetFields().AsParallel().All(f => f.FieldType.IsFullStructType());
+					return _type.GetFields(BindingFlags.Public | BindingFlags.Instance).AsParallel().All(f => f.FieldType.IsFullStructType());
 
 				return false;
 			}
