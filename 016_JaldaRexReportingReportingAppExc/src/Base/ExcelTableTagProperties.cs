@@ -61,9 +61,8 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Base
 			{
 				if (PropertyValues.UnknownSupports<ITemplateTable>(out var table))
 				{
-					// Iterates up to this object's Count and indexes table.Columns with the same
-					// bound, so the two are assumed to line up one to one.
-					for (var k = 0; k < this.Count; k++)
+					// Iterates over every column of the table.
+					for (var k = 0; k < table.Columns.Count; k++)
 					{
 						if (table.Columns[k].UnknownSupports<IPropertyValueList>(out var columnValues))
 							ExcelColumnTagProperties.SetShowHeader(columnValues, Value);
@@ -107,7 +106,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Base
 				this.FAskToResetColumns = false;
 				// The user is asked only if at least one column currently differs from the table's
 				// old value; if all match, FResetColumns stays true and they follow silently.
-				for (var k = 0; k < this.Count; k++)
+				for (var k = 0; k < ETable.Columns.Count; k++)
 					if (ETable.Columns[k].UnknownSupports<IPropertyValueList>(out var Params) &&
 						ExcelColumnTagProperties.GetShowHeader(Params) != EValue)
 					{
