@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Linq;
 
@@ -63,7 +64,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Base
 
 			int counter = 0;
 			string seqSName = sheetName;
-			while (allSheetNames.Contains(seqSName))
+			while (allSheetNames.Contains(seqSName, StringComparer.OrdinalIgnoreCase))
 			{
 				counter++;
 				string cnt = counter.ToString();
