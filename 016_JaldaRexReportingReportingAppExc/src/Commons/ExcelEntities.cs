@@ -651,13 +651,14 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Commons
             // afterwards.
             if ((object)Value != this.FParent)
             {
+                ExcelEntityRangeGroup<S, R> oldparent = this.Parent;
                 if (Value != null && !Value.Tags.Contains<ExcelEntity>(this))
                     Value.Tags.Add(this);
 
                 // The old parent must be read before FParent is overwritten below, so that the
                 // entity leaves the old group's Tags.
-                if (this.FParent != null)
-                    this.Parent.Tags.Remove(this);
+                if (oldparent != null)
+                    oldparent.Tags.Remove(this);
 
                 this.FParent = Value;
             }
