@@ -437,7 +437,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Commons
 			}
 			else if (Value[Value.Length - 1] == Constants.TAG_END_FORWARDSLASH)
 			{
-				EntityName = Value.Substring(1, Value.Length - 1).TrimEnd();
+				EntityName = Value.Substring(0, Value.Length - 1).TrimEnd();
 			}
 			else
 			{
@@ -471,7 +471,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Commons
 				IsRangeEnd = MatchedText[1] == Constants.TAG_END_FORWARDSLASH;
 			    if (IsRangeEnd == false)
 			    {
-                    IsEntitySingleTag = MatchedText[MatchedText.Length-1] == Constants.TAG_END_FORWARDSLASH;    
+                    IsEntitySingleTag = MatchedText[MatchedText.Length-2] == Constants.TAG_END_FORWARDSLASH;    
 			    }
 			}
 			return result;
