@@ -168,9 +168,16 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 					{
 						var t = new AsposeRange(QSheet.OutputSheet, Area);
 						QSheet.BeginExpand();
-						var TargetRow = Index - RowCount + 1;
-						QSheet.UpdateRangeAfterRow(TargetRow - 1);
-						QSheet.ShiftRangeToRow(t, TargetRow);
+						try
+						{
+							var TargetRow = Index - RowCount + 1;
+							QSheet.UpdateRangeAfterRow(TargetRow - 1);
+							QSheet.ShiftRangeToRow(t, TargetRow);
+						}
+						finally
+						{
+							QSheet.EndExpand();
+						}
 					}
 				}
 			}
