@@ -12,6 +12,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 	public struct ExcelRangeCopyTagOperation
 	{
 		CellRect SrcRangeArea;
+		int SrcSheetIndex;
 		Stream SrcRangeStream;
 		public AsposeRange DestRange;
 		public FormatConditionCollection[] FormatConditions;
@@ -27,8 +28,8 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 				// The stream is rewound because each read reloads a new workbook from it.
 				SrcRangeStream.Position = 0L;
 				Garvovex.Cells.Wrapper.Workbook Workbook = new Garvovex.Cells.Wrapper.Workbook(SrcRangeStream);
-				// The range always comes from the first worksheet of the reloaded workbook.
-				return SrcRangeArea.GetRange(Workbook.Worksheets[0]).Range;
+				// The range comes from the source worksheet of the reloaded workbook.
+				return SrcRangeArea.GetRange(Workbook.Worksheets[SrcSheetIndex]).Range;
 			}
 			return null;
 		}
@@ -43,6 +44,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 			}
 			AsposeRange AsposeRange = new AsposeRange(Value);
 			SrcRangeArea = AsposeRange.CellArea;
+			SrcSheetIndex = Value.Worksheet.Index;
 			SrcRangeStream = new MemoryStream();
 			// The whole workbook is saved, not only the range; SrcRangeArea locates the range
 			// inside it.
