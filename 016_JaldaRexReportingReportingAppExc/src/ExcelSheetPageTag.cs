@@ -55,15 +55,15 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
             if (FInited && (FSheetTag.SheetEntity.MatchedIndex > -1))
             {
                 FOriginalName = FSheetTag.Sheet.Name;
-                // The placeholder is first swapped for a GUID, so the later "{0}" escaping cannot
+                // The placeholder is first swapped for a GUID, so the later brace escaping cannot
                 // touch the slot that the value goes into.
                 FOriginalName = FOriginalName.Remove(FSheetTag.SheetEntity.MatchedIndex, FSheetTag.SheetEntity.MatchedText.Length);
                 string IndexGuid = Guid.NewGuid().ToString();
                 FOriginalName = FOriginalName.Insert(FSheetTag.SheetEntity.MatchedIndex, IndexGuid);
-                // A literal "{0}" already present in the sheet name is turned into "{_0_}" so
-                // String.Format does not fill it too. For example "Sales {0} [P]", with [P]
-                // matched, becomes "Sales {_0_} {0}".
-                FOriginalName = FOriginalName.Replace("{0}", "{_0_}");
+                // Braces already present in the sheet name are doubled so String.Format keeps
+                // them as text. For example "Sales {0} [P]", with [P] matched, becomes
+                // "Sales {{0}} {0}".
+                FOriginalName = FOriginalName.Replace("{", "{{").Replace("}", "}}");
                 FOriginalName = FOriginalName.Replace(IndexGuid, "{0}");
             }
             else FOriginalName = "";
