@@ -29,7 +29,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
             base.PrepareOutput(Output);
             // FInited needs both an assigned output range and a single value. The GUID path in
             // Produce runs even without a value.
-            FInited = (FSingleValue != null);
+            FInited = FInited && (FSingleValue != null);
 
             ExcelSheetEntity Entity = SheetEntity;
             if (Cell != null)
@@ -40,7 +40,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
                     // Embedded placeholders are marked with a GUID so their position survives row
                     // and column shifts until Produce runs. A whole-cell match keeps its
                     // typed-value path.
-                    if (Entity.MatchedIndex > 1 || (Cell.Value.ToString() == Entity.MatchedText))
+                    if (Entity.MatchedIndex > 0 || (Cell.Value.ToString() == Entity.MatchedText))
                     {
                         Entity.MatchedIndex = Cell.Value.ToString().IndexOf(Entity.MatchedText, Entity.MatchedIndex);
                         if (Entity.MatchedIndex < 0)
