@@ -701,7 +701,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 			}
 			else
 			{
-				FCell.Assign(FFirstCell, 0, "");
+				FCell.Assign(FFirstCell, -1, "");
 			}			
             // When the first found cell holds no real placeholder, the search moves on so the
             // caller starts on a valid tag.
@@ -781,7 +781,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
                 {
                     return 0;
                 }
-                if (!UnknownExExtensions.UnknownSupports<IExcelTag>(x, out xcell) || !UnknownExExtensions.UnknownSupports<IExcelTag>(y, out ycell))
+                if (!UnknownExExtensions.UnknownSupports<IExcelTag>(x, out xcell) | !UnknownExExtensions.UnknownSupports<IExcelTag>(y, out ycell))
                 {
                     if (xcell != null)
                     {
