@@ -255,7 +255,7 @@ namespace JaldaRex.Reporting.CustomProperties {
 			/// untouched.
 			/// </summary>
 			public void Save() {
-				if (loaded) {
+				if (loaded && property.CanWrite) {
 					property.SetValue(owner, loadedValue, null);
 				}
 			}
@@ -339,8 +339,7 @@ namespace JaldaRex.Reporting.CustomProperties {
 			}
 			#region - IReadEntity -
 			public bool Readonly { get {
-				// Properties without a setter are reported as read-only. Save still calls SetValue
-				// on them if they were loaded.
+				// Properties without a setter are reported as read-only. Save does not write them.
 				return !property.CanWrite;
 			} }
 			
