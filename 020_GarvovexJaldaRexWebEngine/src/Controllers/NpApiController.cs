@@ -239,6 +239,15 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
                         if (report == null)
                             throw new HttpResponseException(request.CreateResponse(HttpStatusCode.InternalServerError, "Report not found."));
 
+                        try
+                        {
+                            _authorizationService.CheckAppPermission(report.App.Id, ActionSection.Report, ActionName.EditTemplate);
+                        }
+                        catch (Exception)
+                        {
+                            throw new HttpResponseException(HttpStatusCode.Forbidden);
+                        }
+
                         var entitiesAsXml = ExtractEntitiesXml(nsqPart);
                         _service.UpdateEntitiesXml(report, entitiesAsXml);
 
