@@ -26,9 +26,10 @@ namespace Garvovex.JaldaRex.WebEngine
 
             if (user != null)
             {
-                // GetZoneOrNull returns null for an unknown or null zone id, so a signed-in user
-                // with a bad Timezone yields null rather than UTC; callers must handle null.
-                return _dateTimeZoneProvider.GetZoneOrNull(user.Timezone);
+                // GetZoneOrNull returns null for an unknown zone id, so a signed-in user
+                // with a missing or bad Timezone falls back to UTC.
+                DateTimeZone zone = user.Timezone != null ? _dateTimeZoneProvider.GetZoneOrNull(user.Timezone) : null;
+                return zone ?? DateTimeZone.Utc;
             }
 
             return DateTimeZone.Utc;
