@@ -111,9 +111,15 @@ namespace Garvovex.JaldaRex.WebEngine
                     x.Service<Engine>(s =>
                     {
                         s.ConstructUsing(name => new Engine());
-                        s.WhenStarted(en => 
+                        s.WhenStarted((en, hc) => 
                         {
-                            Task.Factory.StartNew(() => en.Start(innerArgs.ToArray())); 
+                            Task.Factory.StartNew(() => en.Start(innerArgs.ToArray()))
+                                .ContinueWith(t =>
+                                {
+                                    _log.Error("The service failed to start and will be stopped", t.Exception);
+                                    hc.Stop();
+                                }, TaskContinuationOptions.OnlyOnFaulted);
+                            return true;
                         });
                         
                         s.WhenStopped(en => en.Stop());

@@ -1,4 +1,4 @@
-// Stands in for Topshelf's HostFactory, HostConfigurator, ServiceConfigurator<T> and TopshelfExitCode:
+// Stands in for Topshelf's HostFactory, HostConfigurator, ServiceConfigurator<T>, HostControl and TopshelfExitCode:
 // the service runs as a console program until Ctrl-C or SIGTERM.
 using System;
 using System.Collections.Generic;
@@ -128,6 +128,8 @@ namespace Topshelf
             }
 
             var runner = _service();
+            var stop = stopSignal ?? WaitForConsoleStop();
+            runner.Control = new HostControl(() => ((EventWaitHandle)stop).Set());
             Log.Info($"Starting {DisplayName ?? ServiceName}");
             try
             {
@@ -140,7 +142,7 @@ namespace Topshelf
             }
 
             Log.Info($"{ServiceName} is running; press Ctrl-C to stop");
-            (stopSignal ?? WaitForConsoleStop()).WaitOne();
+            stop.WaitOne();
 
             Log.Info($"Stopping {ServiceName}");
             try
@@ -194,11 +196,12 @@ namespace Topshelf
     public class ServiceConfigurator<T> where T : class
     {
         private Func<string, T> _factory;
-        private Action<T> _started;
+        private Func<T, HostControl, bool> _started;
         private Action<T> _stopped;
 
         public void ConstructUsing(Func<string, T> factory) => _factory = factory;
-        public void WhenStarted(Action<T> started) => _started = started;
+        public void WhenStarted(Action<T> started) => _started = (service, control) => { started(service); return true; };
+        public void WhenStarted(Func<T, HostControl, bool> started) => _started = started;
         public void WhenStopped(Action<T> stopped) => _stopped = stopped;
 
         internal ServiceRunner CreateRunner(string serviceName)
@@ -206,8 +209,14 @@ namespace Topshelf
             if (_factory == null)
                 throw new InvalidOperationException("ConstructUsing was not called");
             T service = null;
-            return new ServiceRunner(
-                () => { service = _factory(serviceName); _started?.Invoke(service); },
+            ServiceRunner runner = null;
+            return runner = new ServiceRunner(
+                () =>
+                {
+                    service = _factory(serviceName);
+                    if (_started != null && !_started(service, runner.Control))
+                        throw new InvalidOperationException("The service refused to start");
+                },
                 () => _stopped?.Invoke(service));
         }
     }
@@ -216,12 +225,23 @@ namespace Topshelf
     {
         public readonly Action Start;
         public readonly Action Stop;
+        public HostControl Control;
 
         public ServiceRunner(Action start, Action stop)
         {
             Start = start;
             Stop = stop;
         }
+    }
+
+    /// <summary>Lets a started service stop its host.</summary>
+    public class HostControl
+    {
+        private readonly Action _stop;
+
+        internal HostControl(Action stop) => _stop = stop;
+
+        public void Stop() => _stop();
     }
 
     /// <summary>Host messages: the console until UseLog4Net hands them to log4net.</summary>
