@@ -86,13 +86,13 @@ namespace Garvovex.JaldaRex.WebEngine.Model.API
         }
 
         /// <summary>
-        /// Serialized through StringEnumConverter, so JSON carries the enum member name, not its
-        /// number. The listed codes only document the API; the UserLocale member names must match
-        /// them or reads and writes will disagree with the description.
+        /// Serialized through StringEnumConverter, so JSON carries the camel-cased enum member name,
+        /// not its number. The listed codes only document the API; the UserLocale member names must
+        /// match them, ignoring case, or reads and writes will disagree with the description.
         /// </summary>
         [SwaggerProperty("The locale of the user.")]
         [SwaggerEnum(new[] { "de", "en", "es", "fr", "it", "pt", "zh", "ja" })]
-        [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
+        [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter), true)]
         public UserLocale Locale
         {
             get => locale;
