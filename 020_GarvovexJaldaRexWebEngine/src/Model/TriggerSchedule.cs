@@ -59,12 +59,12 @@ namespace Garvovex.JaldaRex.WebEngine.Model
         public TriggerScheduleType TriggerScheduleType { get { return _triggerScheduleType; } set { _triggerScheduleType = value; } }
 
         /// <summary>
-        /// The check reads the stored field, not the incoming value. The default is 1, so the check
-        /// passes and any value, including null, zero or a negative number, is stored.
+        /// The check reads the incoming value. A null value passes because lifted comparisons
+        /// with null are false.
         /// </summary>
-        public int? DailyPeriod { get { return _dailyPeriod; } set { if (_dailyPeriod < 1) throw new ArgumentOutOfRangeException("Period must be greater or equals than 1"); _dailyPeriod = value; } }
+        public int? DailyPeriod { get { return _dailyPeriod; } set { if (value < 1) throw new ArgumentOutOfRangeException("Period must be greater or equals than 1"); _dailyPeriod = value; } }
 
-        public int? WeeklyPeriod { get { return _weeklyPeriod; } set { if (_weeklyPeriod < 1) throw new ArgumentOutOfRangeException("Period must be greater or equals than 1"); _weeklyPeriod = value; } }
+        public int? WeeklyPeriod { get { return _weeklyPeriod; } set { if (value < 1) throw new ArgumentOutOfRangeException("Period must be greater or equals than 1"); _weeklyPeriod = value; } }
         /// <summary>
         /// Weekday flags are independent. Any combination, including none, can be stored.
         /// </summary>
@@ -76,7 +76,7 @@ namespace Garvovex.JaldaRex.WebEngine.Model
         public bool Saturday { get { return _saturday; } set { _saturday = value; } }
         public bool Sunday { get { return _sunday; } set { _sunday = value; } }
 
-        public int? MonthlyPeriod { get { return _monthlyPeriod; } set { if (_monthlyPeriod < 1) throw new ArgumentOutOfRangeException("Period must be greater or equals than 1"); _monthlyPeriod = value; } }
+        public int? MonthlyPeriod { get { return _monthlyPeriod; } set { if (value < 1) throw new ArgumentOutOfRangeException("Period must be greater or equals than 1"); _monthlyPeriod = value; } }
         /// <summary>
         /// Only 1..31 is accepted, whatever the month. Day 31 is not matched against month length
         /// here. A null value passes the check because lifted comparisons with null are false.
@@ -85,7 +85,7 @@ namespace Garvovex.JaldaRex.WebEngine.Model
         public OrdinalDayOfMonthType MonthlyOrdinalDayOfMonth { get { return _monthlyOrdinalDayOfMonth; } set { _monthlyOrdinalDayOfMonth = value; } }
         public DayOfWeekType MonthlyDayOfWeek { get { return _monthlyDayOfWeek; } set { _monthlyDayOfWeek = value; } }
 
-        public int? YearlyPeriod { get { return _yearlyPeriod; } set { if (_yearlyPeriod < 1) throw new ArgumentOutOfRangeException("Period must be greater or equals than 1"); _yearlyPeriod = value; } }
+        public int? YearlyPeriod { get { return _yearlyPeriod; } set { if (value < 1) throw new ArgumentOutOfRangeException("Period must be greater or equals than 1"); _yearlyPeriod = value; } }
         /// <summary>
         /// Same 1..31 rule as MonthlyDay. The pairing with YearlyMonth is not checked, so month 2
         /// with day 31 is accepted.
