@@ -520,6 +520,7 @@ namespace Garvovex.JaldaRex.WebEngine.Utils
                                 // The sheet is first rendered at 300 dpi into memory and then
                                 // drawn down to the target size with bicubic interpolation.
                                 renderer.ToImage(0, stream);
+                                stream.Position = 0;
 
                                 using (var img = System.Drawing.Image.FromStream(stream))
                                 {
