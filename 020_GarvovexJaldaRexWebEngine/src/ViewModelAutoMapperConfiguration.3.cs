@@ -404,8 +404,10 @@ namespace Garvovex.JaldaRex.WebEngine
                     {
                         IsNumeric = f.Type == "number",
                         Evaluate = f.Type == "expression",
-                        RangeType = (FilterFieldValue.RangeOption)
-                            Enum.Parse(typeof(FilterFieldValue.RangeOption), f.ValueRangeOptions),
+                        RangeType = f.ValueRangeOptions != null
+                            ? (FilterFieldValue.RangeOption)
+                                Enum.Parse(typeof(FilterFieldValue.RangeOption), f.ValueRangeOptions)
+                            : FilterFieldValue.RangeOption.None,
                         RangeArgument = f.ValueRangeArgument,
                         SearchText = f.SearchText,
                         SearchTextType = f.SearchTextType != null
@@ -421,8 +423,10 @@ namespace Garvovex.JaldaRex.WebEngine
                         user = dest,
                         Name = f.Name,
                         FieldName = f.FieldName,
-                        RangeType = (FilterFieldValue.RangeOption)
-                            Enum.Parse(typeof(FilterFieldValue.RangeOption), f.ValueRangeOptions),
+                        RangeType = f.ValueRangeOptions != null
+                            ? (FilterFieldValue.RangeOption)
+                                Enum.Parse(typeof(FilterFieldValue.RangeOption), f.ValueRangeOptions)
+                            : FilterFieldValue.RangeOption.None,
                         RangeArgument = f.ValueRangeArgument,
                         SearchText = f.SearchText,
                         SearchTextType = f.SearchTextType != null
