@@ -87,10 +87,9 @@ namespace Garvovex.JaldaRex.WebEngine
             List<string> argsList = args.ToList();
             foreach (string key in _configValues)
             {
-                // The check is a substring match on the whole argument, so a key that appears
-                // inside any argument, value or longer name, counts as given and its config value
-                // is skipped.
-                if (!args.Any(s => s.Contains(key)))
+                // The key counts as given only when an argument is exactly "--key" or starts with
+                // "--key=", and then its config value is skipped.
+                if (!args.Any(s => s == "--" + key || s.StartsWith("--" + key + "=", StringComparison.Ordinal)))
                 {
                     argsList.Add("--" + key);
                     // Every config value is passed as a separate argument after its key, so the
