@@ -88,11 +88,11 @@ namespace Telmerio.NET.Converters
         }
 
         /// <summary>
-        /// The date format is cloned because the current culture's DateTimeFormatInfo is normally
-        /// read-only and the property setters write to it. The number format is stored as returned.
+        /// The date and number formats are cloned because the current culture's format objects are
+        /// normally read-only and the property setters write to them.
         /// </summary>
         public ConverterInfo()
-            : this((DateTimeFormatInfo)Thread.CurrentThread.CurrentCulture.DateTimeFormat.Clone(), Thread.CurrentThread.CurrentCulture.NumberFormat)
+            : this((DateTimeFormatInfo)Thread.CurrentThread.CurrentCulture.DateTimeFormat.Clone(), (NumberFormatInfo)Thread.CurrentThread.CurrentCulture.NumberFormat.Clone())
         {
         }
 
@@ -285,11 +285,12 @@ namespace Telmerio.NET.Converters
         }
 
         /// <summary>
-        /// Every setter calls this. It only raises flags, so the costly ranking is put off until a
-        /// provider, hash or customization is next requested.
+        /// Every setter calls this. It raises flags and drops the single matching culture, so the
+        /// costly ranking is put off until a provider, hash or customization is next requested.
         /// </summary>
         private void ResetValidCultures()
         {
+            singleCulture = null;
             mustRefreshValidCultures = true;
             mustRefreshPossibleCultures = true;
             mustRefreshFormatProviders = true;
@@ -341,7 +342,7 @@ namespace Telmerio.NET.Converters
                 // candidates.
                 IFormatProvider provider = (IFormatProvider)singleCulture ?? this;
                 formatProviders = (new IFormatProvider[] {provider})
-                                      .AsParallel().Union(PossibleCultures.Where(c => !c.Equals(singleCulture)).Cast<IFormatProvider>());
+                                      .AsParallel().AsOrdered().Union(PossibleCultures.Where(c => !c.Equals(singleCulture)).Cast<IFormatProvider>());
                 mustRefreshFormatProviders = false;
                 return formatProviders;
             }
