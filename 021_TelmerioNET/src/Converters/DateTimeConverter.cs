@@ -12,8 +12,8 @@ namespace Telmerio.NET.Converters
     public class DateTimeConverter : MarshalByRefObject, IDateTimeConverter
     {
         /// <summary>
-        /// Shared by all instances and keyed only by markers plus raw format, so the first instance
-        /// to compile a format fixes its escaping and replacements for every later instance.
+        /// Shared by all instances and keyed by markers plus the escaped and replaced format, so
+        /// instances share a converter only when their settings compile to the same format.
         /// </summary>
         private static Dictionary<string, DateTimeFormatConverter> formatConverters = new Dictionary<string, DateTimeFormatConverter>();
 
@@ -33,8 +33,8 @@ namespace Telmerio.NET.Converters
         private string optionalPartEnd = "]";
 
         /// <summary>
-        /// Keyed by text, markers plus format, and the info object's hash code; a null info maps to
-        /// 0.
+        /// Keyed by text, markers plus format, and 0; only parses without an info object are
+        /// cached.
         /// </summary>
         ConverterCache<Tuple<string, string, int>, Tuple<bool, DateTime>> resultCache = new ConverterCache<Tuple<string, string, int>, Tuple<bool, DateTime>>();
 
@@ -46,6 +46,7 @@ namespace Telmerio.NET.Converters
         private void ResetLocalConverters()
         {
             localConverters = new Dictionary<string, DateTimeFormatConverter>();
+            resultCache = new ConverterCache<Tuple<string, string, int>, Tuple<bool, DateTime>>();
         }
 
         /// <summary>
@@ -54,7 +55,8 @@ namespace Telmerio.NET.Converters
         private bool AddResultToCache(Tuple<string, string, int> key, DateTimeFormatConverter converter, IDateTimeConverterInfo dateTimeConverterInfo, out DateTime Result)
         {
             bool re = converter.TryStringToDateTime(key.Item1, dateTimeConverterInfo, out Result);
-            resultCache.AddResult(key, Tuple.Create(re, Result));
+            if (dateTimeConverterInfo == null)
+                resultCache.AddResult(key, Tuple.Create(re, Result));
             return re;
         }
 
@@ -68,7 +70,7 @@ namespace Telmerio.NET.Converters
                                             : Tuple.Create(Text, key1, 0);
 
             Tuple<bool, DateTime> cached;
-            if (resultCache.TryGetCachedResult(key, out cached))
+            if (ConverterInfo == null && resultCache.TryGetCachedResult(key, out cached))
             {
                 Result = cached.Item2;
                 return cached.Item1;
@@ -76,13 +78,6 @@ namespace Telmerio.NET.Converters
 
             if (localConverters.TryGetValue(key1, out DateTimeFormatConverter converter))
             {
-                return AddResultToCache(key, converter, ConverterInfo, out Result);
-            }
-            else if (formatConverters.TryGetValue(key1, out converter))
-            {
-                // Found in the shared table but not the local one: adopt it without recompiling.
-                localConverters.Add(key1, converter);
-
                 return AddResultToCache(key, converter, ConverterInfo, out Result);
             }
 
@@ -121,22 +116,28 @@ namespace Telmerio.NET.Converters
             // text.
             Format = replace(Format);
 
-            converter = new DateTimeFormatConverter(Format, OptionalPartStart, OptionalPartEnd);
-            // Dictionary.Add throws if another instance already added this key, since the shared
-            // table was not checked again after the local miss.
-            formatConverters.Add(key1, converter);
+            string key2 = OptionalPartStart.ToString() + OptionalPartEnd.ToString() + Format;
+            lock (formatConverters)
+            {
+                // Found in the shared table but not the local one: adopt it without recompiling.
+                if (!formatConverters.TryGetValue(key2, out converter))
+                {
+                    converter = new DateTimeFormatConverter(Format, OptionalPartStart, OptionalPartEnd);
+                    formatConverters.Add(key2, converter);
+                }
+            }
             localConverters.Add(key1, converter);
             return AddResultToCache(key, converter, ConverterInfo, out Result);
         }
 
         /// <summary>
-        /// Chains onto earlier replacements; each runs on the result of the ones before it. Affects
-        /// only formats compiled after the call.
+        /// Chains onto earlier replacements; each runs on the result of the ones before it.
         /// </summary>
         public DateTimeConverter Replace(char From, char To)
         {
             Func<string, string> prereplace = replace;
             replace = (i) => prereplace(i).Replace(From, To);
+            ResetLocalConverters();
 
             return this;
         }
@@ -145,6 +146,7 @@ namespace Telmerio.NET.Converters
         {
             Func<string, string> prereplace = replace;
             replace = (i) => prereplace(i).Replace(From, To);
+            ResetLocalConverters();
 
             return this;
         }
@@ -330,6 +332,7 @@ namespace Telmerio.NET.Converters
             {
                 Result = DateTime.MinValue;
 
+                lock (formats)
                 for (int i = 0; i < formats.Length; i++)
                 {
                     // Passing an info that is not an IFormatProvider gives null, so the current
