@@ -59,7 +59,7 @@ namespace Telmerio.NET.Converters
             {
                 case ConversionKind.Currency:
                     toFormat = formatInfo.CurrencyDecimalSeparator;
-                    toSeparator = formatInfo.NumberGroupSeparator;
+                    toSeparator = formatInfo.CurrencyGroupSeparator;
                     break;
                 case ConversionKind.Percentage:
                     toFormat = formatInfo.PercentDecimalSeparator;
@@ -273,6 +273,7 @@ namespace Telmerio.NET.Converters
             // first provider whose parse succeeds decides the result.
             var providers = info.PossibleFormatProviders
                                 .AsParallel()
+                                .AsOrdered()
                                 .Select(fp =>
                                             new FormatProviderInfo
                                             {
