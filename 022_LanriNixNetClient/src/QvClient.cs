@@ -1371,12 +1371,19 @@ namespace LanriNix.NetClient
 
             m_Comm.Blocking = true;
             at = 0;
-            m_Comm.ReceiveTimeout = 1000 * m_Timeout;
+            int limit = Math.Max(1, (int)(1000 * (timeout >= 0 ? timeout : m_Timeout)));
+            m_Comm.ReceiveTimeout = m_WaitForEver ? -1 : limit;
             timer = DateTime.UtcNow;
 
             while (true)
             {
                 read = m_Comm.Receive(buffer, at, need - at, SocketFlags.None, out error);
+
+                if ((error == SocketError.TimedOut || error == SocketError.WouldBlock && read == 0) && at == 0 && timeout >= 0)
+                {
+                    m_Comm.Blocking = false;
+                    return false;
+                }
 
                 if (error == SocketError.Success || error == SocketError.WouldBlock)
                 {
@@ -1406,7 +1413,12 @@ namespace LanriNix.NetClient
                     break;
                 }
 
-                int remain = 1000*m_Timeout - (int)(DateTime.UtcNow - timer).TotalMilliseconds;
+                if (m_WaitForEver)
+                {
+                    continue;
+                }
+
+                int remain = limit - (int)(DateTime.UtcNow - timer).TotalMilliseconds;
 
                 if (remain <= 0)
                 {
@@ -1629,7 +1641,7 @@ namespace LanriNix.NetClient
 
         private Call Recieve()
         {
-            int size = GetMessageSizeFromSocket(-1);
+            int size = GetMessageSizeFromSocket(m_Timeout);
 
             if (size == -1)
             {
@@ -1881,10 +1893,10 @@ namespace LanriNix.NetClient
                     throw new Exception("Message not complete");
                 }
 
+                m_Owner.Remember(this);
+
                 m_Owner.SendMessageOnSocket(packet);
                 packet = null;
-
-                m_Owner.Remember(this);
             }
 
             internal UInt32 SeqNo
