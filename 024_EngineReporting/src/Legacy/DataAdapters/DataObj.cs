@@ -81,12 +81,13 @@ namespace Engine.Reporting.Legacy.DataAdapters
                 .ToDictionary(parentg => parentg.Key, parentg => new Nodes(parentg, parentg.SelectMany(parent => parent.Children)));
 
             // Parents whose content step type has no entry yet get a fresh node for that type, so
-            // a query for the step type can still be answered; two parents sharing such a type
-            // would make ToDictionary throw.
+            // a query for the step type can still be answered; parents sharing such a type are
+            // grouped into one entry.
             foreach (var contentStepDataNodes in parents
                          .Where(p => p.ContentStepNodeType != null && !_dataNodes.ContainsKey(p.ContentStepNodeType))
                          .Select(p => new DataNode(p.Settings, p.ContentStepNodeType))
-                         .ToDictionary(node => node.ContentNodeType, node => new Nodes(new[] { node }, node.Children)))
+                         .GroupBy(node => node.ContentNodeType)
+                         .ToDictionary(nodeg => nodeg.Key, nodeg => new Nodes(nodeg, nodeg.SelectMany(node => node.Children))))
             {
                 _dataNodes.Add(contentStepDataNodes.Key, contentStepDataNodes.Value);
             }
