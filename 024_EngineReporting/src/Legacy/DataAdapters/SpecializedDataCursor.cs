@@ -36,12 +36,15 @@ namespace Engine.Reporting.Legacy.DataAdapters {
             // Snapshot the entries so the dictionary can be assigned to while iterating.
             var levels = _levels.ToArray();
             foreach (var level in levels) {
-                // Each level is rebuilt from the surviving nodes and regrouped by direct parent,
-                // so a level whose nodes were all filtered out stays with an empty map.
+                // Each level is rebuilt from the surviving nodes and regrouped by their nearest
+                // ancestor-or-self among the parent cursor's steps, so a level whose nodes were all
+                // filtered out stays with an empty map.
                 _levels[level.Key] =
                     AllNodes
                         .Intersect(level.Value.Values.SelectMany())
-                        .GroupBy(child => (IContentStepNode)child.Parent)
+                        .GroupBy(child =>
+                            (IContentStepNode)((ContentNode)child).N().Y(p => p.Parent.N()).FirstOrDefault(p =>
+                                p is IContentStepNode s && level.Key.Contains(s)))
                         .ToDictionary(g => g.Key, g => g.ToArray());
             }
         }
