@@ -152,7 +152,10 @@ namespace Engine.Reporting.Legacy.TemplateAdapters
 
         void ITemplate.EndProduce()
         {
-            Interlocked.Decrement(ref _producingLock);
+            if (Interlocked.Decrement(ref _producingLock) == 0)
+            {
+                _template = null;
+            }
         }
 
         string ITemplate.TemplateFile
