@@ -48,7 +48,7 @@ namespace Engine.Reporting.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document.
+        ///   Looks up a localized string similar to Document {0}.
         /// </summary>
         internal static string FileFormatDocumentPrefix {
             get {
@@ -57,7 +57,7 @@ namespace Engine.Reporting.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to File.
+        ///   Looks up a localized string similar to File {0}.
         /// </summary>
         internal static string FileFormatFilePrefix {
             get {

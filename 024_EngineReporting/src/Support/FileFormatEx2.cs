@@ -81,9 +81,9 @@ namespace Engine.Reporting.Support
 				switch (this.Kind)	// Kind might be All so as first create Name and adjust it to Kind again 
 				{
 				case FileFormatKind.File:
-					return string.Format(Resources.FileFormatFilePrefix);
+					return string.Format(Resources.FileFormatFilePrefix, name);
 				case FileFormatKind.Document:
-					return string.Format(Resources.FileFormatDocumentPrefix);
+					return string.Format(Resources.FileFormatDocumentPrefix, name);
 				default:
 					return name;
 				}
