@@ -39,7 +39,7 @@ namespace Engine.Reporting.Support
             {
                 return r;
             }
-            return this._properties.UnknownIs(IID);
+            return this._properties.UnknownIs(IID) || this._propertyValueList.UnknownIs(IID);
         }
 
         bool IUnknownEx.SupportExx(Guid IID, out object ppvObject)
@@ -49,7 +49,7 @@ namespace Engine.Reporting.Support
             {
                 return r;
             }
-            return this._properties.UnknownSupports(IID, out ppvObject);
+            return this._properties.UnknownSupports(IID, out ppvObject) || this._propertyValueList.UnknownSupports(IID, out ppvObject);
         }
 
         IFileFormatPropertiesClonable IFileFormatPropertiesClonable.Clone()
