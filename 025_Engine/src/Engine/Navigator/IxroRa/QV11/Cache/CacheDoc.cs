@@ -295,8 +295,8 @@ namespace Engine.Navigator.IxroRa.QV11.Cache
                 var fxn = _Expression.TrimStart('=').Trim();
                 if (fxn.Equals("computername()", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    var uri = new Uri(filename);
-                    if (uri.Scheme == "qvp")
+                    Uri uri;
+                    if (Uri.TryCreate(filename, UriKind.Absolute, out uri) && uri.Scheme == "qvp")
                         return uri.Host;
                     return Environment.MachineName;
                 }
