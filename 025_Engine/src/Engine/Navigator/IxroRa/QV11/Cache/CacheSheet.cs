@@ -135,7 +135,7 @@ namespace Engine.Navigator.IxroRa.QV11.Cache {
         }
         bool Sheet.ExportBitmapToFile(string _FileName, bool _DrawBackground) {
             // The canvas size is the right-most and bottom-most edge over all child rectangles.
-            // With no children both stay 0, and new Bitmap(0, 0) throws ArgumentException.
+            // With no children both stay 0; the scaled extent is kept at least 1 pixel.
             var x = 0; var y = 0;
             var children = properties.SheetProperties.ChildObjects;
             for (var i = 0; i < children.Length; i++) {
@@ -144,7 +144,7 @@ namespace Engine.Navigator.IxroRa.QV11.Cache {
             }
             // Scales layout units down by 3.125, rounding to the nearest integer. For example, an
             // extent of 1000 x 625 becomes 320 x 200.
-            x = (int)Math.Round(x / 3.125); y = (int)Math.Round(y / 3.125);
+            x = Math.Max(1, (int)Math.Round(x / 3.125)); y = Math.Max(1, (int)Math.Round(y / 3.125));
 
             // The placeholder is drawn square, with its side set by the shorter canvas dimension.
             var size = (x > y) ? y : x;
