@@ -207,17 +207,34 @@ namespace Engine.Navigator.IxroRa.QV11.ClusterAPI
 
 		~QmsServer()
         {
-            // Runs Dispose from the finalizer.
-            Dispose();
+            // Runs the release path from the finalizer without touching the managed client.
+            Dispose(false);
         }
 
         public void Dispose()
         {
+            Dispose(true);
+        }
+
+        private void Dispose(bool disposing)
+        {
+            if (!disposing) return;
             // Exchange makes Dispose idempotent and thread-safe: only the first caller sees a
             // non-null client and closes it.
             var client = Interlocked.Exchange(ref _qmsClient, null);
             if (client == null) return;
-            client.Close();
+            try
+            {
+                client.Close();
+            }
+            catch (CommunicationException)
+            {
+                client.Abort();
+            }
+            catch (TimeoutException)
+            {
+                client.Abort();
+            }
             GC.SuppressFinalize(this);
         }
 
