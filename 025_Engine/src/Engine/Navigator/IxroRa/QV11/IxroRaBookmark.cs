@@ -100,8 +100,8 @@ namespace Engine.Navigator.IxroRa.QV11
 			// Each key is resolved to a document variable on first use of the property, not at
 			// construction.
 			_variableValues = IxroRaCachingProperty.New(infoText, cache => (cache == null) ? null : cache.ToDictionary(kv => Document.GetVariable(kv.Key), kv => kv.Value));
-			// RequireClearSelections is read from ApplyAdditive as it stands, without negation.
-			_requireClearSelections = IxroRaCachingProperty.New(() => _bookmark.ApplyAdditive);
+			// RequireClearSelections is the negation of ApplyAdditive.
+			_requireClearSelections = IxroRaCachingProperty.New(() => !_bookmark.ApplyAdditive);
 		}
 
 		public IxroRaBookmark(IxroRaDocument ixroRaDocument, bool isCurrent, IBookmark bookmark):
