@@ -288,7 +288,7 @@ namespace Engine.Navigator.IxroRa.QV11
             private readonly Action<DiagnoseResponseMessage.EngineLog> _sendResponse;
 
             private readonly Func<IxroRaConnectionString.LocalAndServerBuilder> _localAndServerBuilderFactory;
-            private readonly object _syncLog = new object();
+            private object _syncLog = new object();
 
             public Diagnoser(
                 IxroRaConnectionString connectionString,
@@ -452,7 +452,7 @@ namespace Engine.Navigator.IxroRa.QV11
                     // Each engine gets its own Diagnoser and its own EngineLog, so engines never
                     // write to a shared log directly. They report only through serverSendResponse,
                     // which merges into _log under _syncLog.
-                    var serverDiagnoser = new Diagnoser(localAndServerBuilder.GetConnectionString(), logs[i], serverSendResponse, _localAndServerBuilderFactory);
+                    var serverDiagnoser = new Diagnoser(localAndServerBuilder.GetConnectionString(), logs[i], serverSendResponse, _localAndServerBuilderFactory) { _syncLog = this._syncLog };
                     return Task.Factory.StartNew(() =>
                     {
                         try
