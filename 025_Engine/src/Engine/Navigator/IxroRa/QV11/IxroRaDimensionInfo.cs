@@ -153,7 +153,7 @@ namespace Engine.Navigator.IxroRa.QV11
 						_fields.EnableCondition = GarvovexHelper<IxroRaCommonHelper>.Default.DollarExpansion(enableCondition.Expression, true);
 						// Only the result of evaluating the condition decides this. The expression
 						// is stored after dollar expansion.
-						_fields.GetCurrentEnable = (doc) => object.Equals(doc.Evaluate(_fields.EnableCondition).Value, 0D);
+						_fields.GetCurrentEnable = (doc) => !object.Equals(doc.Evaluate(_fields.EnableCondition).Value, 0D);
 						break;
 					default:
 						throw new ArgumentOutOfRangeException("INPChartDimensionDataDef.EnableCondition.Type");
@@ -178,7 +178,7 @@ namespace Engine.Navigator.IxroRa.QV11
 					case CondExDefType.Conditional:
 						_fields.IsVisibleConditional = true;
 						_fields.VisibleCondition = GarvovexHelper<IxroRaCommonHelper>.Default.DollarExpansion(show.Expression, true);
-						_fields.GetCurrentVisible = (doc) => object.Equals(doc.Evaluate(_fields.VisibleCondition).Value, 0D);
+						_fields.GetCurrentVisible = (doc) => !object.Equals(doc.Evaluate(_fields.VisibleCondition).Value, 0D);
 						break;
 					default:
 						throw new ArgumentOutOfRangeException("INPChartDimensionDataDef.Show.Type");
