@@ -235,7 +235,6 @@ namespace Engine.Navigator.IxroRa.QV11
         foreach (DirectoryInfo di2 in di.GetDirectories())
         {
           rmDir(di2.FullName);
-          di2.Delete();
         }
 
         di.Delete();
@@ -1950,6 +1949,8 @@ namespace Engine.Navigator.IxroRa.QV11
           _doc.Document.RecallDocBookmarkById(bookmark.IxroRaObjectId);
           UpdateCurrentFilterSequence((current) => bookmark.FilterSequence); // Simple replace because we just reset defaults
           break;
+        case IxroRaObjectLocation.Synthetic:
+          break;
         default:
           throw ExceptionManager.BookmarkIsNotSupported(bookmark);
       }
@@ -2034,7 +2035,7 @@ namespace Engine.Navigator.IxroRa.QV11
       string cacheDir = CacheProducer.getTempDir();
 
       // The full name of the Qvw file to be cache in Server. It may be local or UNC file
-      CacheProducer cacheProducer = new CacheProducer(tempDir, cacheDir, _qvPath.Value, _doc.Document);
+      CacheProducer cacheProducer = new CacheProducer(tempDir, cacheDir, _doc.Filename, _doc.Document);
 
       string cacheFileName = cacheProducer.CreateFile();
 
