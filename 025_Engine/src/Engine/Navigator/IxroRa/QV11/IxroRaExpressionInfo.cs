@@ -58,7 +58,7 @@ namespace Engine.Navigator.IxroRa.QV11
 						: null;
 					// Captures the local label after the fallback, so the delegate never reads the
 					// original empty label.
-					_fields.GetCurrentHeader = _fields.IsHeaderCalculated ? (doc) => doc.Evaluate(label).DisplayValue : doc => label;
+					_fields.GetCurrentHeader = _fields.IsHeaderCalculated ? (doc) => doc.Evaluate(_fields.HeaderExpression).DisplayValue : doc => label;
 				}
 				#endregion
 				#region Enable part
@@ -72,7 +72,7 @@ namespace Engine.Navigator.IxroRa.QV11
 					if (_fields.IsEnableConditional)
 					{
 						_fields.EnableCondition = GarvovexHelper<IxroRaCommonHelper>.Default.DollarExpansion(ec.Expression, true);
-						_fields.GetCurrentEnable = (doc) => object.Equals(doc.Evaluate(_fields.EnableCondition).Value, 0D);
+						_fields.GetCurrentEnable = (doc) => !object.Equals(doc.Evaluate(_fields.EnableCondition).Value, 0D);
 					}
 					else
 					{
@@ -112,7 +112,7 @@ namespace Engine.Navigator.IxroRa.QV11
 								case CondExDefType.Conditional:
 									_fields.IsVisibleConditional = true;
 									_fields.VisibleCondition = GarvovexHelper<IxroRaCommonHelper>.Default.DollarExpansion(show.Expression, true);
-									_fields.GetCurrentVisible = (doc) => object.Equals(doc.Evaluate(_fields.VisibleCondition).Value, 0D);
+									_fields.GetCurrentVisible = (doc) => !object.Equals(doc.Evaluate(_fields.VisibleCondition).Value, 0D);
 									break;
 							}
 						}
