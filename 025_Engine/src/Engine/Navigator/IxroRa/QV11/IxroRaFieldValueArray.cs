@@ -307,7 +307,7 @@ namespace Engine.Navigator.IxroRa.QV11 {
                 Monitor.Enter(sync = _syncs[chunk%_syncs.Length], ref lockTaken);
                 // Checked again under the lock because another thread may have filled this page
                 // while this one waited.
-                if (values[chunk] == null)
+                if ((currentChunk = values[chunk]) == null)
                 {
                     currentChunk = values[chunk] = _getPage(chunk);
                 }
