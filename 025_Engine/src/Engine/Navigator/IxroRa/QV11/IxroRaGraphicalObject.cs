@@ -238,11 +238,11 @@ namespace Engine.Navigator.IxroRa.QV11
 						{
 							using (var g = Graphics.FromImage(newImage))
 							{
-								// The plain Bicubic mode is used after ReverseAntialias has run.
-								g.InterpolationMode = isReduce ? InterpolationMode.Bicubic : InterpolationMode.HighQualityBicubic;
+								// The HighQualityBicubic mode is used after ReverseAntialias has run.
+								g.InterpolationMode = isReduce ? InterpolationMode.HighQualityBicubic : InterpolationMode.Bicubic;
 								g.CompositingQuality = CompositingQuality.HighQuality;
 								g.SmoothingMode = SmoothingMode.HighQuality;
-								g.DrawImage(oldImage, new Rectangle(0, 0, newWidth, newHeight));
+								g.DrawImage(actualImage, new Rectangle(0, 0, newWidth, newHeight));
 							}
 						}
 						newImage.SetResolution(requestedDpi, requestedDpi);
