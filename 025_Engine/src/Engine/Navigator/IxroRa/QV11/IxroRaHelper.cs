@@ -186,6 +186,8 @@ namespace Engine.Navigator.IxroRa.QV11
             if (asString)
             {
                 var ast = ToIxroRaString(expression);
+                ast = ast.StartsWith("'") ? ast : "''&" + ast;
+                ast = ast.EndsWith("'") ? ast : ast + "&''";
                 // Swaps the outer literal quotes for chr(39) so that the dollar expansion produces
                 // a quoted string.
                 ast = "chr(39)&" + ast.Substring(1, ast.Length - 2) + "&chr(39)";
