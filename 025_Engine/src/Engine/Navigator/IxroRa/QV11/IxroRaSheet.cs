@@ -28,9 +28,8 @@ namespace Engine.Navigator.IxroRa.QV11
 
         public static string GetId(string id)
         {
-            // Sheet object ids use the 'O' prefix, unlike the sheet's own 'S' id passed to the
-            // base constructor.
-            return GetId('O', id);
+            // Sheet ids use the 'S' prefix, the same as the id passed to the base constructor.
+            return GetId('S', id);
         }
 
         public IxroRaSheet(IxroRaDocument ixroRaDocument, string sheetId, Sheet sheet)
