@@ -141,7 +141,7 @@ namespace Engine.Navigator.IxroRa.QV11
 
                     // （email等で）整数パターンであり、かつ長さ的に数値型として扱われる条件のテキストでは
                     // cell.IsNum に false が返り obtainedValues.Item1 に String.Empty が格納される場合がある。
-                    return null;
+                    return new IxroRaFieldValue(text);
                 }
 
                 // Non-empty text from a numeric cell keeps the cell's number alongside its text.
