@@ -513,6 +513,7 @@ namespace Engine.Navigator.IxroRa.QV11
 										{
 											pivotTableBox.SetProperties(modded);
 											System.IO.File.Move(renamedTempFile, System.IO.Path.Combine(path, fi.Name));
+											nobreak = true;
 										}
 										catch(Exception)
 										{
@@ -570,6 +571,7 @@ namespace Engine.Navigator.IxroRa.QV11
 										{
 											straightTableBox.SetProperties(moddedx);
 											System.IO.File.Move(renamedTempFile, System.IO.Path.Combine(path, fi.Name));
+											nobreak = true;
 										}
 										catch(Exception)
 										{
@@ -627,6 +629,7 @@ namespace Engine.Navigator.IxroRa.QV11
 										{
 											qvgraph.SetProperties(moddedxxx);
 											System.IO.File.Move(renamedTempFile, System.IO.Path.Combine(path, fi.Name));
+											nobreak = true;
 										}
 										catch(Exception)
 										{
