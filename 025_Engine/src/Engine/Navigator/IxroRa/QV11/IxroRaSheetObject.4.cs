@@ -124,8 +124,8 @@ namespace Engine.Navigator.IxroRa.QV11
             var matchingValues = groupedValues
                 .GroupJoin(
                     columnValues,
-                    rowValues => rowValues.Key.Item2.Value,
-                    fieldValue => (double) ((FilterFieldValue) fieldValue).Value,
+                    rowValues => (object) rowValues.Key.Item2.Value,
+                    fieldValue => ((FilterFieldValue) fieldValue).Value,
                     (rowValues, fieldValues) => new {rowValues, fieldValues = fieldValues.ToArray()}
                 );
 
