@@ -51,16 +51,20 @@ namespace Engine.Navigator.IxroRa.QV11
 				       select sheetObject);
 
 				// The index maps to the child at that position, and -1 means no active child.
-				// Writing an object stores its position among the non-null children, and a
+				// Writing an object stores its position among the container's child ids, and a
 				// negative index is written as 0.
 				_activeSheetObject = IxroRaCachingProperty.New(
 					() => SheetObject.GetProperties().SingleObjectActiveIndex,
-					index => index < 0 ? null : _sheetObjects.Value.ElementAt(index),
+					index =>
+					{
+						var childIds = _sheetObjects.PropertyCache.GetCache();
+						return index < 0 || index >= childIds.Length ? null : Document.GetSheetObject(childIds[index]);
+					},
 					sheetObj => sheetObj == null
 						? -1
-						: (from oi in _sheetObjects.Value.Select((o, i) => new {o, i})
+						: (from oi in _sheetObjects.PropertyCache.GetCache().Select((o, i) => new {o, i})
 						   where oi.o != null
-						   where oi.o.Id.Equals(sheetObj.Id, StringComparison.Ordinal)
+						   where oi.o.Equals(sheetObj.Id, StringComparison.Ordinal)
 						   select oi.i).First(),
 					index =>
 			        {
