@@ -36,7 +36,7 @@ namespace Engine.Navigator.IxroRa.QV11
                 {
                     // Reads the object stored by the base constructor and casts it back, so
                     // callers get the typed chart without casting themselves.
-                    return (TGraphBasics)base.SheetObject;
+                    return (TGraphBasics)(object)base.SheetObject;
                 }
             }
         }
