@@ -473,6 +473,9 @@ namespace Engine.Navigator.IxroRa.QV11.Resolvers.Contents
                         }
                     }
 
+                    if (newBook == null)
+                        return null;
+
                     using (var ms = new MemoryStream())
                     {
                         // The cache holds xlsx bytes rather than the workbook, so every hit gets
