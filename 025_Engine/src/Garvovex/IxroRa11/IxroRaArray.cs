@@ -115,12 +115,13 @@ namespace Garvovex.IxroRa11
 
         public void CopyTo(TItem[] array, int arrayIndex)
         {
-            // Fills the whole target array starting at position zero, reading source items from
-            // arrayIndex upward. For example, with arrayIndex 2 and an array of length 3, items 2,
-            // 3 and 4 are copied into slots 0, 1 and 2.
-            for (var index = 0; index < array.Length; index++)
+            // Copies every item, in order, into the target array starting at arrayIndex.
+            // For example, with arrayIndex 2 and three items, items 0, 1 and 2 are copied into
+            // slots 2, 3 and 4.
+            var count = Count;
+            for (var index = 0; index < count; index++)
             {
-                array[index] = this[arrayIndex++];
+                array[arrayIndex + index] = this[index];
             }
         }
 
