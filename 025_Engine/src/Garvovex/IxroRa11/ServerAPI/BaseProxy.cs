@@ -66,9 +66,9 @@ namespace Garvovex.IxroRa11.ServerAPI
 				// integer, double, string ...
 				else
 				{
-					// Scalar replies are converted from text with the current culture, so decimal
-					// separators depend on the host locale.
-					return Convert.ChangeType(s, method.ReturnType);
+					// Scalar replies are converted from text with the invariant culture, so decimal
+					// separators do not depend on the host locale.
+					return Convert.ChangeType(s, method.ReturnType, CultureInfo.InvariantCulture);
 				}
 			}
 
