@@ -119,10 +119,9 @@ namespace Garvovex.Reporting.Reports.Tree.Template
 
 		public override CycleNodeRequest CreateCycleNodeRequest(TcTransformationContext transformationCtx, int page)
 		{
-			var branchRoot = this.GetBranchRootNode();
 			// Only field settings whose TemplateParentId equals this node's TemplateId count;
 			// settings of other datasets under the same root are skipped.
-			var datasetFieldNodeSettings = branchRoot.TemplateNodeSettings.OfType<DatasetFieldNodeSettings>().Where(dfns => dfns.TemplateParentId == TemplateId).ToArray();
+			var datasetFieldNodeSettings = this.GetSettingses().OfType<DatasetFieldNodeSettings>().Where(dfns => dfns.TemplateParentId == TemplateId).ToArray();
 			// Field names are de-duplicated, so two fields on one object ask for it once.
 			var fieldNames = datasetFieldNodeSettings.Select(dfns => dfns.ObjectId).Distinct().ToArray();
 			// Walks all descendants and keeps the ObjectId of each field node whose settings are
