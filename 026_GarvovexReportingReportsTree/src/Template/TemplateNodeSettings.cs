@@ -155,7 +155,8 @@ namespace Garvovex.Reporting.Reports.Tree.Template
                     settingsType = nodeType.GetGenericArguments(typeof(ITemplateNode<>))[0]
                 })
                 .Where(tt => tt.settingsType != null && !tt.settingsType.IsGenericParameter)
-                .ToDictionary(tt => tt.settingsType, tt => tt.nodeType);
+                .GroupBy(tt => tt.settingsType)
+                .ToDictionary(g => g.Key, g => g.Select(tt => tt.nodeType).First(n => !g.Any(o => n.IsSubclassOf(o.nodeType))));
 
             _templateNodeTypeMap = result;
 
@@ -233,7 +234,7 @@ namespace Garvovex.Reporting.Reports.Tree.Template
         /// <returns></returns>
         public Type GetContentStepNodeType()
         {
-            return GetContentNodeTypes().FirstOrDefault(type => type.IsClosedTypeOf(typeof(CycleItemNode<,,,>)));
+            return (GetContentNodeTypes() ?? new Type[0]).FirstOrDefault(type => type.IsClosedTypeOf(typeof(CycleItemNode<,,,>)));
         }
         /// <summary>
         /// Only left out when checking for the same output. TemplateId and TemplateParentId place a
