@@ -29,7 +29,10 @@ namespace Garvovex.Reporting.Reports.Tree.Template
             });
             // Populates the existing instance, so callers holding the destination see the merged
             // values.
-            JsonConvert.PopulateObject(jsonTarget.ToString(), desitnation);
+            JsonConvert.PopulateObject(jsonTarget.ToString(), desitnation, new JsonSerializerSettings
+            {
+                ObjectCreationHandling = ObjectCreationHandling.Replace,
+            });
         }
         /// <summary>
         /// Refreshes the backing field from cached settings when they exist; otherwise returns the
