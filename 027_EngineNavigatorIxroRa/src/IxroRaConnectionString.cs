@@ -180,7 +180,10 @@ namespace Engine.Navigator.IxroRa
             public ClusterBuilder(IIxroRaStringCipher stringCipher) : this("Navigator=IxroRa", stringCipher) {}
             
             internal ClusterBuilder(string connectionString, IIxroRaStringCipher stringCipher)
-                : base(new IxroRaConnectionString(connectionString, stringCipher, false)) {}
+                : base(new IxroRaConnectionString(connectionString, stringCipher, false))
+            {
+                ConnectionString.GetClusterParts(out _qmsUrl, out _clusterId, out _documentPath);
+            }
 
             public Uri QmsUrl
             {
