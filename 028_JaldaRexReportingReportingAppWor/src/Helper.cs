@@ -224,7 +224,7 @@ namespace JaldaRex.Reporting.ReportingApp.Word
 			bool alreadySet = false;
 			for (int i = 0; i < count; i++)
 			{
-				if (parentIndex[i] == index[i])
+				if (!alreadySet && parentIndex[i] == index[i])
 				{
 					rtn[i] = 0;
 				}
