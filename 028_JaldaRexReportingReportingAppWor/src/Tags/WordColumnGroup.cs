@@ -28,15 +28,15 @@ namespace JaldaRex.Reporting.ReportingApp.Word.Tags
 			// count.
 			if (totalExpand != 0)
 			{
-				if ((NumberOfRow - 1) - totalExpand > 0)
+				if (NumberOfRow - totalExpand > 0)
 				{
-					numberOfExpansions = NumberOfRow - totalExpand;
+					numberOfExpansions = NumberOfRow - totalExpand + 1;
 
 					for (int i = 0; i < totalExpand - 1; i++)
 					{
 						Node = ((Row)Node.ParentRow.NextSibling).Cells[Node.ParentRow.IndexOf(Node)];
 					}
-					totalExpand += numberOfExpansions;
+					totalExpand = NumberOfRow;
 				}
 			}
 			else
