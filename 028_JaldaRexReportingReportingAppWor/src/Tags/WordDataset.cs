@@ -201,6 +201,10 @@ namespace JaldaRex.Reporting.ReportingApp.Word.Tags
                 {
                     DeleteNodesAfterEndNode(this.TrueOutputNode, childToClone[0]);
                     DeleteNodesBeforeNode(endOutputNode, childToClone[childToClone.Length-1]);
+                    for (int i = 1; i < childToClone.Length - 1; i++)
+                    {
+                        childToClone[i].Remove();
+                    }
 
                     if (childToClone[childToClone.Length-1] is Section)
                     {
