@@ -245,7 +245,7 @@ namespace JaldaRex.Reporting.ReportingApp.Word.Tags
 					{
 						using (Image img = Image.FromFile(fileName))
 						{
-							_ = properties.ImageStretch;
+							_ = properties?.ImageStretch;
 							SetImageStretch(node, img);
 
 							if(node != null)
