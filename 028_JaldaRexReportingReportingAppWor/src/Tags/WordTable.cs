@@ -270,9 +270,8 @@ namespace JaldaRex.Reporting.ReportingApp.Word.Tags
 				{
 					if (i == 0 && j == 0)
 					{
-						// Jumps straight to column 1; a one-column first row then reads past the
-						// end of the row.
-						j++;
+						// Skips column 0 of row 0; the template cell already holds its text.
+						continue;
 					}
 					if (j == 0)
 					{
