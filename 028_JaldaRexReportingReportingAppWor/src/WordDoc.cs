@@ -280,12 +280,12 @@ namespace JaldaRex.Reporting.ReportingApp.Word
         {
             if (wNode is CompositeNode)
             {
-                var rShape = new Regex("<(?:.*?(?:>>)*)*>");
+                var rShape = new Regex("<(?:[^>\n]|>>)*>");
                 foreach (Node cNode in ((CompositeNode)wNode).ChildNodes)
                 {
                     if (cNode is Paragraph)
                     {
-                        var cTag = FindWord(cNode, @"<(?:.*?(?:>>)*)*>");
+                        var cTag = FindWord(cNode, "<(?:[^>\n]|>>)*>");
                         for (int j = 0; j < cTag.Count; j++)
                         {
                             // PastNodes stops a node that was already matched from being added
@@ -438,6 +438,7 @@ namespace JaldaRex.Reporting.ReportingApp.Word
                 // Images and fonts go into a sibling folder. For example, "C:\out\rep.html" uses
                 // "C:\out\rep_files".
                 string assetsFileName = Path.GetFileNameWithoutExtension(nome) + "_files";
+                nome = Path.GetFullPath(nome);
                 string basePath = Path.GetDirectoryName(nome);
                 string assetsPath = Path.Combine(basePath, assetsFileName);
                 if (!Directory.Exists(assetsPath))
