@@ -42,6 +42,7 @@ namespace JaldaRex.Reporting.ReportingApp.Html.BaseTags
         {
             // Output must be an HtmlFile; WriteHtml depends on the file captured here.
             _HtmlFile = (HtmlFile)Output;
+            this.PrepareOutput();
         }
 
         void ITag.Produce()
