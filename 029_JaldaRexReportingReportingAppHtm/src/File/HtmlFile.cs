@@ -495,7 +495,7 @@ namespace JaldaRex.Reporting.ReportingApp.Html.File
 
         public void SaveTo(string Filename)
         {
-            string HtmlTexTmp = HtmlText;
+            string HtmlTexTmp = UpdateImageReference(Filename);
             // Always written as UTF-8, so the byte-order mark that Encoding.UTF8 adds is included.
             System.IO.File.WriteAllText(Filename, HtmlTexTmp, Encoding.UTF8);
 
