@@ -108,9 +108,8 @@ namespace JaldaRex.Reporting.ReportingApp.Html.Tags
                          ExportToBiff = tmpDataTable.As<IExportToBiff>();
                     wb = new Workbook();
                     ExportedBiff = ExportToBiff.ExportToBiff();
-                    // This branch checks for null rather than an empty string, unlike the others,
-                    // so an empty BIFF export still reaches the Workbook constructor.
-                    if (ExportedBiff != null)
+                    // This branch checks for both null and an empty string before building the workbook.
+                    if (!string.IsNullOrEmpty(ExportedBiff))
                     {
                         wb = new Workbook(ExportedBiff);
                     }
