@@ -90,7 +90,9 @@ namespace JaldaRex.Reporting.ReportingApp.Html.Tags
                 // A closing tag is appended so that an unclosed HTML img tag can load as XML. The
                 // text is lowercased so the attribute lookup matches "width" or "height" in any
                 // case.
-                htmlTag = _originHtmlFile.HtmlText.Substring(OpenTagposition, _originHtmlFile.HtmlText.IndexOf('>', OpenTagposition) - OpenTagposition + 1) + "</img>";
+                htmlTag = _originHtmlFile.HtmlText.Substring(OpenTagposition, _originHtmlFile.HtmlText.IndexOf('>', OpenTagposition) - OpenTagposition + 1);
+                if (!htmlTag.EndsWith("/>"))
+                    htmlTag += "</img>";
                 htmlTag = htmlTag.ToLowerInvariant();
             }
             catch (Exception)
@@ -183,7 +185,14 @@ namespace JaldaRex.Reporting.ReportingApp.Html.Tags
 
             TempName = dvImage.DataImage.As<IExportToFile>().ExportToFile();
 
-            string ImgHtml = EncodeImageToEmbedInHtml(TempName);
+            string ImgHtml = "";
+            try
+            {
+                ImgHtml = EncodeImageToEmbedInHtml(TempName);
+            }
+            catch (Exception)
+            {
+            }
 
             WriteHtml(ImgHtml);
 
