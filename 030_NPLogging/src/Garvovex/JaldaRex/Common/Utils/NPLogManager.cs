@@ -384,8 +384,8 @@ namespace Garvovex.JaldaRex.Common.Utils
 
             // An id column prints "0" when the dictionary is null, the key is missing or the value
             // is "". Otherwise the stored string is written as given.
-            logString.Append((idsDictionary != null ? (idsDictionary.ContainsKey(IdType.Transformation) ? !idsDictionary[IdType.Transformation].Equals("") ? idsDictionary[IdType.Transformation] : "0" : "0") : "0") + "\t");
-            logString.Append((idsDictionary != null ? (idsDictionary.ContainsKey(IdType.Transformation) ? !idsDictionary[IdType.Transformation].Equals("") ? idsDictionary[IdType.Transformation] : "0" : "0") : "0") + "\t");
+            logString.Append((idsDictionary != null ? (idsDictionary.ContainsKey(IdType.User) ? !idsDictionary[IdType.User].Equals("") ? idsDictionary[IdType.User] : "0" : "0") : "0") + "\t");
+            logString.Append((idsDictionary != null ? (idsDictionary.ContainsKey(IdType.WebEngineRequest) ? !idsDictionary[IdType.WebEngineRequest].Equals("") ? idsDictionary[IdType.WebEngineRequest] : "0" : "0") : "0") + "\t");
             logString.Append((idsDictionary != null ? (idsDictionary.ContainsKey(IdType.Connection) ? !idsDictionary[IdType.Connection].Equals("") ? idsDictionary[IdType.Connection] : "0" : "0") : "0") + "\t");
             logString.Append((idsDictionary != null ? (idsDictionary.ContainsKey(IdType.Task) ? !idsDictionary[IdType.Task].Equals("") ? idsDictionary[IdType.Task] : "0" : "0") : "0") + "\t");
             logString.Append((idsDictionary != null ? (idsDictionary.ContainsKey(IdType.Execution) ? !idsDictionary[IdType.Execution].Equals("") ? idsDictionary[IdType.Execution] : "0" : "0") : "0") + "\t");
