@@ -179,7 +179,7 @@ namespace JaldaRex.Reporting.ReportingApp.PixelPerfect
             }
             // GetProperty returns null when nothing matches, which then raises
             // ArgumentNullException in the overload.
-            var propInfo = objectType.GetProperty(propertyName, bindingFlags);
+            var propInfo = bindingFlags == BindingFlags.Default ? objectType.GetProperty(propertyName) : objectType.GetProperty(propertyName, bindingFlags);
             return MakePropertyGetLambda(objectType, propInfo);
         }
 
@@ -191,7 +191,7 @@ namespace JaldaRex.Reporting.ReportingApp.PixelPerfect
             {
                 return setDel;
             }
-            var propInfo = objectType.GetProperty(propertyName, bindingFlags);
+            var propInfo = bindingFlags == BindingFlags.Default ? objectType.GetProperty(propertyName) : objectType.GetProperty(propertyName, bindingFlags);
 
             // A missing property makes propInfo null here, raising NullReferenceException before
             // the read-only check.
