@@ -114,7 +114,11 @@ namespace JaldaRex.Reporting.ReportingApp.PixelPerfect
 
                         Level parentLevel = null;
                         if (!string.IsNullOrEmpty(previousLevelPath) && !levelsByLevelPath.TryGetValue(previousLevelPath, out parentLevel))
+                        {
+                            if (!allLevelPaths.Contains(previousLevelPath))
+                                unknownLevelPaths.Add(levelPath);
                             continue;
+                        }
 
                         Level currentLevel = new Level { LevelPath = levelPath, Dataset = dataset };
 
@@ -842,7 +846,7 @@ namespace JaldaRex.Reporting.ReportingApp.PixelPerfect
                                 outputFields = outputInfoCalc.CalcMailMergeFieldInfos(outputSavedText).OfType<MailMergeFieldInfo>().ToArray();
                             }
 
-                            PrepareOutput(rep, fieldTag, control, fieldIndex, outputFields);
+                            PrepareOutput(rep, fieldTag, outputControl, fieldIndex, outputFields);
                         });
                     }
                 }
