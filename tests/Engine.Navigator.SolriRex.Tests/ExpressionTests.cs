@@ -26,6 +26,8 @@ namespace Engine.Navigator.SolriRex.Tests
             Assert.Equal("'x'&chr(39)&'y'&[A]", e.WriteFormula(ctx => "x'y" + ctx.Fields["A"]));
             Assert.Equal("[A]='a' and [B]>(3)", e.WriteFormula(ctx => ctx.Fields["A"] == "a" && ctx.Fields["B"] > 3));
             Assert.Equal("not [A]", e.WriteFormula(ctx => !ctx.Fields["A"]));
+            Assert.Equal("[A]-([B]-[C])", e.WriteFormula(ctx => ctx.Fields["A"] - (ctx.Fields["B"] - ctx.Fields["C"])));
+            Assert.Equal("'x'&([A]-(1))", e.WriteFormula(ctx => "x" + (ctx.Fields["A"] - 1)));
             Assert.Equal("If(IsNull([a]]b]),[$Field])", e.WriteFormula(ctx => ctx.If(ctx.IsNull(ctx.Fields["a]b"]), ctx.ExternalFormula("=[$Field]"))));
         }
 

@@ -47,6 +47,7 @@ namespace Engine.Navigator.SolriRex.Tests
             Assert.Equal("=Sum(x)", Helper.NormalizeExpression("Sum(x)"));
             Assert.True(Helper.HasUnbalancedParenthesis("f((x)"));
             Assert.Equal("$(='Sum'&chr(40)&'x'&chr(41))", Helper.DollarExpansion("=Sum(x)"));
+            Assert.EndsWith(",null(),'x'))\n/**/)", Helper.DollarExpansion("=x", true));
         }
 
         [Fact]

@@ -25,6 +25,8 @@ namespace Engine.Navigator.SolriRex.Tests
             Assert.Equal("{$<[F]=P({$} [G])*E({1})>}", _doc.SetAnalysis[h => h["F"] = h.P(sa => sa.Dollar, "G") * h.E(sa => sa.One)].ToString());
             Assert.Equal("{1<[G]=>*($+$<[F]={'x'}>)}",
                 (_doc.SetAnalysis.One[h => h.Clear("G")] * ((SetAnalysisOf.SetAnalysis)_doc.SetAnalysis + _doc.SetAnalysis[h => h["F"] = h.V("x")])).ToString());
+            SetAnalysisOf.SetAnalysis all = _doc.SetAnalysis;
+            Assert.Equal("{1-($-1)}", (_doc.SetAnalysis.One - (all - _doc.SetAnalysis.One)).ToString());
         }
 
         [Fact]
