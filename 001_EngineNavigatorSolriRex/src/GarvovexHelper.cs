@@ -574,7 +574,7 @@ namespace Engine.Navigator.SolriRex
                         }
                         if (TokensEquals(expression, i, endIndex, escapedEscape))
                         {
-                            i += escapedEscapeLength;
+                            i += escapedEscapeLength - 1;
                             continue;
                         }
                     }
@@ -1220,7 +1220,7 @@ namespace Engine.Navigator.SolriRex
                     }
                     if (sub.StartsWith(escapedEscape, StringComparison.Ordinal))
                     {
-                        i += escapedEscapeLength;
+                        i += escapedEscapeLength - 1;
                         continue;
                     }
                 }
