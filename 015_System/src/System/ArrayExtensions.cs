@@ -94,6 +94,8 @@ namespace System
             Func<Array, int, IEnumerable<KeyValuePair<long[], TElement>>> getAllElements = null;
             getAllElements = (array, currentRank) =>
             {
+                if (array == null)
+                    return ParallelEnumerable.Empty<KeyValuePair<long[], TElement>>();
                 if (currentRank == lastRank)
                 {
                     // Leaf elements start each index vector; the outer levels fill in their own
