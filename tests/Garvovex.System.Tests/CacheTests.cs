@@ -97,5 +97,11 @@ namespace Garvovex.System.Tests
             Assert.False(ExpressionEqualityComparer.Default.Equals(first, second));
             Assert.True(new ExpressionEqualityComparer(MutableExpressionComparison.CompareType).Equals(first, second));
         }
+
+        [Fact]
+        public void StructsWithStaticFieldsOfTheirOwnTypeAreFullStructs()
+        {
+            Assert.True(typeof(Guid).IsFullStructType());
+        }
     }
 }
