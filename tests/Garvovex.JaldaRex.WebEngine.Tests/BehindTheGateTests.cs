@@ -185,6 +185,27 @@ namespace Garvovex.JaldaRex.WebEngine.Tests
         }
 
         [Fact]
+        public void AppImport_WithAPercentInAVariableAndASystemIniWithoutOptions_IsImported()
+        {
+            var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            {
+                void Entry(string name, string text)
+                {
+                    var bytes = Encoding.UTF8.GetBytes(text);
+                    using (var entry = archive.CreateEntry(name).Open())
+                        entry.Write(bytes, 0, bytes.Length);
+                }
+                Entry("system.ini", "[Other]\r\nKey=1\r\n");
+                Entry("app.nsq", "NSQFILE0000000000<root><properties><property name=\"EnvironmentVariables\"><class classname=\"TNSCUserEnvironmentVariable\"><properties>" +
+                    "<property name=\"Label_\">Share</property><property name=\"Value\">http://files/sales%20reports</property></properties></class></property></properties></root>");
+            }
+            var result = Call(HttpMethod.Post, "npe/import/app", new JObject { ["fileId"] = Upload("app.zip", zip.ToArray()), ["name"] = "Percent app" })["result"];
+
+            Assert.Equal(1L, Count("SELECT count(*) FROM app WHERE id = @a AND name = 'Percent app'", ("a", (Guid)result["appId"])));
+        }
+
+        [Fact]
         public void OnDemandRequests_MadeThroughTheApi_AreListedBySourceType()
         {
             var reportId = NewReport(NewApp(), "Requested", "Word");
