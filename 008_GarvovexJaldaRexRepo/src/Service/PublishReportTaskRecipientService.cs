@@ -54,6 +54,12 @@ namespace Garvovex.JaldaRex.Repo.Service
             // Deleting a recipient needs update permission on the owning task.
             _taskPermissionFilter.CheckUpdate(publishReportTask);
 
+            var existing = GetSession().Get<PublishReportTaskRecipient>(id);
+            if (existing != null && existing.PublishReportTask?.Id != _taskId)
+            {
+                throw new ArgumentException("Task recipient does not belong to this task", nameof(id));
+            }
+
             return base.OnDelete(id);
         }
 
@@ -67,6 +73,11 @@ namespace Garvovex.JaldaRex.Repo.Service
             var session = GetSession();
             var task = session.Load<PublishReportTask>(_taskId);
             _taskPermissionFilter.CheckUpdate(task);
+
+            if (session.QueryOver<PublishReportTaskRecipient>().Where(e => e.Id == pr.Id && e.PublishReportTask.Id != _taskId).RowCount() > 0)
+            {
+                throw new ArgumentException("Task recipient does not belong to this task", nameof(pr));
+            }
 
             // Only the recipient id from the request is used; the recipient is reattached as a
             // proxy from the session.
