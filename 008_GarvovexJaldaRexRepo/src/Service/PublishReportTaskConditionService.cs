@@ -49,6 +49,12 @@ namespace Garvovex.JaldaRex.Repo.Service
                 _permissionFilter.CheckUpdate(task);
             }
 
+            var existing = GetSession().Get<TaskToConditionEvaluation>(id);
+            if (existing != null && existing.PublishReportTask?.Id != _taskId)
+            {
+                throw new ArgumentException("Task condition does not belong to this task", nameof(id));
+            }
+
             return base.OnDelete(id);
         }
 
@@ -60,6 +66,11 @@ namespace Garvovex.JaldaRex.Repo.Service
             if (_permissionFilter != null)
             {
                 _permissionFilter.CheckUpdate(task);
+            }
+
+            if (session.QueryOver<TaskToConditionEvaluation>().Where(e => e.Id == c.Id && e.PublishReportTask.Id != _taskId).RowCount() > 0)
+            {
+                throw new ArgumentException("Task condition does not belong to this task", nameof(c));
             }
 
             var firstFind = FindDuplicate(_taskId, c.Condition.Id, c.Id);
