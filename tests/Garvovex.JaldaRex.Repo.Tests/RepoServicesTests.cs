@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Security;
 using Autofac;
@@ -70,6 +71,29 @@ namespace Garvovex.JaldaRex.Repo.Tests
             {
                 Assert.Empty(apps.GetDataPage().Result);
                 Assert.Empty(connections.GetDataPage().Result);
+            });
+        }
+
+        [Fact]
+        public void Pages_sort_by_two_fields_of_one_association_and_keep_rows_on_an_inclusive_bound()
+        {
+            Assert.NotNull(SignIn(Database.AdminEmail, Database.AdminPassword));
+            var apps = _container.Resolve<IAppService>();
+            var connections = _container.Resolve<IDataConnectionService>();
+            var app = _sessions.WithSession(() => apps.Create(new App { Name = "Sales", Description = "Sales app", Enabled = true }));
+            _sessions.WithSession(() => connections.Create(new DataConnection
+            {
+                Name = "Sales data", App = new App { Id = app.Id }, Navigator = "selnetro",
+                SelneTroConnection = new SelneTroConnection { Navigator = "selnetro", ProxyUrl = "https://127.0.0.1/sales", AppId = "sales-app", Identity = @"REPORTS\reporter" }
+            }));
+
+            _sessions.WithSession(() =>
+            {
+                var byApp = new[] { new KeyValuePair<string, bool>("app.name", true), new KeyValuePair<string, bool>("app.description", true) };
+                Assert.Equal("Sales data", connections.GetDataPage(0, 50, byApp).Result.Single().Name);
+                QueryFilter Bound(QueryFilterOperation op) => new QueryFilter { Field = "Name", Op = op, Value = "Sales", Type = QueryFilterFieldType.String };
+                var bounded = apps.GetDataPage(0, 50, null, new[] { Bound(QueryFilterOperation.LessThanEquals), Bound(QueryFilterOperation.GreaterThanEquals) });
+                Assert.Equal(new[] { "Sales" }, bounded.Result.Select(a => a.Name));
             });
         }
 
