@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -37,8 +38,8 @@ namespace Garvovex.IxroRa11.ServerAPI
 					arr.SetValue(target[i], i);
 				return arr;
 			}
-			// Remaining properties are converted from element text with the current culture.
-			return Convert.ChangeType(xml.Value, property.PropertyType);
+			// Remaining properties are converted from element text with the invariant culture.
+			return Convert.ChangeType(xml.Value, property.PropertyType, CultureInfo.InvariantCulture);
 		}
 
 		/// <param name="qvClient"></param>
