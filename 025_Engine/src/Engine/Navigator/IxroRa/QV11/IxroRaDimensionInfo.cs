@@ -123,13 +123,13 @@ namespace Engine.Navigator.IxroRa.QV11
 				else
 				{
 					// A title starting with "=" or containing "$(" counts as calculated. For
-					// example, "=Year" gives HeaderExpression "='$(=Year)'". GetCurrentHeader
-					// evaluates the raw title, not HeaderExpression.
+					// example, "=Year" gives HeaderExpression "='$(=Year)'", which GetCurrentHeader
+					// evaluates.
 					_fields.IsHeaderCalculated = label.StartsWith("=") || label.Contains("$(");
 					_fields.HeaderExpression = _fields.IsHeaderCalculated
 						? label.StartsWith("=") ? @"='$(" + label + @")'" : @"='$(=" + IxroRaHelper.QuoteExpression(@"'&" + IxroRaHelper.QuoteExpression(label, false) + @"&'", false) + @")'"
 						: null;
-					_fields.GetCurrentHeader = _fields.IsHeaderCalculated ? (doc) => doc.Evaluate(label).DisplayValue : doc => label;
+					_fields.GetCurrentHeader = _fields.IsHeaderCalculated ? (doc) => doc.Evaluate(_fields.HeaderExpression).DisplayValue : doc => label;
 				}
 				#endregion
 				#region Enable part
