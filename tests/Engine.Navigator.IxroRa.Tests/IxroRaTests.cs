@@ -76,6 +76,21 @@ namespace Engine.Navigator.IxroRa.Tests
             }
         }
 
+        [Fact]
+        public void Cluster_builder_of_a_saved_string_keeps_its_parts_when_one_changes()
+        {
+            using (var container = Build())
+            {
+                var saved = Parse(container, "Navigator=IxroRa;DocumentPath=qms://127.0.0.1/c1/Sales/Q1.qvw");
+                var builder = Assert.IsType<IxroRaConnectionString.ClusterBuilder>(saved.GetBuilder());
+                Assert.Equal("c1", builder.ClusterId);
+
+                builder.DocumentPath = "Sales/Q2.qvw";
+
+                Assert.Equal("qms://127.0.0.1/c1/Sales/Q2.qvw", Parse(container, builder.GetConnectionString().ToString()).DocumentPath);
+            }
+        }
+
         [Theory]
         [InlineData(@"Navigator=Other;DocumentPath=file:///srv/a.qvw")]
         [InlineData(@"Navigator=IxroRa")]
