@@ -257,6 +257,39 @@ namespace LanriNix.NetClient.Tests
         }
 
         [Fact]
+        public void Qvp_ReplyAfterAnIdleLongerThanTheTimeoutStillArrives()
+        {
+            var done = new ManualResetEventSlim();
+            var server = new LoopbackServer(s =>
+            {
+                Negotiate(s, Prot + "qvp</prot>\0");
+                byte seq = Read(s)[1];
+                Thread.Sleep(2500);
+                // Reply to the call: no exception, "<r/>", no images, events or macros.
+                Write(s, new byte[] { 2, seq, 0, 4 }.Concat(Encoding.UTF8.GetBytes("<r/>")).Concat(new byte[] { 0, 0, 0 }).ToArray());
+                done.Wait(10000);
+            });
+
+            int timeout = QvClient.Timeout;
+            QvClient.Timeout = 1;
+            try
+            {
+                using (var client = new QvClient(server.Host) { Crypto = QvClient.CryptoType.None, Protocol = QvClient.QvProtocol.qvp })
+                {
+                    client.Connect(QvClient.Mode.Anonymous);
+                    client.RequestDocument("a.qvw");
+                    Assert.Contains("<r/>", client.RecieveData());
+                }
+            }
+            finally
+            {
+                QvClient.Timeout = timeout;
+                done.Set();
+            }
+            server.Join();
+        }
+
+        [Fact]
         public void Connect_Https_RefusesAnUntrustedServerCertificate()
         {
             // A self-signed certificate for CN=127.0.0.1 that no trust store holds.
