@@ -63,7 +63,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
                         AsposeRange Range = DataRange.ToAsposeRange();
                         var WbTmp = new Garvovex.Cells.Wrapper.Workbook();
                         WbTmp.Copy(Range.Worksheet.Workbook);
-                        Range = Range.CellArea.GetRange(WbTmp.Worksheets[0]);
+                        Range = Range.CellArea.GetRange(WbTmp.Worksheets[Range.Worksheet.Index]);
                         if (!KeepSourceFormats())
                         {
                             Aspose.Cells.Style Style = OutputRange.TopLeft.GetStyle();
