@@ -259,7 +259,7 @@ namespace Telmerio.NET.Converters
 
             // Entries are keyed by the info's hash code, not the info itself, so infos with equal
             // hash codes share cached results.
-            var cacheKey = new Tuple<Type, string, string, int>(typeof(I), Text, Format, info.GetHashCode());
+            var cacheKey = new Tuple<Type, string, string, int>(typeof(I), Text, Format, ((INumberConverterInfo)info).GetHashCode());
             Tuple<bool, object> result;
             if(resultCache.TryGetCachedResult(cacheKey, out result)) {
                 Result = (I)result.Item2;
