@@ -35,6 +35,16 @@ namespace Telmerio.NET.Tests
         }
 
         [Fact]
+        public void EachConverterParsesWithItsOwnSettings()
+        {
+            Assert.True(DelphiDates().TryStringToDateTime("05/03/2026", "dd/mm/yyyy", out var delphi));
+            Assert.Equal(new DateTime(2026, 3, 5), delphi);
+            // Without the replacements "mm" stays minutes.
+            Assert.True(new DateTimeConverter().TryStringToDateTime("05/03/2026", "dd/mm/yyyy", out var plain));
+            Assert.Equal(new DateTime(2026, 1, 5, 0, 3, 0), plain);
+        }
+
+        [Fact]
         public void DateNamesComeFromTheConverterInfo()
         {
             var info = new DateTimeConverterInfo { MonthNames = "Ocak;Subat;Mart;Nisan;Mayis;Haziran;Temmuz;Agustos;Eylul;Ekim;Kasim;Aralik" };
