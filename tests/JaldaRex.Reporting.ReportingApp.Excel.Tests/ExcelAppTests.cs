@@ -296,6 +296,21 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Tests
         }
 
         [Fact]
+        public void SingleValuesKeepTheTextAroundThemAndTakeTheClosedForm()
+        {
+            var template = MakeTemplate(ws => { ws.Cell("A1").Value = "$<total>"; ws.Cell("A2").Value = "<total/>"; });
+            var (produced, engine) = Produce(template, new Value("total", () => "12"));
+            var output = PathOf("values.xlsx");
+            engine.SaveProducedReport(produced, Registry.GetFileFormat("xlsx"), output, null);
+
+            using (var wb = new XLWorkbook(output))
+            {
+                Assert.Equal("$12", wb.Worksheet(1).Cell("A1").GetString());
+                Assert.Equal("12", wb.Worksheet(1).Cell("A2").GetString());
+            }
+        }
+
+        [Fact]
         public void OffersEncryptionForWorkbooksAndPagesForPdfOnly()
         {
             var xlsx = Registry.GetFileFormat("xlsx");
