@@ -159,6 +159,36 @@ namespace Garvovex.JaldaRex.WebEngine.Tests
         }
 
         [Fact]
+        public void Program_WhoseStartFails_Ends()
+        {
+            // The program's port (127.0.0.1:4996) is taken, so its start fails.
+            var taken = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 4996);
+            taken.Start();
+            var info = new ProcessStartInfo("mono", "Garvovex.JaldaRex.WebEngine.exe -pgDatabase:" + engine.Database)
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (var program = Process.Start(info))
+            {
+                program.OutputDataReceived += (s, e) => { };
+                program.ErrorDataReceived += (s, e) => { };
+                program.BeginOutputReadLine();
+                program.BeginErrorReadLine();
+                try
+                {
+                    Assert.True(program.WaitForExit(60000), "The WebEngine kept running after its start failed");
+                }
+                finally
+                {
+                    if (!program.HasExited)
+                        program.Kill();
+                    taken.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public void ApiRoute_WithoutAUser_Answers403WithErrorBodyBeforeTheLicenceCheck()
         {
             var response = Get("api/v1/apps");
