@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using DocumentFormat.OpenXml.Packaging;
 using JaldaRex.Reporting.Engine;
 using JaldaRex.Reporting.Interfaces;
@@ -296,6 +297,28 @@ namespace JaldaRex.Reporting.ReportingApp.Word.Tests
 
             using (var doc = WordprocessingDocument.Open(output, false))
                 Assert.Equal(new[] { "<grp>x</grp>", "After" }, doc.MainDocumentPart.Document.Body.Elements<W.Paragraph>().Select(p => p.InnerText));
+        }
+
+        [Fact]
+        public void LessThanSignInTextAndOneColumnTableInACell()
+        {
+            // A "<" that opens no tag before a long text, and a one-column table filled into the
+            // one cell that holds its tag.
+            var path = MakeDocx("Amounts < 100 are left out of every total shown in this report", "Report: <title>", "table:<sales>");
+            var reporting = Host.GetReporting();
+            var template = new Template(reporting.OpenFile(path, reporting.GetFileFormat("docx")),
+                new SingleValue("title", () => "Staff"), new BiffTable("sales", MakeXls("region.xls", 0)));
+            var output = PathOf("plain.docx");
+            var save = Task.Run(() => new ReportingEngine().SaveProducedReport(new ReportingEngine().ProduceTemplate(template), reporting.GetFileFormat("docx"), output, null));
+            Assert.True(save.Wait(TimeSpan.FromMinutes(1)));
+
+            using (var doc = WordprocessingDocument.Open(output, false))
+            {
+                var body = doc.MainDocumentPart.Document.Body;
+                Assert.Equal(new[] { "Amounts < 100 are left out of every total shown in this report", "Report: Staff" }, body.Elements<W.Paragraph>().Select(p => p.InnerText).Take(2));
+                var rows = body.Descendants<W.TableRow>().Select(r => r.Elements<W.TableCell>().Select(c => c.InnerText).ToArray());
+                Assert.Equal(new[] { new[] { "Region" }, new[] { "North" }, new[] { "South" } }, rows);
+            }
         }
 
         [Fact]
