@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using JaldaRex.Reporting.Engine;
 using JaldaRex.Reporting.Interfaces;
 using JaldaRex.Reporting.ReportingApp.PixelPerfect;
@@ -156,6 +157,19 @@ namespace JaldaRex.Reporting.ReportingApp.PixelPerfect.Tests
         {
             var path = WriteLayout(p => File.WriteAllText(p, Layout));
             try { Assert.Equal(Expected, ProduceCsv(path)); }
+            finally { File.Delete(path); }
+        }
+
+        [Fact]
+        public void LevelUnderAnUnlistedLevelIsLeftOut()
+        {
+            var path = WriteLayout(p => File.WriteAllText(p, Layout.Replace("<Item>nope</Item>", "<Item>nope.rows</Item>")));
+            try
+            {
+                var produce = Task.Run(() => ProduceCsv(path));
+                Assert.True(produce.Wait(TimeSpan.FromMinutes(1)));
+                Assert.Equal(Expected, produce.Result);
+            }
             finally { File.Delete(path); }
         }
 
