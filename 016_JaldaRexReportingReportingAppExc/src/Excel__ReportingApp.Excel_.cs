@@ -383,7 +383,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 		{
 			// Two filters are used. The wildcard "*<*>*" finds cells that contain a '<' followed
 			// later by a '>'. The regex then picks each <...> placeholder inside a cell's text.
-			return new AsposeExcelFindOptions(Sheet, "*<*>*", "<(?:.*?(?:>>)*)*>");
+			return new AsposeExcelFindOptions(Sheet, "*<*>*", "<(?:[^>\n]|>>)*>");
 		}
 
 		/// <summary>
