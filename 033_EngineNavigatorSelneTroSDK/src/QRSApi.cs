@@ -53,8 +53,7 @@ namespace Engine.Navigator.SelneTro.SDK
             request.Headers[UserHeader] = User(connectionString);
             request.Timeout = 60000;
             request.ClientCertificates = GetWorkingCertificatesForConnection(connectionString.AppId);
-            // The services present certificates issued by the server's own authority.
-            request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
+            request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None;
 
             if (body != null)
             {
@@ -189,7 +188,7 @@ namespace Engine.Navigator.SelneTro.SDK
             var request = (HttpWebRequest)WebRequest.Create(uri);
             request.Headers[UserHeader] = User(connectionString);
             request.ClientCertificates = GetWorkingCertificatesForConnection(connectionString.AppId);
-            request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
+            request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None;
             using (var response = request.GetResponse())
             using (var source = response.GetResponseStream())
             using (var target = File.Create(file))

@@ -95,7 +95,7 @@ namespace Engine.Navigator.SelneTro.Common
         {
             var request = (HttpWebRequest)WebRequest.Create(uri);
             request.CookieContainer = cookies;
-            request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
+            request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None;
             using (var response = request.GetResponse())
             using (var stream = response.GetResponseStream())
                 stream.CopyTo(Stream.Null);
