@@ -41,13 +41,8 @@ namespace Garvovex.JaldaRex.Repo.Tests
         private Guid? SignIn(string email, string password) =>
             _sessions.WithSession(() => _container.Resolve<IAuthenticationService>().FormLogin(email, password, out _));
 
-        [Fact]
-        public void Admin_creates_lists_and_deletes_an_app_and_a_connection()
+        private (App, DataConnection) CreateSalesAppAndConnection(IAppService apps, IDataConnectionService connections)
         {
-            Assert.NotNull(SignIn(Database.AdminEmail, Database.AdminPassword));
-            var apps = _container.Resolve<IAppService>();
-            var connections = _container.Resolve<IDataConnectionService>();
-
             var app = _sessions.WithSession(() => apps.Create(new App { Name = "Sales", Description = "Sales app", Enabled = true }));
             var connection = _sessions.WithSession(() => connections.Create(new DataConnection
             {
@@ -56,6 +51,17 @@ namespace Garvovex.JaldaRex.Repo.Tests
                 Navigator = "selnetro",
                 SelneTroConnection = new SelneTroConnection { Navigator = "selnetro", ProxyUrl = "https://127.0.0.1/sales", AppId = "sales-app", Identity = @"REPORTS\reporter" }
             }));
+            return (app, connection);
+        }
+
+        [Fact]
+        public void Admin_creates_lists_and_deletes_an_app_and_a_connection()
+        {
+            Assert.NotNull(SignIn(Database.AdminEmail, Database.AdminPassword));
+            var apps = _container.Resolve<IAppService>();
+            var connections = _container.Resolve<IDataConnectionService>();
+
+            var (app, connection) = CreateSalesAppAndConnection(apps, connections);
 
             _sessions.WithSession(() =>
             {
@@ -80,12 +86,7 @@ namespace Garvovex.JaldaRex.Repo.Tests
             Assert.NotNull(SignIn(Database.AdminEmail, Database.AdminPassword));
             var apps = _container.Resolve<IAppService>();
             var connections = _container.Resolve<IDataConnectionService>();
-            var app = _sessions.WithSession(() => apps.Create(new App { Name = "Sales", Description = "Sales app", Enabled = true }));
-            _sessions.WithSession(() => connections.Create(new DataConnection
-            {
-                Name = "Sales data", App = new App { Id = app.Id }, Navigator = "selnetro",
-                SelneTroConnection = new SelneTroConnection { Navigator = "selnetro", ProxyUrl = "https://127.0.0.1/sales", AppId = "sales-app", Identity = @"REPORTS\reporter" }
-            }));
+            CreateSalesAppAndConnection(apps, connections);
 
             _sessions.WithSession(() =>
             {

@@ -115,13 +115,8 @@ namespace Engine.Navigator.SolriRex.SetAnalysis
                     writer = writer.Append("(");
 
                 // The left side is written, then the operator, then the right side, each with this
-                // node's type as the parent. A right side at the same level is bracketed unless
-                // both are the same +, * or /, so a-(b-c) and a+(b-c) keep their brackets.
-                var right = be.Right
-                    .Y(e => e.NodeType == ExpressionType.Convert ? ((UnaryExpression)e).Operand.ToEnumerable() : null)
-                    .First(e => e.NodeType != ExpressionType.Convert);
-                bool rb = right is BinaryExpression && (right.NodeType != be.NodeType || be.NodeType == ExpressionType.Subtract) &&
-                          (be.NodeType == ExpressionType.Add || be.NodeType == ExpressionType.Subtract) == (right.NodeType == ExpressionType.Add || right.NodeType == ExpressionType.Subtract);
+                // node's type as the parent; a right side at the same level is bracketed.
+                bool rb = FieldModifierExpression.BracketsRightOperand(be);
 
                 writer = ExpressionToString(writer, be.Left, expression.NodeType).Append(@operator);
                 if (rb)
@@ -1168,6 +1163,17 @@ namespace Engine.Navigator.SolriRex.SetAnalysis
                 return operand;
             }
 
+            /// <summary>
+            /// A right operand at the same level as its parent is bracketed unless both are the
+            /// same +, * or /, so a-(b-c) and a+(b-c) keep their brackets.
+            /// </summary>
+            public static bool BracketsRightOperand(BinaryExpression be)
+            {
+                var right = RemoveConvertExpression(be.Right);
+                return right is BinaryExpression && (right.NodeType != be.NodeType || be.NodeType == ExpressionType.Subtract) &&
+                       (be.NodeType == ExpressionType.Add || be.NodeType == ExpressionType.Subtract) == (right.NodeType == ExpressionType.Add || right.NodeType == ExpressionType.Subtract);
+            }
+
             private static LimitedExpressionWriter ExpressionToString(LimitedExpressionWriter writer, Expression expression, ExpressionType? parentType = null)
             {
                 expression = RemoveConvertExpression(expression);
@@ -1212,9 +1218,7 @@ namespace Engine.Navigator.SolriRex.SetAnalysis
                 if (b)
                     writer = writer.Append("(");
 
-                var right = RemoveConvertExpression(be.Right);
-                var rb = right is BinaryExpression && (right.NodeType != be.NodeType || be.NodeType == ExpressionType.Subtract) &&
-                         (be.NodeType == ExpressionType.Add || be.NodeType == ExpressionType.Subtract) == (right.NodeType == ExpressionType.Add || right.NodeType == ExpressionType.Subtract);
+                var rb = BracketsRightOperand(be);
 
                 writer = ExpressionToString(writer, be.Left, expression.NodeType).Append(@operator);
                 if (rb)

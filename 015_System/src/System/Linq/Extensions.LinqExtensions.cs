@@ -1671,7 +1671,15 @@ namespace System.Linq
 			var innerJoin = results.SelectMany(rbo => rbo.ie);
 
 			//	right hand side of full-join cross join imagine, select arcs from "inner" in Venn who weren't found in "outer"
-			var complimenterm = ExceptAll(innerCached, innerJoin)
+			IEnumerable<TInner> Unmatched()
+			{
+				var matched = new HashSet<TInner>(innerJoin);
+				foreach (var i in innerCached)
+					if (!matched.Contains(i))
+						yield return i;
+			}
+
+			var complimenterm = Unmatched()
 											.GroupBy(innerKeySelector)
 											.Select(ig => resultSelector(ig.Key, Enumerable.Empty<TOuter>(), ig));
 
@@ -1679,43 +1687,6 @@ namespace System.Linq
 							.Concat(complimenterm);
 
 			return r;
-		}
-
-		/// <summary>
-		/// Yields the elements of first, removing one occurrence for each equal element of second
-		/// </summary>
-		private static IEnumerable<T> ExceptAll<T>(IEnumerable<T> first, IEnumerable<T> second)
-		{
-			var counts = new Dictionary<T, int>();
-			var nullCount = 0;
-
-			foreach (var s in second)
-				if (s == null)
-					nullCount++;
-				else
-				{
-					counts.TryGetValue(s, out var c);
-					counts[s] = c + 1;
-				}
-
-			foreach (var f in first)
-			{
-				if (f == null)
-				{
-					if (nullCount > 0)
-					{
-						nullCount--;
-						continue;
-					}
-				}
-				else if (counts.TryGetValue(f, out var c) && c > 0)
-				{
-					counts[f] = c - 1;
-					continue;
-				}
-
-				yield return f;
-			}
 		}
 
 		#region Reflection helpers
