@@ -341,7 +341,15 @@ namespace Garvovex.JaldaRex.Engine.Consumer
                     + "connecting and working tokens. The connecting and the working tokens will be now released. ERROR: {1}", 
                     _connectionString, BuildExceptionString(ex));
                 _resolverWorkingTokenManager.ReleaseConnectingToken();
-                resolver?.Close();
+                try
+                {
+                    resolver?.Close();
+                }
+                catch (Exception closeEx)
+                {
+                    Log.WarnFormat(@"Unexpected exception while closing a resolver that failed to initialize for connection {0}. ERROR: {1}",
+                        _connectionString, BuildExceptionString(closeEx));
+                }
                 _resolverWorkingTokenManager.ReleaseWorkingToken();
 
                 if (resolverAndIdx != null)
@@ -627,6 +635,14 @@ namespace Garvovex.JaldaRex.Engine.Consumer
                 Log.DebugFormat(@"Waiting completition of {0} cancelling resolvers' tasks and {1} disconnecting resolvers' tasks for connection "
                     + "{2} due to ConnectionResolvers instance closure", cancellingTasks, disconnectingTasks, _connectionString);
                 Task.WaitAll(cancellingAndDisconnectingResolversTasksToWait);
+                // Cancelled openings that had already started may have added close tasks after the
+                // snapshot, so those are waited for as well.
+                Task[] lateDisconnectingResolversTasks;
+                lock (_connectionResolversLock)
+                {
+                    lateDisconnectingResolversTasks = _disconnectingResolvers.Select(tuple => tuple.Item1).ToArray();
+                }
+                Task.WaitAll(lateDisconnectingResolversTasks);
                 Log.DebugFormat(@"Disposing {0} cancelling and disconnecting tasks due to ConnectionResolvers {1} instance closure",
                     cancellingAndDisconnectingResolversTasksToWait.Length, _connectionString);
                 foreach (var task in cancellingAndDisconnectingResolversTasksToWait)
