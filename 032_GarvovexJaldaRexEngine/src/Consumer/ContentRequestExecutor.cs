@@ -172,15 +172,14 @@ namespace Garvovex.JaldaRex.Engine.Consumer
 				if (aggregateException != null)
 				{
 					// Handle rethrows the first navigator exception found among the inner ones; if
-					// none is found, all are left unhandled, Handle throws a new
-					// AggregateException, and ReturnErrorResponse is not reached.
+					// none is found, all are marked handled and an error response is returned.
 					aggregateException.Handle(inner =>
 					{
 						if (inner is BaseNavigatorException)
 						{
 							throw inner;
 						}
-						return false;
+						return true;
 					});
 				}
 
