@@ -421,6 +421,7 @@ namespace Garvovex.JaldaRex.Engine.Consumer
 				// deadlock; the finally block still runs.
 				if (forced)
 				{
+					if (!_navigatorCrashed) _navigator.Filter(new DeleteBookmarkRequest(_noSelectionsBookmarkId));
 					return;
 				}
 				Log.DebugFormat("Awaiting resolver consume task completition on connection {0}.", _connectionString);
