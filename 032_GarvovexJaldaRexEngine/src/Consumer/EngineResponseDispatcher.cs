@@ -57,9 +57,15 @@ namespace Garvovex.JaldaRex.Engine.Consumer
 			// and the queue is empty.
 			foreach (var responseToSend in _responsesToSend.GetConsumingEnumerable())
 			{
-				// An exception from sending ends this consumer task, and the number of running
-				// senders goes down by one.
-				_topology.SendResponseToScheduler(new Message<IContentResponse>(responseToSend));
+				// An exception from sending is logged and this consumer goes on with the next response.
+				try
+				{
+					_topology.SendResponseToScheduler(new Message<IContentResponse>(responseToSend));
+				}
+				catch (Exception ex)
+				{
+					_log.ErrorFormat("EngineResponseDispatcher failed to send response: {0}", ex);
+				}
 			}
 
 			_log.DebugFormat("EngineResponseDispatcher consumer thread exited");
