@@ -309,7 +309,7 @@ namespace Garvovex.JaldaRex.Engine.Consumer
 						cancToken.ThrowIfCancellationRequested();
 
 						// The buffer is full, start waiting.
-						_bufferFullWaiters++;
+						Interlocked.Increment(ref _bufferFullWaiters);
 
 						try
 						{
@@ -340,7 +340,7 @@ namespace Garvovex.JaldaRex.Engine.Consumer
 						{
 							// Runs on every exit path, including cancellation, so the waiter count
 							// that decides whether producers pulse stays exact.
-							_bufferFullWaiters--;
+							Interlocked.Decrement(ref _bufferFullWaiters);
 						}
 					}
 				}
@@ -542,7 +542,7 @@ namespace Garvovex.JaldaRex.Engine.Consumer
 						cancToken.ThrowIfCancellationRequested();
 
 						// No requests in the buffer, start waiting.
-						_bufferEmptyWaiters++;
+						Interlocked.Increment(ref _bufferEmptyWaiters);
 
 						try
 						{
@@ -569,7 +569,7 @@ namespace Garvovex.JaldaRex.Engine.Consumer
 						}
 						finally
 						{
-							_bufferEmptyWaiters--;
+							Interlocked.Decrement(ref _bufferEmptyWaiters);
 						}
 					}
 				}
