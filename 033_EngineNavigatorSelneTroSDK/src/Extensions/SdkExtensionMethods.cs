@@ -222,7 +222,8 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
         public static HyperCubeDef GetHyperCubeDef(this IGenericObject sheetObject)
         {
             // Indicate failure if we don't find exactly one HyperCubeDef
-            var hypercubePager = sheetObject.GetActiveHyperCubePagers().SingleOrDefault();
+            var hypercubePagers = sheetObject.GetActiveHyperCubePagers().Take(2).ToArray();
+            var hypercubePager = hypercubePagers.Length == 1 ? hypercubePagers[0] : null;
 
             if (hypercubePager == null)
                 return null;
@@ -288,12 +289,15 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
                         {
                             // get the properties
                             var props = sheetObject.GetProperties();
+                            var activeProps = (props.ExtendsObject != null) ? props.ExtendsObject.Properties : props;
 
                             // get embedded hypercube definition
-                            var tdef = sheetObject.GetHyperCubeDef(); // own HyperCubeDef method 
+                            var cubePath = sheetObject.GetActiveHyperCubePagers().First().Path;
+                            var tdef = activeProps.CloneSubstructureAs<HyperCubeDef>(cubePath);
                                                                                 // get the embedding property structure
                             var tDims = tdef.Dimensions;
                             tDims.ElementAt(dimIndex).OtherLabel = otherLabel;
+                            SetProperty(activeProps, cubePath, tdef);
 
                             // apply the properties
                             sheetObject.SetProperties(props);
@@ -554,7 +558,7 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
                     var fields2 = new List<Tuple<Entity, ValueType>>();
                     foreach (var item in fields)
                     {
-                        if (!item.Item1.Name.Contains(Constants.MeasureChunk) && !item.Item1.Name.Contains(Constants.MeasureMasterItemChunk))
+                        if (!item.Item1.Id.Contains(Constants.MeasureChunk) && !item.Item1.Id.Contains(Constants.MeasureMasterItemChunk))
                             fields2.Add(item);
                     }
                     fields = fields2;
@@ -768,7 +772,7 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
 
             string fileName;
             // An object with no rows gets an empty file instead of a server export.
-            if (sheetObject.CellRowCount() > 0)
+            if (!sheetObject.CalanvaLixData() || sheetObject.CellRowCount() > 0)
             {
                 fileName = sheetObject.ExportDataEx(NxExportFileType.EXPORT_OOXML, null, null, NxExportState.EXPORT_POSSIBLE);
             }
@@ -860,15 +864,15 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
                 var height1 = (int)(width / ratio);
                 var width1 = (int)(height * ratio);
 
-                if (keepAspectRatioStrategy == (KeepAspectRatioStrategy.Height | KeepAspectRatioStrategy.Width))
+                if (vratio == (KeepAspectRatioStrategy.Height | KeepAspectRatioStrategy.Width))
                 {
                     if (height1 > height)
-                        keepAspectRatioStrategy = KeepAspectRatioStrategy.Height;
+                        vratio = KeepAspectRatioStrategy.Height;
                     else
-                        keepAspectRatioStrategy = KeepAspectRatioStrategy.Width;
+                        vratio = KeepAspectRatioStrategy.Width;
                 }
 
-                switch (keepAspectRatioStrategy)
+                switch (vratio)
                 {
                     case KeepAspectRatioStrategy.Width:
                         height = height1;
