@@ -62,7 +62,7 @@ namespace Engine.Navigator.SelneTro.SDK.ImageUtils
         /// </summary>
         public static bool AreBitmapsEqual(Bitmap bmp1, Bitmap bmp2)
         {
-            if (bmp1.Size != bmp2.Size)
+            if (bmp1.Size != bmp2.Size || bmp1.PixelFormat != bmp2.PixelFormat)
                 return false;
 
             BitmapData data1 = bmp1.LockBits(new Rectangle(0, 0, bmp1.Width, bmp1.Height), ImageLockMode.ReadOnly, bmp1.PixelFormat);
