@@ -159,9 +159,20 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering.WebSocketProxy
                     if (connectionTask == null)
                         return;
 
-                    var connection = connectionTask.Result;
-                    connection.PushMessage -= DoOnPushMessage;
-                    connection.Dispose();
+                    GarvovexConnection connection = null;
+                    try
+                    {
+                        connection = connectionTask.Result;
+                    }
+                    catch (AggregateException)
+                    {
+                    }
+
+                    if (connection != null)
+                    {
+                        connection.PushMessage -= DoOnPushMessage;
+                        connection.Dispose();
+                    }
 
                     OnPushMessage = null;
                     _closed = true;
