@@ -435,7 +435,8 @@ namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
                     }
                 }));
 
-            Task.WhenAll(tasks).ContinueWith(completedTasks =>
+            Task allPagesTask = Task.WhenAll(tasks);
+            allPagesTask.ContinueWith(completedTasks =>
             {
                 // This runs only after every page continuation has added its pages. Without it,
                 // the consuming enumeration in the caller would never finish.
@@ -445,8 +446,15 @@ namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
             // The enumerable is returned before any page arrives. Consumption blocks until pages
             // are added and ends only after CompleteAdding. Pages from different column ranges can
             // arrive interleaved and in any order.
-            return result.GetConsumingEnumerable(); //Get the collection
+            return ConsumePages(result, allPagesTask); //Get the collection
             //This function does not wait for the end of Task.WhenAll to return data
+        }
+
+        private static IEnumerable<NxDataPage> ConsumePages(BlockingCollection<NxDataPage> result, Task allPagesTask)
+        {
+            foreach (NxDataPage page in result.GetConsumingEnumerable())
+                yield return page;
+            allPagesTask.GetAwaiter().GetResult();
         }
 
         /// <summary>
