@@ -155,6 +155,8 @@ internal static class SelneTroHelper
         if (asString)
         {
             var garvovexExpression = expression.ToSelneTroString();
+            garvovexExpression = garvovexExpression.StartsWith("'") ? garvovexExpression : "''&" + garvovexExpression;
+            garvovexExpression = garvovexExpression.EndsWith("'") ? garvovexExpression : garvovexExpression + "&''";
             garvovexExpression = "chr(39)&" + garvovexExpression.Substring(1, garvovexExpression.Length - 2) + "&chr(39)";
             garvovexExpression = SelneTroHelper.NormalizeExpression(garvovexExpression);
             return string.Format("'$({0})'", garvovexExpression);
