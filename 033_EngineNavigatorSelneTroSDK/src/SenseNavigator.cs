@@ -29,6 +29,8 @@ namespace Engine.Navigator.SelneTro.SDK
         private readonly RenderingManager _renderingManager;
         private readonly Dictionary<string, ISession> _sessionTokens = new Dictionary<string, ISession>(StringComparer.InvariantCultureIgnoreCase);
         private string _sessionToken;
+        private readonly object _reconnectLock = new object();
+        private readonly List<Action> _previousAppDisposals = new List<Action>();
 
         public Garvovex.Engine.ILocation EngineLocation { get; internal set; }
 
@@ -189,27 +191,37 @@ namespace Engine.Navigator.SelneTro.SDK
 
         public void ReconnectApp()
         {
-            // Access to QIX Engine
-            _sessionToken = $"{SessionTokenPrefix}{Guid.NewGuid()}";
-            _senseApp.SessionToken = _sessionToken;
-
-            var session = Session.WithApp(_appIdentifier, _sessionToken);
-
-            // Every token is kept so Close can unregister each one with the rendering manager.
-            // Tokens are new GUIDs, so Add does not hit a duplicate key.
-            _sessionTokens.Add(_sessionToken, session);
-
-            _senseApp.App = EngineLocation.AppEx(_appIdentifier, session);
-            _renderingManager.RegisterSenseApp(_senseApp);
-
-            // Any communication error marks the navigator as broken. The next Filter or Process
-            // call then closes it and throws NavigatorStuckException instead of reusing the
-            // connection.
-            _senseApp.App.CommunicationError += (sender, args) =>
+            lock (_reconnectLock)
             {
-                _log.WarnFormat("Error: CommunicationError with Sense. Marking this SenseNavigator as broken : AppId={0} AppName={1}", _appIdentifier.AppId, _appIdentifier.AppName);
-                _isBroken = true;
-            };
+                // Access to QIX Engine
+                _sessionToken = $"{SessionTokenPrefix}{Guid.NewGuid()}";
+                _senseApp.SessionToken = _sessionToken;
+
+                var session = Session.WithApp(_appIdentifier, _sessionToken);
+
+                // Every token is kept so Close can unregister each one with the rendering manager.
+                // Tokens are new GUIDs, so Add does not hit a duplicate key.
+                _sessionTokens.Add(_sessionToken, session);
+
+                // A replaced app may still be in use by other requests, so it is disposed in Close.
+                if (!(_senseApp.App is null))
+                {
+                    var previousApp = _senseApp.App;
+                    _previousAppDisposals.Add(() => previousApp.Dispose());
+                }
+
+                _senseApp.App = EngineLocation.AppEx(_appIdentifier, session);
+                _renderingManager.RegisterSenseApp(_senseApp);
+
+                // Any communication error marks the navigator as broken. The next Filter or Process
+                // call then closes it and throws NavigatorStuckException instead of reusing the
+                // connection.
+                _senseApp.App.CommunicationError += (sender, args) =>
+                {
+                    _log.WarnFormat("Error: CommunicationError with Sense. Marking this SenseNavigator as broken : AppId={0} AppName={1}", _appIdentifier.AppId, _appIdentifier.AppName);
+                    _isBroken = true;
+                };
+            }
         }
 
         public IAppIdentifier[] GetAppIdentifiers()
@@ -361,6 +373,15 @@ namespace Engine.Navigator.SelneTro.SDK
                     _renderingManager.UnregisterSenseApp(sessionToken);
                 }
                 _log.Debug("Releasing mashup server released!");
+            }
+
+            lock (_reconnectLock)
+            {
+                foreach (var disposePreviousApp in _previousAppDisposals)
+                {
+                    disposePreviousApp();
+                }
+                _previousAppDisposals.Clear();
             }
 
             // Clean up the app
