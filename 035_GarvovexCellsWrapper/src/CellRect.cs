@@ -227,13 +227,10 @@ namespace Garvovex.Cells.Wrapper
 
         private bool InnerIsIntersecting(CellArea Area)
         {
-            // This is true when one of Area's column edges falls inside this area and one of its
-            // row edges does too. An area that fully covers this one is missed here, so
-            // IsIntersecting checks both directions.
-            return (((Area.StartColumn >= StartColumn) && (Area.StartColumn <= EndColumn)) ||
-                    ((Area.EndColumn >= StartColumn) && (Area.EndColumn <= EndColumn))) &&
-                   (((Area.StartRow >= StartRow) && (Area.StartRow <= EndRow)) ||
-                    ((Area.EndRow >= StartRow) && (Area.EndRow <= EndRow)));
+            // This is true when Area's column span overlaps this area's column span and its row
+            // span overlaps this area's row span.
+            return ((Area.StartColumn <= EndColumn) && (Area.EndColumn >= StartColumn)) &&
+                   ((Area.StartRow <= EndRow) && (Area.EndRow >= StartRow));
         }
 
         internal void InnerPushDownBy(IWrappedWorksheet Sheet, int RowCount, Dictionary<Aspose.Cells.Drawing.Shape, AsposeShapeInfo> ShapesToMove, bool TotalRow)
@@ -353,9 +350,9 @@ namespace Garvovex.Cells.Wrapper
         public CellRect GetRelativeArea(int RelRow, int RelCol, bool RelativeEndToStart, int RowIndex, int ColumnIndex)
         {
             // When not relative, the last two arguments are deltas added to the current end. They
-            // are passed on to the count-based constructor.
+            // are used as absolute end positions.
             if (!RelativeEndToStart)
-                return new CellRect(StartRow + RelRow, StartColumn + RelCol, EndRow + RowIndex, EndColumn + ColumnIndex);
+                return new CellRect(true, StartRow + RelRow, StartColumn + RelCol, EndRow + RowIndex, EndColumn + ColumnIndex);
             return GetRelativeArea(RelRow, RelCol, RowIndex, ColumnIndex);
         }
 
