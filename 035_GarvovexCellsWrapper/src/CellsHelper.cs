@@ -142,7 +142,7 @@ namespace Garvovex.Cells.Wrapper
                 {
                     if (format[i] != ch)
                     {
-                        officeFormat = officeFormat + "\"\"\\" + format[i] + "\"\"";
+                        officeFormat = officeFormat + (format[i] == '"' ? "\"\\\"\"" : "'");
                         s += '_';
                     }
                     else
