@@ -95,10 +95,9 @@ namespace Garvovex.Cells.Wrapper
         /// </summary>
         private CellRect[] OptmizieColumnInsertion()
         {
-            // Returns null when nothing was ever added, so callers reach Length on a null array in
-            // that case.
+            // Returns an empty array when nothing was ever added.
             if (this._cellareas.Length == 0)
-                return null;
+                return new CellRect[0];
             CellRect[] result = null;
             var warr = GetSingleDimensionArray().ToList();
             warr = warr.OrderBy(x => x.StartRow).ToList();
@@ -142,7 +141,7 @@ namespace Garvovex.Cells.Wrapper
         private CellRect[] OptmizieRowInsertion()
         {
             if (this._cellareas.Length == 0)
-                return null;
+                return new CellRect[0];
             CellRect[] result = null;
             var warr = GetSingleDimensionArray();
             warr = warr.OrderBy(x => x.StartColumn).ToArray();
