@@ -277,10 +277,6 @@ namespace Garvovex.Cells.Wrapper
             {
                 throw new System.ArgumentException(nameof(area));
             }
-            if (area.StartRow == area.EndRow)
-            {
-                return;
-            }
 
             // Only Right and Down are accepted, and this is checked before the sheet is changed,
             // so a bad shift type leaves sheet and cache consistent.
@@ -296,7 +292,7 @@ namespace Garvovex.Cells.Wrapper
                     IncCellsRowReferences(area.StartRow, area.EndRow - area.StartRow + 1, true, area.StartColumn, area.EndColumn);
                     break;
                 case ShiftType.Right:
-                    IncCellsColumnReferences(area.StartColumn, area.EndColumn - area.StartColumn, true, area.StartRow, area.EndRow);
+                    IncCellsColumnReferences(area.StartColumn, area.EndColumn - area.StartColumn + 1, true, area.StartRow, area.EndRow);
                     break;
             }
         }
@@ -326,7 +322,7 @@ namespace Garvovex.Cells.Wrapper
                             IncCellsRowReferences(area.StartRow, shiftNumber, true, area.StartColumn, area.EndColumn);
                             break;
                         case ShiftType.Right:
-                            IncCellsColumnReferences(area.StartColumn, area.EndColumn - area.StartColumn, true, area.StartRow, area.EndRow);
+                            IncCellsColumnReferences(area.StartColumn, shiftNumber, true, area.StartRow, area.EndRow);
                             break;
                     }
                     break;
@@ -357,7 +353,7 @@ namespace Garvovex.Cells.Wrapper
                             IncCellsRowReferences(area.StartRow, shiftNumber, true, area.StartColumn, area.EndColumn);
                             break;
                         case ShiftType.Right:
-                            IncCellsColumnReferences(area.StartColumn, area.EndColumn - area.StartColumn, true, area.StartRow, area.EndRow);
+                            IncCellsColumnReferences(area.StartColumn, shiftNumber, true, area.StartRow, area.EndRow);
                             break;
                     }
                     break;
@@ -453,9 +449,9 @@ namespace Garvovex.Cells.Wrapper
                 CellsUpdatedReferences[new Tuple<int, int>(item.Row, item.Column)] = item;
             }
 
-            // The row collection keeps its own references, and they must shift by the same amount
-            // as the cells.
-            Rows.IncRowReferences(index, rowCount);
+            // When whole rows are inserted, the row collection's own references must shift by the
+            // same amount as the cells.
+            if (!isRange) Rows.IncRowReferences(index, rowCount);
         }
 
         /// <summary>
@@ -523,8 +519,15 @@ namespace Garvovex.Cells.Wrapper
         public void DeleteRange(int startRow, int startColumn, int endRow, int endColumn, Aspose.Cells.ShiftType shiftType)
         {
             AsposeCells.DeleteRange(startRow, startColumn, endRow, endColumn, shiftType);
-            DecCellsRowReferences(startRow, endRow - startRow, true, startColumn, endColumn);
-            DecCellsColumnReferences(startColumn, endColumn - startColumn, true, startRow, endRow);
+            switch (shiftType)
+            {
+                case ShiftType.Up:
+                    DecCellsRowReferences(startRow, endRow - startRow + 1, true, startColumn, endColumn);
+                    break;
+                case ShiftType.Left:
+                    DecCellsColumnReferences(startColumn, endColumn - startColumn + 1, true, startRow, endRow);
+                    break;
+            }
         }
 
         public void DeleteRow(int rowIndex)
