@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace Garvovex.Cells.Wrapper
 {
     /// <summary>
-    /// Wrappers are built once from the tables present at construction, so tables added later
-    /// appear in Count but not in the indexers.
+    /// Wrappers are built from the tables present at construction, and wrappers for tables added
+    /// later are appended when the indexers are used.
     /// </summary>
     internal class WrappedListObjectCollection : IWrappedListObjectCollection
     {
@@ -23,7 +23,22 @@ namespace Garvovex.Cells.Wrapper
             }
         }
 
-        public IWrappedListObject this[int index] => Listobjs[index];
+        private void SyncListobjs()
+        {
+            for (int i = Listobjs.Count; i < AsposeListObjColl.Count; i++)
+            {
+                Listobjs.Add(new WrappedListObject(_WrappedWorksheet, AsposeListObjColl[i]));
+            }
+        }
+
+        public IWrappedListObject this[int index]
+        {
+            get
+            {
+                SyncListobjs();
+                return Listobjs[index];
+            }
+        }
 
         /// <summary>
         /// Returns the first table whose DisplayName matches exactly, or null when none does.
@@ -32,6 +47,7 @@ namespace Garvovex.Cells.Wrapper
             get
             {
                 WrappedListObject Retval = null;
+                SyncListobjs();
                 foreach(var obj in Listobjs)
                 {
                     if (obj.DisplayName == tableName)
