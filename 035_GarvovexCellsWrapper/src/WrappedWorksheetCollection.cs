@@ -96,7 +96,8 @@ namespace Garvovex.Cells.Wrapper
         {
             get
             {
-                return this[SheetsCollection[sheetName]];
+                Aspose.Cells.Worksheet worksheet = SheetsCollection[sheetName];
+                return worksheet == null ? null : this[worksheet];
             }
         }
 
