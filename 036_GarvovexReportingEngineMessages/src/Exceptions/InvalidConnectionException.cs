@@ -9,7 +9,7 @@ namespace Garvovex.Reporting.Engine.Messages.Exceptions {
     /// </summary>
     public class InvalidConnectionException : BaseException {
         public InvalidConnectionException(Exception innerException)
-            : base(innerException, "{0}{1}", innerException.Message, string.Join("\r\n", ((FileNotFoundException)innerException).FusionLog.Split('\r').Where(s => !s.ToLowerInvariant().Contains("password")))) {
+            : base(innerException, "{0}{1}", innerException.Message, string.Join("\r\n", (((FileNotFoundException)innerException).FusionLog ?? string.Empty).Split('\r').Where(s => !s.ToLowerInvariant().Contains("password")))) {
         }
 
         public InvalidConnectionException(string connectionString, Exception innerException)
