@@ -243,17 +243,26 @@ namespace JaldaRex.Reporting.ReportingApp.Powerpoint
             string Printarea = worksheet.PageSetup.PrintArea;
             if (!String.IsNullOrEmpty(Printarea))
             {
-                // The print area is expected as "Start:End". If it has no colon, IndexOf returns
-                // -1 and Substring throws.
-                string Start = Printarea.Substring(0, Printarea.IndexOf(":"));
-                string End = Printarea.Substring(Printarea.IndexOf(":") + 1);
-                //Must be the Range, without Header
-                Aspose.Cells.Range Area = worksheet.Cells.CreateRange(Start, End);
+                // The print area is expected as "Start:End" or a single cell, and several ranges
+                // are separated by commas. The size covers all of them.
+                int AreaCols = 0;
+                int AreaRows = 0;
+                foreach (string Part in Printarea.Split(','))
+                {
+                    string Piece = Part.Trim();
+                    int Colon = Piece.IndexOf(":");
+                    string Start = Colon < 0 ? Piece : Piece.Substring(0, Colon);
+                    string End = Colon < 0 ? Piece : Piece.Substring(Colon + 1);
+                    //Must be the Range, without Header
+                    Aspose.Cells.Range Area = worksheet.Cells.CreateRange(Start, End);
 
-                // The range's offset is added so the count still starts at A1. For example, B2:D5
-                // gives 4 columns and 5 rows.
-                Cols = Area.ColumnCount + Area.FirstColumn;
-                Rows = Area.RowCount + Area.FirstRow;
+                    // The range's offset is added so the count still starts at A1. For example, B2:D5
+                    // gives 4 columns and 5 rows.
+                    AreaCols = Math.Max(AreaCols, Area.ColumnCount + Area.FirstColumn);
+                    AreaRows = Math.Max(AreaRows, Area.RowCount + Area.FirstRow);
+                }
+                Cols = AreaCols;
+                Rows = AreaRows;
             }
         }
 
