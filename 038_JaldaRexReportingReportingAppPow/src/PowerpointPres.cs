@@ -1333,9 +1333,8 @@ namespace JaldaRex.Reporting.ReportingApp.Powerpoint
           select new { Serie = cs1, Column = c1 };
 
         // A series is rebuilt only if it has a size column, a Y column and a column that is
-        // neither. The field names here do not match the properties they are taken from: XValue
-        // gets the size column and Size gets the remaining one. RowCount is the longest column
-        // copied.
+        // neither. XValue gets the column that is neither and Size gets the size column. RowCount
+        // is the longest column copied.
         var QuerySeriesData =
           from qe in QueryResultsChart
           group qe by qe.Serie into g
@@ -1343,9 +1342,9 @@ namespace JaldaRex.Reporting.ReportingApp.Powerpoint
           select new
           {
             SerieDataPoints = g.Key.DataPoints,
-            XValue = g.First(qe => qe.Column.IsSize).Column.ColumnIndex,
+            XValue = g.First(qe => !qe.Column.IsSize && !qe.Column.IsYValue).Column.ColumnIndex,
             YValue = g.First(qe => qe.Column.IsYValue).Column.ColumnIndex,
-            Size = g.First(qe => !qe.Column.IsSize && !qe.Column.IsYValue).Column.ColumnIndex,
+            Size = g.First(qe => qe.Column.IsSize).Column.ColumnIndex,
             RowCount = g.Max(qe => qe.Column.RowCount)
           };
 
@@ -1678,18 +1677,18 @@ namespace JaldaRex.Reporting.ReportingApp.Powerpoint
                   String rtbFinalText = Portion.Text.Replace("<" + Tag + ">", Value);
                   char[] SplitCharacters = { '\n', '\r' };
                   // Each line of the value after the first becomes a new paragraph copied from the
-                  // current one. Every copy is inserted at i+1, so the lines after the first end
-                  // up in reverse order, and blank lines are dropped.
+                  // current one. Each copy is inserted after the previous one, so the lines keep
+                  // their order, and blank lines are dropped.
                   String[] src_texts = rtbFinalText.Split(SplitCharacters, StringSplitOptions.RemoveEmptyEntries);
                   if (src_texts.Length > 1)
                   {
                     Portion.Text = src_texts[0];
                     for (int j = 1; j < src_texts.Length; j++)
                     {
-                      Shape.TextFrame.Paragraphs.Insert(i + 1, new Paragraph((Paragraph)Shape.TextFrame.Paragraphs[i]));
-                      Shape.TextFrame.Paragraphs[i + 1].Portions.Clear();
-                      Shape.TextFrame.Paragraphs[i + 1].Portions.Add(new Portion(Portion));
-                      Shape.TextFrame.Paragraphs[i + 1].Portions[0].Text = src_texts[j];
+                      Shape.TextFrame.Paragraphs.Insert(i + j, new Paragraph((Paragraph)Shape.TextFrame.Paragraphs[i]));
+                      Shape.TextFrame.Paragraphs[i + j].Portions.Clear();
+                      Shape.TextFrame.Paragraphs[i + j].Portions.Add(new Portion(Portion));
+                      Shape.TextFrame.Paragraphs[i + j].Portions[0].Text = src_texts[j];
                     }
                   }
                   else
