@@ -324,7 +324,15 @@ namespace Garvovex.JaldaRex.Engine.Consumer
                 // The connecting token is released before the close, so other openings are not
                 // held up while this resolver shuts down.
                 _resolverWorkingTokenManager.ReleaseConnectingToken();
-                resolver?.Close();
+                try
+                {
+                    resolver?.Close();
+                }
+                catch (Exception closeEx)
+                {
+                    Log.WarnFormat(@"Unexpected exception while closing a resolver whose opening was cancelled for connection {0}. ERROR: {1}",
+                        _connectionString, BuildExceptionString(closeEx));
+                }
                 _resolverWorkingTokenManager.ReleaseWorkingToken();
                 // This is null when the factory threw before SetConnecting returned, and then
                 // there is no entry to retire.
