@@ -107,5 +107,15 @@ namespace Garvovex.JaldaRex.Engine.Tests
             };
             Assert.Throws<NavigatorOutdatedException>(() => executor.Process(metadata));
         }
+
+        [Fact]
+        public void A_navigator_failure_of_several_errors_becomes_a_failure_answer()
+        {
+            var navigator = new Navigator { OnProcess = r => throw new AggregateException(new InvalidOperationException("field not found")) };
+            var executor = new ContentRequestExecutor(navigator);
+
+            executor.Process(Request());
+            Assert.False(Assert.IsType<FailureContentNodeResponse>(Assert.Single(executor.Responses)).ShouldRetry);
+        }
     }
 }
