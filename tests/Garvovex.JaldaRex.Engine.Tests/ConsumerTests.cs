@@ -34,6 +34,27 @@ namespace Garvovex.JaldaRex.Engine.Tests
             public void PurgeQueueAbortAllMessages(Guid executionId, string connectionString) => throw new NotSupportedException();
         }
 
+        private class Navigator : IContentNavigator
+        {
+            public readonly ConcurrentQueue<IFilterRequest> Filters = new ConcurrentQueue<IFilterRequest>();
+            public Action<IFilterRequest> OnFilter = r => { };
+            public Action OnClose = () => { };
+
+            public IFilterResponse Filter(IFilterRequest request) { Filters.Enqueue(request); OnFilter(request); return new AppliedFilterResponse(); }
+            public IEnumerable<IContentResponse> Process(IEnumerable<IContentRequest> requests) => throw new NotSupportedException();
+            public DateTime OpenDocumentReloadTimestamp() => DateTime.MinValue;
+            public DateTime LastDocumentReloadTimestamp() => DateTime.MinValue;
+            public DateTime OpenMetadataReloadTimestamp() => DateTime.MinValue;
+            public DateTime LastMetadataReloadTimestamp() => DateTime.MinValue;
+            public void Close() => OnClose();
+            public DateTime StartupTimestamp { get; } = DateTime.UtcNow;
+        }
+
+        private class Dispatcher : IEngineResponseDispatcher
+        {
+            public void SendResponse(IContentResponse response) { }
+        }
+
         private const string Connection = "qvp://server/app.qvw";
 
         private static IxroRaDocumentMetadataRequest MetadataRequest(DateTime expectedNavigatorTimestamp) =>
@@ -54,6 +75,25 @@ namespace Garvovex.JaldaRex.Engine.Tests
             Assert.True(sent.TryTake(out var delivered, 5000));
             Assert.Same(next, delivered);
             dispatcher.Dispose();
+        }
+
+        [Fact]
+        public void A_resolver_closed_as_outdated_deletes_its_bookmark()
+        {
+            var navigator = new Navigator();
+            var dispatcher = new Dispatcher();
+            var buffer = new RequestBuffer(dispatcher, Guid.NewGuid(), Connection, 10);
+            var resolver = new ContentResolver(new Options(), Guid.NewGuid(), Connection, navigator, dispatcher, buffer, 1);
+            var closed = new ManualResetEventSlim();
+            resolver.ResolverDisconnecting += (s, e) => closed.Set();
+            resolver.Start();
+
+            // The document's metadata were reloaded after this navigator opened it.
+            buffer.Add(MetadataRequest(navigator.StartupTimestamp.AddMinutes(1)), CancellationToken.None);
+
+            Assert.True(closed.Wait(5000));
+            var bookmark = navigator.Filters.OfType<CreateBookmarkRequest>().Single().BookmarkId;
+            Assert.Equal(bookmark, Assert.Single(navigator.Filters.OfType<DeleteBookmarkRequest>()).BookmarkId);
         }
     }
 }
