@@ -95,5 +95,25 @@ namespace Garvovex.JaldaRex.Engine.Tests
             var bookmark = navigator.Filters.OfType<CreateBookmarkRequest>().Single().BookmarkId;
             Assert.Equal(bookmark, Assert.Single(navigator.Filters.OfType<DeleteBookmarkRequest>()).BookmarkId);
         }
+
+        [Fact]
+        public void A_resolver_that_fails_to_start_and_to_close_gives_its_working_token_back()
+        {
+            var tokens = new ResolverWorkingTokenManager(1, 1);
+            var closing = new ManualResetEventSlim();
+            var navigator = new Navigator
+            {
+                OnFilter = r => throw new InvalidOperationException("document not found"),
+                OnClose = () => { closing.Set(); throw new InvalidOperationException("session lost"); }
+            };
+            var dispatcher = new Dispatcher();
+            var resolvers = new ConnectionResolvers(Guid.NewGuid(), Guid.NewGuid(), Connection, 10, DateTime.UtcNow, dispatcher, new Topology(), tokens,
+                new RequestBufferFactory(), new ContentResolverFactory(new Options(), (cs, token) => navigator, dispatcher));
+
+            resolvers.SetDesideredResolvers(1, 1, 10, 0, DateTime.UtcNow, null);
+
+            Assert.True(closing.Wait(5000));
+            tokens.GetWorkingToken(new CancellationTokenSource(5000).Token);
+        }
     }
 }
