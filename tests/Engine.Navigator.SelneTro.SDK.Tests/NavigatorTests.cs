@@ -149,6 +149,23 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
         }
 
         [Fact]
+        public void Others_row_of_a_limited_dimension_is_left_out_of_the_object_dataset()
+        {
+            // The stand-in engine applies no dimension limit, so the "others" row is a row of the data.
+            File.WriteAllText(Path.Combine(_host.Folder, "limited.json"), @"{ id: '5d1c7e2a-8b3f-4e6a-9c0d-1a2b3c4d5e6f', name: 'Limited',
+              rows: [ { Region: 'North', Amount: 10 }, { Region: 'Rest', Amount: 5 } ],
+              objects: [ { qInfo: { qId: 'ch2', qType: 'barchart' }, qHyperCubeDef: { qMode: 'DATA_MODE_STRAIGHT', qMeasures: [ { qDef: { qDef: 'Sum(Amount)' } } ],
+                qDimensions: [ { qDef: { qFieldDefs: [ 'Region' ], othersLabel: '=\'Rest\'' }, qOtherTotalSpec: { qOtherMode: 'OTHER_COUNTED' } } ] } } ] }");
+            var cs = SelneTroHost.ConnectionString.Replace(SelneTroHost.AppId, "Limited");
+            WithNavigator(navigator =>
+            {
+                var chart = Process<DatasetNodeResponse>(navigator, new DatasetNodeRequest(Guid.NewGuid(), cs, @"O\ch2", 0, null, Guid.NewGuid()));
+
+                Assert.Equal(new[] { "North" }, chart.DatasetFieldValues.SelectMany(row => row).Select(v => v.StringValue));
+            }, cs);
+        }
+
+        [Fact]
         public void Field_values_matching_a_search_are_listed()
         {
             WithNavigator(navigator =>
