@@ -233,6 +233,23 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
         }
 
         [Fact]
+        public void The_app_a_metadata_request_replaces_stays_open_until_the_navigator_closes()
+        {
+            Garvovex.Engine.IApp replaced = null;
+            WithNavigator(navigator =>
+            {
+                var app = (SenseApp)((SelneTroContentNavigator)navigator).SenseNavigator.GetSenseApp();
+                replaced = app.App;
+                Process<IxroRaDocumentMetadataResponse>(navigator, new IxroRaDocumentMetadataRequest(Guid.NewGuid(), SelneTroHost.ConnectionString, Guid.NewGuid()));
+
+                Assert.NotSame(replaced, app.App);
+                Assert.Equal(35.0, replaced.EvaluateEx("Sum(Amount)").Number);
+            });
+
+            Assert.Throws<ObjectDisposedException>(() => replaced.EvaluateEx("Sum(Amount)"));
+        }
+
+        [Fact]
         public void A_web_socket_client_reaches_the_app_of_a_navigator_opened_by_name_through_the_proxy()
         {
             WithNavigator(navigator =>
