@@ -615,8 +615,9 @@ namespace Garvovex.Cells.Wrapper
                 CellsUpdatedReferences[new Tuple<int, int>(item.Cell.Row, item.Cell.Column)] = item.Cell;
             }
 
-            // Row references held by the row collection move up by the same count.
-            Rows.DecRowReferences(index, RowCount);
+            // When whole rows are deleted, row references held by the row collection move up by
+            // the same count.
+            if (!isRange) Rows.DecRowReferences(index, RowCount);
         }
 
         /// <summary>
