@@ -50,6 +50,14 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Tests
         int IBaseList.Count => 0;
     }
 
+    // A table whose properties let it grow sideways.
+    class LateralTable : Table
+    {
+        [Implements(typeof(IPropertyValueList))]
+        public readonly PropertyValueList Properties = new PropertyValueList();
+        public LateralTable(string name, string biff) : base(name, biff) { Properties.SetBool("ExcelTableTag.ExpandLaterally", true); }
+    }
+
     class Image : ITemplateImage, IDataImage, IExportToFile
     {
         readonly string _file;
@@ -228,6 +236,18 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Tests
                 // The image tag's row moved down by the two rows the table added.
                 Assert.Equal("A7", Assert.Single(ws.Pictures).TopLeftCell.Address.ToString());
             }
+        }
+
+        [Fact]
+        public void ValueBesideATableThatGrowsSidewaysMovesRight()
+        {
+            var template = MakeTemplate(ws => { ws.Cell("A3").Value = "<sales>"; ws.Cell("B3").Value = "<title>"; });
+            var (produced, engine) = Produce(template, new Value("title", () => "Quarterly report"), new LateralTable("sales", MakeBiff()));
+            var output = PathOf("lateral.xlsx");
+            engine.SaveProducedReport(produced, Registry.GetFileFormat("xlsx"), output, null);
+
+            using (var wb = new XLWorkbook(output))
+                Assert.Equal(new[] { "Country", "Sales", "Quarterly report" }, new[] { "A3", "B3", "C3" }.Select(a => wb.Worksheet(1).Cell(a).GetString()));
         }
 
         string MakeSmallTemplate(string text) => MakeTemplate(ws => { ws.Cell("A1").Value = text; ws.Cell("A2").Value = "<title>"; });
