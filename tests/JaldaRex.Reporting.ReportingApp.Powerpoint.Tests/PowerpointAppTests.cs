@@ -280,6 +280,61 @@ namespace JaldaRex.Reporting.ReportingApp.Powerpoint.Tests
         }
 
         [Fact]
+        public void BubbleChartTakesXAndSizeFromTheirOwnColumns()
+        {
+            var path = PathOf("bubble.pptx");
+            using (var blank = new Aspose.Slides.Presentation())
+                blank.Save(path, Aspose.Slides.Export.SaveFormat.Pptx);
+            using (var doc = PresentationDocument.Open(path, true))
+            {
+                var pp = doc.PresentationPart;
+                var slide = (SlidePart)pp.GetPartById(pp.Presentation.SlideIdList.Elements<P.SlideId>().First().RelationshipId);
+                var chart = slide.AddNewPart<ChartPart>("rIdChart");
+                using (var wb = new XLWorkbook())
+                using (var ms = new MemoryStream())
+                {
+                    var ws = wb.AddWorksheet("Sheet1");
+                    ws.Cell("A2").Value = "<x>";
+                    ws.Cell("B2").Value = "<y>";
+                    ws.Cell("C2").Value = "<size>";
+                    wb.SaveAs(ms);
+                    ms.Position = 0;
+                    chart.AddNewPart<EmbeddedPackagePart>("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "rId1").FeedData(ms);
+                }
+                string Ref(string name, string cell) => $"<c:{name}><c:numRef><c:f>Sheet1!{cell}</c:f></c:numRef></c:{name}>";
+                string Ax(int id, int cross, string pos) => $"<c:valAx><c:axId val=\"{id}\"/><c:scaling><c:orientation val=\"minMax\"/></c:scaling><c:delete val=\"0\"/><c:axPos val=\"{pos}\"/><c:crossAx val=\"{cross}\"/></c:valAx>";
+                Feed(chart,
+                    $"<c:chartSpace {Ns}><c:chart><c:plotArea><c:layout/><c:bubbleChart><c:varyColors val=\"0\"/><c:ser><c:idx val=\"0\"/><c:order val=\"0\"/>" +
+                    Ref("xVal", "$A$2") + Ref("yVal", "$B$2") + Ref("bubbleSize", "$C$2") + "</c:ser><c:axId val=\"1\"/><c:axId val=\"2\"/></c:bubbleChart>" +
+                    Ax(1, 2, "b") + Ax(2, 1, "l") + "</c:plotArea></c:chart><c:externalData r:id=\"rId1\"/></c:chartSpace>");
+                slide.Slide.CommonSlideData.ShapeTree.Append(new P.GraphicFrame(
+                    $"<p:graphicFrame {Ns}><p:nvGraphicFramePr><p:cNvPr id=\"6\" name=\"Chart\"/><p:cNvGraphicFramePr/><p:nvPr/></p:nvGraphicFramePr>" +
+                    "<p:xfrm><a:off x=\"0\" y=\"0\"/><a:ext cx=\"4000000\" cy=\"3000000\"/></p:xfrm>" +
+                    "<a:graphic><a:graphicData uri=\"http://schemas.openxmlformats.org/drawingml/2006/chart\"><c:chart r:id=\"rIdChart\"/></a:graphicData></a:graphic></p:graphicFrame>"));
+            }
+
+            ITemplateEntity Column(string name, double first, double second)
+            {
+                var biff = Biff(name + ".xls", new object[] { name }, new object[] { first }, new object[] { second });
+                return Fake.Of<ITemplateColumn>(("get_Name", i => name),
+                    ("get_DataColumn", i => Fake.Of<IDataColumn>(null, new[] { typeof(IExportToBiff) }, ("ExportToBiff", j => biff))));
+            }
+            var file = Reporting.OpenFile(path, Reporting.GetFileFormat("pptx"));
+            var report = new ReportingEngine().ProduceTemplate(new TestTemplate(file, new[] { Column("x", 1, 2), Column("y", 3, 4), Column("size", 7, 8) }));
+            var output = PathOf("bubble-report.pptx");
+            new ReportingEngine().SaveProducedReport(report, Reporting.GetFileFormat("pptx"), output, null);
+
+            using (var doc = PresentationDocument.Open(output, false))
+            {
+                var ser = doc.PresentationPart.SlideParts.Single().ChartParts.Single().ChartSpace.Descendants<C.BubbleChartSeries>().Single();
+                string Points<T>() where T : DocumentFormat.OpenXml.OpenXmlElement => string.Join(",", ser.GetFirstChild<T>().Descendants<C.NumericPoint>().Select(p => p.InnerText));
+                Assert.Equal("1,2", Points<C.XValues>());
+                Assert.Equal("3,4", Points<C.YValues>());
+                Assert.Equal("7,8", Points<C.BubbleSize>());
+            }
+        }
+
+        [Fact]
         public void SavesPdfWithOpenPassword()
         {
             var report = Produce("Ann");
