@@ -30,7 +30,7 @@ namespace Engine.Navigator.SelneTro.SDK
         private readonly Dictionary<string, ISession> _sessionTokens = new Dictionary<string, ISession>(StringComparer.InvariantCultureIgnoreCase);
         private string _sessionToken;
         private readonly object _reconnectLock = new object();
-        private readonly List<Action> _previousAppDisposals = new List<Action>();
+        private readonly List<IApp> _previousApps = new List<IApp>();
 
         public Garvovex.Engine.ILocation EngineLocation { get; internal set; }
 
@@ -206,8 +206,7 @@ namespace Engine.Navigator.SelneTro.SDK
                 // A replaced app may still be in use by other requests, so it is disposed in Close.
                 if (!(_senseApp.App is null))
                 {
-                    var previousApp = _senseApp.App;
-                    _previousAppDisposals.Add(() => previousApp.Dispose());
+                    _previousApps.Add(_senseApp.App);
                 }
 
                 _senseApp.App = EngineLocation.AppEx(_appIdentifier, session);
@@ -377,11 +376,11 @@ namespace Engine.Navigator.SelneTro.SDK
 
             lock (_reconnectLock)
             {
-                foreach (var disposePreviousApp in _previousAppDisposals)
+                foreach (var previousApp in _previousApps)
                 {
-                    disposePreviousApp();
+                    previousApp.Dispose();
                 }
-                _previousAppDisposals.Clear();
+                _previousApps.Clear();
             }
 
             // Clean up the app

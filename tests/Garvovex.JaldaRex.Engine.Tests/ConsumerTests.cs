@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using EasyNetQ;
@@ -34,22 +33,6 @@ namespace Garvovex.JaldaRex.Engine.Tests
             public void PurgeQueueAbortAllMessages(Guid executionId, string connectionString) => throw new NotSupportedException();
         }
 
-        private class Navigator : IContentNavigator
-        {
-            public readonly ConcurrentQueue<IFilterRequest> Filters = new ConcurrentQueue<IFilterRequest>();
-            public Action<IFilterRequest> OnFilter = r => { };
-            public Action OnClose = () => { };
-
-            public IFilterResponse Filter(IFilterRequest request) { Filters.Enqueue(request); OnFilter(request); return new AppliedFilterResponse(); }
-            public IEnumerable<IContentResponse> Process(IEnumerable<IContentRequest> requests) => throw new NotSupportedException();
-            public DateTime OpenDocumentReloadTimestamp() => DateTime.MinValue;
-            public DateTime LastDocumentReloadTimestamp() => DateTime.MinValue;
-            public DateTime OpenMetadataReloadTimestamp() => DateTime.MinValue;
-            public DateTime LastMetadataReloadTimestamp() => DateTime.MinValue;
-            public void Close() => OnClose();
-            public DateTime StartupTimestamp { get; } = DateTime.UtcNow;
-        }
-
         private class Dispatcher : IEngineResponseDispatcher
         {
             public void SendResponse(IContentResponse response) { }
@@ -80,7 +63,7 @@ namespace Garvovex.JaldaRex.Engine.Tests
         [Fact]
         public void A_resolver_closed_as_outdated_deletes_its_bookmark()
         {
-            var navigator = new Navigator();
+            var navigator = new ContentRequestExecutorTests.Navigator();
             var dispatcher = new Dispatcher();
             var buffer = new RequestBuffer(dispatcher, Guid.NewGuid(), Connection, 10);
             var resolver = new ContentResolver(new Options(), Guid.NewGuid(), Connection, navigator, dispatcher, buffer, 1);
@@ -101,7 +84,7 @@ namespace Garvovex.JaldaRex.Engine.Tests
         {
             var tokens = new ResolverWorkingTokenManager(1, 1);
             var closing = new ManualResetEventSlim();
-            var navigator = new Navigator
+            var navigator = new ContentRequestExecutorTests.Navigator
             {
                 OnFilter = r => throw new InvalidOperationException("document not found"),
                 OnClose = () => { closing.Set(); throw new InvalidOperationException("session lost"); }

@@ -17,12 +17,13 @@ namespace Garvovex.JaldaRex.Engine.Tests
     /// </summary>
     public class ContentRequestExecutorTests
     {
-        private class Navigator : IContentNavigator
+        internal class Navigator : IContentNavigator
         {
             public readonly List<IFilterRequest> Filters = new List<IFilterRequest>();
             public Func<IFilterRequest, IFilterResponse> OnFilter = r => new AppliedFilterResponse();
             public Func<IContentRequest, IContentResponse> OnProcess;
             public int Processed;
+            public Action OnClose = () => { };
 
             public IFilterResponse Filter(IFilterRequest request) { Filters.Add(request); return OnFilter(request); }
             public IEnumerable<IContentResponse> Process(IEnumerable<IContentRequest> requests) { Processed++; return requests.Select(OnProcess).ToList(); }
@@ -30,7 +31,7 @@ namespace Garvovex.JaldaRex.Engine.Tests
             public DateTime LastDocumentReloadTimestamp() => DateTime.MinValue;
             public DateTime OpenMetadataReloadTimestamp() => DateTime.MinValue;
             public DateTime LastMetadataReloadTimestamp() => DateTime.MinValue;
-            public void Close() { }
+            public void Close() => OnClose();
             public DateTime StartupTimestamp { get; } = DateTime.UtcNow;
         }
 

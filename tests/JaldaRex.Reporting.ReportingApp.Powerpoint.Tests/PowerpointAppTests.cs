@@ -110,6 +110,18 @@ namespace JaldaRex.Reporting.ReportingApp.Powerpoint.Tests
                 part.FeedData(ms);
         }
 
+        static void FeedWorkbook(ChartPart chart, Action<IXLWorksheet> fill)
+        {
+            using (var wb = new XLWorkbook())
+            using (var ms = new MemoryStream())
+            {
+                fill(wb.AddWorksheet("Sheet1"));
+                wb.SaveAs(ms);
+                ms.Position = 0;
+                chart.AddNewPart<EmbeddedPackagePart>("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "rId1").FeedData(ms);
+            }
+        }
+
         static string Sp(int id, string text) =>
             $"<p:sp {Ns}><p:nvSpPr><p:cNvPr id=\"{id}\" name=\"Text {id}\"/><p:cNvSpPr/><p:nvPr/></p:nvSpPr>" +
             $"<p:spPr><a:xfrm><a:off x=\"0\" y=\"{id * 400000}\"/><a:ext cx=\"4000000\" cy=\"400000\"/></a:xfrm><a:prstGeom prst=\"rect\"><a:avLst/></a:prstGeom></p:spPr>" +
@@ -149,18 +161,12 @@ namespace JaldaRex.Reporting.ReportingApp.Powerpoint.Tests
                     "<p:spPr><a:xfrm><a:off x=\"5000000\" y=\"0\"/><a:ext cx=\"500000\" cy=\"500000\"/></a:xfrm><a:prstGeom prst=\"rect\"><a:avLst/></a:prstGeom></p:spPr></p:pic>"));
 
                 var chart = slide1.AddNewPart<ChartPart>("rIdChart");
-                var embedded = chart.AddNewPart<EmbeddedPackagePart>("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "rId1");
-                using (var wb = new XLWorkbook())
-                using (var ms = new MemoryStream())
+                FeedWorkbook(chart, ws =>
                 {
-                    var ws = wb.AddWorksheet("Sheet1");
                     ws.Cell("B1").Value = "Sales";
                     ws.Cell("A2").Value = "<cat>";
                     ws.Cell("B2").Value = "<val>";
-                    wb.SaveAs(ms);
-                    ms.Position = 0;
-                    embedded.FeedData(ms);
-                }
+                });
                 Feed(chart,
                     $"<c:chartSpace {Ns}><c:chart><c:plotArea><c:layout/><c:barChart><c:barDir val=\"col\"/><c:grouping val=\"clustered\"/><c:varyColors val=\"0\"/>" +
                     "<c:ser><c:idx val=\"0\"/><c:order val=\"0\"/><c:tx><c:strRef><c:f>Sheet1!$B$1</c:f></c:strRef></c:tx>" +
@@ -290,17 +296,12 @@ namespace JaldaRex.Reporting.ReportingApp.Powerpoint.Tests
                 var pp = doc.PresentationPart;
                 var slide = (SlidePart)pp.GetPartById(pp.Presentation.SlideIdList.Elements<P.SlideId>().First().RelationshipId);
                 var chart = slide.AddNewPart<ChartPart>("rIdChart");
-                using (var wb = new XLWorkbook())
-                using (var ms = new MemoryStream())
+                FeedWorkbook(chart, ws =>
                 {
-                    var ws = wb.AddWorksheet("Sheet1");
                     ws.Cell("A2").Value = "<x>";
                     ws.Cell("B2").Value = "<y>";
                     ws.Cell("C2").Value = "<size>";
-                    wb.SaveAs(ms);
-                    ms.Position = 0;
-                    chart.AddNewPart<EmbeddedPackagePart>("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "rId1").FeedData(ms);
-                }
+                });
                 string Ref(string name, string cell) => $"<c:{name}><c:numRef><c:f>Sheet1!{cell}</c:f></c:numRef></c:{name}>";
                 string Ax(int id, int cross, string pos) => $"<c:valAx><c:axId val=\"{id}\"/><c:scaling><c:orientation val=\"minMax\"/></c:scaling><c:delete val=\"0\"/><c:axPos val=\"{pos}\"/><c:crossAx val=\"{cross}\"/></c:valAx>";
                 Feed(chart,

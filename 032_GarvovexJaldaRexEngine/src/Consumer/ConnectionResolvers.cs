@@ -324,15 +324,7 @@ namespace Garvovex.JaldaRex.Engine.Consumer
                 // The connecting token is released before the close, so other openings are not
                 // held up while this resolver shuts down.
                 _resolverWorkingTokenManager.ReleaseConnectingToken();
-                try
-                {
-                    resolver?.Close();
-                }
-                catch (Exception closeEx)
-                {
-                    Log.WarnFormat(@"Unexpected exception while closing a resolver whose opening was cancelled for connection {0}. ERROR: {1}",
-                        _connectionString, BuildExceptionString(closeEx));
-                }
+                CloseUnopenedResolver(resolver);
                 _resolverWorkingTokenManager.ReleaseWorkingToken();
                 // This is null when the factory threw before SetConnecting returned, and then
                 // there is no entry to retire.
@@ -349,15 +341,7 @@ namespace Garvovex.JaldaRex.Engine.Consumer
                     + "connecting and working tokens. The connecting and the working tokens will be now released. ERROR: {1}", 
                     _connectionString, BuildExceptionString(ex));
                 _resolverWorkingTokenManager.ReleaseConnectingToken();
-                try
-                {
-                    resolver?.Close();
-                }
-                catch (Exception closeEx)
-                {
-                    Log.WarnFormat(@"Unexpected exception while closing a resolver that failed to initialize for connection {0}. ERROR: {1}",
-                        _connectionString, BuildExceptionString(closeEx));
-                }
+                CloseUnopenedResolver(resolver);
                 _resolverWorkingTokenManager.ReleaseWorkingToken();
 
                 if (resolverAndIdx != null)
@@ -430,6 +414,23 @@ namespace Garvovex.JaldaRex.Engine.Consumer
                 // Safe here because the entry has just been removed from its list, so nothing else
                 // can cancel this source any more.
                 cts.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Closes a resolver whose opening failed or was cancelled; an exception from the close is
+        /// logged, so the caller still releases the working token and records the entry.
+        /// </summary>
+        private void CloseUnopenedResolver(IContentResolver resolver)
+        {
+            try
+            {
+                resolver?.Close();
+            }
+            catch (Exception ex)
+            {
+                Log.WarnFormat(@"Unexpected exception while closing a resolver that did not open for connection {0}. ERROR: {1}",
+                    _connectionString, BuildExceptionString(ex));
             }
         }
 
