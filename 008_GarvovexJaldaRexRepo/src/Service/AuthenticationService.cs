@@ -169,10 +169,10 @@ namespace Garvovex.JaldaRex.Repo.Service
 
         public Guid? SamlLogin(FormDataCollection responseData, X509Certificate2 certificate, SamlConfiguration config)
         {
-            SAMLHttpRequest sAMLHttpRequest = new SAMLHttpRequest(responseData["SAMLResponse"], responseData["RelayState"]);
+            SAMLHttpRequest samlRequest = new SAMLHttpRequest(responseData["SAMLResponse"], responseData["RelayState"]);
             XmlElement responseElement;
-            string text;
-            ServiceProvider.ReceiveSAMLResponseByHTTPPost(sAMLHttpRequest, out responseElement, out text);
+            string relayState;
+            ServiceProvider.ReceiveSAMLResponseByHTTPPost(samlRequest, out responseElement, out relayState);
             IList<SAMLAssertion> assertions;
             try
             {
@@ -183,20 +183,20 @@ namespace Garvovex.JaldaRex.Repo.Service
                 AuthenticationService._log.Info("Signature verification failed, please check debug logs for more information.", null);
                 throw;
             }
-            string text2 = null;
+            string userIdentifier = null;
             switch (config.Strategy)
             {
                 case SamlAuthMatchBy.DomainName:
-                    text2 = this.GetCredentialsForDomainNameStrategy(config.UserDirectoryAttribute, config.UserIdAttribute, assertions, certificate);
+                    userIdentifier = this.GetCredentialsForDomainNameStrategy(config.UserDirectoryAttribute, config.UserIdAttribute, assertions, certificate);
                     break;
                 case SamlAuthMatchBy.Email:
-                    text2 = SamlSupport.GetAttributeValue(assertions, config.EmailAttribute, certificate, null);
+                    userIdentifier = SamlSupport.GetAttributeValue(assertions, config.EmailAttribute, certificate, null);
                     break;
             }
-            User user = (config.Strategy == SamlAuthMatchBy.Email) ? this._userService.Value.FindByEmail(text2, true) : this._userService.Value.FindByDomainAccount(text2, true);
+            User user = (config.Strategy == SamlAuthMatchBy.Email) ? this._userService.Value.FindByEmail(userIdentifier, true) : this._userService.Value.FindByDomainAccount(userIdentifier, true);
             if (user == null)
             {
-                AuthenticationService._log.InfoFormat("SAML login failed, invalid credentials for {0} {1}", config.Strategy.ToString(), text2, null);
+                AuthenticationService._log.InfoFormat("SAML login failed, invalid credentials for {0} {1}", config.Strategy.ToString(), userIdentifier, null);
             }
             this.SetCurrentUser(user);
             this.SetCurrentUserRequestGuid(default(Guid));
@@ -209,18 +209,18 @@ namespace Garvovex.JaldaRex.Repo.Service
 
         private string GetCredentialsForDomainNameStrategy(string domainAttribute, string userNameAttribute, IList<SAMLAssertion> assertions, X509Certificate2 certificate)
         {
-            string text;
+            string domain;
             if (domainAttribute.Length > 2 && domainAttribute.StartsWith("[") && domainAttribute.EndsWith("]"))
             {
-                text = domainAttribute.Substring(1, domainAttribute.Length - 2);
+                domain = domainAttribute.Substring(1, domainAttribute.Length - 2);
             }
             else
             {
-                text = SamlSupport.GetAttributeValue(assertions, domainAttribute, certificate, null);
+                domain = SamlSupport.GetAttributeValue(assertions, domainAttribute, certificate, null);
             }
             return string.Concat(new string[]
             {
-                text,
+                domain,
                 "\\",
                 SamlSupport.GetAttributeValue(assertions, userNameAttribute, certificate, null)
             });
@@ -396,14 +396,14 @@ namespace Garvovex.JaldaRex.Repo.Service
                 return null;
             }
             Tuple<Guid, string, string> tuple = Tuple.Create<Guid, string, string>(user.Id, user.Salt, user.HashedPassword);
-            Guid item = tuple.Item1;
-            string item2 = tuple.Item2;
-            string item3 = tuple.Item3;
-            string text = this._securityUtils.ComputeHashedPassword(item2, password);
-            if (SecurityUtils.ConstantTimeEquals(text, item3))
+            Guid userId = tuple.Item1;
+            string salt = tuple.Item2;
+            string hashedPassword = tuple.Item3;
+            string computedHash = this._securityUtils.ComputeHashedPassword(salt, password);
+            if (SecurityUtils.ConstantTimeEquals(computedHash, hashedPassword))
             {
                 delaySec = null;
-                return new Guid?(item);
+                return new Guid?(userId);
             }
             delaySec = new double?(this.IncreaseLoginDelay(user));
             return null;
@@ -411,12 +411,12 @@ namespace Garvovex.JaldaRex.Repo.Service
 
         private double IncreaseLoginDelay(User user)
         {
-            double num = (user.LoginDelay > 0.001) ? user.LoginDelay : 0.001;
-            double num2 = (num * 2.0 < 300.0) ? (num * 2.0) : 300.0;
+            double currentDelay = (user.LoginDelay > 0.001) ? user.LoginDelay : 0.001;
+            double newDelay = (currentDelay * 2.0 < 300.0) ? (currentDelay * 2.0) : 300.0;
             user.LastLoginAttempt = DateTime.Now;
-            user.LoginDelay = num2;
+            user.LoginDelay = newDelay;
             this.GetSession().Update(user);
-            return num2;
+            return newDelay;
         }
 
         private void ResetLoginDelay(User user)
