@@ -411,8 +411,8 @@ namespace Garvovex.JaldaRex.Repo.Service
 
         private double IncreaseLoginDelay(User user)
         {
-            double currentDelay = (user.LoginDelay > 0.001) ? user.LoginDelay : 0.001;
-            double newDelay = (currentDelay * 2.0 < 300.0) ? (currentDelay * 2.0) : 300.0;
+            double currentDelay = (user.LoginDelay > MinLoginDelay) ? user.LoginDelay : MinLoginDelay;
+            double newDelay = (currentDelay * 2.0 < MaxLoginDelay) ? (currentDelay * 2.0) : MaxLoginDelay;
             user.LastLoginAttempt = DateTime.Now;
             user.LoginDelay = newDelay;
             this.GetSession().Update(user);
@@ -422,7 +422,7 @@ namespace Garvovex.JaldaRex.Repo.Service
         private void ResetLoginDelay(User user)
         {
             user.LastLoginAttempt = DateTime.Now;
-            user.LoginDelay = 0.001;
+            user.LoginDelay = MinLoginDelay;
             this.GetSession().Update(user);
         }
 
