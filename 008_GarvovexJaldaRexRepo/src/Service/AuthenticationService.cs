@@ -242,9 +242,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             else
             {
                 this.ResetLoginDelay(user);
-                ICollection<string> windowsAuthenticatedUsers = this._authenticationHelper.WindowsAuthenticatedUsers;
-                string item = user.Id.ToString();
-                windowsAuthenticatedUsers.Remove(item);
+                this._authenticationHelper.WindowsAuthenticatedUsers.Remove(user.Id.ToString());
             }
             return guid;
         }
