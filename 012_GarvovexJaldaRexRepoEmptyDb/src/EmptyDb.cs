@@ -37,9 +37,9 @@ namespace Garvovex.JaldaRex.Repo.EmptyDb
             // without authorization, so it does not depend on an administrator account.
             CreateGlobalSettings();
 
-            var adminEmail2 = adminEmail.Trim().ToLowerInvariant();
+            var normalizedAdminEmail = adminEmail.Trim().ToLowerInvariant();
             
-            var users = CreateUsers(adminUsername, adminEmail2, adminPassword);
+            var users = CreateUsers(adminUsername, normalizedAdminEmail, adminPassword);
 
             CreateGroups(users);
 

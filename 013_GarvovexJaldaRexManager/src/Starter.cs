@@ -67,32 +67,32 @@ namespace Garvovex.JaldaRex.Manager
             var builder = new ContainerBuilder();
 
             // configure workflow
-            Options options1 = null;
+            Options verbOptions = null;
             if (invokedVerb == @"backup")
             {
                 action = Action.Backup;
                 var backupSubOptions = (BackupSubOptions)invokedVerbInstance;
-                options1 = backupSubOptions;
+                verbOptions = backupSubOptions;
             }
             if (invokedVerb == @"restore")
             {
                 action = Action.Restore;
                 var restoreSubOptions = (RestoreSubOptions) invokedVerbInstance;
-                options1 = restoreSubOptions;
+                verbOptions = restoreSubOptions;
             }
 
             NHibernate.Cfg.Configuration configuration = null;
-            // options1 stays null if the verb is neither backup nor restore, and this line then
+            // verbOptions stays null if the verb is neither backup nor restore, and this line then
             // throws NullReferenceException.
-            var isNewDb = !NHibernateUtils.DatabaseExists(options1.PgHost, options1.PgPort,options1.PgUsername, options1.PgPassword, options1.PgDatabase);
-            var factory = NHibernateUtils.CreateNHibernateSessionFactory(options1.PgHost, options1.PgPort, 
-                options1.PgUsername, options1.PgPassword, options1.PgDatabase, NHibernateUtils.DbAction.None, out configuration, out isNewDb);
-            builder.RegisterInstance(options1);
+            var isNewDb = !NHibernateUtils.DatabaseExists(verbOptions.PgHost, verbOptions.PgPort,verbOptions.PgUsername, verbOptions.PgPassword, verbOptions.PgDatabase);
+            var factory = NHibernateUtils.CreateNHibernateSessionFactory(verbOptions.PgHost, verbOptions.PgPort, 
+                verbOptions.PgUsername, verbOptions.PgPassword, verbOptions.PgDatabase, NHibernateUtils.DbAction.None, out configuration, out isNewDb);
+            builder.RegisterInstance(verbOptions);
             var sessionManager = new SessionManager(factory);
             builder.RegisterModule(new ManagerModule()
                 {
                     SessionManager = sessionManager,
-                    Options = options1,
+                    Options = verbOptions,
                     IsNewDb = isNewDb,
                     Services = new[] {@"GarvovexJaldaRexWebEngine", @"GarvovexJaldaRexScheduler", @"GarvovexJaldaRexEngine"},
                     TimeoutSec = 60,

@@ -123,9 +123,9 @@ namespace Garvovex.JaldaRex.Repo.Model
             var startMinute = StartTime.Value.Minutes;
             var endMinute = EndTime.Value.Minutes;
 
-            // Despite the name, this holds whole minutes, and any part of a minute is dropped. For
+            // This holds whole minutes, and any part of a minute is dropped. For
             // example, 2,700,000 ms gives 45, and a value under 60000 gives 0.
-            var basePeriodMillis = _periodMillis.Value / 60000;
+            var periodMinutes = _periodMillis.Value / 60000;
             var startSum = startHour * 60 + startMinute;
             var endSum = endHour * 60 + endMinute;
 
@@ -134,23 +134,23 @@ namespace Garvovex.JaldaRex.Repo.Model
             // start minute fires.
             if (startHour == endHour)
             {
-                if (endSum - startSum < basePeriodMillis)
+                if (endSum - startSum < periodMinutes)
                     return new string[] { string.Format("0 {0} {1}", startMinute, startHour) };
                 else
-                    return new string[] { string.Format("0 {0}-{1}/{2} {3}", startMinute, endMinute, basePeriodMillis, startHour) };
+                    return new string[] { string.Format("0 {0}-{1}/{2} {3}", startMinute, endMinute, periodMinutes, startHour) };
             }
 
             // The first hour runs from the start minute to the end of the hour. For example, 08:10
             // every 45 minutes gives "0 10-55/45 8".
-            var result = new List<string>() { string.Format("0 {0} {1}", PeriodicCronPart(startMinute, 59, basePeriodMillis), startHour) };
+            var result = new List<string>() { string.Format("0 {0} {1}", PeriodicCronPart(startMinute, 59, periodMinutes), startHour) };
 
             
             // The minute pattern repeats after hoursCount hours. With 45 minutes, GCD(60,45)=15,
-            // so combineLength=4, num=180 and hoursCount=3. One line per offset hour, each
+            // so combineLength=4, cycleMinutes=180 and hoursCount=3. One line per offset hour, each
             // stepping by hoursCount hours, covers every middle hour.
-            var combineLength = 60 / GCD(60, basePeriodMillis % 60);
-            var num = basePeriodMillis * combineLength;
-            var hoursCount = num / 60;
+            var combineLength = 60 / GCD(60, periodMinutes % 60);
+            var cycleMinutes = periodMinutes * combineLength;
+            var hoursCount = cycleMinutes / 60;
 
             var startTimeMinutes = startHour * 60 + startMinute;
 
@@ -160,20 +160,20 @@ namespace Garvovex.JaldaRex.Repo.Model
             {
                 // This is the minute offset of the next firing within hour i. For 08:10 every 45
                 // minutes, hour 9 gives (45-50%45)%45 = 40, which is 09:40.
-                var nextMinutesForCurrrentHour = FirstMinuteAfter(startTimeMinutes, basePeriodMillis, i * 60);
+                var nextMinutesForCurrrentHour = FirstMinuteAfter(startTimeMinutes, periodMinutes, i * 60);
 
                 if (nextMinutesForCurrrentHour < 60)
                 {
-                    result.Add(string.Format("0 {0} {1}", PeriodicCronPart(nextMinutesForCurrrentHour, 59, basePeriodMillis), PeriodicCronPart(i, endHour - 1, hoursCount)));
+                    result.Add(string.Format("0 {0} {1}", PeriodicCronPart(nextMinutesForCurrrentHour, 59, periodMinutes), PeriodicCronPart(i, endHour - 1, hoursCount)));
                 }
             }
 
             // The end hour gets its own line so that no firing falls after the end minute. For
             // 08:10 to 10:30 every 45 minutes, this gives 25, so "0 25 10" is added.
-            var nextMinutes = FirstMinuteAfter(startTimeMinutes, basePeriodMillis, endHour * 60);
+            var nextMinutes = FirstMinuteAfter(startTimeMinutes, periodMinutes, endHour * 60);
             if (nextMinutes <= endMinute)
             {
-                result.Add(string.Format("0 {0} {1}", PeriodicCronPart(nextMinutes, endMinute, basePeriodMillis), endHour));
+                result.Add(string.Format("0 {0} {1}", PeriodicCronPart(nextMinutes, endMinute, periodMinutes), endHour));
             }
 
             return result.ToArray();

@@ -180,14 +180,14 @@ namespace Garvovex.JaldaRex.Repo.Service
                             XmlNode nodeText = datasourceNodes[i];
                             // Guid.Parse throws on malformed text, which aborts this report only;
                             // the filter-id loops below swallow such failures instead.
-                            Guid id2 = Guid.Parse(nodeText.InnerText); // Old connection id
+                            Guid oldConnectionId = Guid.Parse(nodeText.InnerText); // Old connection id
 
                             // Substitute the ids of imported connection if their mapping exists, otherwise just keep them as they are
-                            if (_idsMap.ContainsKey(id2))
+                            if (_idsMap.ContainsKey(oldConnectionId))
                             {
                                 // Rewritten ids use the braced upper-case "B" format, matching how
                                 // they appear elsewhere in the stored entities XML.
-                                nodeText.InnerText = _idsMap[id2].ToString("B").ToUpperInvariant();
+                                nodeText.InnerText = _idsMap[oldConnectionId].ToString("B").ToUpperInvariant();
                             }
                         }
                     }

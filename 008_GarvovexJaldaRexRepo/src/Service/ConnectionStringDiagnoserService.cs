@@ -89,13 +89,13 @@ namespace Garvovex.JaldaRex.Repo.Service
             {
                 DataConnectionVerification dataConnectionVerification = GetSessionManager().WithSession(session =>
                 {
-                    DataConnectionVerification dataConnectionVerification1 = new DataConnectionVerification()
+                    DataConnectionVerification verification = new DataConnectionVerification()
                     {
                         ConnectionString = connectionString,
                         Status = DataConnectionVerification.VerificationStatus.InProgress
                     };
 
-                    dataConnectionVerification1 = session.Merge(dataConnectionVerification1);
+                    verification = session.Merge(verification);
 
                     var enabledEngines = GetEnabledEngines(session);
                     // Throwing inside WithSession keeps anything from being sent when no engine
@@ -109,22 +109,22 @@ namespace Garvovex.JaldaRex.Repo.Service
                     {
                         // Each engine starts with a passing Any step and an empty message, which
                         // its response later overwrites through SetLogOfEngine.
-                        dataConnectionVerification1.SetLogOfEngine(engine.Host,
+                        verification.SetLogOfEngine(engine.Host,
                             new DiagnoseResponseMessage.EngineLog
                             {
                                 {
                                     DiagnoseStep.Any, new DiagnoseResponseMessage.Outcome(true, "")
                                 }
                             });
-                        dataConnectionVerification1 = session.Merge(dataConnectionVerification1);
+                        verification = session.Merge(verification);
                     }
 
                     // The request carries the merged entity's id, which responses return as
                     // RequestId to find this row again.
-                    var requestMessage = new DiagnoseRequestMessage(dataConnectionVerification1.Id, connectionString);
+                    var requestMessage = new DiagnoseRequestMessage(verification.Id, connectionString);
                     _connectionStringDiagnoserQueue.SendRequest(requestMessage);
 
-                    return dataConnectionVerification1;
+                    return verification;
                 }, IsolationLevel.ReadCommitted);
 
                 return dataConnectionVerification.Id;

@@ -305,13 +305,13 @@ namespace Garvovex.JaldaRex.Repo.Service
 
                         if (association == null)
                         {
-                            var association2 = new FilterImportAssoc
+                            var newAssociation = new FilterImportAssoc
                             {
                                 ImportTask = _task,
                                 Filter = s.Load<Filter>(dbF.Id)
                             };
 
-                            s.SaveOrUpdate(association2);
+                            s.SaveOrUpdate(newAssociation);
                         }
                         log.WriteInfo("FILTER", dbF.Name, "marked for update");
                     }
@@ -805,13 +805,13 @@ namespace Garvovex.JaldaRex.Repo.Service
 
                         if (association == null)
                         {
-                            var association2 = new UserImportAssoc
+                            var newAssociation = new UserImportAssoc
                             {
                                 ImportTask = _task,
                                 User = s.Load<User>(user.Id)
                             };
 
-                            s.SaveOrUpdate(association2);
+                            s.SaveOrUpdate(newAssociation);
                         }
 
                         log.WriteInfo("USER", user.Name, "marked for update");
@@ -998,21 +998,21 @@ namespace Garvovex.JaldaRex.Repo.Service
             {
                 int min = _batchSize * j;
                 int max = Math.Min((_batchSize * (j + 1)), records.Count);
-                int num = 0;
+                int processedCount = 0;
 
                 _sessionManager.WithStatelessSession(session =>
                 {
                     for (int i = min; i < max; i++)
                     {
                         action(session, records[i]);
-                        num++;
+                        processedCount++;
                     }
 
                     return true;
                 },
                     System.Data.IsolationLevel.ReadCommitted);
 
-                recordCounter += num;
+                recordCounter += processedCount;
                 if (_callbackAction != null)
                 {
                     // If totRecords is 0, float division gives NaN or infinity, not an exception.
@@ -1041,7 +1041,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             {
                 int min = _batchSize * j;
                 int max = Math.Min((_batchSize * (j + 1)), records.Count);
-                int num = 0;
+                int processedCount = 0;
 
                 strategy(s =>
                 {
@@ -1056,14 +1056,14 @@ namespace Garvovex.JaldaRex.Repo.Service
                             onError(e, records[i]);
                             throw;
                         }
-                        num++;
+                        processedCount++;
                         this.CheckExecutionStatus(s, executionId);
                     }
 
                     return true;
                 });
 
-                recordCounter += num;
+                recordCounter += processedCount;
                 if (_callbackAction != null)
                 {
                     _callbackAction((float)recordCounter / totRecords);

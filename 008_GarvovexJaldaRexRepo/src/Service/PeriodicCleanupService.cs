@@ -395,7 +395,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                 var min = _batchSize * i;
                 var max = Math.Min(_batchSize * (i + 1), records.Count);
 
-                var num = 0;
+                var processedCount = 0;
                 // Each batch runs in its own session, so the work done for earlier batches stays
                 // done even if a later batch throws.
                 GetSessionManager().WithSession(s =>
@@ -403,13 +403,13 @@ namespace Garvovex.JaldaRex.Repo.Service
                     for (var j = min; j < max; j++)
                     {
                         action(s, records[j]);
-                        num++;
+                        processedCount++;
                     }
 
                     return true;
                 }, IsolationLevel.ReadCommitted);
 
-                recordCounter += num;
+                recordCounter += processedCount;
                 if (_callbackAction != null)
                 {
                     // Progress is the cumulative share across all batches, for example 10/25 = 0.4
