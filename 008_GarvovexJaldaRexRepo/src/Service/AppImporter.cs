@@ -192,7 +192,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                         }
                     }
 
-                    // Update filter ids in Properties list - SREQ-2388
+                    // Update filter ids in Properties list
                     XmlNodeList propertiesNodes = entitiesNode.SelectNodes("class//property[@name='Properties']/values/value[@key='ixroraapplication.filterid']");
                     if (propertiesNodes != null)
                     {
@@ -217,7 +217,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                         }
                     }
 
-                    // Update filter ids in Filter class list - SREQ-2397                
+                    // Update filter ids in Filter class list                
                     XmlNodeList filterNodes = entitiesNode.SelectNodes("class//property[@name='Filters']/class");
                     List<Guid> filterGuids = new List<Guid>();
                     if (filterNodes != null)
