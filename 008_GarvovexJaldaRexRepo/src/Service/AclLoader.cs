@@ -31,8 +31,7 @@ namespace Garvovex.JaldaRex.Repo.Service
 
             // With several matching direct entries, the one returned is whichever the database
             // yields first, because no order is given. Null is returned when nothing matches.
-            var result = query.GetQuery(session).Select(e=> e.Value).FirstOrDefault();
-            return result;
+            return query.GetQuery(session).Select(e=> e.Value).FirstOrDefault();
         }
 
         [Transaction(propagation = TransactionPropagation.Required, readOnly = true)]
@@ -44,8 +43,7 @@ namespace Garvovex.JaldaRex.Repo.Service
 
             // Groups can give different values, so all of them are returned and the caller has to
             // combine them. The list is empty when no group has an entry.
-            var result = query.GetQuery(session).Select(e => e.Value).ToList();
-            return result;
+            return query.GetQuery(session).Select(e => e.Value).ToList();
         }     
     }
 }

@@ -280,8 +280,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                 Uri = uriBuilder.Uri,
                 MetaData = ConvertMetadataToArray(metadata)
             };
-            var result = SendRequest<HubApiContent>(uriBuilder.Uri.AbsoluteUri, "POST", req, "application/json", "sa_reporting", "INTERNAL");
-            return result;
+            return SendRequest<HubApiContent>(uriBuilder.Uri.AbsoluteUri, "POST", req, "application/json", "sa_reporting", "INTERNAL");
         }
 
         private HubApiContent[] GetExpiringSharedContents(Hub hub)
@@ -411,8 +410,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             var lengthOfDateSegmentInUrlPath = 16; // yyyyMMddTHHmmssZ
             
             var timestamp = path.Substring(startPositionOfDateSegmentInUrlPath, lengthOfDateSegmentInUrlPath);
-            var dt = Iso8601ToUtcDateTime(timestamp);
-            return dt;
+            return Iso8601ToUtcDateTime(timestamp);
         }
 
 
@@ -421,8 +419,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             var uriBuilder = new UriBuilder(hub.GetQrsEndpoint(_qrsPort));
             uriBuilder.Path = uriBuilder.Path + "/sharedcontent/" + id;
             var address = uriBuilder.Uri.AbsoluteUri;
-            var result = SendRequest<HubApiContent>(address, "GET", null, "application/json", "sa_reporting", "INTERNAL");
-            return result;
+            return SendRequest<HubApiContent>(address, "GET", null, "application/json", "sa_reporting", "INTERNAL");
         }
 
         private static readonly string[] AllowedKeys = {
@@ -447,8 +444,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                 uriBuilder.Query = string.Format("filter={0}", filter);
             }
             var address = uriBuilder.Uri.AbsoluteUri;
-            var result = SendRequest<HubApiContent[]>(address, "GET", null, "application/json", "sa_reporting", "INTERNAL");
-            return result;
+            return SendRequest<HubApiContent[]>(address, "GET", null, "application/json", "sa_reporting", "INTERNAL");
         }
 
         public HubApiContent[] GetPublishedReportsByUniqueKey(Hub hub, string key)
@@ -467,8 +463,7 @@ namespace Garvovex.JaldaRex.Repo.Service
                     externalPath.Substring(externalPath.IndexOf(id.ToString()) + id.ToString().Length + 1));
             }
             var address = uriBuilder.Uri.AbsoluteUri;
-            var result = SendRequest<HubApiContent>(address, "DELETE", null, null, "sa_reporting", "INTERNAL");
-            return result;
+            return SendRequest<HubApiContent>(address, "DELETE", null, null, "sa_reporting", "INTERNAL");
         }
 
         public HubApiContent UpdatePublishedReport(Hub hub, HubApiContent newPublishedReport)
@@ -476,8 +471,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             var uriBuilder = new UriBuilder(hub.GetQrsEndpoint(_qrsPort));
             uriBuilder.Path += string.Format("/sharedcontent/{0}", newPublishedReport.Id.Value.ToString("N"));
             var address = uriBuilder.Uri.AbsoluteUri;
-            var result = SendRequest<HubApiContent>(address, "PUT", newPublishedReport, "application/json", "sa_reporting", "INTERNAL");
-            return result;
+            return SendRequest<HubApiContent>(address, "PUT", newPublishedReport, "application/json", "sa_reporting", "INTERNAL");
         }
 
         public string UploadContent(Hub hub, Guid id, string fileName, ReportFileExtensionId fileExtension, byte[] payload)
@@ -498,8 +492,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             {
                 mimeType = MimeTypeDictionary[fileExtension];
             }
-            var result = SendRequestPayload<string>(address, "POST", payload, mimeType, "sa_reporting", "INTERNAL");
-            return result;
+            return SendRequestPayload<string>(address, "POST", payload, mimeType, "sa_reporting", "INTERNAL");
         }
 
         public HubApiContent ChangePublishedReportOwner(Hub hub, HubApiContent report, string userDirectory,
@@ -529,14 +522,12 @@ namespace Garvovex.JaldaRex.Repo.Service
                 }
             };
 
-            var result = UpdatePublishedReport(hub, newSc);
-            return result;
+            return UpdatePublishedReport(hub, newSc);
         }
 
         public string ToIso8601Timestamp(DateTime time)
         {
-            var result = new DateTime(time.Ticks, DateTimeKind.Utc).ToString("yyyyMMddTHHmmssZ");
-            return result;
+            return new DateTime(time.Ticks, DateTimeKind.Utc).ToString("yyyyMMddTHHmmssZ");
         }
 
         public DateTime? Iso8601ToUtcDateTime(string timestamp)

@@ -157,8 +157,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             // Relies on MimeKit's explicit conversion from System.Net.Mail.MailMessage, then uses
             // the same send path.
             var translatedMail = (MimeMessage)mail;
-            var res = await SendEmailAsync(translatedMail, smtpConf);
-            return res;
+            return await SendEmailAsync(translatedMail, smtpConf);
         }
     }
 }

@@ -517,8 +517,7 @@ namespace Garvovex.JaldaRex.Repo.Service
 				dst.ToBcc = new List<EmailAddress>();
 			}
 
-			var item = base.OnDelete(id);
-			return item;
+			return base.OnDelete(id);
 		}
 
 		public override PublishReportTask ChangeAction(

@@ -91,8 +91,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             TV result = WithSession(s =>
             {
                 TD t = body(s);
-                TV rs = mapper(t);
-                return rs;
+                return mapper(t);
             }, isolationLevel, false);
             return result;
         }

@@ -120,8 +120,7 @@ namespace Garvovex.JaldaRex.Repo.Service
         {
             _authorizationService.CheckPermission(ActionSection.Settings, ActionName.View);
             var session = GetSession();
-            var res = session.Query<SmtpConfiguration>().FirstOrDefault();
-            return res;
+            return session.Query<SmtpConfiguration>().FirstOrDefault();
         }
 
         public EmailAddress GetDefaultEmailAddress()

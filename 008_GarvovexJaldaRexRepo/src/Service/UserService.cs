@@ -364,8 +364,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             if (onlyEnabled)
                 query = query.Where(u => u.Enabled);
 
-            var ret = query.SingleOrDefault();
-            return ret;
+            return query.SingleOrDefault();
         }
 
 
@@ -377,8 +376,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             if (onlyEnabled)
                 query = query.Where(u => u.Enabled);
 
-            var ret = query.SingleOrDefault();
-            return ret;
+            return query.SingleOrDefault();
         }
 
         public User FindByDomainAccount(string accountName, bool onlyEnabled)
@@ -396,8 +394,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             if (onlyEnabled)
                 query = query.Where(u => u.Enabled);
 
-            var ret = query.SingleOrDefault();
-            return ret;
+            return query.SingleOrDefault();
         }
 
         public User FindBySid(string sid, bool onlyEnabled)
@@ -415,8 +412,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             if (onlyEnabled)
                 query = query.Where(u => u.Enabled);
 
-            var ret = query.SingleOrDefault();
-            return ret;
+            return query.SingleOrDefault();
         }
 
         private Recipient FindDuplicateRecipient(Guid id, string name)

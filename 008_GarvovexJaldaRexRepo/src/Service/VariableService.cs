@@ -44,29 +44,25 @@ namespace Garvovex.JaldaRex.Repo.Service
                     var sv = t as StringVariable;
                     // A String variable matches only when both Name and Value are equal, so the
                     // same name with another value counts as a different variable.
-                    var strResult = session.Query<StringVariable>().FirstOrDefault(r => r.Name == sv.Name && r.Value == sv.Value);
-                    return strResult;
+                    return session.Query<StringVariable>().FirstOrDefault(r => r.Name == sv.Name && r.Value == sv.Value);
                 }
                 if (IsIxroRaVariable(t))
                 {
                     var qvv = t as IxroRaVariable;
                     //If the requested variable exists, just return it (it is a server variable)
-                    var qvvResult = session.Query<IxroRaVariable>().FirstOrDefault(r => r.Id == qvv.Id);
-                    return qvvResult;
+                    return session.Query<IxroRaVariable>().FirstOrDefault(r => r.Id == qvv.Id);
                 }
                 if (IsDateVariable(t))
                 {
                     var dv = t as DateVariable;
                     // Date and Time variables are matched by Format alone, so the first row with
                     // that format is returned.
-                    var str = session.Query<DateVariable>().FirstOrDefault(r => r.Format == dv.Format);
-                    return str;
+                    return session.Query<DateVariable>().FirstOrDefault(r => r.Format == dv.Format);
                 }
                 if (IsTimeVariable(t))
                 {
                     var dv = t as TimeVariable;
-                    var str = session.Query<TimeVariable>().FirstOrDefault(r => r.Format == dv.Format);
-                    return str;
+                    return session.Query<TimeVariable>().FirstOrDefault(r => r.Format == dv.Format);
                 }
             }
             else if (IsFieldVariable(t))
