@@ -426,7 +426,7 @@ namespace Garvovex.JaldaRex.Repo.Utils
         }
         public static string GetGeneratedSql(IQueryOver queryOver)
         {
-            return GetGeneratedSql((ICriteria)queryOver.UnderlyingCriteria);
+            return GetGeneratedSql(queryOver.UnderlyingCriteria);
         }
         #endregion
     }
