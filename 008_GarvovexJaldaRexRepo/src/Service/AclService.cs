@@ -17,9 +17,9 @@ namespace Garvovex.JaldaRex.Repo.Service
         {
             var session = GetSession();
 
-            var obj = new AclEntry { PrincipalId = principalId, ResourceId = resourceId, Action = action, Value = value };
-            session.Save(obj);
-            return obj.Id;
+            var entry = new AclEntry { PrincipalId = principalId, ResourceId = resourceId, Action = action, Value = value };
+            session.Save(entry);
+            return entry.Id;
         }
 
          /// <summary>
@@ -30,11 +30,11 @@ namespace Garvovex.JaldaRex.Repo.Service
         {
             var session = GetSession();
 
-            var obj = session.Query<AclEntry>().FirstOrDefault(a => a.PrincipalId == principalId && a.ResourceId == resourceId && a.Action == action)
+            var entry = session.Query<AclEntry>().FirstOrDefault(a => a.PrincipalId == principalId && a.ResourceId == resourceId && a.Action == action)
                 ?? new AclEntry { PrincipalId = principalId, ResourceId = resourceId, Action = action, Value = value };
-            obj.Value = value;
-            session.SaveOrUpdate(obj);
-            return obj.Id;
+            entry.Value = value;
+            session.SaveOrUpdate(entry);
+            return entry.Id;
         }
 
         /// <summary>
@@ -45,20 +45,20 @@ namespace Garvovex.JaldaRex.Repo.Service
         {
             var session = GetSession();
 
-            var obj = new AclEntry { PrincipalId = principalId, ResourceId = null, Action = action, Value = value };
-            session.Save(obj);
-            return obj.Id;
+            var entry = new AclEntry { PrincipalId = principalId, ResourceId = null, Action = action, Value = value };
+            session.Save(entry);
+            return entry.Id;
         }
 
         public Guid CreateOrUpdate(Guid principalId, string action, string value)
         {
             var session = GetSession();
 
-            var obj = session.Query<AclEntry>().FirstOrDefault(a => a.PrincipalId == principalId && a.ResourceId == null && a.Action == action)
+            var entry = session.Query<AclEntry>().FirstOrDefault(a => a.PrincipalId == principalId && a.ResourceId == null && a.Action == action)
                 ?? new AclEntry { PrincipalId = principalId, ResourceId = null, Action = action, Value = value };
-            obj.Value = value;
-            session.SaveOrUpdate(obj);
-            return obj.Id;
+            entry.Value = value;
+            session.SaveOrUpdate(entry);
+            return entry.Id;
         }
 
         public void Delete(Guid principalId, Guid resourceId, string action)
