@@ -1150,7 +1150,7 @@ namespace Engine.Navigator.IxroRa.QV11
 			int dataIndex = 0;
 			double?[] data = new double?[rowCount];
 			
-			int blobLengthMinusOne = blob.Length;
+			int blobLength = blob.Length;
 				
 			for (; blobIndex < blob.Length; blobIndex++)
 			{
@@ -1163,7 +1163,7 @@ namespace Engine.Navigator.IxroRa.QV11
 						data[dataIndex] = null;
 						break;
 					case 1: // double
-						if (blobLengthMinusOne - blobIndex < rowCount - dataIndex + 8)
+						if (blobLength - blobIndex < rowCount - dataIndex + 8)
 							return null; // not enough bytes
 							
 						data[dataIndex] = BitConverter.ToDouble(blob, blobIndex + 1);
