@@ -482,16 +482,16 @@ namespace Garvovex
 									else
 									{
 										var subStartTicks = overheadSW.ElapsedTicks;
-										var newContext2 = _newContext == null ? default(TContext) : _newContext();
-										var cache2 = new ValueCache(_get(newContext2));
+										var readBackContext = _newContext == null ? default(TContext) : _newContext();
+										var readBackCache = new ValueCache(_get(readBackContext));
 										getTime += overheadSW.ElapsedTicks - subStartTicks;
-										if (Equals(newCache.Value, cache2.Value))
+										if (Equals(newCache.Value, readBackCache.Value))
 										{
 											break;
 										}
 										else if (_verify == PropertyVerifySet.Read)
 										{
-											newCache = cache2;
+											newCache = readBackCache;
 											break;
 										}
 										else
@@ -527,16 +527,16 @@ namespace Garvovex
 									else
 									{
 										var subStartTicks = overheadSW.ElapsedTicks;
-										var newContext2 = _newContext == null ? default(TContext) : _newContext();
-										var cache2 = new ValueCache(_get(newContext2));
+										var readBackContext = _newContext == null ? default(TContext) : _newContext();
+										var readBackCache = new ValueCache(_get(readBackContext));
 										getTime += overheadSW.ElapsedTicks - subStartTicks;
-										if (Equals(newCache.Value, cache2.Value))
+										if (Equals(newCache.Value, readBackCache.Value))
 										{
 											break;
 										}
 										else if (_verify == PropertyVerifySet.Read)
 										{
-											newCache = cache2;
+											newCache = readBackCache;
 											break;
 										}
 										else

@@ -164,40 +164,40 @@ namespace System.Linq.Expressions
 
         public int GetHashCode(Expression obj)
         {
-            int num = 0;
-            int num2 = 31;
+            int propertyIndex = 0;
+            int hash = 31;
             foreach (var e in DefaultEnumerate(obj))
             {
-                foreach (object obj2 in EnumerateExpressionProperties(e))
+                foreach (object property in EnumerateExpressionProperties(e))
                 {
                     // After 128 properties the hash stops mixing and returns what it has, so very
                     // large trees cost bounded time; trees that differ only beyond that point hash
                     // alike, which is allowed because Equals still separates them.
-                    if (num == 128)
+                    if (propertyIndex == 128)
                     {
-                        return num2;
+                        return hash;
                     }
-                    int hashCode = (obj2 == null) ? 0 : obj2.GetHashCode();
+                    int hashCode = (property == null) ? 0 : property.GetHashCode();
                     // The multiplier cycles 3, 5, 7 by property position, so the same values in a
                     // different order usually give a different hash. Example: properties with
                     // hashes 1 then 2 give (31*3+1)*5+2 = 472, while 2 then 1 give (31*3+2)*5+1 =
                     // 476.
-                    switch (num % 3)
+                    switch (propertyIndex % 3)
                     {
                         case 0:
-                            num2 = num2 * 3 + hashCode;
+                            hash = hash * 3 + hashCode;
                             break;
                         case 1:
-                            num2 = num2 * 5 + hashCode;
+                            hash = hash * 5 + hashCode;
                             break;
                         case 2:
-                            num2 = num2 * 7 + hashCode;
+                            hash = hash * 7 + hashCode;
                             break;
                     }
-                    num++;
+                    propertyIndex++;
                 }
             }
-            return num2;
+            return hash;
         }
 
         private bool InnerEquals(Expression x, Expression y)
@@ -244,11 +244,11 @@ namespace System.Linq.Expressions
                         case MutableExpressionComparison.CompareType:
                             return c.Type == constant.Type;
                         case MutableExpressionComparison.CompareRuntimeType:
-                            var x2 = c.Value;
-                            var y2 = constant.Value;
+                            var xValue = c.Value;
+                            var yValue = constant.Value;
                             // A null value has no runtime type, so the declared type of the node
                             // stands in for it on either side.
-                            return (x2 == null ? c.Type : x2.GetType()) == (y2 == null ? constant.Type : y2.GetType());
+                            return (xValue == null ? c.Type : xValue.GetType()) == (yValue == null ? constant.Type : yValue.GetType());
                         case MutableExpressionComparison.Ignore:
                             return true;
                         default:

@@ -174,81 +174,81 @@ namespace System.Linq.Expressions
 		/// </summary>
 		private static IEnumerable<Expression> GetSubExpressions(Expression expression)
 		{
-			var visitResult = (expression as BinaryExpression);
-			if (visitResult != null)
-				return new[] { visitResult.Left, visitResult.Right, visitResult.Conversion };
-			var visitResult2 = (expression as BlockExpression);
-			if (visitResult2 != null)
-				return visitResult2.Variables.Concat(visitResult2.Expressions).Concat(new[] { visitResult2.Result });
-			var visitResult3 = (expression as ConditionalExpression);
-			if (visitResult3 != null)
-				return new[] { visitResult3.Test, visitResult3.IfTrue, visitResult3.IfFalse };
-			var visitResult4 = (expression as ConstantExpression);
-			if (visitResult4 != null)
+			var binaryExpression = (expression as BinaryExpression);
+			if (binaryExpression != null)
+				return new[] { binaryExpression.Left, binaryExpression.Right, binaryExpression.Conversion };
+			var blockExpression = (expression as BlockExpression);
+			if (blockExpression != null)
+				return blockExpression.Variables.Concat(blockExpression.Expressions).Concat(new[] { blockExpression.Result });
+			var conditionalExpression = (expression as ConditionalExpression);
+			if (conditionalExpression != null)
+				return new[] { conditionalExpression.Test, conditionalExpression.IfTrue, conditionalExpression.IfFalse };
+			var constantExpression = (expression as ConstantExpression);
+			if (constantExpression != null)
 				return null;
-			var visitResult5 = (expression as DebugInfoExpression);
-			if (visitResult5 != null)
+			var debugInfoExpression = (expression as DebugInfoExpression);
+			if (debugInfoExpression != null)
 				return null;
-			var visitResult6 = (expression as DefaultExpression);
-			if (visitResult6 != null)
+			var defaultExpression = (expression as DefaultExpression);
+			if (defaultExpression != null)
 				return null;
-			var visitResult7 = (expression as DynamicExpression);
-			if (visitResult7 != null)
-				return visitResult7.Arguments;
-			var visitResult8 = (expression as GotoExpression);
-			if (visitResult8 != null)
-				return visitResult8.Value.ToEnumerable();
-			var visitResult9 = (expression as IndexExpression);
-			if (visitResult9 != null)
-				return visitResult9.Object.ToEnumerable().Concat(visitResult9.Arguments);
-			var visitResult10 = (expression as InvocationExpression);
-			if (visitResult10 != null)
-				return visitResult10.Expression.ToEnumerable().Concat(visitResult10.Arguments);
-			var visitResult11 = (expression as LabelExpression);
-			if (visitResult11 != null)
-				return visitResult11.DefaultValue.ToEnumerable();
-			var visitResult12 = (expression as LambdaExpression);
-			if (visitResult12 != null)
-				return visitResult12.Parameters.Concat(visitResult12.Body.ToEnumerable());
-			var visitResult13 = (expression as ListInitExpression);
-			if (visitResult13 != null)
-				return visitResult13.NewExpression.ToEnumerable().Concat(EnumerateElementInits(visitResult13.Initializers));
-			var visitResult14 = (expression as LoopExpression);
-			if (visitResult14 != null)
-				return visitResult14.Body.ToEnumerable();
-			var visitResult15 = (expression as MemberExpression);
-			if (visitResult15 != null)
-				return visitResult15.Expression.ToEnumerable();
-			var visitResult16 = (expression as MemberInitExpression);
-			if (visitResult16 != null)
-				return visitResult16.NewExpression.ToEnumerable().Concat(EnumerateBindings(visitResult16.Bindings));
-			var visitResult17 = (expression as MethodCallExpression);
-			if (visitResult17 != null)
-				return visitResult17.Object.ToEnumerable().Concat(visitResult17.Arguments);
-			var visitResult18 = (expression as NewArrayExpression);
-			if (visitResult18 != null)
-				return visitResult18.Expressions;
-			var visitResult19 = (expression as NewExpression);
-			if (visitResult19 != null)
-				return visitResult19.Arguments;
-			var visitResult20 = (expression as ParameterExpression);
-			if (visitResult20 != null)
+			var dynamicExpression = (expression as DynamicExpression);
+			if (dynamicExpression != null)
+				return dynamicExpression.Arguments;
+			var gotoExpression = (expression as GotoExpression);
+			if (gotoExpression != null)
+				return gotoExpression.Value.ToEnumerable();
+			var indexExpression = (expression as IndexExpression);
+			if (indexExpression != null)
+				return indexExpression.Object.ToEnumerable().Concat(indexExpression.Arguments);
+			var invocationExpression = (expression as InvocationExpression);
+			if (invocationExpression != null)
+				return invocationExpression.Expression.ToEnumerable().Concat(invocationExpression.Arguments);
+			var labelExpression = (expression as LabelExpression);
+			if (labelExpression != null)
+				return labelExpression.DefaultValue.ToEnumerable();
+			var lambdaExpression = (expression as LambdaExpression);
+			if (lambdaExpression != null)
+				return lambdaExpression.Parameters.Concat(lambdaExpression.Body.ToEnumerable());
+			var listInitExpression = (expression as ListInitExpression);
+			if (listInitExpression != null)
+				return listInitExpression.NewExpression.ToEnumerable().Concat(EnumerateElementInits(listInitExpression.Initializers));
+			var loopExpression = (expression as LoopExpression);
+			if (loopExpression != null)
+				return loopExpression.Body.ToEnumerable();
+			var memberExpression = (expression as MemberExpression);
+			if (memberExpression != null)
+				return memberExpression.Expression.ToEnumerable();
+			var memberInitExpression = (expression as MemberInitExpression);
+			if (memberInitExpression != null)
+				return memberInitExpression.NewExpression.ToEnumerable().Concat(EnumerateBindings(memberInitExpression.Bindings));
+			var methodCallExpression = (expression as MethodCallExpression);
+			if (methodCallExpression != null)
+				return methodCallExpression.Object.ToEnumerable().Concat(methodCallExpression.Arguments);
+			var newArrayExpression = (expression as NewArrayExpression);
+			if (newArrayExpression != null)
+				return newArrayExpression.Expressions;
+			var newExpression = (expression as NewExpression);
+			if (newExpression != null)
+				return newExpression.Arguments;
+			var parameterExpression = (expression as ParameterExpression);
+			if (parameterExpression != null)
 				return null;
-			var visitResult21 = (expression as RuntimeVariablesExpression);
-			if (visitResult21 != null)
-				return visitResult21.Variables;
-			var visitResult22 = (expression as SwitchExpression);
-			if (visitResult22 != null)
-				return visitResult22.SwitchValue.ToEnumerable().Concat(visitResult22.Cases.SelectMany(sc => sc.TestValues.Concat(sc.Body.ToEnumerable()))).Concat(visitResult22.DefaultBody.ToEnumerable());
-			var visitResult23 = (expression as TryExpression);
-			if (visitResult23 != null)
-				return visitResult23.Body.ToEnumerable().Concat(visitResult23.Handlers.SelectMany(h => new[] { h.Variable, h.Filter, h.Body})).Concat(visitResult23.Finally.ToEnumerable()).Concat(visitResult23.Fault.ToEnumerable());
-			var visitResult24 = (expression as TypeBinaryExpression);
-			if (visitResult24 != null)
-				return visitResult24.Expression.ToEnumerable();
-			var visitResult25 = (expression as UnaryExpression);
-			if (visitResult25 != null)
-				return visitResult25.Operand.ToEnumerable();
+			var runtimeVariablesExpression = (expression as RuntimeVariablesExpression);
+			if (runtimeVariablesExpression != null)
+				return runtimeVariablesExpression.Variables;
+			var switchExpression = (expression as SwitchExpression);
+			if (switchExpression != null)
+				return switchExpression.SwitchValue.ToEnumerable().Concat(switchExpression.Cases.SelectMany(sc => sc.TestValues.Concat(sc.Body.ToEnumerable()))).Concat(switchExpression.DefaultBody.ToEnumerable());
+			var tryExpression = (expression as TryExpression);
+			if (tryExpression != null)
+				return tryExpression.Body.ToEnumerable().Concat(tryExpression.Handlers.SelectMany(h => new[] { h.Variable, h.Filter, h.Body})).Concat(tryExpression.Finally.ToEnumerable()).Concat(tryExpression.Fault.ToEnumerable());
+			var typeBinaryExpression = (expression as TypeBinaryExpression);
+			if (typeBinaryExpression != null)
+				return typeBinaryExpression.Expression.ToEnumerable();
+			var unaryExpression = (expression as UnaryExpression);
+			if (unaryExpression != null)
+				return unaryExpression.Operand.ToEnumerable();
 
 			throw new NotSupportedException();
 		}

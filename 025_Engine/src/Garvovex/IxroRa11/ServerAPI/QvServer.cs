@@ -48,10 +48,10 @@ namespace Garvovex.IxroRa11.ServerAPI
 
 		public void Dispose()
 		{
-			var qv1 = Interlocked.Exchange(ref _qvClient, null);
-			if (qv1 == null)
+			var qvClient = Interlocked.Exchange(ref _qvClient, null);
+			if (qvClient == null)
 				return;
-			qv1.Dispose();
+			qvClient.Dispose();
 		}
 
 		public enum Mode

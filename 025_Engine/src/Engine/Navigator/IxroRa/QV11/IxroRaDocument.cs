@@ -1978,10 +1978,10 @@ namespace Engine.Navigator.IxroRa.QV11
       
       _log.Debug("Extracting objects...");
       IArrayOfReport reports = _doc.Document.GetDocReports();
-      for (int num = 0; num < reports.Count; num++)
+      for (int reportIndex = 0; reportIndex < reports.Count; reportIndex++)
       {
-        IxroRaReport view = GetReport(reports[num].Id);
-        md.Objects.Add(new ObjectMetadata {Id = view.Id, Name = reports[num].Name, Type = IxroRaObjectType.Report.ToString()});
+        IxroRaReport view = GetReport(reports[reportIndex].Id);
+        md.Objects.Add(new ObjectMetadata {Id = view.Id, Name = reports[reportIndex].Name, Type = IxroRaObjectType.Report.ToString()});
       }
       
       ObjectMetadata[] sheetsMd = GetSheets().Select(sheet => new ObjectMetadata {Id = sheet.Id, Name = sheet.Label, Type = IxroRaObjectType.Sheet.ToString()}).ToArray();
