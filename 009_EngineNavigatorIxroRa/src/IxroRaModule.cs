@@ -64,7 +64,7 @@ namespace Engine.Navigator.IxroRa
 
 		private void RegisterIxroRaSpecificVersionAssemblies(ContainerBuilder builder)
 		{
-		    var localFolder = ((Assembly)ThisAssembly).GetLocalFolder();
+		    var localFolder = ThisAssembly.GetLocalFolder();
 		    // Only files named after this assembly plus a suffix, such as Name.X.dll, are scanned
 		    // as version-specific adapters.
 		    var assemblyFiles = Directory.GetFiles(localFolder, ThisAssembly.GetName().Name + ".*.dll", SearchOption.TopDirectoryOnly);
@@ -82,7 +82,7 @@ namespace Engine.Navigator.IxroRa
 		    {
 		        // The loader is a MarshalByRefObject, so its method runs inside the temporary
 		        // domain and only the list of paths crosses back.
-		        var resolver = (IxroRaVersionLoader)domain.CreateInstanceFromAndUnwrap(((Assembly)ThisAssembly).GetLocalPath(), typeof(IxroRaVersionLoader).FullName);
+		        var resolver = (IxroRaVersionLoader)domain.CreateInstanceFromAndUnwrap(ThisAssembly.GetLocalPath(), typeof(IxroRaVersionLoader).FullName);
 		        var asemblyModuleCandidates = resolver.GetIxroRaAssemblies(assemblyFiles);
                 var candidateAssemblies = asemblyModuleCandidates.Select(Assembly.LoadFrom);
                 builder.RegisterAssemblyModules(candidateAssemblies.ToArray());

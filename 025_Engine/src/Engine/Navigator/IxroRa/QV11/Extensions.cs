@@ -1686,7 +1686,7 @@ namespace Engine.Navigator.IxroRa.QV11
 			var mdiChildHandles = new HashSet<IntPtr>();
 			NativeMethods.UnsafeEnumChildWindows(wndMdiClient, (wnd, _) =>
 			{
-				if (((int)NativeMethods.GetWindowLong(wnd, GWL.GWL_EXSTYLE) & (int)WS_EX.WS_EX_MDICHILD) != 0 && !mdiChildHandles.Contains(wnd))
+				if ((NativeMethods.GetWindowLong(wnd, GWL.GWL_EXSTYLE) & (int)WS_EX.WS_EX_MDICHILD) != 0 && !mdiChildHandles.Contains(wnd))
 					mdiChildHandles.Add(wnd);
 				return true;
 			}, IntPtr.Zero);

@@ -183,7 +183,7 @@ namespace Engine.Navigator.IxroRa.QV11 {
 
 			var pureTextColumnData =
 				pureTextColumns
-					.Select(column => (column: (IxroRaColumn)column, data: GetPureTextColumnDataPage(column, pageStart, pageLength)));
+					.Select(column => (column: column, data: GetPureTextColumnDataPage(column, pageStart, pageLength)));
 
 
 			// Whatever is not an expression, calculated dimension or text-only field is read as
@@ -197,7 +197,7 @@ namespace Engine.Navigator.IxroRa.QV11 {
 
 			var mixedColumnData =
 				mixedColumns
-					.Select(column => (column: (IxroRaColumn)column, data: GetMixedColumnDataPage(column, pageStart, pageLength)));
+					.Select(column => (column: column, data: GetMixedColumnDataPage(column, pageStart, pageLength)));
 
 			// Joining on columnSet restores the caller's column order, whatever order the groups
 			// were fetched in. The per-column pages are then combined into rows.

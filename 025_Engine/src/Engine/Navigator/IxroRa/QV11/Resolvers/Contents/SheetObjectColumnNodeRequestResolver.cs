@@ -40,7 +40,7 @@ namespace Engine.Navigator.IxroRa.QV11.Resolvers.Contents
             else
             {
                 workbook = ExportToBiff(ixroRaSheetObject, columnRequest.KeepSourceFormats,
-                    (Dictionary<string, object>) columnRequest.TablePropertyValues);
+                    columnRequest.TablePropertyValues);
 
                 if (workbook == null)
                     throw new InvalidOperationException("Export failed");
