@@ -203,9 +203,7 @@ namespace Engine.Navigator.IxroRa
 			{
 				// Keyed by the connection string text, so two instances rendering the same text
 				// share a queue.
-				var navigators = _ixroRaNavigators.GetOrAdd(connectionString.ToString(), i => new ConcurrentQueue<IIxroRaNavigator>());
-
-				return navigators;
+				return _ixroRaNavigators.GetOrAdd(connectionString.ToString(), i => new ConcurrentQueue<IIxroRaNavigator>());
 			}
 
 			private Version Version => _version.Value;
@@ -538,9 +536,7 @@ namespace Engine.Navigator.IxroRa
 				throw new FileNotFoundException("IxroRa executable not found");
 			}
 
-			var qvAdapter = ixroRaFactoryFactory();
-
-			return qvAdapter;
+			return ixroRaFactoryFactory();
 		}
 	}
 }

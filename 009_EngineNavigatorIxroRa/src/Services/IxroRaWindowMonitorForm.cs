@@ -28,10 +28,8 @@ namespace Engine.Navigator.IxroRa.Services
                            Invoke((Func<IEnumerable<IIxroRaWindowMonitorHandle>>)(() => MonitorHandles));
                 }
 
-                var monitorHandles = Controls.OfType<IxroRaWindowMonitorSubprocessControl>()
+                return Controls.OfType<IxroRaWindowMonitorSubprocessControl>()
                                              .Select(c => c.MonitorHandle).ToArray();
-
-                return monitorHandles;
             }
             set
             {

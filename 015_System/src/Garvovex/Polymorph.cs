@@ -123,14 +123,13 @@ namespace Garvovex
 
 			private static HashSet<Tuple<Type, bool, Func<object, object>>> GetPolymorphToTypeInfos(Type type)
 			{
-				var miTosPerIt = PolymorphToTypes.GetOrAdd(type, key => GetSingleTypePolymorphToTypeInfos(key).Concat(key
+				return PolymorphToTypes.GetOrAdd(type, key => GetSingleTypePolymorphToTypeInfos(key).Concat(key
 					.GetAllBaseAndGenericTypes()
 					.Where(t => !t.IsPartialGenericTypeDefinition())
 					.SelectMany(GetPolymorphToTypeInfos))
 					.GroupBy(ti => ti.Item1, (ikey, tis) => tis.First())
 					.Where(ti => (ti.Item1.IsInterface || ti.Item1.IsMarshalByRef) && !ti.Item1.IsGenericTypeDefinition)
 					.ToHashSet());
-				return miTosPerIt;
 			}
 
 			public static HashSet<Tuple<Type, bool, Func<object, object>>> GetPolymorphToTypes(Type type)
@@ -469,12 +468,10 @@ namespace Garvovex
 				// The emitted type derives from the first aggregated type and adds
 				// ICustomQueryInterface plus the remaining interfaces, so COM callers can query
 				// them.
-				var type = ProxyTypes.GetType(first, new[]
+				return ProxyTypes.GetType(first, new[]
 				{
 					typeof (ICustomQueryInterface)
 				}.Concat(rest));
-
-				return type;
 			}
 
 			public ComPolymorpher(Polymorpher polymorpher, InterceptorManager interceptorManager) : base(MakeComCompatibleType(interceptorManager))
@@ -608,9 +605,7 @@ namespace Garvovex
 
 				var domain = AppDomain.CurrentDomain;
 				var assemblyBuilder = domain.DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.Run);
-				var moduleBuilder = assemblyBuilder.DefineDynamicModule(assemblyName.Name, false);
-
-				return moduleBuilder;
+				return assemblyBuilder.DefineDynamicModule(assemblyName.Name, false);
 			}
 
 			private static TypeBuilder DefineTypeBuilder(ModuleBuilder moduleBuilder, Type parentType, Type[] interfaceTypes)
@@ -710,8 +705,7 @@ namespace Garvovex
 					{
 						var typeBuilder = DefineTypeBuilder(moduleBuilder, key.First(), key.Skip(1).ToArray());
 
-						var type = typeBuilder.CreateType();
-						return type;
+						return typeBuilder.CreateType();
 					}
 					catch (TypeLoadException)
 					{
@@ -995,13 +989,11 @@ namespace Garvovex
 
 			protected static IReadOnlyDictionary<Type, Tuple<bool, Func<object, object>>> GetAllTypes(Type type)
 			{
-				var types = AllTypesPerType.GetOrAdd(type, key => new ReadOnlyDictionary<Type, Tuple<bool, Func<object, object>>>(key.ToEnumerable().Concat(key.GetAllBaseAndGenericTypes())
+				return AllTypesPerType.GetOrAdd(type, key => new ReadOnlyDictionary<Type, Tuple<bool, Func<object, object>>>(key.ToEnumerable().Concat(key.GetAllBaseAndGenericTypes())
 						.Where(t => !t.IsPartialGenericTypeDefinition())
 						.Select(t => Tuple.Create(t, true, (Func<object, object>)null))
 						.GroupBy(t => t.Item1, (type_, ts) => ts.First())
 						.ToDictionary(t => t.Item1, t => Tuple.Create(t.Item2, t.Item3))));
-
-				return types;
 			}
 
 			private readonly ConcurrentDictionary<Func<object, object>, object> _aggregatedObjects = new ConcurrentDictionary<Func<object, object>, object>();

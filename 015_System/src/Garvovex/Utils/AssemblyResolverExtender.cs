@@ -189,8 +189,7 @@ namespace Garvovex.Utils {
 				.OrderByDescending(an => an.AssemblyNameRef.AssemblyName.Version).ThenByDescending(an => {
 					try {
 						var fvi = FileVersionInfo.GetVersionInfo(an.Filename);
-						var fileVersion = new Version(fvi.FileMajorPart, fvi.FileMinorPart, fvi.FileBuildPart, fvi.FilePrivatePart);
-						return fileVersion;
+						return new Version(fvi.FileMajorPart, fvi.FileMinorPart, fvi.FileBuildPart, fvi.FilePrivatePart);
 					} catch {
 						return an.AssemblyNameRef.AssemblyName.Version;
 					}

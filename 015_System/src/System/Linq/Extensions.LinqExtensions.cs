@@ -1683,10 +1683,8 @@ namespace System.Linq
 											.GroupBy(innerKeySelector)
 											.Select(ig => resultSelector(ig.Key, Enumerable.Empty<TOuter>(), ig));
 
-			var r = results.Select(rbo => rbo.result)
+			return results.Select(rbo => rbo.result)
 							.Concat(complimenterm);
-
-			return r;
 		}
 
 		#region Reflection helpers

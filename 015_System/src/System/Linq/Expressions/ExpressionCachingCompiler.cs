@@ -256,8 +256,7 @@ namespace System.Linq.Expressions
                 // replaced by the parent reuses the parent's parameter instead of the child's.
                 var arguments = totalParameters.OfType<Expression>().Concat(replaceParameters.Select(pair => _replacedConstantExpressions[pair.Key])).ToArray();
                 var invocationExpression = Expression.Invoke(Expression.Constant(precompiledLambda), arguments);
-                var asNewLambda = Expression.Lambda(lambda.Type, invocationExpression, lambda.Name, visitedLambda.Parameters);
-                return asNewLambda;
+                return Expression.Lambda(lambda.Type, invocationExpression, lambda.Name, visitedLambda.Parameters);
             }
 
             //manipulate lambda without mutable-constants
@@ -387,15 +386,13 @@ namespace System.Linq.Expressions
                     return Expression.Constant(constantArray[idx], p.Type);
                 }).ToArray();
 
-                var visitedLambda = Expression.Lambda(lambdaDelegateType, Expression.Invoke(invocation.Expression, replacedConstants), lambda.Name, lambda.Parameters);
-                return visitedLambda;
+                return Expression.Lambda(lambdaDelegateType, Expression.Invoke(invocation.Expression, replacedConstants), lambda.Name, lambda.Parameters);
             };
 
             // A concurrent add of the same key keeps the first linker; either builds an equivalent
             // lambda.
             _repository.TryAdd(lambdaLinkKey, cachedLambdaLinker);
-            var newLambda = Expression.Lambda<T>(Expression.Invoke(invocation.Expression, lambdaBodyToBeNormalizedArguments), lambda.Name, lambda.Parameters);
-            return newLambda;
+            return Expression.Lambda<T>(Expression.Invoke(invocation.Expression, lambdaBodyToBeNormalizedArguments), lambda.Name, lambda.Parameters);
         }
 
         /// <summary>

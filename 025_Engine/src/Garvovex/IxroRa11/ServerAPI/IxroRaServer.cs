@@ -98,9 +98,8 @@ namespace Garvovex.IxroRa11.ServerAPI
 			getDocs = folder => folder.Files.Select(file => Path.Combine(folder.Path, file.Path)).Union(folder.Folders.SelectMany(getDocs)).ToArray();
 			// Each relative path is resolved against the server URL, so a leading slash in a path
 			// replaces the whole URL path.
-			var files = (from doc in getDocs.Invoke(folderEntry)
+			return (from doc in getDocs.Invoke(folderEntry)
 						 select new Uri(_serverUrl, doc)).OrderBy(doc => doc.ToIxroRaUriString()).ToArray();
-			return files;
 		}
 
 		public Uri[] GetDocuments()

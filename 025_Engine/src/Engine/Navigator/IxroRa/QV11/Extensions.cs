@@ -321,11 +321,9 @@ namespace Engine.Navigator.IxroRa.QV11
 				.Where(soi => soi.Id != null && !sheetsFromSheetObjects.ContainsKey(soi.Id))
 				.Cast<ISheetInfo>();
 
-			var result = hiddenSheetsEnumerator.Concat(
+			return hiddenSheetsEnumerator.Concat(
 				sheetsFromSheetObjects.Values.AsParallel()
 			).OrderBy(soi => soi.Position);
-
-			return result;
 		}
 
 		/// <summary>
@@ -340,13 +338,11 @@ namespace Engine.Navigator.IxroRa.QV11
 			if (!legacy) return @this.GetSheetInfos();
 			
 			// This algorithm is buggy. It misses hidden sheets
-			var result = ParallelEnumerable.Range(0, @this.NoOfSheets())
+			return ParallelEnumerable.Range(0, @this.NoOfSheets())
 				.Select(i => i.ToString(CultureInfo.InvariantCulture))
 				.Select(si => new SheetInfo(@this.GetSheet(si)))
 				.GroupBy(si => si.Position, (p, sii) => sii.First())
 				.Cast<ISheetInfo>();
-
-			return result;
 		}
 
 		/// <summary>
@@ -1513,11 +1509,9 @@ namespace Engine.Navigator.IxroRa.QV11
 
 			// Generate URLs
 			var serverBaseUrl = new Uri(serverUrl.GetIxroRaComponents(UriComponents.Scheme | UriComponents.UserInfo | UriComponents.Host | UriComponents.Port));
-			var query = Enumerable.Range(0, list.Count)
+			return Enumerable.Range(0, list.Count)
 				.AsParallel()
 				.Select(i => new Uri(serverBaseUrl, list[i].DocName));
-
-			return query;
 		}
 
 		#region GetProcessId + GetProcess + IsAlive + GetWindowHandle + GetWindow + GetDocumentWindowHandles + SetDrawEnabled + GetActiveDocumentOrDefault

@@ -107,10 +107,8 @@ namespace Engine.Navigator.IxroRa.QV11
             
             IArrayOfFieldDefEx fieldDefs = _group.GetProperties().FieldDefs;
 
-            var ff = ParallelEnumerable.Range(0, fieldDefs.Count).Select(index => fieldDefs[index])
+            return ParallelEnumerable.Range(0, fieldDefs.Count).Select(index => fieldDefs[index])
                 .All(fieldDef => fieldDef.GetTypeEx() == FieldDefExType.Field);
-
-            return ff;
         } 
     }
 }

@@ -47,9 +47,7 @@ namespace Engine.Navigator.IxroRa.QV11
 
             // Breaks the text \n so that it never appears as a two-character sequence in the
             // quoted result.
-            var result = normalized.Replace(@"\n", @"\'&'n");
-            
-            return result;
+            return normalized.Replace(@"\n", @"\'&'n");
         }
 
         /// <summary>
@@ -164,9 +162,7 @@ namespace Engine.Navigator.IxroRa.QV11
             var replacements = knownEscapes.Concat(notEscapes).ToArray();
             
             // Nests one Replace() call per mapping, so the result is a deeply nested expression.
-            var result = replacements.Aggregate(expression, (expr, cc) => Replace(expr, cc.from, ToIxroRaString(cc.to)));
-
-            return result;
+            return replacements.Aggregate(expression, (expr, cc) => Replace(expr, cc.from, ToIxroRaString(cc.to)));
     }
 
         public static string GetJsonStringFromSpecialJsonEscapedExpressionResult(string expressionResult)

@@ -316,11 +316,10 @@ namespace Engine.Navigator.IxroRa.QV11
                                 };
                                 return (IContentResponse) invalidNodeResponse;
                             }
-                            var invalidResponse = new FailureContentResponse(request, exc)
+                            return new FailureContentResponse(request, exc)
                             {
                                 ResponseMetadata = request.ResponseMetadata
                             };
-                            return invalidResponse;
                         });
                     }
                     // One resolver instance serves every request in its group.
@@ -358,17 +357,15 @@ namespace Engine.Navigator.IxroRa.QV11
                             {
                                 // Only the message is kept; the original exception type and stack
                                 // trace are dropped from the response.
-                                var invalidNodeResponse = new FailureContentNodeResponse(nodeRequest, new Exception(e.Message))
+                                return new FailureContentNodeResponse(nodeRequest, new Exception(e.Message))
                                 {
                                     ResponseMetadata = nodeRequest.ResponseMetadata
                                 };
-                                return invalidNodeResponse;
                             }
-                            var invalidResponse = new FailureContentResponse(req, new Exception(e.Message))
+                            return new FailureContentResponse(req, new Exception(e.Message))
                             {
                                 ResponseMetadata = req.ResponseMetadata
                             };
-                            return invalidResponse;
                         }
                     });
                 })

@@ -318,9 +318,7 @@ namespace Engine.Navigator.IxroRa.QV11
                         // A short pause after refresh before the capture.
                         System.Threading.Thread.Sleep(10);
 
-                        var result = code(_sheet);
-
-                        return result;
+                        return code(_sheet);
                     });
                 }
                 finally

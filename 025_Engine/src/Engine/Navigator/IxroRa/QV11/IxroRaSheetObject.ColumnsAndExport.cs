@@ -201,7 +201,7 @@ namespace Engine.Navigator.IxroRa.QV11 {
 
 			// Joining on columnSet restores the caller's column order, whatever order the groups
 			// were fetched in. The per-column pages are then combined into rows.
-			var rows =
+			return
 				columnSet
 					.Join(
 						expressionData
@@ -211,8 +211,6 @@ namespace Engine.Navigator.IxroRa.QV11 {
 						c => c, cd => cd.column, (c, cd) => cd.data)
 					.ZipMany(row => row)
 					.ToArray();
-
-			return rows;
 		}
 
 		/// <summary>
@@ -479,10 +477,8 @@ namespace Engine.Navigator.IxroRa.QV11 {
 			// so they are built once per object.
 			var id = Document.Artifacts.GetIdForMember(this, "GetColumnInfos");
 
-			var result =
+			return
 				Document.Artifacts.GetOrAddThreadSafe(id, true, GenerateColumnInfos).Value;
-
-			return result;
 		}
 
 		protected virtual IxroRaColumnInfo[] GenerateCurrentColumnInfos(IxroRaColumnInfo[][] allColumnInfos) {
@@ -496,11 +492,9 @@ namespace Engine.Navigator.IxroRa.QV11 {
 			// The current layout is derived from the full layout and cached under its own id.
 			var id = Document.Artifacts.GetIdForMember(this, "GetCurrentColumnInfos");
 
-			var result =
+			return
 				Document.Artifacts.GetOrAddThreadSafe(id, false,
 					() => GenerateCurrentColumnInfos(allColumnInfos)).Value;
-
-			return result;
 		}
 
 		public IReadOnlyKeyedCollectionEx<string, IxroRaColumn> GetAllColumns() {

@@ -101,9 +101,7 @@ namespace Engine.Navigator.IxroRa.QV11
 							from id in info.so.Id.ToEnumerable().Concat(info.getChildren == null ? Enumerable.Empty<string>() : info.getChildren.Result)
 							select id;
 
-						var cache = new HashSet<string>(ids);
-
-						return cache;
+						return new HashSet<string>(ids);
 					},
 					cache => cache.AsParallel().Select(Document.GetSheetObject));
 			}

@@ -144,7 +144,7 @@ namespace Engine.Navigator.IxroRa.QV11
             // merged. Inside each page, rows are regrouped by their (text, number) tuple, so equal
             // tuples from different sources become one grouping. GroupBy(_ => tuple).First() and
             // GroupBy(ge => key).First() only rebuild IGrouping objects carrying those keys.
-            var mergeOfGroupWithSameKey = firstGroup.Union(secondGroup).GroupBy(
+            return firstGroup.Union(secondGroup).GroupBy(
                 g => g.Key,
                 g => g,
                 (key, gs) =>
@@ -156,8 +156,6 @@ namespace Engine.Navigator.IxroRa.QV11
                         .GroupBy(ge => key)
                         .First()
             );
-
-            return mergeOfGroupWithSameKey;
         }
 
         private static IEnumerable<IGrouping<int, IGrouping<Tuple<string, double?>, TupleAndRow>>>

@@ -18,8 +18,7 @@ namespace Engine.Navigator.IxroRa.QV11
 			protected override int GetColumnCount()
 			{
 				// A null ColumnWidths counts as zero columns.
-				var length = ((object[]) SheetObject.GetTableInfo().ColumnWidths ?? new object[0]).Length;
-				return length;
+				return ((object[]) SheetObject.GetTableInfo().ColumnWidths ?? new object[0]).Length;
 			}
 
 			protected override int RowCount

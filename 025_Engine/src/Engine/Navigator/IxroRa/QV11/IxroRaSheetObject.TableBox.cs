@@ -32,8 +32,7 @@ namespace Engine.Navigator.IxroRa.QV11
 			protected override int GetColumnCount()
 			{
 				// A null ColumnWidths counts as zero columns.
-				var length = ((object[]) SheetObject.GetTableInfo().ColumnWidths ?? new object[0]).Length;
-				return length;
+				return ((object[]) SheetObject.GetTableInfo().ColumnWidths ?? new object[0]).Length;
 			}
 
 			public override bool SuppressHeader
@@ -66,14 +65,12 @@ namespace Engine.Navigator.IxroRa.QV11
 
 				// Zip stops at the shorter sequence, which is always the layouts, so there is one
 				// entry per layout, each holding a single info with its index.
-				var columnInfos =
+				return
 					(from pair in colLayouts.AsParallel().AsOrdered().Select((colLayout, index) => new { colLayout, index }).Zip(columnTypes, (a, columnType) => new { a.colLayout, a.index, columnType })
 					 select new IxroRaColumnInfo[]
 								{
 									 new IxroRaTableColLayoutInfo(this, pair.colLayout, pair.columnType, pair.index)
 								}).ToArray();
-
-				return columnInfos;
 			}
 		}
 	}

@@ -75,15 +75,13 @@ namespace Engine.Navigator.IxroRa.QV11.Resolvers.Contents
 
             // Response
 
-            var resp = new DatasetNodeResponse(request) {
+            return new DatasetNodeResponse(request) {
                 TotalPages = totalPages,
                 DatasetFieldIds = datasetFieldIds,
                 DatasetFieldValues = fieldValues,
                 OptionalDatasetFieldNodeObjects = objectMaps,
                 OptionalFieldValues = optionalFieldValues
             };
-
-            return resp;
         }
     }
 }

@@ -40,8 +40,7 @@ namespace Engine.Navigator.IxroRa.QV11.Resolvers.Contents
                     ? ResolveImageRequest(ixroRaSheetObject, extension, request.PropertyValues)
                     : ResolveTableRequest(ixroRaSheetObject, extension);
 
-            var resp = new SomethingReportNodeResponse(request) { RawBytes = bytes };
-            return resp;
+            return new SomethingReportNodeResponse(request) { RawBytes = bytes };
         }
 
         private static byte[] ResolveTableRequest(IxroRaSheetObject ixroRaSheetObject, string extension) {

@@ -38,8 +38,7 @@ namespace Engine.Navigator.IxroRa.QV11.Resolvers.Contents {
                 var bytes = new Byte[resultStream.Length];
                 resultStream.Read(bytes, 0, bytes.Length);
 
-                var resp = new SomethingReportNodeResponse(request) { RawBytes = bytes };
-                return resp;
+                return new SomethingReportNodeResponse(request) { RawBytes = bytes };
             }
             finally {
                 resultStream?.Dispose();
