@@ -67,7 +67,7 @@ namespace Engine.Navigator.IxroRa.Services
                                                 // detached and disposed.
                                                 control.Stop();
                                                 Controls.Remove(control);
-                                                // issue with last tooltip disposal
+                                                // disposing the last tooltip can throw
                                                 try { control.Dispose(); } catch { }
                                             }
 

@@ -523,7 +523,7 @@ namespace Engine.Navigator.IxroRa.QV11
             // If navigator initialization fails or QVW fails to open kill the window because we don't want Management Console administrator to handle it
             // the way it is.
             // Management Console will mark the connection as disabled until it will retry to start the QVW according to connection's retry wait time.
-            // Example: with Bug 72897 QVS will crash on QVW open creating a zombie instance that Management Console doesn't recognize and will keep
+            // Example: QVS can crash on QVW open creating a zombie instance that Management Console doesn't recognize and will keep
             // trying opening the QVW ignoring the innter opened but failed instance and raising way more exceptions than expectd.
             // Here instead if the QVW fails to open, the innermost zombie instance will be closed as well causing Managment Console
             // to reattempt to open the QVW according the retry wait time without raising excessive amount of exceptions
@@ -537,7 +537,7 @@ namespace Engine.Navigator.IxroRa.QV11
             // If navigator initialization fails or QVW fails to open kill the window because we don't want Management Console administrator to handle it
             // the way it is.
             // Management Console will mark the connection as disabled until it will retry to start the QVW according to connection's retry wait time.
-            // Example: with Bug 72897 QVS will crash on QVW open creating a zombie instance that Management Console doesn't recognize and will keep
+            // Example: QVS can crash on QVW open creating a zombie instance that Management Console doesn't recognize and will keep
             // trying opening the QVW ignoring the innter opened but failed instance and raising way more exceptions than expectd.
             // Here instead if the QVW fails to open, the innermost zombie instance will be closed as well causing Managment Console
             // to reattempt to open the QVW according the retry wait time without raising excessive amount of exceptions
