@@ -971,10 +971,10 @@ namespace Engine.Navigator.SolriRex
             // Each character first goes to its own unique placeholder and only then to the chr
             // expression. A chr expression holds '(' and ')', so replacing directly would corrupt
             // splices already made for other characters.
-            StringBuilder name3 = specialChars.Aggregate(name, (sb, t) => sb.Replace(t.text, t.placeholder));
-            StringBuilder name2 = specialChars.Aggregate(name3, (sb, t) => sb.Replace(t.placeholder, t.chrExpression));
+            StringBuilder withPlaceholders = specialChars.Aggregate(name, (sb, t) => sb.Replace(t.text, t.placeholder));
+            StringBuilder withChrExpressions = specialChars.Aggregate(withPlaceholders, (sb, t) => sb.Replace(t.placeholder, t.chrExpression));
 
-            var param = name2.Insert(0, "'").Append("'");
+            var param = withChrExpressions.Insert(0, "'").Append("'");
             int length;
             do
             {
@@ -983,15 +983,15 @@ namespace Engine.Navigator.SolriRex
             } while (length != param.Length);
             // The cleanup loop leaves at most one empty leading or trailing '' piece, and these
             // two checks remove it.
-            StringBuilder result1 = param.Length >= 3 && param.ToString(0, 3).Equals("''&", StringComparison.Ordinal)
+            StringBuilder withoutLeadingEmpty = param.Length >= 3 && param.ToString(0, 3).Equals("''&", StringComparison.Ordinal)
                 ? param.Remove(0, 3)
                 : param;
-            int lastIndex = result1.Length - 3;
-            StringBuilder result2 = result1.Length >= 3 && result1.ToString(lastIndex, 3).Equals("&''", StringComparison.Ordinal)
-                ? result1.Remove(lastIndex, 3)
-                : result1;
-            StringBuilder result3 = result2.Replace(@"\n", @"\'&'n");
-            StringBuilder result = result3.Replace(AmpersendGuid, "&");
+            int lastIndex = withoutLeadingEmpty.Length - 3;
+            StringBuilder withoutTrailingEmpty = withoutLeadingEmpty.Length >= 3 && withoutLeadingEmpty.ToString(lastIndex, 3).Equals("&''", StringComparison.Ordinal)
+                ? withoutLeadingEmpty.Remove(lastIndex, 3)
+                : withoutLeadingEmpty;
+            StringBuilder withEscapedNewlines = withoutTrailingEmpty.Replace(@"\n", @"\'&'n");
+            StringBuilder result = withEscapedNewlines.Replace(AmpersendGuid, "&");
             return result;
         }
 
@@ -1198,7 +1198,7 @@ namespace Engine.Navigator.SolriRex
             int escapedClosingQuoteLength = escapedClosingQuote.Length;
             int escapedEscapeLength = escapedEscape.Length;
             int expLength = expression.Length;
-            int counter1 = Math.Max(escapedClosingQuoteLength, escapedEscapeLength);
+            int longestTokenLength = Math.Max(escapedClosingQuoteLength, escapedEscapeLength);
             for (int i = startIndex + openingQuote.Length; i < expression.Length; i++)
             {
                 // A surrogate pair is skipped as a whole, so half of a pair is never compared with
@@ -1210,7 +1210,7 @@ namespace Engine.Navigator.SolriRex
                 }
                 char ch = expression[i];
                 if ((ch != escapeFirst) && (ch != closingQuoteFirst)) continue;
-                var sub = expression.Substring(i, Math.Min(counter1, expLength - i));
+                var sub = expression.Substring(i, Math.Min(longestTokenLength, expLength - i));
                 if (hasEscape)
                 {
                     if (sub.StartsWith(escapedClosingQuote, StringComparison.Ordinal))
@@ -1243,7 +1243,7 @@ namespace Engine.Navigator.SolriRex
             int openingLength=openingParentheis.Length;
             int closingLength=closingParenthesis.Length;
             int textLength=text.Length;
-            int counter1 = Math.Max(openingLength, closingLength);
+            int longestTokenLength = Math.Max(openingLength, closingLength);
             for (int i = startIndex + methodAndParenthesis.Length; i < text.Length; i++)
             {
                 if (char.IsHighSurrogate(text, i))
@@ -1254,7 +1254,7 @@ namespace Engine.Navigator.SolriRex
                 char ch = text[i];
                 if (ch != openingFirst && ch != closingFirst)
                     continue;
-                var sub = text.Substring(i, Math.Min(counter1, textLength - i));
+                var sub = text.Substring(i, Math.Min(longestTokenLength, textLength - i));
                 if (sub.StartsWith(openingParentheis, StringComparison.Ordinal))
                 {
                     counter++;
@@ -1332,9 +1332,9 @@ namespace Engine.Navigator.SolriRex
             }
             var expressionsInIndividualParts = individualParts.Where(p => p.Type == Expression.PartType.DollarExpansion).ToArray();
             var originalToReplacedMapping = new Dictionary<string, string>();
-            var extraGuid1 = Guid.NewGuid().ToString("B");
-            var extraGuid2 = Guid.NewGuid().ToString("B");
-            var extraGuid5 = Guid.NewGuid().ToString("B");
+            var expansionStartGuid = Guid.NewGuid().ToString("B");
+            var nullValueGuid = Guid.NewGuid().ToString("B");
+            var valueStartGuid = Guid.NewGuid().ToString("B");
             var presenceOfHiddenBlock = false;
             foreach (var p in expressionsInIndividualParts)
             {
@@ -1348,7 +1348,7 @@ namespace Engine.Navigator.SolriRex
                 p.Tokens[0].ReplaceContent("$_");
                 p.Tokens[1].ReplaceContent("!");
                 p.Tokens[p.Tokens.Count - 1].ReplaceContent("!");
-                string toBeReplacedExpr1=p.PartContent;
+                string toBeReplacedExpr=p.PartContent;
                 string options = originalContent.StartsWith("#=", StringComparison.Ordinal)
                                      ? "#="
                                      : originalContent.StartsWith("=", StringComparison.Ordinal)
@@ -1361,13 +1361,13 @@ namespace Engine.Navigator.SolriRex
                 // expansions are evaluated separately and marked with the GUIDs.
                 if (options.StartsWith("#=") || string.IsNullOrWhiteSpace(exp))
                 {
-                    originalToReplacedMapping[toBeReplacedExpr1] = originalPartContent;
+                    originalToReplacedMapping[toBeReplacedExpr] = originalPartContent;
                     continue;
                 }
                 presenceOfHiddenBlock = true;
                 var replacedOptionalExpr = options.EndsWith("=")
                                      ? string.Format(CultureInfo.InvariantCulture,
-                                                     "Replace(If(IsNull({0}),'{1}',{0}),chr(39),chr(39)&chr(39))", exp, extraGuid2)
+                                                     "Replace(If(IsNull({0}),'{1}',{0}),chr(39),chr(39)&chr(39))", exp, nullValueGuid)
                                      : string.Format(CultureInfo.InvariantCulture,
                                                      "If(IsNull(FieldValueCount({0})) and IsNull(GetCurrentField({1})),Replace({1},chr(39),chr(39)&chr(39)))", 
                                                      (QuoteString(exp)), 
@@ -1375,9 +1375,9 @@ namespace Engine.Navigator.SolriRex
                 var replacement = string.Format(CultureInfo.InvariantCulture, "{3}$(='{2}'&{1})",
                                             options,
                                             replacedOptionalExpr,
-                                            extraGuid5, extraGuid1);
+                                            valueStartGuid, expansionStartGuid);
 
-                originalToReplacedMapping[toBeReplacedExpr1] = replacement;
+                originalToReplacedMapping[toBeReplacedExpr] = replacement;
             }
 
             // Breaks "$(" in the quoted text, so only the mapped replacements are expanded later.
@@ -1385,8 +1385,8 @@ namespace Engine.Navigator.SolriRex
             foreach (var kv in originalToReplacedMapping)
                 builder = builder.Replace(kv.Key, kv.Value);
 
-            // Removes the GUID markers. A value wrapped as extraGuid1+extraGuid5+extraGuid2 came
-            // from a null result and becomes $(=Null()).
+            // Removes the GUID markers. A value wrapped as expansionStartGuid+valueStartGuid+nullValueGuid
+            // came from a null result and becomes $(=Null()).
             var calcBuilder = !presenceOfHiddenBlock
                                  ? builder.ToString()
                                  : string.Format(CultureInfo.InvariantCulture,
@@ -1395,14 +1395,14 @@ namespace Engine.Navigator.SolriRex
                                                  "Replace({0}\n" +
                                                  ",'{2}{1}{3}','$(=Null())')\n" + 
                                                  ",'{2}{1}','')\n"+
-                                                 ",'{2}','')", builder, extraGuid5, extraGuid1, extraGuid2);
+                                                 ",'{2}','')", builder, valueStartGuid, expansionStartGuid, nullValueGuid);
             
             // Text headers that contain an expression are evaluated in a further expansion, with
             // quotes doubled, and the marker GUIDs are then stripped from the result.
             if(isNonLiteralExpression)
                 calcBuilder = string.Format(CultureInfo.InvariantCulture,
                                             "Replace(Replace('{0}$(='{1}'&Replace($(=\n{2}\n)/**/\n, chr(39), chr(39) & chr(39)))','{0}{1}',''),'{0}','')",
-                                            extraGuid1, extraGuid5,
+                                            expansionStartGuid, valueStartGuid,
                                             calcBuilder);
 
             return calcBuilder;

@@ -60,9 +60,9 @@ namespace Engine.Navigator.SolriRex.Cache
       /// <summary>
       /// Equals handles the null filter sequence of the filter-independent view.
       /// </summary>
-      public bool IsValid(FilterSequence currentFifilterSequencelterSequence, Instant lastDataUpdateInstant)
+      public bool IsValid(FilterSequence currentFilterSequence, Instant lastDataUpdateInstant)
       {
-        return Equals(_filterSequence, currentFifilterSequencelterSequence)
+        return Equals(_filterSequence, currentFilterSequence)
                && _lastDataUpdateInstant == lastDataUpdateInstant;
       }
 

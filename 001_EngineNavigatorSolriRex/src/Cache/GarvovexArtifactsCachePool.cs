@@ -142,11 +142,11 @@ namespace Engine.Navigator.SolriRex.Cache
     /// </summary>
     public void Release(ref IGarvovexArtifactsCache cache)
     {
-      var diposableCache = cache as Cache;
+      var disposableCache = cache as Cache;
       cache = null;
-      if (diposableCache == null) return;
+      if (disposableCache == null) return;
 
-      _log.DebugFormat("Release Cache Manager for {0}", diposableCache.ConnectionString);
+      _log.DebugFormat("Release Cache Manager for {0}", disposableCache.ConnectionString);
     }
 
     #endregion

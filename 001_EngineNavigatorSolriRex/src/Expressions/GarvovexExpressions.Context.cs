@@ -181,8 +181,8 @@ namespace Engine.Navigator.SolriRex.Expressions
             {
                 // The first argument needing JSON escaping, checked in order s, fromstring,
                 // tostring, is the one named in the exception.
-                var s1 = GetRequireJsonEscape(s) ? nameof(s) : GetRequireJsonEscape(fromstring) ? nameof(fromstring) : GetRequireJsonEscape(tostring) ? nameof(tostring) : null;
-                if (s1 != null) throw ExceptionManager.JsonObjectExpressionNotSupportedInFunction(MethodBase.GetCurrentMethod(), s1);
+                var jsonArgumentName = GetRequireJsonEscape(s) ? nameof(s) : GetRequireJsonEscape(fromstring) ? nameof(fromstring) : GetRequireJsonEscape(tostring) ? nameof(tostring) : null;
+                if (jsonArgumentName != null) throw ExceptionManager.JsonObjectExpressionNotSupportedInFunction(MethodBase.GetCurrentMethod(), jsonArgumentName);
 
                 return new RuntimeFuncDual(nameof(Replace), s, fromstring, tostring);
             }
@@ -227,8 +227,8 @@ namespace Engine.Navigator.SolriRex.Expressions
             {
                 // Arguments are checked in declaration order, and only the first one needing JSON
                 // escaping is reported.
-                var s1 = GetRequireJsonEscape(expr) ? nameof(expr) : GetRequireJsonEscape(format) ? nameof(format) : GetRequireJsonEscape(decimalSeparator) ? nameof(decimalSeparator) : GetRequireJsonEscape(thousandSeprator) ? nameof(thousandSeprator) : null;
-                if (s1 != null) throw ExceptionManager.JsonObjectExpressionNotSupportedInFunction(MethodBase.GetCurrentMethod(), s1);
+                var jsonArgumentName = GetRequireJsonEscape(expr) ? nameof(expr) : GetRequireJsonEscape(format) ? nameof(format) : GetRequireJsonEscape(decimalSeparator) ? nameof(decimalSeparator) : GetRequireJsonEscape(thousandSeprator) ? nameof(thousandSeprator) : null;
+                if (jsonArgumentName != null) throw ExceptionManager.JsonObjectExpressionNotSupportedInFunction(MethodBase.GetCurrentMethod(), jsonArgumentName);
 
                 return new RuntimeFuncDual(nameof(Num), expr, format, decimalSeparator, thousandSeprator);
             }

@@ -34,16 +34,16 @@ namespace Engine.Navigator.SolriRex.Expressions
                 if (mustUseParenthesis)
                     writer.Append("(");
 
-                if (_cache2 != null)
-                    writer.Append(_cache2);
-                else if (_cache1 != null)
+                if (_cachedText != null)
+                    writer.Append(_cachedText);
+                else if (_cachedSpan != null)
                 {
                     // The first reuse turns the recorded span into a string and drops the writer
                     // reference, so later calls append the stored text and the earlier writer is
                     // no longer held.
-                    _cache2 = _cache1.Item1.ToString(_cache1.Item2, _cache1.Item3);
-                    _cache1 = null;
-                    writer.Append(_cache2);
+                    _cachedText = _cachedSpan.Item1.ToString(_cachedSpan.Item2, _cachedSpan.Item3);
+                    _cachedSpan = null;
+                    writer.Append(_cachedText);
                 }
                 else
                 {
@@ -55,7 +55,7 @@ namespace Engine.Navigator.SolriRex.Expressions
                     // was given; if it returned another instance, the offsets would point into the
                     // wrong buffer, so nothing is cached and the next call regenerates the text.
                     if (resultWriter == writer)
-                        _cache1 = Tuple.Create(writer, length, writer.Length - length);
+                        _cachedSpan = Tuple.Create(writer, length, writer.Length - length);
                 }
 
                 // The closing parenthesis is appended after the cached or generated text, so a
@@ -98,12 +98,12 @@ namespace Engine.Navigator.SolriRex.Expressions
 
         private partial class Const<T> : Value<T>
         {
-            private readonly T _const2;
+            private readonly T _const;
 
             public Const(T @const)
                 : base(DualPrecedence.Const)
             {
-                _const2 = @const;
+                _const = @const;
             }
 
             private object NormalizedConst
@@ -112,15 +112,15 @@ namespace Engine.Navigator.SolriRex.Expressions
                 {
                     // Strings are checked first and returned unchanged, so only non-string values
                     // reach the bool conversion below.
-                    if (_const2 is string constAsString)
+                    if (_const is string constAsString)
                         return constAsString;
-                    var constAsNullableBool = (object)_const2 as bool?;
+                    var constAsNullableBool = (object)_const as bool?;
                     // Booleans map to the expression language's numeric truth values: true becomes
                     // -1.0 and false becomes 0.0, and other values pass through unchanged.
                     if (constAsNullableBool.HasValue)
                         return constAsNullableBool.Value ? -1.0 : 0.0;
 
-                    return _const2;
+                    return _const;
                 }
             }
 

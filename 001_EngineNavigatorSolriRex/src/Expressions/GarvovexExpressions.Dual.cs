@@ -17,35 +17,35 @@ namespace Engine.Navigator.SolriRex.Expressions
     private sealed partial class ExpressionRewriter : System.Linq.Expressions.ExpressionCachingCompiler
     {
       protected override System.Linq.Expressions.Expression VisitBinary(Type expectedReturnType,
-        System.Linq.Expressions.BinaryExpression binaryExpression2)
+        System.Linq.Expressions.BinaryExpression binaryExpression)
       {
         System.Linq.Expressions.Expression result;
         // When a Dual result is expected but only one operand is Dual, each operand is visited
         // with Dual as the expected type, so constants on the other side become Dual too. The Add
         // is then rebuilt, which binds to Dual.operator +.
-        if (binaryExpression2.NodeType == System.Linq.Expressions.ExpressionType.Add &&
+        if (binaryExpression.NodeType == System.Linq.Expressions.ExpressionType.Add &&
             expectedReturnType == typeof(Dual) &&
-            (binaryExpression2.Left.Type != typeof(Dual) || binaryExpression2.Right.Type != typeof(Dual)))
+            (binaryExpression.Left.Type != typeof(Dual) || binaryExpression.Right.Type != typeof(Dual)))
         {
-          result = System.Linq.Expressions.Expression.Add(this.InnerVisit(expectedReturnType, binaryExpression2.Left),
-            this.InnerVisit(expectedReturnType, binaryExpression2.Right));
+          result = System.Linq.Expressions.Expression.Add(this.InnerVisit(expectedReturnType, binaryExpression.Left),
+            this.InnerVisit(expectedReturnType, binaryExpression.Right));
         }
         else
         {
-          result = base.VisitBinary(expectedReturnType, binaryExpression2);
+          result = base.VisitBinary(expectedReturnType, binaryExpression);
         }
 
-        var binaryExpression = result as System.Linq.Expressions.BinaryExpression;
-        System.Linq.Expressions.Expression result2;
-        if (binaryExpression == null)
+        var visitedBinary = result as System.Linq.Expressions.BinaryExpression;
+        System.Linq.Expressions.Expression rewritten;
+        if (visitedBinary == null)
         {
-          result2 = result;
+          rewritten = result;
         }
         else
         {
           // The checks below run on the rewritten node, so they see the operand types produced by
           // the branch above.
-          switch (binaryExpression.NodeType)
+          switch (visitedBinary.NodeType)
           {
             case System.Linq.Expressions.ExpressionType.AndAlso:
             case System.Linq.Expressions.ExpressionType.Equal:
@@ -59,36 +59,36 @@ namespace Engine.Navigator.SolriRex.Expressions
               // A comparison or logical node is replaced with a RuntimeLogical call only when both
               // sides and the result are Dual. Mixed-type nodes fall through unchanged. The
               // operator kind is passed as a constant argument.
-              if (binaryExpression.Type == typeof(Dual) && binaryExpression.Left.Type.IsAssignableTo<Dual>() &&
-                  binaryExpression.Right.Type.IsAssignableTo<Dual>())
+              if (visitedBinary.Type == typeof(Dual) && visitedBinary.Left.Type.IsAssignableTo<Dual>() &&
+                  visitedBinary.Right.Type.IsAssignableTo<Dual>())
               {
                 return System.Linq.Expressions.Expression.Call(RuntimeLogicalEvaluateInfo,
-                  binaryExpression.Left,
-                  System.Linq.Expressions.Expression.Constant(binaryExpression.NodeType), binaryExpression.Right);
+                  visitedBinary.Left,
+                  System.Linq.Expressions.Expression.Constant(visitedBinary.NodeType), visitedBinary.Right);
               }
 
               break;
           }
 
-          result2 = binaryExpression;
+          rewritten = visitedBinary;
         }
 
-        return result2;
+        return rewritten;
       }
 
       protected override System.Linq.Expressions.Expression VisitConstant(Type expectedReturnType,
         System.Linq.Expressions.ConstantExpression constantExpression)
       {
         System.Linq.Expressions.Expression expression = base.VisitConstant(expectedReturnType, constantExpression);
-        var constantExpression2 = expression as System.Linq.Expressions.ConstantExpression;
+        var visitedConstant = expression as System.Linq.Expressions.ConstantExpression;
         System.Linq.Expressions.Expression result;
-        if (constantExpression2 == null)
+        if (visitedConstant == null)
         {
           result = expression;
         }
         else if (expectedReturnType != typeof(Dual))
         {
-          result = constantExpression2;
+          result = visitedConstant;
         }
         else if (constantExpression.Value == null)
         {
@@ -99,29 +99,29 @@ namespace Engine.Navigator.SolriRex.Expressions
         {
           // A constant that is not immutable is swapped for a parameter, so the compiled
           // expression does not hold that instance directly.
-          System.Linq.Expressions.Expression expression2 =
-            System.Linq.Expressions.ExpressionUtil.IsImmutableExpression(constantExpression2, false, null, false,
+          System.Linq.Expressions.Expression operand =
+            System.Linq.Expressions.ExpressionUtil.IsImmutableExpression(visitedConstant, false, null, false,
               new object[0])
-              ? constantExpression2
-              : base.ExchangeConstantWithParamater(constantExpression2);
+              ? visitedConstant
+              : base.ExchangeConstantWithParamater(visitedConstant);
           // Expression.Convert throws when no conversion to Dual exists. The fallback first tries
           // double for value types and string for reference types. If that also fails, the
           // constant stays with its own type.
           try
           {
-            result = System.Linq.Expressions.Expression.Convert(expression2, typeof(Dual));
+            result = System.Linq.Expressions.Expression.Convert(operand, typeof(Dual));
           }
           catch
           {
             try
             {
-              result = System.Linq.Expressions.Expression.Convert(expression2.Type.IsValueType
-                ? System.Linq.Expressions.Expression.Convert(expression2, typeof(double))
-                : System.Linq.Expressions.Expression.Convert(expression2, typeof(string)), typeof(Dual));
+              result = System.Linq.Expressions.Expression.Convert(operand.Type.IsValueType
+                ? System.Linq.Expressions.Expression.Convert(operand, typeof(double))
+                : System.Linq.Expressions.Expression.Convert(operand, typeof(string)), typeof(Dual));
             }
             catch
             {
-              result = expression2;
+              result = operand;
             }
           }
         }
@@ -133,9 +133,9 @@ namespace Engine.Navigator.SolriRex.Expressions
         System.Linq.Expressions.MethodCallExpression methodCallExpression)
       {
         System.Linq.Expressions.Expression expression = base.VisitMethodCall(expectedReturnType, methodCallExpression);
-        var methodCallExpression2 = expression as System.Linq.Expressions.MethodCallExpression;
+        var visitedCall = expression as System.Linq.Expressions.MethodCallExpression;
         System.Linq.Expressions.Expression result;
-        if (methodCallExpression2 == null)
+        if (visitedCall == null)
         {
           result = expression;
         }
@@ -144,32 +144,32 @@ namespace Engine.Navigator.SolriRex.Expressions
           // A call to Dual's true or false operator is turned into an instance call of the Is
           // method with the matching flag. If the visit changed nothing, the call is kept as it
           // is. It is also kept when it does not take exactly one argument assignable to IDual.
-          if (methodCallExpression2.Method == DualOpTrue || methodCallExpression2.Method == DualOpFalse)
+          if (visitedCall.Method == DualOpTrue || visitedCall.Method == DualOpFalse)
           {
-            if (methodCallExpression2 == methodCallExpression)
+            if (visitedCall == methodCallExpression)
             {
               return methodCallExpression;
             }
 
-            if (methodCallExpression2.Arguments.Count != 1)
+            if (visitedCall.Arguments.Count != 1)
             {
-              return methodCallExpression2;
+              return visitedCall;
             }
 
-            System.Linq.Expressions.Expression expression2 = methodCallExpression2.Arguments[0];
-            if (!expression2.Type.IsAssignableTo<IDual>())
+            System.Linq.Expressions.Expression argument = visitedCall.Arguments[0];
+            if (!argument.Type.IsAssignableTo<IDual>())
             {
-              return methodCallExpression2;
+              return visitedCall;
             }
 
-            methodCallExpression2 = System.Linq.Expressions.Expression.Call(expression2, DualIsMethodInfo,
+            visitedCall = System.Linq.Expressions.Expression.Call(argument, DualIsMethodInfo,
               new System.Linq.Expressions.Expression[]
               {
-                System.Linq.Expressions.Expression.Constant(methodCallExpression2.Method == DualOpTrue)
+                System.Linq.Expressions.Expression.Constant(visitedCall.Method == DualOpTrue)
               });
           }
 
-          result = methodCallExpression2;
+          result = visitedCall;
         }
 
         return result;
@@ -190,8 +190,8 @@ namespace Engine.Navigator.SolriRex.Expressions
       /// </summary>
       private readonly bool _requireJsonEscape;
 
-      private Tuple<LimitedExpressionWriter, int, int> _cache1;
-      private string _cache2;
+      private Tuple<LimitedExpressionWriter, int, int> _cachedSpan;
+      private string _cachedText;
 
       protected abstract LimitedExpressionWriter UncachedAppendTo(LimitedExpressionWriter writer);
 
@@ -230,9 +230,9 @@ namespace Engine.Navigator.SolriRex.Expressions
           // The serialized text starts and ends with the JSON quote, so only the characters from 1
           // to Length - 2 are copied. The outer quotes are appended around them. For example, the
           // value a"b serializes to "a\"b" (six characters), and only a\"b is copied.
-          var num = text.Length - 1;
+          var closingQuoteIndex = text.Length - 1;
 
-          for (var i = 1; i < num; i++)
+          for (var i = 1; i < closingQuoteIndex; i++)
           {
             expressionWriter.Append(text[i]);
           }

@@ -106,14 +106,14 @@ namespace Engine.Navigator.SolriRex.Expressions
                             new[] { Tuple.Create(')', 41), Tuple.Create('(', 40) });
                         // With no default value the fallback is the text 'Null()', so a failed
                         // expansion yields a null instead of an error.
-                        var defa=!ReferenceEquals(defaultValue, null) ? GarvovexHelper.QuoteString(defaultValue.ToString(),
+                        var fallbackText=!ReferenceEquals(defaultValue, null) ? GarvovexHelper.QuoteString(defaultValue.ToString(),
                                 new[] { Tuple.Create(')', 41), Tuple.Create('(', 40) }) : new StringBuilder("'Null()'");
                         // InvariantCulture keeps the generated text independent of the current
                         // culture; {0} appears twice in the template, so the quoted expression is
                         // written twice.
                         return writer.AppendFormat(CultureInfo.InvariantCulture,
                                 "(\n$(=Pick(If(Mid('$(=Replace('_'&(\n$(={0})\n/**/),chr(39),chr(39)&chr(39))) ',1,1)<>'_',1,2),{1},{0}))\n/**/)", 
-                                dualExpression, defa);
+                                dualExpression, fallbackText);
                     }, false);
                 }
             }

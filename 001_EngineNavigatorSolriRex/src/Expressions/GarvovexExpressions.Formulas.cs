@@ -139,8 +139,8 @@ namespace Engine.Navigator.SolriRex.Expressions
 
             // In the general case, the normalized lambda is compiled and then run against the same
             // context it was normalized with.
-            var dabber = ExpressionRewriter.Compile(createFormulaNormalized);
-            return executor(dabber, context);
+            var compiledFormula = ExpressionRewriter.Compile(createFormulaNormalized);
+            return executor(compiledFormula, context);
         }
 
         public Dual ReduceFormula(Expression<IxroRaFormula> createFormula)
@@ -254,20 +254,20 @@ namespace Engine.Navigator.SolriRex.Expressions
         private TEvaluator BuildEvaluator<TFormula, TEvaluator, TEvaluatorResult>(Expression<TFormula> jsonEvaluator,
             Func<TFormula, Func<Func<Dual, TEvaluatorResult>, TEvaluator>> getExecutor)
         {
-            var evaluattor = ExpressionRewriter.Normalize(jsonEvaluator);
-            var dabber = ExpressionRewriter.Compile(evaluattor);
+            var normalizedEvaluator = ExpressionRewriter.Normalize(jsonEvaluator);
+            var compiledFormula = ExpressionRewriter.Compile(normalizedEvaluator);
             // This is the shape used by the zero-argument evaluator. Its formula text is computed
             // only once and cached in the closure, so later calls reuse the first formula string
             // and escape flag. This assumes the context-only lambda yields the same formula on
             // every call.
-            if (evaluattor.Parameters.Count == 1 &&
-                evaluattor.Parameters[0].Type.IsAssignableTo<IContext>() &&
-                evaluattor.Body.Type.IsAssignableTo<Dual>())
+            if (normalizedEvaluator.Parameters.Count == 1 &&
+                normalizedEvaluator.Parameters[0].Type.IsAssignableTo<IContext>() &&
+                normalizedEvaluator.Body.Type.IsAssignableTo<Dual>())
             {
                 // Single parameter expecting a context as the parameter
                 string expressionToEvaluate = null;
                 var requireJsonEscape = false;
-                return getExecutor(dabber)(dual =>
+                return getExecutor(compiledFormula)(dual =>
                 {
                     // The null check doubles as the "already built" flag. Because of that,
                     // requireJsonEscape must be set inside this block together with the text,
@@ -289,7 +289,7 @@ namespace Engine.Navigator.SolriRex.Expressions
             }
             // In the typical case, we just return a value of TEvaluatorResult, which we actually return as T since
             // it will be deserialized from a json string.
-            return getExecutor(dabber)(dual =>
+            return getExecutor(compiledFormula)(dual =>
             {
                 var requireJsonEscape = GetRequireJsonEscape(dual);
 
@@ -309,10 +309,10 @@ namespace Engine.Navigator.SolriRex.Expressions
             // getExecutor is curried: it receives the compiled formula, then the result handler,
             // and returns the public delegate. A fresh Context is created on each invocation, so
             // contexts are never shared between calls.
-            return BuildEvaluator<Func<IContext, Dual>, Func<TResult>, TResult>(jsonEvaluator, reducer => lasso => () =>
+            return BuildEvaluator<Func<IContext, Dual>, Func<TResult>, TResult>(jsonEvaluator, reducer => evaluate => () =>
             {
                 var resultExpression = reducer(new Context(_doc));
-                return lasso(resultExpression);
+                return evaluate(resultExpression);
             });
         }
 
@@ -321,10 +321,10 @@ namespace Engine.Navigator.SolriRex.Expressions
         /// </summary>
         public Func<T, TResult> BuildEvaluator<T, TResult>(Expression<Func<IContext, T, Dual>> jsonEvaluator)
         {
-            return BuildEvaluator<Func<IContext, T, Dual>, Func<T, TResult>, TResult>(jsonEvaluator, reducer => lasso => param =>
+            return BuildEvaluator<Func<IContext, T, Dual>, Func<T, TResult>, TResult>(jsonEvaluator, reducer => evaluate => param =>
             {
                 var resultExpression = reducer(new Context(_doc), param);
-                return lasso(resultExpression);
+                return evaluate(resultExpression);
             });
         }
 
@@ -333,10 +333,10 @@ namespace Engine.Navigator.SolriRex.Expressions
         /// </summary>
         public Func<T1, T2, TResult> BuildEvaluator<T1, T2, TResult>(Expression<Func<IContext, T1, T2, Dual>> jsonEvaluator)
             => BuildEvaluator<Func<IContext, T1, T2, Dual>, Func<T1, T2, TResult>, TResult>(jsonEvaluator,
-                reducer => lasso => (t1, t2) =>
+                reducer => evaluate => (t1, t2) =>
                 {
                     var resultExpression = reducer(new Context(_doc), t1, t2);
-                    return lasso(resultExpression);
+                    return evaluate(resultExpression);
                 });
     }
 }
