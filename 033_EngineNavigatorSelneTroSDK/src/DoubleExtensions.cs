@@ -34,10 +34,10 @@ namespace Engine.Navigator.SelneTro.SDK
             }
 
             var bits = BitConverter.DoubleToInt64Bits(@this);
-            var mantissa = (bits & 0x0000_0000_0000_ffff);
+            var mantissaLow = (bits & 0x0000_0000_0000_ffff);
             // Bits 16 to 51 give the upper 36 mantissa bits as nine hex digits, hence the
             // pow(2,-36) scaling.
-            var mantissa2 = (bits & 0x000f_ffff_ffff_0000) >> 16;
+            var mantissaHigh = (bits & 0x000f_ffff_ffff_0000) >> 16;
             var exp = (int)((bits & 0x7ff0_0000_0000_0000) >> 52);
             // Arithmetic shift keeps the sign bit, so any negative value leaves this nonzero.
             var sign = (bits & long.MinValue) >> 35;
@@ -48,8 +48,8 @@ namespace Engine.Navigator.SelneTro.SDK
             // A zero exponent field means a subnormal: no implicit leading 1 and a fixed scale of
             // 2^-1022.
             var result = exp == 0 ?
-                 string.Format(CultureInfo.InvariantCulture, denormalFormat, sign != 0 ? "-" : "", mantissa2, mantissa, -36, exponentwithoutBias)
-                : string.Format(CultureInfo.InvariantCulture, notDenormalFormat, sign != 0 ? "-" : "", mantissa2, mantissa, -36, exponentwithoutBias);
+                 string.Format(CultureInfo.InvariantCulture, denormalFormat, sign != 0 ? "-" : "", mantissaHigh, mantissaLow, -36, exponentwithoutBias)
+                : string.Format(CultureInfo.InvariantCulture, notDenormalFormat, sign != 0 ? "-" : "", mantissaHigh, mantissaLow, -36, exponentwithoutBias);
 
             return resultExpansion(result);
         }

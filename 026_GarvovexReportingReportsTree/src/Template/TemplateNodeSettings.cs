@@ -105,14 +105,14 @@ namespace Garvovex.Reporting.Reports.Tree.Template
             // The result takes the more derived of the two runtime types, so settings2's extra
             // properties survive the round trip. If settings2 is not an instance of settings1's
             // type, settings1's type is used.
-            var type1 = settings1.GetType().IsInstanceOfType(settings2) ? settings2.GetType() : settings1.GetType();
+            var mergedType = settings1.GetType().IsInstanceOfType(settings2) ? settings2.GetType() : settings1.GetType();
 
             var json1 = JObject.FromObject(settings1);
             var json2 = JObject.FromObject(settings2);
             // Values from settings2 win on conflicts. Arrays are unioned, so a node filter id
             // present in either side appears once, and dictionaries merge key by key.
             json1.Merge(json2, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Union });
-            return (TOfficeTemplateNodeSettings)json1.ToObject(type1);
+            return (TOfficeTemplateNodeSettings)json1.ToObject(mergedType);
         }
 
         /// <summary>

@@ -432,8 +432,8 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
             var cleanedpath = path.Where(element => !string.IsNullOrEmpty(element)).ToArray().AsEnumerable().Reverse();
             var propertyName = cleanedpath.First();
             var parentProperty = props;
-            var somethingElse = cleanedpath.Skip(1);
-            foreach (var propertyParentName in somethingElse.Reverse())
+            var parentPropertyNames = cleanedpath.Skip(1);
+            foreach (var propertyParentName in parentPropertyNames.Reverse())
             {
                 parentProperty = parentProperty.Get<AbstractStructure>(propertyParentName);
             }
@@ -472,13 +472,13 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
 
                 if (onlyFilterable)
                 {
-                    var fieldIDs2 = new List<string>();
+                    var filterableFieldIDs = new List<string>();
                     foreach (var item in fieldIDs)
                     {
                         if (!item.Contains(Constants.MeasureChunk) && !item.Contains(Constants.MeasureMasterItemChunk))
-                            fieldIDs2.Add(item);
+                            filterableFieldIDs.Add(item);
                     }
-                    fieldIDs = fieldIDs2.Distinct().ToList();
+                    fieldIDs = filterableFieldIDs.Distinct().ToList();
                 }
             }
 
@@ -555,13 +555,13 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
 
                 if (onlyFilterable)
                 {
-                    var fields2 = new List<Tuple<Entity, ValueType>>();
+                    var filterableFields = new List<Tuple<Entity, ValueType>>();
                     foreach (var item in fields)
                     {
                         if (!item.Item1.Id.Contains(Constants.MeasureChunk) && !item.Item1.Id.Contains(Constants.MeasureMasterItemChunk))
-                            fields2.Add(item);
+                            filterableFields.Add(item);
                     }
-                    fields = fields2;
+                    fields = filterableFields;
                 }
             }
 
@@ -858,15 +858,15 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
                     height = actualHeight;
 
                 // When both sides may be kept, the side that keeps the image inside the requested
-                // box wins: 1000 x 500 asked of a 400 x 300 object gives height1 750, which
+                // box wins: 1000 x 500 asked of a 400 x 300 object gives heightForWidth 750, which
                 // exceeds 500, so height is kept and width becomes 666.
                 var ratio = (float)actualWidth / actualHeight;
-                var height1 = (int)(width / ratio);
-                var width1 = (int)(height * ratio);
+                var heightForWidth = (int)(width / ratio);
+                var widthForHeight = (int)(height * ratio);
 
                 if (vratio == (KeepAspectRatioStrategy.Height | KeepAspectRatioStrategy.Width))
                 {
-                    if (height1 > height)
+                    if (heightForWidth > height)
                         vratio = KeepAspectRatioStrategy.Height;
                     else
                         vratio = KeepAspectRatioStrategy.Width;
@@ -875,10 +875,10 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
                 switch (vratio)
                 {
                     case KeepAspectRatioStrategy.Width:
-                        height = height1;
+                        height = heightForWidth;
                         break;
                     case KeepAspectRatioStrategy.Height:
-                        width = width1;
+                        width = widthForHeight;
                         break;
                     default:
                         break;

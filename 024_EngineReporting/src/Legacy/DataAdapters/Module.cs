@@ -30,16 +30,16 @@ namespace Engine.Reporting.Legacy.DataAdapters
 
             // Generic specialized entity types cannot be registered while open, so each one is
             // closed explicitly below.
-            foreach (var specilizedType in GetType().Assembly.GetTypes()
+            foreach (var specializedType in GetType().Assembly.GetTypes()
                 .Where(t => !t.IsAbstract && t.IsGenericSubclassOf(typeof(SpecializedDataEntity<,,>))))
             {                
-                if (!specilizedType.ContainsGenericParameters)
+                if (!specializedType.ContainsGenericParameters)
                 {
-                    builder.RegisterType(specilizedType).AsImplementedInterfaces();
+                    builder.RegisterType(specializedType).AsImplementedInterfaces();
                     continue;
                 }
 
-                var argumentTypes = specilizedType.GetGenericArguments().Where(p => p.IsGenericParameter).ToArray();
+                var argumentTypes = specializedType.GetGenericArguments().Where(p => p.IsGenericParameter).ToArray();
                 // Only types with exactly one open generic parameter can be closed automatically;
                 // any others are skipped.
                 if (argumentTypes.Length != 1)
@@ -54,7 +54,7 @@ namespace Engine.Reporting.Legacy.DataAdapters
                     continue;
                 }
 
-                var closingTypeEn = specilizedType.MakeGenericType(typeof(DataEntity));
+                var closingTypeEn = specializedType.MakeGenericType(typeof(DataEntity));
                 builder.RegisterType(closingTypeEn).AsImplementedInterfaces();
 
                 // A parameter constrained to DataEntity cannot be closed with DataObj, so only the
@@ -64,7 +64,7 @@ namespace Engine.Reporting.Legacy.DataAdapters
                     continue;
                 }
 
-                var closingTypeIDataObj = specilizedType.MakeGenericType(typeof(DataObj));
+                var closingTypeIDataObj = specializedType.MakeGenericType(typeof(DataObj));
                 builder.RegisterType(closingTypeIDataObj).AsImplementedInterfaces();
             }
 

@@ -224,16 +224,16 @@ namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
             }
             // Columns become rows here: the result has one array per data row with one value per
             // column, and every column is assumed to have the first column's length.
-            var adata = new FilterFieldValue[nFvals[0].Length][];
-            for (var i = 0; i < adata.Length; i++)
+            var rotatedRows = new FilterFieldValue[nFvals[0].Length][];
+            for (var i = 0; i < rotatedRows.Length; i++)
             {
-                adata[i] = new FilterFieldValue[nFvals.Length];
+                rotatedRows[i] = new FilterFieldValue[nFvals.Length];
                 for (var j = 0; j < nFvals.Length; j++)
                 {
-                    adata[i][j] = nFvals[j][i];
+                    rotatedRows[i][j] = nFvals[j][i];
                 }
             }
-            return adata;
+            return rotatedRows;
         }
 
         private DescriptiveFilterFieldValue[][] ResizedAndRotateDescriptiveFilterFieldValuesArray(DescriptiveFilterFieldValue[][] fvals, int numberOfColumns)
@@ -256,16 +256,16 @@ namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
                     nFvals = resized.ToArray();
                 }
             }
-            var adata = new DescriptiveFilterFieldValue[nFvals[0].Length][];
-            for (var i = 0; i < adata.Length; i++)
+            var rotatedRows = new DescriptiveFilterFieldValue[nFvals[0].Length][];
+            for (var i = 0; i < rotatedRows.Length; i++)
             {
-                adata[i] = new DescriptiveFilterFieldValue[nFvals.Length];
+                rotatedRows[i] = new DescriptiveFilterFieldValue[nFvals.Length];
                 for (var j = 0; j < nFvals.Length; j++)
                 {
-                    adata[i][j] = nFvals[j][i];
+                    rotatedRows[i][j] = nFvals[j][i];
                 }
             }
-            return adata;
+            return rotatedRows;
         }
 
         #endregion
