@@ -947,8 +947,7 @@ namespace Engine.Navigator.SolriRex
                     cc.Select(cc1 => (int) cc1.@char));
             var remainingControls = remainingControlsChars.Select(c => new { @char = (char)c, from = string.Format("chr({0})", c), to = string.Format("\\u{0:x4}", c) });
             var specialCharsArray = cc.Concat(remainingControls).ToArray();
-            string result = specialCharsArray.Aggregate(expression, (expr, cc1) => Replace(expr, cc1.from, QuoteString(cc1.to)));
-            return result;
+            return specialCharsArray.Aggregate(expression, (expr, cc1) => Replace(expr, cc1.from, QuoteString(cc1.to)));
         }
 
         public virtual StringBuilder QuoteString(string text, params Tuple<char, int>[] otherChars)
@@ -991,8 +990,7 @@ namespace Engine.Navigator.SolriRex
                 ? withoutLeadingEmpty.Remove(lastIndex, 3)
                 : withoutLeadingEmpty;
             StringBuilder withEscapedNewlines = withoutTrailingEmpty.Replace(@"\n", @"\'&'n");
-            StringBuilder result = withEscapedNewlines.Replace(AmpersendGuid, "&");
-            return result;
+            return withEscapedNewlines.Replace(AmpersendGuid, "&");
         }
 
         public virtual string QuoteString(string text)
@@ -1014,8 +1012,7 @@ namespace Engine.Navigator.SolriRex
             } while (length != param.Length);
             // A literal "\n" is split into "\'&'n", which keeps the backslash-n pair from
             // appearing inside one quoted piece.
-            string result = param.Replace(@"\n", @"\'&'n");
-            return result;
+            return param.Replace(@"\n", @"\'&'n");
         }
 
         [Obsolete]

@@ -211,8 +211,7 @@ namespace Engine.Navigator.SelneTro
             {
                 try
                 {
-                    var ret = _ixroRaContentNavigatorFactory.Invoke(connectionString);
-                    return ret;
+                    return _ixroRaContentNavigatorFactory.Invoke(connectionString);
                 }
                 catch (Exception originalException)
                 {

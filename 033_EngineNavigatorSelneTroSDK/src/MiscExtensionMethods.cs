@@ -120,8 +120,7 @@ namespace Engine.Navigator.SelneTro.SDK
 			// fields; measures give null.
 			if (columnId.Contains(Constants.DimensionMasterItemChunk) || columnId.Contains(Constants.FieldChunk))
 			{
-				var dimensionFieldName = columnId.Substring(columnId.LastIndexOf(@"\", StringComparison.Ordinal) + 1);
-				return dimensionFieldName;
+				return columnId.Substring(columnId.LastIndexOf(@"\", StringComparison.Ordinal) + 1);
 			}
 
 			if (columnId.Contains(Constants.MeasureMasterItemChunk) || columnId.Contains(Constants.MeasureChunk))

@@ -135,8 +135,7 @@ namespace Engine.Navigator.SelneTro.SDK
         {
             get
             {
-                var expressions = new SelneTroExpressions(this);
-                return expressions;
+                return new SelneTroExpressions(this);
             }
         }
 

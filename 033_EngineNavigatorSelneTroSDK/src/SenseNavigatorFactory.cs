@@ -26,8 +26,7 @@ namespace Engine.Navigator.SelneTro.SDK
             // just this one.
             lock (_sdkLoaderlock)
             {
-                var senseNavigator = new SenseNavigator(connectionString, _renderingManagerFactory());
-                return senseNavigator;
+                return new SenseNavigator(connectionString, _renderingManagerFactory());
             }
         }
 

@@ -189,8 +189,7 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
             if (objectId.Contains("\\"))
                 objectId = objectId.Substring(objectId.LastIndexOf("\\") + 1);
 
-            var ext = app.GetGenericObject(objectId);
-            return ext;
+            return app.GetGenericObject(objectId);
         }
 
         public static GenericVariable ExtGetVariableByName(this IApp app, string name)
@@ -198,8 +197,7 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
             if (name.Contains("\\"))
                 name = name.Substring(name.LastIndexOf("\\") + 1);
 
-            var ext = app.GetVariableByName(name);
-            return ext;
+            return app.GetVariableByName(name);
         }
 
 
@@ -910,8 +908,7 @@ namespace Engine.Navigator.SelneTro.SDK.Extensions
                     out actualHeightRendered);
 
                 _log.Debug($"COMPLETED RENDERING!  object type : {objectType} -- object id : {info.Id} -- App Id : {app.GetAppId()}");
-                var rendering = new MemoryStream(imageData);
-                return rendering;
+                return new MemoryStream(imageData);
             }
             catch (Garvovex.Reporting.Engine.Messages.Exceptions.CefSharpException ex)
             {

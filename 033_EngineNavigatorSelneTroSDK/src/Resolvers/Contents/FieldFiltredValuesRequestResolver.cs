@@ -17,8 +17,7 @@ namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
             // The search text is wrapped in asterisks so it matches anywhere in a value, not just
             // at the start.
             var values = doc.App.GetFiltredValues(fieldID, "*" + request.FilterText + "*");
-            var response = new FieldFiltredValuesResponse(request) { Values = values };
-            return response;
+            return new FieldFiltredValuesResponse(request) { Values = values };
         }
     }
 }

@@ -20,8 +20,7 @@ namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
             stream.Read(imageBytes, 0, imageBytes.Length);
             stream.Close();
 
-            var imageResponse = new ImageNodeResponse(request) { RawBytes = imageBytes };
-            return imageResponse;
+            return new ImageNodeResponse(request) { RawBytes = imageBytes };
         }
     }
 }

@@ -24,8 +24,7 @@ namespace Engine.Navigator.SelneTro.SDK.Resolvers.Contents
                 // shown in its place.
                 title = customTitle != "-" ? customTitle : visualizationBase.Properties.Title.StringExpression.Expr;
             }
-            var response = new TitleNodeResponse(request) { DisplayValue = title, Value = title };
-            return response;
+            return new TitleNodeResponse(request) { DisplayValue = title, Value = title };
         }
     }
 }
