@@ -35,7 +35,7 @@ namespace Garvovex.Reporting.Reports.Tree.Template
                 ConnectionId,
                 outputSettings.OutputFormat,
                 outputSettings.Dpi ?? 0,
-                (Dictionary<string, object>)outputSettings.Properties,
+                outputSettings.Properties,
                 transformationCtx.Configuration.ConnectionStrings[ConnectionId],
                 transformationCtx.Configuration.ExecutionId);
         }

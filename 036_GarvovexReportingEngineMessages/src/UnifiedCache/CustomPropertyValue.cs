@@ -165,7 +165,7 @@ namespace Garvovex.Reporting.Engine.Messages.UnifiedCache
                 this as CustomPropertyDouble ??
                 this as CustomPropertyInt ??
                 this as CustomPropertyString ??
-                (CustomPropertyValue) NewTypedValue(_description, _value, ValueType) ??
+                NewTypedValue(_description, _value, ValueType) ??
                 throw new InvalidCastException();
         }
     }

@@ -35,7 +35,7 @@ namespace Garvovex.Reporting.Reports.Tree.Template.Settings
             // column must have its table among all settings.
             Func<TemplateNodeSettings[], ColumnNodeSettings, TableNodeSettings> getParentTableNodeSettings =
             (settings, node) =>
-                (TableNodeSettings) settings.OfType<TableNodeSettings>().First(fns => fns.TemplateId == node.TemplateParentId);
+                settings.OfType<TableNodeSettings>().First(fns => fns.TemplateId == node.TemplateParentId);
 
             var thisParentTableNodeSettings = getParentTableNodeSettings(getThisAllSettings(), this);
             // The cast assumes the base comparison has already rejected settings of another type.

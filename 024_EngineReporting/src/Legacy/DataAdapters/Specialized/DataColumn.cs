@@ -7,7 +7,6 @@ using JaldaRex.Reporting.Interfaces;
 using Garvovex.Reporting.Engine.Messages;
 using Garvovex.Reporting.Reports.Tree.Content;
 using Garvovex.Reporting.Reports.Tree.Template.Settings;
-using TemplateColumnNode = Garvovex.Reporting.Reports.Tree.Template.ColumnNode;
 using DataType = JaldaRex.Reporting.Interfaces.DataType;
 
 namespace Engine.Reporting.Legacy.DataAdapters.Specialized
@@ -55,7 +54,7 @@ namespace Engine.Reporting.Legacy.DataAdapters.Specialized
 			get { throw new NotImplementedException(); }
 			set
 			{
-				FilterNodesByContent(node => ((TemplateColumnNode)node.TemplateNode).Settings.KeepSourceFormats == value);		
+				FilterNodesByContent(node => node.TemplateNode.Settings.KeepSourceFormats == value);		
 			}
 		}
 
@@ -65,7 +64,7 @@ namespace Engine.Reporting.Legacy.DataAdapters.Specialized
 			set
 			{
 				// Null and empty formats are treated as equal on both sides.
-				FilterNodesByContent(node => string.Equals(((TemplateColumnNode)node.TemplateNode).Settings.Format ?? "", value ?? ""));
+				FilterNodesByContent(node => string.Equals(node.TemplateNode.Settings.Format ?? "", value ?? ""));
 			}
 		}
 

@@ -4,7 +4,6 @@ using JaldaRex.Reporting;
 using JaldaRex.Reporting.Interfaces;
 using Garvovex.Reporting.Reports.Tree.Content;
 using Garvovex.Reporting.Reports.Tree.Template.Settings;
-using TemplateFormulaNode = Garvovex.Reporting.Reports.Tree.Template.FormulaNode;
 
 namespace Engine.Reporting.Legacy.DataAdapters.Specialized
 {
@@ -37,7 +36,7 @@ namespace Engine.Reporting.Legacy.DataAdapters.Specialized
 			get { throw new System.NotSupportedException(); }
 			set
 			{
-				FilterNodesByContent(fn => ((TemplateFormulaNode) fn.TemplateNode).Settings.Formula == value);
+				FilterNodesByContent(fn => fn.TemplateNode.Settings.Formula == value);
 			}
 		}
 
