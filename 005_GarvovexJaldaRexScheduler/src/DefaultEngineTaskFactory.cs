@@ -28,8 +28,7 @@ namespace Garvovex.JaldaRex.Scheduler
             try
             {
                 // An unregistered key throws; it is wrapped with the requested type name.
-                var result = _tasksMap[taskType];
-                return result;
+                return _tasksMap[taskType];
             }
             catch (System.Exception ex)
             {

@@ -181,8 +181,7 @@ namespace Garvovex.JaldaRex.Scheduler
       // 209715200 bytes is 200 MiB (200 × 1024 × 1024).
       config.MaxReceivedMessageSize = 209715200;
 
-      var server = new HttpSelfHostServer(config);
-      return server;
+      return new HttpSelfHostServer(config);
     }
 
   }

@@ -143,8 +143,7 @@ namespace Garvovex.JaldaRex.Scheduler
 			{
 				// The resolved IComponentContext is used rather than the registration-time context
 				// c, which must not be kept after registration.
-				var jobFactory = new AutofacJobFactory(c.Resolve<IComponentContext>());
-				return jobFactory;
+				return new AutofacJobFactory(c.Resolve<IComponentContext>());
 			}).As<IJobFactory>();
 
 			builder.Register(c =>

@@ -16,15 +16,13 @@ namespace Garvovex.JaldaRex.WebEngine
         public string EncodeTo64(string toEncode)
         {
             byte[] toEncodeAsBytes = UTF8Encoding.UTF8.GetBytes(toEncode);
-            string returnValue = Convert.ToBase64String(toEncodeAsBytes);
-            return returnValue;
+            return Convert.ToBase64String(toEncodeAsBytes);
         }
 
         private string DecodeFrom64(string toDecode)
         {
             byte[] toDecodeAsBytes = Convert.FromBase64String(toDecode);
-            string returnValue = UTF8Encoding.UTF8.GetString(toDecodeAsBytes);
-            return returnValue;
+            return UTF8Encoding.UTF8.GetString(toDecodeAsBytes);
         }
 
         /// <summary>

@@ -300,8 +300,7 @@ namespace Garvovex.JaldaRex.WebEngine
             // Requests larger than this are rejected by the self-host.
             config.MaxReceivedMessageSize = opts.MaxRequestLength;
 
-            var server = new HttpSelfHostServer(config);
-            return server;
+            return new HttpSelfHostServer(config);
         }
 
         /// <summary>

@@ -232,8 +232,7 @@ namespace Garvovex.JaldaRex.Engine
             // Inject Autofac resolver into the WEB API pipeline
             selfHostConfiguration.DependencyResolver = resolver;
 
-            var server = new HttpSelfHostServer(selfHostConfiguration);
-            return server;
+            return new HttpSelfHostServer(selfHostConfiguration);
         }
     }
 }

@@ -177,16 +177,14 @@ namespace Garvovex.JaldaRex.Scheduler.Task
 
         private string GetReportId(XmlNode node)
         {
-            var id = GetProperty<string>(node, "ID", null, x => x);
-            return id;
+            return GetProperty<string>(node, "ID", null, x => x);
         }
 
         private bool GetReportActive(XmlNode node)
         {
             // Active defaults to true when the property is missing; any text other than "true" in
             // any case counts as inactive.
-            var active = GetProperty<bool>(node, "Active", true, x => x.ToLowerInvariant().Equals("true"));
-            return active;
+            return GetProperty<bool>(node, "Active", true, x => x.ToLowerInvariant().Equals("true"));
         }
 
         private string GetName(XmlNode node)

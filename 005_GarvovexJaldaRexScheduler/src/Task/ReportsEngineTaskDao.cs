@@ -71,8 +71,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
                 users = usersWithNewstandActived;
             }
 
-            var authorizedUsers = RemoveNotAuthorizedUsers(users, task, "Reports won't be published in the newsstand destination.");
-            return authorizedUsers;
+            return RemoveNotAuthorizedUsers(users, task, "Reports won't be published in the newsstand destination.");
         }
 
         public List<User> RetrieveEmailUsersList(PublishReportTask task, List<User> Users, ISession session)
@@ -107,8 +106,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
 
                 users = usersWithEmailActived;
             }
-            var authorizedUsers = RemoveNotAuthorizedUsers(users, task, "No email will be sent.");
-            return authorizedUsers;
+            return RemoveNotAuthorizedUsers(users, task, "No email will be sent.");
         }
 
         public List<User> RetrieveHubUsersList(PublishReportTask task, List<User> Users, ISession session, HubDestination hubDestination)
@@ -138,8 +136,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
 
                 users = usersWithFolderActived;
             }
-            var authorizedUsers = RemoveNotAuthorizedUsers(users, task, "Report will not be published to hub");
-            return authorizedUsers;
+            return RemoveNotAuthorizedUsers(users, task, "Report will not be published to hub");
         }
 
         public List<User> RetrieveFolderUsersList(PublishReportTask task, List<User> Users, ISession session, FolderDestination folderDestination)
@@ -169,8 +166,7 @@ namespace Garvovex.JaldaRex.Scheduler.Task
 
                 users = usersWithFolderActived;
             }
-            var authorizedUsers = RemoveNotAuthorizedUsers(users, task, "Report will not be published to folder");
-            return authorizedUsers;
+            return RemoveNotAuthorizedUsers(users, task, "Report will not be published to folder");
         }
 
         /// <summary>

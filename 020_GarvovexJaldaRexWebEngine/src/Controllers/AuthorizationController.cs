@@ -39,8 +39,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
                 {
                     // Passes the optional app id straight to the service, so null and a specific
                     // app go through the same call.
-                    var perms = _authorizationService.GetAllPermissionsForApp(appId);
-                    return perms;
+                    return _authorizationService.GetAllPermissionsForApp(appId);
                 });
         }
     }

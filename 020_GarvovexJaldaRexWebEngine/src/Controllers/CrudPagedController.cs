@@ -86,8 +86,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
                 // errors be reported against the wrong object.
                 var model = Mapper.Map<TD>(t); // don't delete - error mapping wrong object if inlined
 
-                var result = _service.ChangeAction(id, model, action);
-                return result;
+                return _service.ChangeAction(id, model, action);
             });
         }
 

@@ -81,8 +81,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
                     ms.Seek(0, SeekOrigin.Begin);
                 }
 
-                var result = new FileResult(ms, "newsstand.css", "text/css");
-                return result;
+                return new FileResult(ms, "newsstand.css", "text/css");
             }));
         }
 
@@ -98,8 +97,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
                 // null or empty id.
                 bool hasLogo = !string.IsNullOrWhiteSpace(logoId);
 
-                var result = new Dictionary<string, object> { { "title", title }, { "logoId", logoId }, { "hasLogo", hasLogo } };
-                return result;
+                return new Dictionary<string, object> { { "title", title }, { "logoId", logoId }, { "hasLogo", hasLogo } };
             });
         }
 

@@ -242,8 +242,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         [HttpPost]
         public HttpResponseMessage Post(DataConnection cn)
         {
-            var result = _crudController.Post(Request, cn);
-            return result;
+            return _crudController.Post(Request, cn);
         }
 
         [Route("{id}")]
@@ -302,8 +301,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
             // Triggers are looked up by the route's taskId, which sits in the same position as
             // connectionId in the other routes.
             var service = _service.GetTriggerService(taskId);
-            var result = _timeBasedTriggerPagedControllerFactory(service);
-            return result;
+            return _timeBasedTriggerPagedControllerFactory(service);
         }
 
         [Route("{taskId}/triggers")]

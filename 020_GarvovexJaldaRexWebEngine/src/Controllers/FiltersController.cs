@@ -121,8 +121,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
 				throw;
 			}
 			_log.DebugFormat("Creating CrudPagedController<FilterField, Repo.Model.FilterField> from IFilterFieldService");
-			var fieldController = _pagedFieldControllerFactory(filterFieldService);
-			return fieldController;
+			return _pagedFieldControllerFactory(filterFieldService);
 		}
 
 		[Route("deleteMany")]		

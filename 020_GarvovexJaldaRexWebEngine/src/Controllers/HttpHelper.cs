@@ -102,8 +102,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers {
 
         public HttpResponseMessage WithSessionErrorHandlingNoRemapping<TV>(HttpRequestMessage request, string notFoundMsg, Func<TV> body, ApiCrudOperation apiCrudOperation = ApiCrudOperation.None, string apiLocationHeader = null) {
             // Nothing is mapped here, so body must itself return the object to be serialized.
-            var response = WithErrorHandling(request, notFoundMsg, () => _sessionManager.WithSession(() => body(), IsolationLevel.ReadCommitted), apiCrudOperation, apiLocationHeader);
-            return response;
+            return WithErrorHandling(request, notFoundMsg, () => _sessionManager.WithSession(() => body(), IsolationLevel.ReadCommitted), apiCrudOperation, apiLocationHeader);
         }
 
         /// <summary>

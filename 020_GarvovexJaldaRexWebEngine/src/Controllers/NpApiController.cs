@@ -184,8 +184,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
 
                             var ext = reportdb.TemplateFormat.HasValue ? reportdb.TemplateFormat.Value.ToFileExtensionWithDot() : "";
                             var templateFile = new PartContent(templateStream.ToArray(), $"template file for report with id {reportdb.Id.ToString("N")}", reportId.ToString("N") + ext);
-                            var multiPartResult = new MultiPartContentResult(new[] {nsqFile, templateFile}, "----partboundary----");
-                            return multiPartResult;
+                            return new MultiPartContentResult(new[] {nsqFile, templateFile}, "----partboundary----");
                         }
                     }
                 }, IsolationLevel.ReadCommitted);
@@ -365,8 +364,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
                         }
                     }
 
-                    var multiPartResult = new MultiPartContentResult(partContents.ToArray(), "----partboundary----");
-                    return multiPartResult;
+                    return new MultiPartContentResult(partContents.ToArray(), "----partboundary----");
                 }, IsolationLevel.ReadCommitted);
 
                 return result;

@@ -35,8 +35,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
                 delegate
                 {
                     _service.DeleteExpiredRequests();
-                    var request = _service.Get(token);
-                    return request;
+                    return _service.Get(token);
                 });
         }
 

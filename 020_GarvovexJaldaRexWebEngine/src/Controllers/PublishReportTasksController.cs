@@ -225,8 +225,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
 			// task. The other sub-resources (conditions, recipients, triggers) follow the same
 			// pattern.
 			var service = _taskService.GetReportService(taskId, false);
-			var controller = _pagedReportControllerFactory.Invoke(service);
-			return controller;
+			return _pagedReportControllerFactory.Invoke(service);
 		}
 
 		[Route("{taskId}/reports")]
@@ -285,8 +284,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         CrudPagedController<TaskToConditionEvaluation, Repo.Model.TaskToConditionEvaluation> CreateConditionController(Guid taskId)
 		{
 			var service = _taskService.GetConditionService(taskId, false);
-			var controller = _pagedConditionControllerFactory.Invoke(service);
-			return controller;
+			return _pagedConditionControllerFactory.Invoke(service);
 		}
 
 		[Route("{taskId}/conditions")]
@@ -345,8 +343,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         CrudPagedController<PublishReportTaskRecipient, Repo.Model.PublishReportTaskRecipient> CreateRecipientController(Guid taskId)
 		{
 			var service = _taskService.GetRecipientService(taskId);
-			var controller = _pagedRecipientControllerFactory.Invoke(service);
-			return controller;
+			return _pagedRecipientControllerFactory.Invoke(service);
 		}
 
 		[Route("{taskId}/recipients")]
@@ -446,8 +443,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         CrudPagedController<TimeBasedTrigger, Repo.Model.TimeBasedTrigger> CreateTriggerController(Guid taskId)
 		{
 			var service = _taskService.GetTriggerService(taskId, false);
-			var controller = _timeBasedTriggerPagedControllerFactory.Invoke(service);
-			return controller;
+			return _timeBasedTriggerPagedControllerFactory.Invoke(service);
 		}
 
         [Route("{taskId}/scheduletypes")]
@@ -535,8 +531,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         {
             // Destinations are read through the whole task service, keyed by the task id. There is
             // no separate per-task sub-service.
-            var controller = _destinationControllerFactory(_taskService);
-            return controller;
+            return _destinationControllerFactory(_taskService);
         }
 
         [HttpGet]
@@ -571,8 +566,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         {
             // The e-mail message controller maps the task entity itself to TaskEmailMessage, so
             // GetEmailMessage takes a task id.
-            var controller = _emailMessageControllerFactory(_taskService);
-            return controller;
+            return _emailMessageControllerFactory(_taskService);
         }
 
         [HttpGet]

@@ -100,8 +100,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
             }
 
             // note that the content type is null as we can't infer it from the paginate file
-            var fileResult = new FileResult(reportStream, fileName);
-            return fileResult;
+            return new FileResult(reportStream, fileName);
         }
 
         [Route("{reportId}/page/{page}/preview")]
@@ -204,8 +203,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         private PagedController<PublishedReport, Repo.Model.PublishedReport> CreateHistoryController(Guid reportId)
         {
             var historyService = _previewService.GetHistoryService(reportId);
-            var controller = _pagedControllerFactory(historyService.GetDataPage);
-            return controller;
+            return _pagedControllerFactory(historyService.GetDataPage);
         }
 
         [Route("getIds")]

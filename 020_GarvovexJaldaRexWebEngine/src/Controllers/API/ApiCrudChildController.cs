@@ -95,8 +95,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
                 var model = _service.CreateChildAssociation(parentGuid, childGuid);
                 // A null service result becomes an empty Guid string rather than an error, so the
                 // client receives all zeros instead of a not-found status.
-                var result = model == null ? Guid.Empty.ToString() : parentId;
-                return result;
+                return model == null ? Guid.Empty.ToString() : parentId;
             }, ApiCrudOperation.Create, ApiPath);
         }
 
@@ -113,8 +112,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
                 var model = _service.RemoveChildAssociation(parentGuid, childGuid);
                 // Same convention as association create: a null result yields the empty Guid
                 // string, not an exception.
-                var result = model == null ? Guid.Empty.ToString() : parentId;
-                return result;
+                return model == null ? Guid.Empty.ToString() : parentId;
             }, ApiCrudOperation.Delete, ApiPath);
         }
 

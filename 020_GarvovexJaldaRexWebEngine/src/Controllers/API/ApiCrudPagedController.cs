@@ -73,8 +73,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
 
                 // Returns the id NHibernate assigned to the new entity, read from the current
                 // session, rather than a property of TD.
-                var dGuid = SessionManager.GetCurrentSession().GetIdentifier(d).ToString();
-                return dGuid;
+                return SessionManager.GetCurrentSession().GetIdentifier(d).ToString();
             }, ApiCrudOperation.Create, apiPath);
         }
 

@@ -76,8 +76,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API {
         }
 
         public ApiErrorResponse GetApiErrorResponse(System.Net.HttpStatusCode code, string msg) {
-            var errorResp = new ApiErrorResponse() { Error = new ApiError(msg, (int)code) };
-            return errorResp;
+            return new ApiErrorResponse() { Error = new ApiError(msg, (int)code) };
         }
 
         public class ApiResponse<T> {

@@ -315,8 +315,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
             // A new task-scoped service is created on each call, so nothing is shared between
             // requests.
             IPublishTaskExecutionService publishTaskExecutionService = _executionService.GetPublishTaskExecutionService(_authService, _publishTaskService, _executionService, taskId);
-            var controller = _taskExecutionControllerFactory(publishTaskExecutionService);
-            return controller;
+            return _taskExecutionControllerFactory(publishTaskExecutionService);
 
         }
 

@@ -113,8 +113,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers.API
 
             // offset and limit stay strings here. The CRUD controller parses them and answers
             // invalid values itself.
-            HttpResponseMessage response = _crudController.GetList(Request, offset, limit, sort, _allowedOrderbyStrings, null, filters.ToArray());
-            return response;
+            return _crudController.GetList(Request, offset, limit, sort, _allowedOrderbyStrings, null, filters.ToArray());
         }
 
         [Route("{id}")]
