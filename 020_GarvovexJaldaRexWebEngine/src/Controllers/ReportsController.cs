@@ -15,7 +15,6 @@ using Garvovex.JaldaRex.Repo.Service.Designer;
 using Garvovex.JaldaRex.Repo.Service.ImportExport;
 using Garvovex.JaldaRex.WebEngine.Controllers.API;
 using Garvovex.JaldaRex.WebEngine.Model;
-using Recipient = Garvovex.JaldaRex.Repo.Model.Recipient;
 using Report = Garvovex.JaldaRex.WebEngine.Model.Report;
 using ReportImport = Garvovex.JaldaRex.WebEngine.Model.ReportImport;
 
@@ -137,9 +136,8 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
             {
                 var user = string.Empty;
                 // A Windows-authenticated user is sent an empty login name, so the designer gets
-                // no email for that user. The current user is cast to Recipient, so any other user
-                // type fails at this point.
-                if (!_authenticationHelperService.WindowsAuthenticatedUsers.Contains(((Recipient)_authenticationService.GetCurrentUser()).Id.ToString()))
+                // no email for that user.
+                if (!_authenticationHelperService.WindowsAuthenticatedUsers.Contains(_authenticationService.GetCurrentUser().Id.ToString()))
                     user = _authenticationService.GetCurrentUser().Email;
                 // These fields are set only when the lookup found a report. A missing id keeps the
                 // "Id not found" response from the helper unchanged.

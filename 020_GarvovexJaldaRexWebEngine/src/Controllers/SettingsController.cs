@@ -33,7 +33,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
         {
             return _http.WithSessionAndErrorHandling<Dictionary<string, object>, Dictionary<string, object>>(Request,
                 "not found",
-                delegate { return (Dictionary<string, object>) _settingsService.GetAll(); });
+                delegate { return _settingsService.GetAll(); });
         }
 
         [Route("")]
@@ -69,7 +69,7 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
                 {
                     var authSettings = new Repo.Model.AuthenticationSettings
                     {
-                        Auth = (Dictionary<string, object>) _settingsService.GetAll("web-auth"),
+                        Auth = _settingsService.GetAll("web-auth"),
                         Jwt = _jwtConfigurationService.Get()
                     };
                     return authSettings;

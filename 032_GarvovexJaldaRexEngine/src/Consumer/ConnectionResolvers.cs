@@ -566,14 +566,14 @@ namespace Garvovex.JaldaRex.Engine.Consumer
             if (documentNodeRequest != null)
             {
                 var nodeResponse = new FailureContentNodeResponse(documentNodeRequest, ex);
-                ((BaseContentResponse) nodeResponse).EngineId = _engineId;
+                nodeResponse.EngineId = _engineId;
                 nodeResponse.ShouldRetry = false;
                 _responseDispatcher.SendResponse(nodeResponse);
             }
             else
             {
                 var response = new FailureContentResponse(request, ex);
-                ((BaseContentResponse) response).EngineId = _engineId;
+                response.EngineId = _engineId;
                 response.ShouldRetry = false;
                 _responseDispatcher.SendResponse(response);
             }
