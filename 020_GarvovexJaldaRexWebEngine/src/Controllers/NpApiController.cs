@@ -251,11 +251,11 @@ namespace Garvovex.JaldaRex.WebEngine.Controllers
                         _service.UpdateEntitiesXml(report, entitiesAsXml);
 
                         var ext = report.TemplateFormat.HasValue ? report.TemplateFormat.Value.ToFileExtensionWithDot() : "";
-                        var ext2 = report.TemplateFormat.HasValue ? report.TemplateFormat.Value.ToFileExtension() : null;
+                        var extWithoutDot = report.TemplateFormat.HasValue ? report.TemplateFormat.Value.ToFileExtension() : null;
                         templatePart.Data.Seek(0, SeekOrigin.Begin);
 
                         var templateFile = _fileService.SaveOrUpdate(
-                            string.Format("template_{0}", reportId.ToString("N")), ext2,
+                            string.Format("template_{0}", reportId.ToString("N")), extWithoutDot,
                             _fileNameResolver.GetReportTemplateFolder(report),
                             _fileNameResolver.GetReportTemplateFile(report, ext),
                             templatePart.Data);
