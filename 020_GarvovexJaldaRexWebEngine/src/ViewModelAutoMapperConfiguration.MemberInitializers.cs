@@ -133,7 +133,7 @@ namespace Garvovex.JaldaRex.WebEngine
         /// <summary>
         /// Execution logs are passed in the order SortedLogs returns them, not in stored order.
         /// </summary>
-        private void InitExecutionSmtpLog<TDestination, TMember>(IMemberConfigurationExpression<RepoModel.TaskExecution, TDestination, TMember> s) => s.MapFrom(i => SortedLogs(i));
+        private void InitExecutionLogs<TDestination, TMember>(IMemberConfigurationExpression<RepoModel.TaskExecution, TDestination, TMember> s) => s.MapFrom(i => SortedLogs(i));
 
         private static RepoModel.Variable ConvertVariable(WebModel.Variable ctx)
         {
