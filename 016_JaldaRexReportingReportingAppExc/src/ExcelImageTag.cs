@@ -65,12 +65,12 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
         {
             if (this.FInited)
             {
-                string text = FImage.UnknownAs<IExportToFile>().ExportToFile();
-                if (!string.IsNullOrEmpty(text) && File.Exists(text))
+                string imageFile = FImage.UnknownAs<IExportToFile>().ExportToFile();
+                if (!string.IsNullOrEmpty(imageFile) && File.Exists(imageFile))
                 {
                     // Pictures.Add returns an index, which is then used to fetch the inserted
                     // picture.
-                    Picture picture = this.OutputRange.Worksheet.Pictures[this.OutputRange.Worksheet.Pictures.Add(this.OutputRange.Row, this.OutputRange.Column, text)];
+                    Picture picture = this.OutputRange.Worksheet.Pictures[this.OutputRange.Worksheet.Pictures.Add(this.OutputRange.Row, this.OutputRange.Column, imageFile)];
                     int rowHeight = this.OutputRange.Worksheet.Cells.GetRowHeightPixel(picture.UpperLeftRow);
                     
                     double pictureRowCount;
@@ -82,22 +82,22 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 
                     double rightBottomRow = (Math.Ceiling(pictureRowCount) + picture.UpperLeftRow) - 1;
                     
-                    double num = rightBottomRow;
-                    // The span is measured again after switching to free floating. num2 becomes
+                    double firstBottomRow = rightBottomRow;
+                    // The span is measured again after switching to free floating. lastCoveredRow becomes
                     // the first estimate shifted by any change, which is the last row the picture
                     // covers.
                     picture.Placement = PlacementType.FreeFloating;
-                    double num2 = rightBottomRow;
+                    double lastCoveredRow = rightBottomRow;
                     
                     pictureRowCount = ((double)picture.Height / (double)rowHeight);
 
                     rightBottomRow = (Math.Ceiling(pictureRowCount) + picture.UpperLeftRow) - 1;
 
-                    num2 = num + rightBottomRow - num2;
+                    lastCoveredRow = firstBottomRow + rightBottomRow - lastCoveredRow;
                     int lowerRightColumn = picture.LowerRightColumn;
                      // Rows are grown from just past the output range down to the last row the
                      // picture covers.
-                     ExpandRowsTo(this.OutputRange.EndRow + 1, Convert.ToInt32(num2));
+                     ExpandRowsTo(this.OutputRange.EndRow + 1, Convert.ToInt32(lastCoveredRow));
                      if (this.FImageProperties != null && this.FImageProperties.ExpandLaterally)
                      {
                          ExpandColumnsTo(this.OutputRange.EndColumn + 1, lowerRightColumn);

@@ -221,21 +221,21 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 				int max1Freq = 0;
 				int max2 = 0;
 				int max1 = 0;
-				foreach (int num in MaxRowPerColumn)
+				foreach (int maxRow in MaxRowPerColumn)
 				{
-					if (num > max1)
+					if (maxRow > max1)
 					{
 						max2 = max1;
-						max1 = num;
+						max1 = maxRow;
 						max1Freq = 1;
 					}
-					else if (num == max1)
+					else if (maxRow == max1)
 					{
 						max1Freq++;
 					}
-					else if (num > max2)
+					else if (maxRow > max2)
 					{
-						max2 = num;
+						max2 = maxRow;
 					}
 				}
 				// Each pass lowers all tallest columns to the next height or by just enough to

@@ -12,7 +12,7 @@ namespace Garvovex.Cells.Wrapper
         /// </summary>
         public static bool TryDelphiFormatToExcelFormat(string format, out string officeFormat)
         {
-            bool flag = false;
+            bool inLiteral = false;
             officeFormat = null;
             string s = "";
             // Remembers which quote character opened the current literal, so only the same
@@ -26,19 +26,19 @@ namespace Garvovex.Cells.Wrapper
             // null.
             format = format.Trim();
             officeFormat = "";
-            bool flag2 = false;
+            bool isDateFormat = false;
             for (int i = 0; i < format.Length; i++)
             {
-                // flag marks being inside a quoted literal. The duplicated condition is equivalent
+                // inLiteral marks being inside a quoted literal. The duplicated condition is equivalent
                 // to one check.
-                if ((!flag && !flag2) && (!flag && !flag2))
+                if ((!inLiteral && !isDateFormat) && (!inLiteral && !isDateFormat))
                 {
                     switch (format[i])
                     {
                         case '"':
                             {
                                 ch = format[i];
-                                flag = true;
+                                inLiteral = true;
                                 officeFormat += '"';
                                 s += '"';
                                 continue;
@@ -48,7 +48,7 @@ namespace Garvovex.Cells.Wrapper
                         case '\'':
                             {
                                 ch = format[i];
-                                flag = true;
+                                inLiteral = true;
                                 officeFormat += '"';
                                 s += '"';
                                 continue;
@@ -78,7 +78,7 @@ namespace Garvovex.Cells.Wrapper
                                     s += "tt";
                                     break;
                                 }
-                                flag2 = false;
+                                isDateFormat = false;
                                 break;
                             }
                         // These letters are dropped from the output entirely.
@@ -147,7 +147,7 @@ namespace Garvovex.Cells.Wrapper
                     }
                     else
                     {
-                        flag = false;
+                        inLiteral = false;
                         officeFormat += '"';
                         s += '"';
                     }
@@ -161,17 +161,17 @@ namespace Garvovex.Cells.Wrapper
                 }
             }
             // An unterminated quote, or no output at all, is treated as a failed conversion.
-            if (flag || string.IsNullOrEmpty(s))
+            if (inLiteral || string.IsNullOrEmpty(s))
             {
                 officeFormat = null;
                 return false;
             }
-            bool num2 = false;
+            bool formatsAsDate = false;
             try
             {
                 // Formats 10.5 as an OLE date. If the output differs from s, the pattern has
                 // date/time specifiers. Any exception just leaves this false.
-                num2 = DateTime.FromOADate(10.5).ToString(s, CultureInfo.InvariantCulture) != s;
+                formatsAsDate = DateTime.FromOADate(10.5).ToString(s, CultureInfo.InvariantCulture) != s;
             }
             catch
             {
@@ -180,8 +180,8 @@ namespace Garvovex.Cells.Wrapper
             {
                 // The result is true when exactly one of the date test and the number test changed
                 // the string. A FormatException from number formatting rejects the format; other
-                // exceptions keep the previous flag2.
-                flag2 = num2 ^ (10.5.ToString(s, CultureInfo.InvariantCulture) != s);
+                // exceptions keep the previous isDateFormat.
+                isDateFormat = formatsAsDate ^ (10.5.ToString(s, CultureInfo.InvariantCulture) != s);
             }
             catch (Exception ex)
             {
@@ -191,7 +191,7 @@ namespace Garvovex.Cells.Wrapper
                     return false;
                 }
             }
-            return flag2;
+            return isDateFormat;
         }
     }
 }

@@ -23,13 +23,13 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Commons
 		{
 			public override int Compare(Tag x, Tag y)
 			{
-				int num = x.Coordinate.Row - y.Coordinate.Row;
-				if (num != 0)
-					return num;
+				int difference = x.Coordinate.Row - y.Coordinate.Row;
+				if (difference != 0)
+					return difference;
 
-				num = x.Coordinate.Column - y.Coordinate.Column;
-				if (num != 0)
-					return num;
+				difference = x.Coordinate.Column - y.Coordinate.Column;
+				if (difference != 0)
+					return difference;
 
 				return x.MatchedIndex - y.MatchedIndex;
 			}
