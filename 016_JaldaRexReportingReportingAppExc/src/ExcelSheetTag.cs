@@ -55,7 +55,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 		public override void PrepareOutput(IReportingFile Output)
 		{
 			base.PrepareOutput(Output);
-			//Quick fix for excessive rows issue (to avoid Index Out of Range exception):
+			// Trims excess formatted rows, which would otherwise cause an Index Out of Range exception.
 			TruncateExcessFormatting();
 			FFirstTime = true;
 			FInited = FInited && FDataset != null;
@@ -152,7 +152,6 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 		// Limits the number of formatted rows to:
 		// 1: Maximum cells with data + 500k (excel max rows = 1048576)
 		// 2: Average number of rows in columns with data
-		// Addresses bug: NPET-684
 		private void TruncateExcessFormatting()
 		{
 			// With no columns past the first there is nothing to average, and the division below

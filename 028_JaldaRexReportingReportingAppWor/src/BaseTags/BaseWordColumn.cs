@@ -113,7 +113,7 @@ namespace JaldaRex.Reporting.ReportingApp.Word.BaseTags
 							c.Remove();
 					}
 
-					// fix for columns width
+					// Gives the column the width of the last inserted cell
 					if (width != null && width.ParentRow != null)
 					{
 						for (int jj = 0; jj < table_.Rows.Count; jj++)
