@@ -159,7 +159,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 			if (OutputSheet.Cells.MaxColumn < 1) return;
 			// The row budget is shared across columns, e.g. 10 columns allows 50000 formatted rows
 			// past the data.
-			int numberRows = (int)(500000 / OutputSheet.Cells.MaxColumn);
+			int numberRows = 500000 / OutputSheet.Cells.MaxColumn;
 			if (OutputSheet.Cells.MaxRow - OutputSheet.Cells.MaxDataRow <= numberRows)
 				return;
 			int[] maxRowPerColumn = new int[OutputSheet.Cells.MaxColumn];
@@ -174,7 +174,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 				else
 					startCol = (startCol * colIndex + maxRowPerColumn[colIndex]) / (colIndex + 1);
 			}
-			int averageRow = (int) maxRowPerColumn.Sum() / maxRowPerColumn.Length;
+			int averageRow = maxRowPerColumn.Sum() / maxRowPerColumn.Length;
 			int lastAllowedRow = OutputSheet.Cells.MaxDataRow + numberRows;
 			if (System.Convert.ToInt32(averageRow) <= lastAllowedRow)
 				return;

@@ -91,9 +91,9 @@ namespace JaldaRex.Reporting.ReportingApp.PixelPerfect
                         // Cells whose type does not match the column type keep their raw value, so
                         // a row may hold a non-double object.
                         if (excelData[i + 1, 0].Type == CellValueType.IsNumeric)
-                            tableData[i].AddCachedObject(cacheKey, (double)(excelData[i + 1, 0]).DoubleValue);
+                            tableData[i].AddCachedObject(cacheKey, excelData[i + 1, 0].DoubleValue);
                         else
-                            tableData[i].AddCachedObject(cacheKey, (object)(excelData[i + 1, 0].Value));
+                            tableData[i].AddCachedObject(cacheKey, excelData[i + 1, 0].Value);
                     }
                 }
                 else
@@ -103,15 +103,15 @@ namespace JaldaRex.Reporting.ReportingApp.PixelPerfect
                         for (int i = 0; i < excelRowsCount; i++)
                         {
                             if (excelData[i + 1, 0].Type == CellValueType.IsDateTime)
-                                tableData[i].AddCachedObject(cacheKey, (DateTime)(excelData[i + 1, 0].DateTimeValue));
+                                tableData[i].AddCachedObject(cacheKey, excelData[i + 1, 0].DateTimeValue);
                             else
-                                tableData[i].AddCachedObject(cacheKey, (object)(excelData[i + 1, 0].Value));
+                                tableData[i].AddCachedObject(cacheKey, excelData[i + 1, 0].Value);
                         }
                     }
                     else
                     {
                         for (int i = 0; i < excelRowsCount; i++)
-                            tableData[i].AddCachedObject(cacheKey, (object)(excelData[i + 1, 0].Value));
+                            tableData[i].AddCachedObject(cacheKey, excelData[i + 1, 0].Value);
                     }
                 }
             }

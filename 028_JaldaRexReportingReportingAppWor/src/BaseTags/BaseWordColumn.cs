@@ -259,7 +259,7 @@ namespace JaldaRex.Reporting.ReportingApp.Word.BaseTags
 					string value = (workbook.Worksheets[0].Cells[i, col].Value == null) ? "" : workbook.Worksheets[0].Cells[i, col].DisplayStringValue.ToString();
 					// Clones the first run without its text to keep its formatting, so the cell's
 					// paragraph must already hold at least one run.
-					Run r = ((Run) ((Run) ((Paragraph) curNode).Runs[0]).Clone(false));
+					Run r = ((Run) ((Paragraph) curNode).Runs[0].Clone(false));
 					r.Text = value.Replace("\n", ControlChar.LineBreak);
 
 					((Paragraph) curNode).RemoveAllChildren();

@@ -194,15 +194,15 @@ namespace JaldaRex.Reporting.ReportingApp.Html.File
             {
                 NewTag = new HtmlField();
             }
-            (NewTag as HtmlTag).HtmlTagEntity = _HtmlTagEntity;
-            (NewTag as HtmlTag).PositionStartCurrent = _HtmlTagEntity.PositionStartOriginal;
-            (NewTag as HtmlTag).AllTags = AllTags;
+            NewTag.HtmlTagEntity = _HtmlTagEntity;
+            NewTag.PositionStartCurrent = _HtmlTagEntity.PositionStartOriginal;
+            NewTag.AllTags = AllTags;
             if (Parent != null)
             {
-                (NewTag as HtmlTag).Parent = Parent;
+                NewTag.Parent = Parent;
             }
-            AllTags.Add(NewTag as HtmlTag);
-            return NewTag as HtmlTag;
+            AllTags.Add(NewTag);
+            return NewTag;
         }
 
         public JaldaRex.Reporting.Interfaces.TagList GetTags(ITemplateEntityList TemplateEntities)

@@ -63,27 +63,27 @@ namespace JaldaRex.Reporting.ReportingApp.Html.Tags
             // Scans backwards from the tag, one character at a time, to find the markup that opens
             // this cell. A neighbouring field or a row boundary means there is no cell of its own,
             // so one is added unless the source formats are kept.
-            for(int k=((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).HtmlTagEntity.PositionRelative; k>0; k--) 
+            for(int k=((BaseTags.HtmlBaseColumn)Tags[i]).HtmlTagEntity.PositionRelative; k>0; k--) 
             {   
               ((BaseTags.HtmlBaseColumn)Tags[i]).sStartText = TextHtml.Substring(k-1,1) + ((BaseTags.HtmlBaseColumn)Tags[i]).sStartText;
-              if( (((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sStartText.IndexOf("%%") > -1 && ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sStartText.IndexOf(">") == -1) ||
-                ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sStartText.ToUpper().IndexOf("</TD")>-1 ||
-                ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sStartText.ToUpper().IndexOf("<TR")>-1)
+              if( (((BaseTags.HtmlBaseColumn)Tags[i]).sStartText.IndexOf("%%") > -1 && ((BaseTags.HtmlBaseColumn)Tags[i]).sStartText.IndexOf(">") == -1) ||
+                ((BaseTags.HtmlBaseColumn)Tags[i]).sStartText.ToUpper().IndexOf("</TD")>-1 ||
+                ((BaseTags.HtmlBaseColumn)Tags[i]).sStartText.ToUpper().IndexOf("<TR")>-1)
               {
                 if(((BaseTags.HtmlBaseColumn)Tags[i]).KeepSourceFormats)
-                  ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sStartText = "";
+                  ((BaseTags.HtmlBaseColumn)Tags[i]).sStartText = "";
                 else
-                  ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sStartText = "<TD>";
+                  ((BaseTags.HtmlBaseColumn)Tags[i]).sStartText = "<TD>";
                 break;
               }
-              if(((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sStartText.ToUpper().IndexOf("<TD")>-1) 
+              if(((BaseTags.HtmlBaseColumn)Tags[i]).sStartText.ToUpper().IndexOf("<TD")>-1) 
               {
-                ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sStartText = "";
+                ((BaseTags.HtmlBaseColumn)Tags[i]).sStartText = "";
                 // When the cell's own opening tag is found and formats are kept, iStartLength
                 // widens the replaced span back to that tag. For example, with a tag at relative
                 // position 10 and "<TD" found at k=6, the span grows by 5 characters.
-                if(((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).KeepSourceFormats)
-                  ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).iStartLength = ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).HtmlTagEntity.PositionRelative - k + 1;
+                if(((BaseTags.HtmlBaseColumn)Tags[i]).KeepSourceFormats)
+                  ((BaseTags.HtmlBaseColumn)Tags[i]).iStartLength = ((BaseTags.HtmlBaseColumn)Tags[i]).HtmlTagEntity.PositionRelative - k + 1;
                 break;
               }                                       
             }
@@ -91,27 +91,27 @@ namespace JaldaRex.Reporting.ReportingApp.Html.Tags
 
             // Scans forwards from the character after the tag, and stops at the next field, the
             // next cell or the end of the row.
-            for(int k = ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).HtmlTagEntity.PositionRelative + ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).HtmlTagEntity.PositionLength + 1 ; k <= TextHtml.Length; k++) 
+            for(int k = ((BaseTags.HtmlBaseColumn)Tags[i]).HtmlTagEntity.PositionRelative + ((BaseTags.HtmlBaseColumn)Tags[i]).HtmlTagEntity.PositionLength + 1 ; k <= TextHtml.Length; k++) 
             {
-              ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sEndText += TextHtml.Substring(k-1,1);
-              if( (((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sEndText.IndexOf("%%") > -1) ||
-                  (((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sEndText.ToUpper().IndexOf("<TD")>-1) ||
-                  (((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sEndText.ToUpper().IndexOf("</TR")>-1) 
+              ((BaseTags.HtmlBaseColumn)Tags[i]).sEndText += TextHtml.Substring(k-1,1);
+              if( (((BaseTags.HtmlBaseColumn)Tags[i]).sEndText.IndexOf("%%") > -1) ||
+                  (((BaseTags.HtmlBaseColumn)Tags[i]).sEndText.ToUpper().IndexOf("<TD")>-1) ||
+                  (((BaseTags.HtmlBaseColumn)Tags[i]).sEndText.ToUpper().IndexOf("</TR")>-1) 
                 )
               {
-                if(((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).KeepSourceFormats)
-                  ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sEndText = ""; 
+                if(((BaseTags.HtmlBaseColumn)Tags[i]).KeepSourceFormats)
+                  ((BaseTags.HtmlBaseColumn)Tags[i]).sEndText = ""; 
                 else
-                  ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sEndText = "</TD>"; 
+                  ((BaseTags.HtmlBaseColumn)Tags[i]).sEndText = "</TD>"; 
                 break;
               }                                       
-              if(((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sEndText.ToUpper().IndexOf("</TD>")>-1) 
+              if(((BaseTags.HtmlBaseColumn)Tags[i]).sEndText.ToUpper().IndexOf("</TD>")>-1) 
               {
-                ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).sEndText = "";
+                ((BaseTags.HtmlBaseColumn)Tags[i]).sEndText = "";
                 // Widens the replaced span forward through the closing cell tag, measured from the
                 // end of the tag itself.
-                if(((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).KeepSourceFormats)
-                  ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).iEndLength = k- (((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).HtmlTagEntity.PositionRelative + ((BaseTags.HtmlBaseColumn)(ITag)Tags[i]).HtmlTagEntity.PositionLength);
+                if(((BaseTags.HtmlBaseColumn)Tags[i]).KeepSourceFormats)
+                  ((BaseTags.HtmlBaseColumn)Tags[i]).iEndLength = k- (((BaseTags.HtmlBaseColumn)Tags[i]).HtmlTagEntity.PositionRelative + ((BaseTags.HtmlBaseColumn)Tags[i]).HtmlTagEntity.PositionLength);
                 break;
               }                                       
             }
@@ -132,19 +132,19 @@ namespace JaldaRex.Reporting.ReportingApp.Html.Tags
         {
           if(Tags[j] is BaseTags.HtmlBaseColumn) 
           {
-            if (((BaseTags.HtmlBaseColumn)(ITag)Tags[j]).slValuesForTable.Count > i )
-              sVal = (String) ((BaseTags.HtmlBaseColumn)(ITag)Tags[j]).slValuesForTable[i]; 
+            if (((BaseTags.HtmlBaseColumn)Tags[j]).slValuesForTable.Count > i )
+              sVal = ((BaseTags.HtmlBaseColumn)Tags[j]).slValuesForTable[i]; 
             else
-              if(((BaseTags.HtmlBaseColumn)(ITag)Tags[j]).KeepSourceFormats)
+              if(((BaseTags.HtmlBaseColumn)Tags[j]).KeepSourceFormats)
                 sVal = "<TD></TD>";
               else
                 sVal = "";
 
-            sVal = ((BaseTags.HtmlBaseColumn)(ITag)Tags[j]).sStartText + sVal + ((BaseTags.HtmlBaseColumn)(ITag)Tags[j]).sEndText;
+            sVal = ((BaseTags.HtmlBaseColumn)Tags[j]).sStartText + sVal + ((BaseTags.HtmlBaseColumn)Tags[j]).sEndText;
             // Positions are 1-based here, and DeleteInsertValue takes away one. The span starts
             // iStartLength characters before the tag and covers the tag plus both widenings.
-            int iStart = ((BaseTags.HtmlBaseColumn)(ITag)Tags[j]).HtmlTagEntity.PositionRelative + 1 - ((BaseTags.HtmlBaseColumn)(ITag)Tags[j]).iStartLength;
-            int iLen = ((BaseTags.HtmlBaseColumn)(ITag)Tags[j]).HtmlTagEntity.PositionLength + ((BaseTags.HtmlBaseColumn)(ITag)Tags[j]).iStartLength + ((BaseTags.HtmlBaseColumn)(ITag)Tags[j]).iEndLength;
+            int iStart = ((BaseTags.HtmlBaseColumn)Tags[j]).HtmlTagEntity.PositionRelative + 1 - ((BaseTags.HtmlBaseColumn)Tags[j]).iStartLength;
+            int iLen = ((BaseTags.HtmlBaseColumn)Tags[j]).HtmlTagEntity.PositionLength + ((BaseTags.HtmlBaseColumn)Tags[j]).iStartLength + ((BaseTags.HtmlBaseColumn)Tags[j]).iEndLength;
             DeleteInsertValue(sVal,iStart,iLen);
           }
         }
