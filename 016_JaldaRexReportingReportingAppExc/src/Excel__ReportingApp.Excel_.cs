@@ -433,8 +433,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 
 		protected override ExcelEntityRangeGroup<IWrappedWorksheet, AsposeRange> CreateRow(IWrappedWorksheet Sheet)
 		{
-			ExcelEntityRangeGroup<IWrappedWorksheet, AsposeRange> Result = new ExcelEntityRow(Sheet);
-			return Result;
+			return new ExcelEntityRow(Sheet);
 		}
 
 		/// <summary>

@@ -146,8 +146,7 @@ namespace JaldaRex.Reporting.ReportingApp.Powerpoint
 
         public JaldaRex.Reporting.Interfaces.IReportingFile OpenFile(string Filename)
         {
-            PowerpointPres Templ = new PowerpointPres(Filename);
-            return Templ;
+            return new PowerpointPres(Filename);
         }
 
         /// <summary>

@@ -71,8 +71,7 @@ namespace JaldaRex.Reporting.ReportingApp.Powerpoint
         MS.Position = 0;
         Aspose.Slides.LoadOptions Options = new Aspose.Slides.LoadOptions(Aspose.Slides.LoadFormat.Auto);
         Aspose.Slides.Presentation NewPPresentation = new Aspose.Slides.Presentation(MS, Options);
-        PowerpointPres Result = new PowerpointPres(NewPPresentation);
-        return Result;
+        return new PowerpointPres(NewPPresentation);
       }
     }
 
