@@ -207,12 +207,12 @@ namespace JaldaRex.Reporting.ReportingApp.Excel {
 			int LMaxRowCount;
 			int LMaxColCount;
 			if (range.Worksheet.Workbook.FileFormat == FileFormatType.Xlsx) {
-				LMaxRowCount = 1048576;
-				LMaxColCount = 16384;
+				LMaxRowCount = Constants.MaxXlsxRows;
+				LMaxColCount = Constants.MaxXlsxColumns;
 			}
 			else {
-				LMaxRowCount = 65536;
-				LMaxColCount = 256;
+				LMaxRowCount = Constants.MaxXlsRows;
+				LMaxColCount = Constants.MaxXlsColumns;
 			}
 			return (range.ColumnCount < LMaxColCount) && (range.RowCount < LMaxRowCount);
 		}
