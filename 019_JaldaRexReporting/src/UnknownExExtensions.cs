@@ -133,11 +133,11 @@ namespace JaldaRex.Reporting
                 // When SupportExx returns a different object, the search starts again on that
                 // object and lets it answer through its own IUnknownEx. Only when it returns
                 // itself is the result taken directly, which avoids endless recursion.
-                return !object.Equals(@this, implementingObject) ? InnerSupports2(implementingObject, reportingInterfacesType, setImplementingObject, ignorethisIUnknownEx: false) : setImplementingObject(implementingObject) != null;
+                return !object.Equals(@this, implementingObject) ? InnerSupports(implementingObject, reportingInterfacesType, setImplementingObject, ignorethisIUnknownEx: false) : setImplementingObject(implementingObject) != null;
             }
         }
 
-        private static bool InnerSupports2(this object @this, Type type, Func<object, bool> implements, bool ignorethisIUnknownEx)
+        private static bool InnerSupports(this object @this, Type type, Func<object, bool> implements, bool ignorethisIUnknownEx)
         {
             if (@this == null)
             {
@@ -180,7 +180,7 @@ namespace JaldaRex.Reporting
             return collectedPartialCasts.Length > 0 ? collectedPartialCasts.Any(c => c().Y(obj => obj.CollectPartialCasts(type).Select(ic => ic())).Any(obj => obj is IUnknownEx uex ? uex.SupportEx(type.GUID) : implements(obj))) : implements(@this);
         }
 
-        private static bool InnerSupports2(this object @this, Type type, Func<object, object> setImplementingObject, bool ignorethisIUnknownEx)
+        private static bool InnerSupports(this object @this, Type type, Func<object, object> setImplementingObject, bool ignorethisIUnknownEx)
         {
             if (@this == null)
             {
@@ -234,12 +234,12 @@ namespace JaldaRex.Reporting
 
         public static bool UnknownIs<T>(this object @this) where T : class
         {
-            return @this.InnerSupports2(typeof(T), GetIsFunc<T>(), ignorethisIUnknownEx: false);
+            return @this.InnerSupports(typeof(T), GetIsFunc<T>(), ignorethisIUnknownEx: false);
         }
 
         public static bool UnknownIs(this object @this, Type reportingInterfacesType)
         {
-            return @this.InnerSupports2(reportingInterfacesType, GetIsFunc(reportingInterfacesType), ignorethisIUnknownEx: false);
+            return @this.InnerSupports(reportingInterfacesType, GetIsFunc(reportingInterfacesType), ignorethisIUnknownEx: false);
         }
 
         public static bool UnknownIs(this object @this, Guid iid)
@@ -289,7 +289,7 @@ namespace JaldaRex.Reporting
         {
             var casted = default(T);
             var asFunc = GetAsFunc<T>();
-            var r = @this.InnerSupports2(typeof(T), toCast => casted = asFunc(toCast), ignorethisIUnknownEx: false);
+            var r = @this.InnerSupports(typeof(T), toCast => casted = asFunc(toCast), ignorethisIUnknownEx: false);
             implementingObject = r ? casted : null;
             return implementingObject != null;
         }
@@ -298,7 +298,7 @@ namespace JaldaRex.Reporting
         {
             object casted = null;
             var asFunc = GetAsFunc(reportingInterfacesType);
-            var r = @this.InnerSupports2(reportingInterfacesType, toCast => casted = asFunc(toCast), ignorethisIUnknownEx: false);
+            var r = @this.InnerSupports(reportingInterfacesType, toCast => casted = asFunc(toCast), ignorethisIUnknownEx: false);
             return (implementingObject = r ? casted : null) != null;
         }
 
@@ -385,7 +385,7 @@ namespace JaldaRex.Reporting
 
             // ignorethisIUnknownEx is true so the call does not go back into this object's own
             // SupportEx, which would recurse.
-            return tt.Any(t => @this.InnerSupports2(t, GetIsFunc(t), true));
+            return tt.Any(t => @this.InnerSupports(t, GetIsFunc(t), true));
         }
 
         public static bool StandardSupportExx(this IUnknownEx @this, Guid iid, out object implementingObject)
@@ -399,7 +399,7 @@ namespace JaldaRex.Reporting
             var r = tt.Any(t =>
             {
                 var asFunc = GetAsFunc(t);
-                return @this.InnerSupports2(t, toCast => casted = asFunc(toCast), true);
+                return @this.InnerSupports(t, toCast => casted = asFunc(toCast), true);
             });
             implementingObject = casted;
             // Success also requires a non-null implementer, because the cast can fail even when

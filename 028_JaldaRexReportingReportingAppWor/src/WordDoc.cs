@@ -505,7 +505,7 @@ namespace JaldaRex.Reporting.ReportingApp.Word
                 {
                     wDoc.Save(tempMs, SaveFormat.Pdf);
 
-                    var ms1 = new Aspose.Pdf.Document(tempMs);
+                    var pdfDocument = new Aspose.Pdf.Document(tempMs);
 
                     // With no write password, the read password is applied together with the full
                     // permission set and a null owner password. If the read password is also
@@ -517,21 +517,21 @@ namespace JaldaRex.Reporting.ReportingApp.Word
 
                         if (!String.IsNullOrEmpty(Properties.UnknownAs<IFileFormatPropertiesEncryption>().Password))
                         {
-                            ms1.Encrypt(Properties.UnknownAs<IFileFormatPropertiesEncryption>().Password, null, permissions, Aspose.Pdf.CryptoAlgorithm.AESx256);
+                            pdfDocument.Encrypt(Properties.UnknownAs<IFileFormatPropertiesEncryption>().Password, null, permissions, Aspose.Pdf.CryptoAlgorithm.AESx256);
                         }
                     }
                     else if (!String.IsNullOrEmpty(Properties.UnknownAs<IFileFormatPropertiesEncryption>().Password))
                     {
-                        ms1.Encrypt(Properties.UnknownAs<IFileFormatPropertiesEncryption>().Password, Properties.UnknownAs<IFileFormatPropertiesEncryptionWrite>().PasswordWrite, default(Aspose.Pdf.Permissions), Aspose.Pdf.CryptoAlgorithm.AESx256);
+                        pdfDocument.Encrypt(Properties.UnknownAs<IFileFormatPropertiesEncryption>().Password, Properties.UnknownAs<IFileFormatPropertiesEncryptionWrite>().PasswordWrite, default(Aspose.Pdf.Permissions), Aspose.Pdf.CryptoAlgorithm.AESx256);
                     }
                     else
                     {
                         // A write password on its own gives an empty open password, so the file
                         // opens freely but needs the write password to change its permissions.
-                        ms1.Encrypt("", Properties.UnknownAs<IFileFormatPropertiesEncryptionWrite>().PasswordWrite, default(Aspose.Pdf.Permissions), Aspose.Pdf.CryptoAlgorithm.AESx256);
+                        pdfDocument.Encrypt("", Properties.UnknownAs<IFileFormatPropertiesEncryptionWrite>().PasswordWrite, default(Aspose.Pdf.Permissions), Aspose.Pdf.CryptoAlgorithm.AESx256);
                     }
 
-                    ms1.Save(filename);
+                    pdfDocument.Save(filename);
                 }
             }
             else
