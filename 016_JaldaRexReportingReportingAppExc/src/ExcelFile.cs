@@ -282,21 +282,21 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
                 this.Workbook.CalculateFormula(false);
             }            
             Workbook wbRetValue;
-			Stream stream1 = new MemoryStream();
+			Stream workbookStream = new MemoryStream();
 			String tempfilename = "";
 			try
 			{
 				FileFormatType ff = this.Workbook.FileFormat;
 				try
 				{                                               
-                    this.Workbook.Save(stream1, this.Workbook.FileFormat);
+                    this.Workbook.Save(workbookStream, this.Workbook.FileFormat);
 					// Saves of 50,000,000 bytes or more are redone as a file in the temp folder
 					// instead of memory. This happens only when refreshing. The stream is dropped,
 					// and the copy below is read from that file.
-					if (isRefreshing && stream1.Length > (50000*1000))
+					if (isRefreshing && workbookStream.Length > (50000*1000))
 					{
-						stream1.Dispose();
-						stream1 = null;
+						workbookStream.Dispose();
+						workbookStream = null;
 						String TempPath = this.ReportingApp.GetTemporaryPath();
 						if (TempPath.Trim() == "")
 						{
@@ -314,17 +314,17 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
                     // when the save throws.
                     this.Workbook.FileFormat = ff;
                 }
-                if (stream1 != null)
+                if (workbookStream != null)
                 {
-                    stream1.Position = 0;
+                    workbookStream.Position = 0;
                 }
 				// A workbook with an open password can only be reloaded by handing that same
 				// password back through LoadOptions.
 				if (this.Workbook.Settings.Password == "")
 				{
-					if (stream1 != null)
+					if (workbookStream != null)
 					{
-						wbRetValue = new Workbook(stream1, null);
+						wbRetValue = new Workbook(workbookStream, null);
 					}
 					else
 					{
@@ -335,9 +335,9 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 				{       
                     LoadOptions LO = new LoadOptions();
                     LO.Password = this.Workbook.Settings.Password;                    
-                    if (stream1 != null)
+                    if (workbookStream != null)
 					{
-						wbRetValue = new Workbook(stream1, LO);
+						wbRetValue = new Workbook(workbookStream, LO);
 					}
 					else
 					{
@@ -347,10 +347,10 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 			}
 			finally
 			{
-				if (stream1 != null)
+				if (workbookStream != null)
 				{
-					stream1.Dispose();
-					stream1 = null;
+					workbookStream.Dispose();
+					workbookStream = null;
 				}
 				// Removes the temp file on every path, including a failed reload. The reload has
 				// already read it by the time this runs.
@@ -815,18 +815,18 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
         {                        
             if (ExcelEntityRangeGroupHelper.GetMissingDeletionTags(this) is List<JaldaRex.Reporting.ReportingApp.Excel.Commons.ExcelEntity> _Entities)
             {
-				Int32 _i_;
+				Int32 movedRows;
                 for (int i = 0; i < _Entities.Count; i++)
                 {
-                    ExcelEntityHelper.DeleteUndeletedRowsEx(_Entities[i], out _i_);
+                    ExcelEntityHelper.DeleteUndeletedRowsEx(_Entities[i], out movedRows);
                 }
             }
         }
 
         protected override ListOfExcelEntity CreateTags()
         {            
-            ExcelEntityGroup.Comparer comparer1 = new ExcelEntityGroup.Comparer();
-            return new ExcelFileTagList(comparer1, true);
+            ExcelEntityGroup.Comparer comparer = new ExcelEntityGroup.Comparer();
+            return new ExcelFileTagList(comparer, true);
         }
         void ITagGroup.PostPrepareOutput()
         {}

@@ -95,9 +95,9 @@ namespace JaldaRex.Reporting.ReportingApp.Powerpoint
         /// </summary>
         public static void Run(Interfaces.App app)
         {
-            PowerpointApp ExcelProcessApp = new PowerpointApp(app);
+            PowerpointApp PowerpointProcessApp = new PowerpointApp(app);
             var reporting = ((JaldaRex.Reporting.Interfaces.IApplication)app).GetReporting();
-            ((JaldaRex.Reporting.Interfaces.IReporting)reporting).RegisterApp(ExcelProcessApp);
+            ((JaldaRex.Reporting.Interfaces.IReporting)reporting).RegisterApp(PowerpointProcessApp);
             PowerPointFormatPPTX newFormat = new PowerPointFormatPPTX();
             ((JaldaRex.Reporting.Interfaces.IReporting)reporting).RegisterFileFormatEx(newFormat, false);
             // The union gives five entries: .pptx, .pptm, .ppt, .pdf and .print.
