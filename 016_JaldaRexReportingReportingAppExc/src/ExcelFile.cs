@@ -293,7 +293,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 					// Saves of 50,000,000 bytes or more are redone as a file in the temp folder
 					// instead of memory. This happens only when refreshing. The stream is dropped,
 					// and the copy below is read from that file.
-					if (isRefreshing && workbookStream.Length > (50000*1000))
+					if (isRefreshing && workbookStream.Length > Constants._MaxMemoryStreamSize)
 					{
 						workbookStream.Dispose();
 						workbookStream = null;
