@@ -159,7 +159,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 			if (OutputSheet.Cells.MaxColumn < 1) return;
 			// The row budget is shared across columns, e.g. 10 columns allows 50000 formatted rows
 			// past the data.
-			int numberRows = 500000 / OutputSheet.Cells.MaxColumn;
+			int numberRows = Constants._MaxNAreaCells / OutputSheet.Cells.MaxColumn;
 			if (OutputSheet.Cells.MaxRow - OutputSheet.Cells.MaxDataRow <= numberRows)
 				return;
 			int[] maxRowPerColumn = new int[OutputSheet.Cells.MaxColumn];
@@ -214,7 +214,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 		{
 			// Excess is the number of formatted cells beyond the data over the 500000 budget,
 			// summed across columns.
-			int excess = MaxRowPerColumn.Sum() - 500000 - OutputSheet.Cells.MaxDataRow * MaxRowPerColumn.Length;
+			int excess = MaxRowPerColumn.Sum() - Constants._MaxNAreaCells - OutputSheet.Cells.MaxDataRow * MaxRowPerColumn.Length;
 			while (excess > 0)
 			{
 				int max1Freq = 0;
