@@ -408,7 +408,6 @@ namespace Garvovex.JaldaRex.Engine.Consumer
 			}
 
 			// Take the request buffer lock to avoid to add new (un-waited) requests to the buffer while sending the requests over to the buffer.
-			// (Refer to ITS-1396 for more information).
 
 			var requestCount = requests.Count;
 
