@@ -116,7 +116,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             }
             AddGarvovexCertificate(request);
 
-            request.ServerCertificateValidationCallback = (param0, param1, param2, param3) => { return param3 == SslPolicyErrors.None; };
+            request.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None; };
 
             // Write the payload
             if (payload != null)
