@@ -474,13 +474,13 @@ namespace LanriNix.NetClient
                     return;
                 }
 
-                // CompleteAuthToken must run on the output token before it is sent; its SEC_E_OK
-                // result replaces ret, so a plain SEC_I_COMPLETE_NEEDED ends up as Done below.
+                // CompleteAuthToken must run on the output token before it is sent; ret keeps the
+                // context status, so SEC_I_COMPLETE_NEEDED ends up as Done below and
+                // SEC_I_COMPLETE_AND_CONTINUE as Busy.
                 if (SEC_I_COMPLETE_NEEDED == ret || SEC_I_COMPLETE_AND_CONTINUE == ret)
                 {
                     Trace.WriteLine("CompleteAuthToken");
-                    ret = CompleteAuthToken(ref m_hCtxt, ref outSBAlloc);
-                    if (ret != SEC_E_OK)
+                    if (CompleteAuthToken(ref m_hCtxt, ref outSBAlloc) != SEC_E_OK)
                     {
                         Trace.WriteLine("Error: Could not CompleteAuthToken");
                         m_State = State.Err;
