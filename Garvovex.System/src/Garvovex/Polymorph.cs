@@ -827,8 +827,8 @@ namespace Garvovex
 					throw new ArgumentNullException(nameof(parameterInfos));
 				}
 
-				// Only by-ref slots keep a type; other slots are null so the produced array holds
-				// just the out and ref values in parameter order.
+				// Only by-ref slots keep a type; the values in the other slots are passed back as
+				// they stand.
 				var outAndRefTypes = parameterInfos.Select(p => p.ParameterType).Select(t => t.IsByRef ? t.GetElementType() : null).ToArray();
 				return Polymorphers.GetOrAdd(outAndRefTypes, key =>
 				{
@@ -841,20 +841,18 @@ namespace Garvovex
 					var thisParameter = Expression.Parameter(typeof (InterceptorManager), "interceptionManager");
 					var argsParameter = Expression.Parameter(typeof(object[]), "args");
 					var interceptorDefinitionsProperty = Expression.Property(thisParameter, InterceptorDefinitions);
-					// The produced array holds only the by-ref values, starting at the first
-					// by-ref position. For parameters (int a, ref IFoo b, out int c) it has two
-					// entries: b wrapped as a proxy and c unchanged.
+					// The produced array is positional, one entry per parameter, as the return
+					// message expects. For parameters (int a, ref IFoo b, out int c) it has three
+					// entries: a unchanged, b wrapped as a proxy and c unchanged.
 					var arrayInit =
 						Expression.NewArrayInit(
 							typeof(object),
 							key
-								.Skip(idx)
 								.Select((parameterType, i) => new
 								{
 									parameterType,
-									argsIndex = i + idx
+									argsIndex = i
 								})
-								.Where(pi => pi.parameterType != null)
 								.Select
 								(
 									pi => 
@@ -862,7 +860,7 @@ namespace Garvovex
 										var arrayAccess = Expression.ArrayAccess(argsParameter, Expression.Constant(pi.argsIndex));
 
 										return
-											RequirePolymorph(pi.parameterType)
+											pi.parameterType != null && RequirePolymorph(pi.parameterType)
 											? Expression.Call(GetPolymorphMethodInfo, arrayAccess, interceptorDefinitionsProperty)
 											: (Expression)arrayAccess;
 									}

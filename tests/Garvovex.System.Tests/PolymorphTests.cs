@@ -1,0 +1,25 @@
+using System;
+using System.Reflection;
+using Xunit;
+
+namespace Garvovex.System.Tests
+{
+    public class PolymorphTests
+    {
+        private interface ICounter
+        {
+            int Step(int by, ref int total, out int steps);
+        }
+
+        [Fact]
+        public void ProxyReturnsOutAndRefValuesAtTheirParameterPositions()
+        {
+            // The proxy itself needs the .NET Framework remoting internals, so the out-argument
+            // builder it hands to the return message is called directly.
+            var parameters = typeof(Polymorph).GetNestedType("Parameters", BindingFlags.NonPublic);
+            var builder = (Delegate)parameters.GetMethod("GetOutAndRefParametersPolymorpher").Invoke(null, new object[] { typeof(ICounter).GetMethod("Step").GetParameters() });
+
+            Assert.Equal(new object[] { 1, 11, 7 }, (object[])builder.DynamicInvoke(null, new object[] { 1, 11, 7 }));
+        }
+    }
+}
