@@ -348,7 +348,7 @@ namespace Garvovex
 
 					case 2:
 						{
-							var task = (Task<IMethodReturnMessage>)callMsg.InArgs[0];
+							var task = (Task<ReturnMessage>)callMsg.InArgs[0];
 							return task.Result;
 						}
 
