@@ -89,6 +89,8 @@ namespace System
                     NeedFileInfo = String.Equals(traceString, testEx.StackTrace, StringComparison.Ordinal) &&
                                    testEx.StackTrace.Contains("line");
                 }
+
+                AppDomain.CurrentDomain.FirstChanceException += HandleFirstChanceException;
             }
 
             /// <summary>
