@@ -311,7 +311,7 @@ namespace LanriNix.NetClient
         {
             ExpiryTimeStamp ltime;
             int ret;
-            // Any and Kerberos use the enum member name as the package name and pass the host user
+            // Negotiate and Kerberos use the enum member name as the package name and pass the host user
             // as principal; every other protocol value falls back to NTLM with the current user's
             // default credentials.
             if (m_Prot == QvClient.AuthenticationProt.Negotiate || m_Prot == QvClient.AuthenticationProt.Kerberos)
