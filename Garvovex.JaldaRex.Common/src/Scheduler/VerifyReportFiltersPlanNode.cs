@@ -138,9 +138,10 @@ namespace Garvovex.JaldaRex.Common.Scheduler
             if (response is FilterMaterializationResponse filterResponse)
             {
                 
-                // An empty result passes straight to generation and skips the merge. The
-                // connection stays unmarked, and _tempFilterSequence is left unchanged.
-                if (filterResponse.FilterSequenceMaterialized.Filters.Count == 0)
+                // An empty result to the request sent without filters, when no connection is
+                // awaited, passes straight to generation and skips the merge. While connections are
+                // awaited, it names none and goes to the failure successors below.
+                if (filterResponse.FilterSequenceMaterialized.Filters.Count == 0 && _connectionMaterialized.Count == 0)
                 {
                     var nextNodesToExec = Successors.Where(s => s is ConditionPlanNode || s is ReportGenerationPlanNode).ToList();
                     return new ExecuteNextStep { NodesToExecute = nextNodesToExec };
