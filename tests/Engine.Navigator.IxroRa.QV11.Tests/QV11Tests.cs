@@ -43,6 +43,24 @@ namespace Engine.Navigator.IxroRa.QV11.Tests
         }
 
         [Fact]
+        public void SavingALayoutWithCharactersIllegalInXmlKeepsThemInTheLayoutAndInTheFile()
+        {
+            var layout = new DocLayout
+            {
+                JaldaRexReserved = new DocLayoutJaldaRexReserved
+                {
+                    EvaluatedExpressions = new[] { new DocLayoutJaldaRexReservedEvaluatedExpression { Expression = "=Chr(1)", Result = "a\u0001b" } }
+                }
+            };
+            var stream = new MemoryStream();
+
+            BaseElement.Serialize(layout, stream);
+
+            Assert.Equal("a\u0001b", layout.JaldaRexReserved.EvaluatedExpressions[0].Result);
+            Assert.Equal("a\u0001b", BaseElement.Deserialize(null, new MemoryStream(stream.ToArray())).JaldaRexReserved.EvaluatedExpressions[0].Result);
+        }
+
+        [Fact]
         public void ColumnIdsMatchWithOrWithoutPrefixAndDocumentLocation()
         {
             var comparer = IxroRaSheetObject.ColumnIdEqualityComparer.Default;

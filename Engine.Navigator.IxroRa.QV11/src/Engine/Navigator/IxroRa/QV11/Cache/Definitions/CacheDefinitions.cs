@@ -357,7 +357,15 @@ namespace Engine.Navigator.IxroRa.QV11.Cache.Definitions
                     serializer.Serialize(stream, cacheSanitized);
                     return;
                 }
-                UnsanitizeSerialize(cacheSanitized, stream);
+                try
+                {
+                    UnsanitizeSerialize(cacheSanitized, stream);
+                }
+                finally
+                {
+                    // The layout was sanitized in place; its own characters are put back.
+                    Unsanitize(cacheSanitized, _sanityMap);
+                }
             }
         }
 
