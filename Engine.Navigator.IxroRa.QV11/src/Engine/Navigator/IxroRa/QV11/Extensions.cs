@@ -2270,7 +2270,7 @@ namespace Engine.Navigator.IxroRa.QV11
 		/// Exports the sheet to a temporary image and returns it as a stream. An image that carries
 		/// DPI information is returned as exported, rewound to the start. Otherwise it is
 		/// re-encoded in the same format by GetDpiNormalizedImage into a new memory stream, and the
-		/// original stream is disposed.
+		/// original stream, which the image reads from until then, is disposed after that.
 		/// </summary>
 		public static Stream ExportImage(this Sheet @this, String extension = "png")
 		{
@@ -2289,13 +2289,12 @@ namespace Engine.Navigator.IxroRa.QV11
 					return stream;
 				}
 
-				stream.Dispose();
-
 				using (var dpiNormalizedImage = image.GetDpiNormalizedImage())
 				{
 					var result = new MemoryStream();
 
 					dpiNormalizedImage.Save(result, image.RawFormat);
+					stream.Dispose();
 
 					result.Position = 0L;
 
