@@ -2324,13 +2324,12 @@ namespace Engine.Navigator.IxroRa.QV11
 					return stream;
 				}
 
-				stream.Dispose();
-
 				using (var dpiNormalizedImage = image.GetDpiNormalizedImage())
 				{
 					var result = new MemoryStream();
 
 					dpiNormalizedImage.Save(result, image.RawFormat);
+					stream.Dispose();
 
 					result.Position = 0L;
 
