@@ -120,6 +120,19 @@ namespace Garvovex.JaldaRex.Repo.Tests
             Assert.False(_container.Resolve<ILicenseService>().IsLicensed);
         }
 
+        [Fact]
+        public void Reset_mails_to_an_unreachable_smtp_server_are_reported_as_not_sent()
+        {
+            _sessions.WithSession(s => s.Save(new SmtpConfiguration { Name = "Office", Host = "127.0.0.1", Port = 1, DefaultSender = new EmailAddress { Email = "reports@example.org" } }));
+            var resets = new PasswordResetService(_sessions, _container.Resolve<IUserService>(), _container.Resolve<SecurityUtils>(), _container.Resolve<Options>(), new MailService(null));
+            var request = new PasswordResetRequest { Token = "token", User = new User { Name = "Admin", Email = Database.AdminEmail } };
+            _sessions.WithSession(() =>
+            {
+                Assert.False(resets.SendResetLinkEmail(request, "https://reports.example.org").Result);
+                Assert.False(resets.SendConfirmationEmail(request).Result);
+            });
+        }
+
         /// <summary>No scheduler runs beside these tests; nothing here enqueues a task.</summary>
         private class NoScheduler : ISchedulerClient
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
@@ -151,7 +152,13 @@ namespace Garvovex.JaldaRex.Repo.Service
 
             try
             {
-                await _mailService.SendEmailAsync(message, smtpConfiguration).ConfigureAwait(false);
+                // The mail service returns a failed send rather than throwing it; it is rethrown
+                // here so the catch below logs it and reports false.
+                var error = await _mailService.SendEmailAsync(message, smtpConfiguration).ConfigureAwait(false);
+                if (error != null)
+                {
+                    ExceptionDispatchInfo.Capture(error).Throw();
+                }
                 Log.InfoFormat("Password reset request email has been sent to {0}.", recipientEmail);
             }
             catch (Exception e)
@@ -189,7 +196,11 @@ namespace Garvovex.JaldaRex.Repo.Service
 
             try
             {
-                await _mailService.SendEmailAsync(message, smtpConfiguration).ConfigureAwait(false);
+                var error = await _mailService.SendEmailAsync(message, smtpConfiguration).ConfigureAwait(false);
+                if (error != null)
+                {
+                    ExceptionDispatchInfo.Capture(error).Throw();
+                }
                 Log.InfoFormat("Password reset confirmation email has been sent to {0}.", recipientEmail);
             }
             catch (Exception e)
