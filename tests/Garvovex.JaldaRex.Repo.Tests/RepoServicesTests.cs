@@ -4,9 +4,13 @@ using System.Linq;
 using System.Security;
 using Autofac;
 using Garvovex.JaldaRex.Common.Configuration;
+using Garvovex.JaldaRex.Common.Model;
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Service;
 using Garvovex.JaldaRex.Repo.Utils;
+using Garvovex.Printing.Trees;
+using Garvovex.Reporting.Reports.Tree.Template;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Garvovex.JaldaRex.Repo.Tests
@@ -95,6 +99,26 @@ namespace Garvovex.JaldaRex.Repo.Tests
                 QueryFilter Bound(QueryFilterOperation op) => new QueryFilter { Field = "Name", Op = op, Value = "Sales", Type = QueryFilterFieldType.String };
                 var bounded = apps.GetDataPage(0, 50, null, new[] { Bound(QueryFilterOperation.LessThanEquals), Bound(QueryFilterOperation.GreaterThanEquals) });
                 Assert.Equal(new[] { "Sales" }, bounded.Result.Select(a => a.Name));
+            });
+        }
+
+        [Fact]
+        public void Reports_of_a_connection_are_paged_by_page_number()
+        {
+            Assert.NotNull(SignIn(Database.AdminEmail, Database.AdminPassword));
+            var connections = _container.Resolve<IDataConnectionService>();
+            var (app, connection) = CreateSalesAppAndConnection(_container.Resolve<IAppService>(), connections);
+            var tree = JsonConvert.SerializeObject(new TemplateTree(new SomethingReportNode { ConnectionId = connection.Id }), new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
+            _sessions.WithSession(s =>
+            {
+                foreach (var title in new[] { "Costs", "Margins", "Revenue" })
+                    s.Save(new Report { Title = title, App = s.Load<App>(app.Id), ReportTypeId = ReportTypeId.Excel, EntitiesXml = "", TemplateTree = tree });
+            });
+
+            _sessions.WithSession(() =>
+            {
+                var reports = connections.GetReportsService(connection.Id);
+                Assert.Equal(new[] { "Revenue" }, reports.GetDataPage(1, 2).Result.Select(r => r.Title));
             });
         }
 

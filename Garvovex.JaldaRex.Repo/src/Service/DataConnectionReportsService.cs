@@ -35,9 +35,8 @@ namespace Garvovex.JaldaRex.Repo.Service {
             // parsing each template tree.
             var finalQuery = GetSession().QueryOver<Report>().OrderBy(r => r.Title).Asc.List();
             
-            // Page is ignored and the first pageSize matches are always returned; Total is the
-            // count on this page, not of all matches.
-            var result = finalQuery.Where(ReportUsesConnection).Take(pageSize).ToList();
+            // Page is zero-based; Total is the count on this page, not of all matches.
+            var result = finalQuery.Where(ReportUsesConnection).Skip(page * pageSize).Take(pageSize).ToList();
             
             return new DataPage<Report> {Result = result, Total = result.Count};
         }
