@@ -103,7 +103,7 @@ namespace Garvovex.JaldaRex.Repo.Tests
         }
 
         [Fact]
-        public void Reports_of_a_connection_are_paged_by_page_number()
+        public void Reports_of_a_connection_are_paged_by_page_number_and_counted_in_full()
         {
             Assert.NotNull(SignIn(Database.AdminEmail, Database.AdminPassword));
             var connections = _container.Resolve<IDataConnectionService>();
@@ -118,7 +118,10 @@ namespace Garvovex.JaldaRex.Repo.Tests
             _sessions.WithSession(() =>
             {
                 var reports = connections.GetReportsService(connection.Id);
-                Assert.Equal(new[] { "Revenue" }, reports.GetDataPage(1, 2).Result.Select(r => r.Title));
+                var second = reports.GetDataPage(1, 2);
+                Assert.Equal(new[] { "Revenue" }, second.Result.Select(r => r.Title));
+                Assert.Equal(3, second.Total);
+                Assert.Equal(3, reports.GetDataList(0, 2).Total);
             });
         }
 

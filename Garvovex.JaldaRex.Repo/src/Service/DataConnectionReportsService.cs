@@ -35,19 +35,21 @@ namespace Garvovex.JaldaRex.Repo.Service {
             // parsing each template tree.
             var finalQuery = GetSession().QueryOver<Report>().OrderBy(r => r.Title).Asc.List();
             
-            // Page is zero-based; Total is the count on this page, not of all matches.
-            var result = finalQuery.Where(ReportUsesConnection).Skip(page * pageSize).Take(pageSize).ToList();
+            // Page is zero-based; Total counts all matches, not only this page.
+            var matches = finalQuery.Where(ReportUsesConnection).ToList();
+            var result = matches.Skip(page * pageSize).Take(pageSize).ToList();
             
-            return new DataPage<Report> {Result = result, Total = result.Count};
+            return new DataPage<Report> {Result = result, Total = matches.Count};
         }
 
         public DataPage<Report> GetDataList(int offset = 0, int limit = 50, IList<KeyValuePair<string, bool>> sorting = null,
             params QueryFilter[] filters) {
             // Same selection as GetDataPage, counted in rows from offset.
             var finalQuery = GetSession().QueryOver<Report>().OrderBy(r => r.Title).Asc.List();
-            var result = finalQuery.Where(ReportUsesConnection).Skip(offset).Take(limit).ToList();
+            var matches = finalQuery.Where(ReportUsesConnection).ToList();
+            var result = matches.Skip(offset).Take(limit).ToList();
 
-            return new DataPage<Report> {Result = result, Total = result.Count};
+            return new DataPage<Report> {Result = result, Total = matches.Count};
         }
 
         private bool ReportUsesConnection(Report report) {
