@@ -320,10 +320,13 @@ namespace Garvovex.JaldaRex.Repo.Service
                     var sharedContentId = c.Id.Value;
                     var sharedContent = GetSharedContent(hub, sharedContentId.ToString());
 
-                    // The Reports to keep is returned as a string (from a dictionary), but can be null/0/etc (LatestOnly, LatestNVersions etc) 
+                    // The Reports to keep is returned as a string (from a dictionary), but can be null/0/etc (LatestOnly, LatestNVersions etc);
+                    // a null or missing value takes the web destination's default, as publishing does
                     var metaDataDic = ConvertMetadataArrayToDictionary(sharedContent.MetaData);
-                    var reportsToKeep = int.Parse(metaDataDic[HubMetadataKey.ReportsToKeep]);
-                    var daysToKeepTimestamp = Iso8601ToTimeSpan(metaDataDic[HubMetadataKey.DaysToKeep]);
+                    metaDataDic.TryGetValue(HubMetadataKey.ReportsToKeep, out var reportsToKeepValue);
+                    metaDataDic.TryGetValue(HubMetadataKey.DaysToKeep, out var daysToKeepValue);
+                    var reportsToKeep = reportsToKeepValue == null ? WebDestination.DefaultKeepPreviousNReports : int.Parse(reportsToKeepValue);
+                    var daysToKeepTimestamp = daysToKeepValue == null ? TimeSpan.FromDays(WebDestination.DefaultKeepPreviousNDays) : Iso8601ToTimeSpan(daysToKeepValue);
 
                     var numberOfReferences = GetNumberOfReferencesForSharedContent(sharedContent);
 
