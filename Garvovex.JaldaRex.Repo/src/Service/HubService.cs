@@ -267,7 +267,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             }
             catch
             {
-                Log.WarnFormat("Getting invalid days to keep format value from hub for shared content {0}: {1}", sharedContent.Id, metaData[HubMetadataKey.DaysToKeep]);
+                Log.WarnFormat("Getting invalid days to keep format value from hub for shared content {0}: {1}", sharedContent.Id, metaData.TryGetValue(HubMetadataKey.DaysToKeep, out var invalidDaysToKeep) ? invalidDaysToKeep : null);
             }
 
             int? existingReportsToKeep = null;
@@ -277,7 +277,7 @@ namespace Garvovex.JaldaRex.Repo.Service
             }
             catch
             {
-                Log.WarnFormat("Getting invalid reports to keep value from hub for shared content {0}: {1}", sharedContent.Id, metaData[HubMetadataKey.ReportsToKeep]);
+                Log.WarnFormat("Getting invalid reports to keep value from hub for shared content {0}: {1}", sharedContent.Id, metaData.TryGetValue(HubMetadataKey.ReportsToKeep, out var invalidReportsToKeep) ? invalidReportsToKeep : null);
             }
 
             var existingNextExpiry = _hubPublishingService.Iso8601ToUtcDateTime(metaData[HubMetadataKey.NextExpiryTimestamp]);
