@@ -72,6 +72,20 @@ namespace Garvovex.Reporting.Engine.Messages.Tests
         }
 
         [Fact]
+        public void A_dataset_answer_merges_optional_values_assigned_after_a_read()
+        {
+            var request = new DatasetNodeRequest(Guid.NewGuid(), "cs", "TB01", 0, new[] { "LB01" }, Guid.NewGuid());
+            var response = new DatasetNodeResponse(request) { DatasetFieldIds = new[] { "Country" }, DatasetFieldValues = new[] { new[] { new FilterFieldValue("IT", FilterFieldValueType.Text) } } };
+            Assert.Equal(new[] { "Country" }, response.FieldIds);
+
+            response.OptionalFieldValues = new[] { new[] { new DescriptiveFilterFieldValue(10, "10 €") } };
+            response.OptionalDatasetFieldNodeObjects = new[] { new DatasetNodeResponse.ObjectMap("LB01", "Sales") };
+            Assert.Equal(new[] { "Country", "Sales" }, response.FieldIds);
+            response.OptionalFieldValues = new[] { new[] { new DescriptiveFilterFieldValue(20, "20 €") } };
+            Assert.Equal(20.0, response.FieldValues[0][1].Value);
+        }
+
+        [Fact]
         public void A_failure_keeps_its_exception_and_filters()
         {
             var request = new SingleValueNodeRequest("V1", Guid.NewGuid(), "cs", Guid.NewGuid()) { Filter = Filter };

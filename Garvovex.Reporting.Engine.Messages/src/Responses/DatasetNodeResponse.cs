@@ -52,13 +52,13 @@ namespace Garvovex.Reporting.Engine.Messages.Responses
         public ObjectMap[] OptionalDatasetFieldNodeObjects
         {
             get { return this._optionalDatasetFieldNodeObjects ?? new ObjectMap[0]; }
-            set { this._optionalDatasetFieldNodeObjects = value; }
+            set { this.ResetFields(); this._optionalDatasetFieldNodeObjects = value; }
         }
 
         public DescriptiveFilterFieldValue[][] OptionalFieldValues
         {
             get { return this._optionalFieldValues ?? new DescriptiveFilterFieldValue[0][]; }
-            set { this._optionalFieldValues = value; }
+            set { this.ResetFields(); this._optionalFieldValues = value; }
         }
 
         protected override FilterFieldValue[][] GetRows(out string[] fieldIds)
