@@ -37,13 +37,14 @@ namespace Garvovex.Reporting.Reports.Tree.Content
 
         /// <summary>
         /// Builds a node through the parameterless constructor, which passes null field ids. It
-        /// then assigns the field ids before Initialize runs, so subclass initialization already
-        /// sees them.
+        /// then assigns the field ids and the template node before Initialize runs, so subclass
+        /// initialization already sees them.
         /// </summary>
         public static TContentNode New(TTemplateNode templateNode, string[] fieldIds)
         {
             var newNode = new TContentNode();
             newNode._fieldIds = fieldIds;
+            newNode.TemplateNode = templateNode;
             newNode.Initialize(templateNode, fieldIds);
 
             return newNode;
