@@ -116,8 +116,8 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
 
                 if (!FBackupRng.Assigned)
                 {
-                    // Formatting-only backup is used when the used range spans exactly this tag's
-                    // columns, so a trailing total row keeps its values and is not overwritten.
+                    // Whole rows (values, formats and heights) are backed up when the used range
+                    // spans exactly this tag's columns, as CopyRows then writes them back as whole rows.
                     CellRect LastUsedRng = ExcelEntityHelper.ParentSheetEx(this).UsedOutputRange;
                     // The backup lives in a separate scratch workbook so later edits to the output
                     // sheet cannot alter the template copy.
@@ -127,7 +127,7 @@ namespace JaldaRex.Reporting.ReportingApp.Excel
                     {
                         // Clone starts one row below the output range start, skipping the tag row
                         // itself.
-                        FBackupRng.Copy(FBackupRng.Clone(OutputRange.Worksheet, OutputRange.Row + 1, OutputRange.Column, -1, -1), AsposeRangeCopyMethod.NpfAsposeRangeCopyMethodFormattingOnly);
+                        FBackupRng.Copy(FBackupRng.Clone(OutputRange.Worksheet, OutputRange.Row + 1, OutputRange.Column, -1, -1), AsposeRangeCopyMethod.Rows);
                     }
                     else
                     {

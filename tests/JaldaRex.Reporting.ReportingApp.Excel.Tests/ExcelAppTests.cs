@@ -239,6 +239,31 @@ namespace JaldaRex.Reporting.ReportingApp.Excel.Tests
         }
 
         [Fact]
+        public void BandRepeatsTheTextAndHeightOfItsRowsForEachRecord()
+        {
+            var template = MakeTemplate(ws =>
+            {
+                ws.Cell("A2").Value = "<staff>";
+                ws.Cell("A3").Value = "<name>";
+                ws.Cell("B3").Value = "years";
+                ws.Cell("C3").Value = "<age>";
+                ws.Row(3).Height = 30;
+                ws.Cell("A4").Value = "</staff>";
+            });
+            var staff = new Rows("staff", new object[] { "Ann", 31.0 }, new object[] { "Bob", 42.0 });
+            var (produced, engine) = Produce(template, staff, new Field("name", staff, 0), new Field("age", staff, 1));
+            var output = PathOf("band.xlsx");
+            engine.SaveProducedReport(produced, Registry.GetFileFormat("xlsx"), output, null);
+
+            using (var wb = new XLWorkbook(output))
+            {
+                var ws = wb.Worksheet(1);
+                Assert.Equal(new[] { "Ann", "years", "31", "Bob", "years", "42" }, new[] { "A2", "B2", "C2", "A3", "B3", "C3" }.Select(a => ws.Cell(a).GetString()));
+                Assert.Equal(new[] { 30.0, 30.0 }, new[] { ws.Row(2).Height, ws.Row(3).Height });
+            }
+        }
+
+        [Fact]
         public void ValueBesideATableThatGrowsSidewaysMovesRight()
         {
             var template = MakeTemplate(ws => { ws.Cell("A3").Value = "<sales>"; ws.Cell("B3").Value = "<title>"; });
