@@ -245,11 +245,14 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
         {
             _log.Debug("StartProcessingResponses... ");
 
+            // The loop keeps reading the stream it was started for, even after a restart replaces
+            // _stream.
+            var stream = _stream;
             var task = Task.Run(async () =>
             {
-                while (await _stream.ResponseStream.MoveNext())
+                while (await stream.ResponseStream.MoveNext())
                 {
-                    var response = _stream.ResponseStream.Current;
+                    var response = stream.ResponseStream.Current;
 
                     if (!_map.TryGetValue(response.RequestId, out var tsc))
                         continue;
