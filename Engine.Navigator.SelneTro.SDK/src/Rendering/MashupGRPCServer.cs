@@ -264,6 +264,18 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
                     _map.Remove(response.RequestId);
                 }
             }, _tokenResponsesSource.Token);
+
+            // A fault of the stream that is still current fails the requests waiting on it, so
+            // their callers restart the stream and retry.
+            task.ContinueWith(t =>
+            {
+                lock (_lock)
+                {
+                    if (stream == _stream)
+                        foreach (var pending in new List<TaskCompletionSource<byte[]>>(_map.Values))
+                            pending.TrySetException(t.Exception.InnerException);
+                }
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>

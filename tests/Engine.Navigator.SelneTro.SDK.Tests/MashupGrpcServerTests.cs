@@ -1,0 +1,72 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Engine.Navigator.SelneTro.SDK.Rendering;
+using Garvovex.Printing;
+using Grpc.Core;
+using ReportingWebRenderer;
+using Xunit;
+
+namespace Engine.Navigator.SelneTro.SDK.Tests
+{
+    // The gRPC web renderer client, driven as the rendering manager makes it for a CefGrpc renderer.
+    public class MashupGrpcServerTests : IClassFixture<SelneTroHost>
+    {
+        public MashupGrpcServerTests(SelneTroHost host)
+        {
+            host.Services.AllowHttp = true;
+        }
+
+        private static AbstractMashup Mashup(string connectionString, Channel channel)
+        {
+            var settings = new WebRendererSettings { Type = WebRendererType.CefGrpc, SkipProcessStart = true, WsHost = "localhost", SenseKeepAlivePingIntervalMsec = 60000 };
+            var type = typeof(AbstractMashup).Assembly.GetType("Engine.Navigator.SelneTro.SDK.Rendering.MashupGrpcServer");
+            return (AbstractMashup)Activator.CreateInstance(type, new object[] { new SelneTroConnectionString(connectionString), new DriverManager(), new Uri("https://127.0.0.1:4747/"), settings, channel });
+        }
+
+        private static byte[] Render(AbstractMashup mashup)
+            => mashup.Render(SelneTroHost.AppId, @"DOM\user", "barchart", "ch1", 40, 30, 96, ImageType.Png, 1000, out _, out _);
+
+        // Fails its first snapshot stream after reading a request; later streams answer each request.
+        private class FailingFirstStream : ScreenShooter.ScreenShooterBase
+        {
+            private int _chats;
+
+            public override Task<CreateWorkerPoolReply> CreateWorkerPool(CreateWorkerPoolRequest request, ServerCallContext context)
+                => Task.FromResult(new CreateWorkerPoolReply { WorkerPoolGuid = Guid.NewGuid().ToString() });
+
+            public override async Task SnapshotChat(IAsyncStreamReader<SnapshotRequest> requestStream, IServerStreamWriter<SnapshotReply> responseStream, ServerCallContext context)
+            {
+                var first = Interlocked.Increment(ref _chats) == 1;
+                while (await requestStream.MoveNext())
+                {
+                    if (first)
+                        throw new RpcException(new Status(StatusCode.Unavailable, "renderer lost"));
+                    await responseStream.WriteAsync(new SnapshotReply { RequestId = requestStream.Current.RequestId, Content = Google.Protobuf.ByteString.CopyFrom(1, 2, 3) });
+                }
+            }
+        }
+
+        [Fact]
+        public void A_failed_snapshot_stream_is_restarted_and_the_waiting_render_answered_on_the_new_one()
+        {
+            var server = new Server { Services = { ScreenShooter.BindService(new FailingFirstStream()) }, Ports = { new ServerPort("127.0.0.1", 50052, ServerCredentials.Insecure) } };
+            server.Start();
+            var channel = new Channel("127.0.0.1:50052", ChannelCredentials.Insecure);
+            var mashup = Mashup(SelneTroHost.ConnectionString, channel);
+            try
+            {
+                var render = Task.Run(() => Render(mashup));
+                Assert.True(render.Wait(TimeSpan.FromSeconds(30)), "the render still waits on the failed stream");
+                Assert.Equal(new byte[] { 1, 2, 3 }, render.Result);
+            }
+            finally
+            {
+                mashup.Dispose();
+                channel.ShutdownAsync().Wait();
+                server.ShutdownAsync().Wait();
+            }
+        }
+    }
+}
