@@ -68,5 +68,43 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
                 server.ShutdownAsync().Wait();
             }
         }
+
+        // Reads requests and answers none.
+        private class Silent : ScreenShooter.ScreenShooterBase
+        {
+            public readonly ManualResetEventSlim Received = new ManualResetEventSlim();
+
+            public override Task<CreateWorkerPoolReply> CreateWorkerPool(CreateWorkerPoolRequest request, ServerCallContext context)
+                => Task.FromResult(new CreateWorkerPoolReply { WorkerPoolGuid = Guid.NewGuid().ToString() });
+
+            public override async Task SnapshotChat(IAsyncStreamReader<SnapshotRequest> requestStream, IServerStreamWriter<SnapshotReply> responseStream, ServerCallContext context)
+            {
+                while (await requestStream.MoveNext())
+                    Received.Set();
+            }
+        }
+
+        [Fact]
+        public void Renders_waiting_on_a_stream_that_is_closed_fail_at_once()
+        {
+            var renderer = new Silent();
+            var server = new Server { Services = { ScreenShooter.BindService(renderer) }, Ports = { new ServerPort("127.0.0.1", 50052, ServerCredentials.Insecure) } };
+            server.Start();
+            var channel = new Channel("127.0.0.1:50052", ChannelCredentials.Insecure);
+            var mashup = Mashup(SelneTroHost.ConnectionString, channel);
+            try
+            {
+                var render = Task.Run(() => Render(mashup));
+                Assert.True(renderer.Received.Wait(TimeSpan.FromSeconds(30)));
+                mashup.Dispose();
+                Assert.True(((IAsyncResult)render).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(30)), "the render still waits on the closed stream");
+                Assert.True(render.IsFaulted);
+            }
+            finally
+            {
+                channel.ShutdownAsync().Wait();
+                server.ShutdownAsync().Wait();
+            }
+        }
     }
 }

@@ -443,6 +443,10 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
                 (_stream.ResponseStream as IDisposable)?.Dispose();
                 _stream.Dispose();
                 _stream = null;
+
+                // Requests still waiting for a reply on the closed stream can no longer get one.
+                foreach (var pending in new List<TaskCompletionSource<byte[]>>(_map.Values))
+                    pending.TrySetCanceled();
             }
         }
 
