@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Engine.Navigator.SelneTro.SDK.Rendering;
 using Garvovex.Printing;
+using Garvovex.Reporting.Engine.Messages.Exceptions;
 using Grpc.Core;
 using ReportingWebRenderer;
 using Xunit;
@@ -18,9 +19,9 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
             host.Services.AllowHttp = true;
         }
 
-        private static AbstractMashup Mashup(string connectionString, Channel channel)
+        private static AbstractMashup Mashup(string connectionString, Channel channel, string exePath = null)
         {
-            var settings = new WebRendererSettings { Type = WebRendererType.CefGrpc, SkipProcessStart = true, WsHost = "localhost", SenseKeepAlivePingIntervalMsec = 60000 };
+            var settings = new WebRendererSettings { Type = WebRendererType.CefGrpc, SkipProcessStart = exePath == null, ExePath = exePath, WsHost = "localhost", SenseKeepAlivePingIntervalMsec = 60000 };
             var type = typeof(AbstractMashup).Assembly.GetType("Engine.Navigator.SelneTro.SDK.Rendering.MashupGrpcServer");
             return (AbstractMashup)Activator.CreateInstance(type, new object[] { new SelneTroConnectionString(connectionString), new DriverManager(), new Uri("https://127.0.0.1:4747/"), settings, channel });
         }
@@ -104,6 +105,28 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
             {
                 channel.ShutdownAsync().Wait();
                 server.ShutdownAsync().Wait();
+            }
+        }
+
+        [Fact]
+        public void A_render_after_a_failed_first_start_starts_the_renderer_again()
+        {
+            var exePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "renderer-" + Guid.NewGuid().ToString("N"));
+            var channel = new Channel("127.0.0.1:50051", ChannelCredentials.Insecure);
+            var mashup = Mashup(SelneTroHost.ConnectionString, channel, exePath);
+            try
+            {
+                Assert.Throws<CefSharpException>(() => Render(mashup));
+
+                System.IO.File.Copy("/bin/true", exePath);
+                using (var image = System.Drawing.Image.FromStream(new System.IO.MemoryStream(Render(mashup))))
+                    Assert.Equal(new System.Drawing.Size(40, 30), image.Size);
+            }
+            finally
+            {
+                mashup.Dispose();
+                channel.ShutdownAsync().Wait();
+                System.IO.File.Delete(exePath);
             }
         }
     }

@@ -336,11 +336,10 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
         {
             lock (_lock)
             {
-                // The flag is set before RestartGrpc, so a failed first start is not retried here;
-                // recovery then depends on the RpcException path.
+                // The flag is set once RestartGrpc has opened the stream and cleared when the
+                // stream is closed, so a start that failed is tried again on the next call.
                 if (_grpcStarted) return;
 
-                _grpcStarted = true;
                 RestartGrpc();
             }
         }
@@ -422,6 +421,7 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
 
                 StartProcessingResponses();
 
+                _grpcStarted = true;
             }
         }
 
@@ -443,6 +443,7 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
                 (_stream.ResponseStream as IDisposable)?.Dispose();
                 _stream.Dispose();
                 _stream = null;
+                _grpcStarted = false;
 
                 // Requests still waiting for a reply on the closed stream can no longer get one.
                 foreach (var pending in new List<TaskCompletionSource<byte[]>>(_map.Values))
