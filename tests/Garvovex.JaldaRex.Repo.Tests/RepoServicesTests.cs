@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security;
 using Autofac;
+using EasyNetQ;
 using Garvovex.JaldaRex.Common.Configuration;
+using Garvovex.JaldaRex.Common.Messages;
 using Garvovex.JaldaRex.Common.Model;
 using Garvovex.JaldaRex.Repo.Model;
 using Garvovex.JaldaRex.Repo.Service;
@@ -158,6 +160,42 @@ namespace Garvovex.JaldaRex.Repo.Tests
                 Assert.False(resets.SendResetLinkEmail(request, "https://reports.example.org").Result);
                 Assert.False(resets.SendConfirmationEmail(request).Result);
             });
+        }
+
+        [Fact]
+        public void A_preview_request_reaches_the_scheduler_only_once_its_row_is_committed()
+        {
+            var adminId = SignIn(Database.AdminEmail, Database.AdminPassword).Value;
+            var (app, _) = CreateSalesAppAndConnection(_container.Resolve<IAppService>(), _container.Resolve<IDataConnectionService>());
+            var reportId = _sessions.WithSession(s => (Guid)s.Save(new Report { Title = "Costs", App = s.Load<App>(app.Id), ReportTypeId = ReportTypeId.Report2, EntitiesXml = "" }));
+            var scheduler = new RecordingScheduler(_sessions);
+            var onDemand = _container.Resolve<IOnDemandService>(new TypedParameter(typeof(ISchedulerRabbitTopology), scheduler));
+            Guid Create() => onDemand.CreatePreviewRequest(adminId, reportId, null, null, ReportOutputFormatId.PDF, 10, null, null, null);
+
+            Assert.Throws<InvalidOperationException>(() => _sessions.WithSession(() => { Create(); throw new InvalidOperationException("rolled back"); }));
+            Assert.Empty(scheduler.Sent);
+            var requestId = _sessions.WithSession(Create);
+            Assert.Equal(new[] { (requestId, true) }, scheduler.Sent);
+        }
+
+        /// <summary>Records each preview request sent and whether another session already sees its row.</summary>
+        private class RecordingScheduler : ISchedulerRabbitTopology
+        {
+            private readonly ISessionManager _sessions;
+            public readonly List<(Guid, bool)> Sent = new List<(Guid, bool)>();
+            public RecordingScheduler(ISessionManager sessions) { _sessions = sessions; }
+
+            public void SendRequestToScheduler(OnDemandPreviewRequest message)
+            {
+                using (var other = _sessions.GetSessionFactory().OpenSession())
+                    Sent.Add((message.OnDemandRequestId, other.Get<OnDemandRequest>(message.OnDemandRequestId) != null));
+            }
+
+            public void SendRequestToScheduler(OnDemandRequestAbort message) => throw new NotSupportedException();
+            public void SendRequestToScheduler(PlanMonitorRequest message) => throw new NotSupportedException();
+            public IDisposable RegisterSchedulerForOnDemandRequests(Action<IMessage<OnDemandPreviewRequest>, MessageReceivedInfo> requestsProcessor) => throw new NotSupportedException();
+            public IDisposable RegisterSchedulerForOnDemandAbort(Action<IMessage<OnDemandRequestAbort>, MessageReceivedInfo> requestsProcessor) => throw new NotSupportedException();
+            public PlanMonitorMessage GetPlanMonitorMessage() => throw new NotSupportedException();
         }
 
         /// <summary>No scheduler runs beside these tests; nothing here enqueues a task.</summary>

@@ -209,9 +209,13 @@ namespace Garvovex.JaldaRex.Repo.Service
                 ReportTitle = report.Title
             };
 
-            // The message is sent while the surrounding transaction is still open. The scheduler
-            // may therefore receive it before the request row is committed.
-            _rabbitTopology.SendRequestToScheduler(message);
+            // The message is sent only once the surrounding transaction has committed, so the
+            // scheduler never receives it for a request row that is uncommitted or rolled back.
+            session.Transaction.RegisterSynchronization(new NHibernate.Transaction.AfterTransactionCompletes(committed =>
+            {
+                if (committed)
+                    _rabbitTopology.SendRequestToScheduler(message);
+            }));
 
             return request.Id;
         }
