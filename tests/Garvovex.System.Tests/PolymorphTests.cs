@@ -21,5 +21,25 @@ namespace Garvovex.System.Tests
 
             Assert.Equal(new object[] { 1, 11, 7 }, (object[])builder.DynamicInvoke(null, new object[] { 1, 11, 7 }));
         }
+
+        private interface IPart { }
+
+        private class Whole
+        {
+            [Polymorph.To(null)]
+            public IPart Part => null;
+
+            [Polymorph.To(null)]
+            public ICounter Counter() => null;
+        }
+
+        [Fact]
+        public void MembersMarkedWithoutATypeAreReachedAsTheirOwnType()
+        {
+            var types = Polymorph.ToAttribute.GetPolymorphToTypes(typeof(Whole));
+
+            Assert.Contains(types, t => t.Item1 == typeof(IPart));
+            Assert.Contains(types, t => t.Item1 == typeof(ICounter));
+        }
     }
 }

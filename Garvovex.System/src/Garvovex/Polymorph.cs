@@ -54,7 +54,7 @@ namespace Garvovex
 					throw new NotSupportedException($"ToAttribute type {interfaceType} has been specified on the unsupported property {propertyInfo}. Property type must inherit from MarshalByRef or be an interface when not aggregated.");
 				}
 
-				return _interfaceType;
+				return interfaceType;
 			}
 
 			private Type GetToTypes(MethodInfo methodInfo)
@@ -72,7 +72,7 @@ namespace Garvovex
 					throw new NotSupportedException($"ToAttribute type {interfaceType} has been specified on the unsupported method {methodInfo}. Return type must inherit from MarshalByRef or be an interface when not aggregated.");
 				}
 
-				return _interfaceType;
+				return interfaceType;
 			}
 
 			private static readonly ConcurrentDictionary<Type, HashSet<Tuple<Type, bool, Func<object, object>>>> PolymorphToTypes = new ConcurrentDictionary<Type, HashSet<Tuple<Type, bool, Func<object, object>>>>();
