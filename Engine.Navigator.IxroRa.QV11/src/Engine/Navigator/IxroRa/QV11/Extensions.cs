@@ -466,7 +466,7 @@ namespace Engine.Navigator.IxroRa.QV11
 				// in this class, so no lookup actually happens.
 				_field = LazyFactory.New(() => _doc.GetField(_name, null), true);
 				_isNumeric = LazyFactory.New(() => fieldDescription.IsNumeric);
-				_srcTables = LazyFactory.New(() => ((object[])fieldDescription.SrcTables).GetCastedCopy<string>(), true);
+				_srcTables = LazyFactory.New(() => ((object[])fieldDescription.SrcTables)?.GetCastedCopy<string>(), true);
 				_tags = LazyFactory.New(() => ((object[])fieldDescription.Tags).GetCastedCopy<string>(), true);
 			}
 			

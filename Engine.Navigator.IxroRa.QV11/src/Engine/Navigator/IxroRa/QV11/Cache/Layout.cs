@@ -224,7 +224,7 @@ namespace Engine.Navigator.IxroRa.QV11.Cache
                     // Field names are double-quoted with inner quotes doubled and tags
                     // single-quoted with inner quotes doubled, for the load script. Numeric fields
                     // get the inline value 'text' and others 0, the opposite kind of value.
-                    return scrTables.Select((t) => new { Table = t, Field = "\"" + (fi.Name.Replace("\"", "\"\""))
+                    return (scrTables ?? new string[] { }).Select((t) => new { Table = t, Field = "\"" + (fi.Name.Replace("\"", "\"\""))
                             + "\"", Value = (fi.IsNumeric ? "'text'" : "0"), Tags = _tags.Select(tg => "'" + tg.Replace("'", "''") + "'").ToArray() });
 
                 })
