@@ -309,8 +309,9 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
 
                     continue;
                 }
-                catch (MashupLoadException)
+                catch (MashupLoadException e)
                 {
+                    ex = e;
                     CookieCollection cookieCollection;
                     if (!_selneTroAuthenticator.TryGetAuthenticationCookiesAndConsumeGarvovexTicket(out cookieCollection, out Exception exParam))
                     {
