@@ -70,6 +70,41 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
             }
         }
 
+        // Answers the first request of each stream and then fails the stream.
+        private class FailingAfterAnAnswer : ScreenShooter.ScreenShooterBase
+        {
+            public override Task<CreateWorkerPoolReply> CreateWorkerPool(CreateWorkerPoolRequest request, ServerCallContext context)
+                => Task.FromResult(new CreateWorkerPoolReply { WorkerPoolGuid = Guid.NewGuid().ToString() });
+
+            public override async Task SnapshotChat(IAsyncStreamReader<SnapshotRequest> requestStream, IServerStreamWriter<SnapshotReply> responseStream, ServerCallContext context)
+            {
+                await requestStream.MoveNext();
+                await responseStream.WriteAsync(new SnapshotReply { RequestId = requestStream.Current.RequestId, Content = Google.Protobuf.ByteString.CopyFrom(1) });
+                throw new RpcException(new Status(StatusCode.Unavailable, "renderer lost"));
+            }
+        }
+
+        [Fact]
+        public void A_render_after_the_stream_failed_while_idle_runs_on_a_new_stream()
+        {
+            var server = new Server { Services = { ScreenShooter.BindService(new FailingAfterAnAnswer()) }, Ports = { new ServerPort("127.0.0.1", 50052, ServerCredentials.Insecure) } };
+            server.Start();
+            var channel = new Channel("127.0.0.1:50052", ChannelCredentials.Insecure);
+            var mashup = Mashup(SelneTroHost.ConnectionString, channel);
+            try
+            {
+                Assert.Equal(new byte[] { 1 }, Render(mashup));
+                Thread.Sleep(1000);
+                Assert.Equal(new byte[] { 1 }, Render(mashup));
+            }
+            finally
+            {
+                mashup.Dispose();
+                channel.ShutdownAsync().Wait();
+                server.ShutdownAsync().Wait();
+            }
+        }
+
         // Reads requests and answers none.
         private class Silent : ScreenShooter.ScreenShooterBase
         {

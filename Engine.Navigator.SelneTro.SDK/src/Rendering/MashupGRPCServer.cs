@@ -199,7 +199,7 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
                 catch (AggregateException e)
                 {
                     _log.Error(e.InnerException.Message);
-                    throw e;
+                    throw e.InnerException;
                 }
 
                 // This is a timeout of 1,000,000 ms, about 16.7 minutes.
