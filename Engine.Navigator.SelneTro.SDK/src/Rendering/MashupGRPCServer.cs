@@ -281,8 +281,8 @@ namespace Engine.Navigator.SelneTro.SDK.Rendering
         /// <summary>
         /// Gives up to BrowserRestartRetryPerRequest + 1 attempts, which is two. An RPC failure
         /// rebuilds the channel and retries. A mashup load failure refreshes the authentication
-        /// cookies, rebuilds the channel with them and retries. Any other error stops at once.
-        /// Every final failure is wrapped in CefSharpException.
+        /// cookies, rebuilds the channel on a fresh sign-in and retries. Any other error stops at
+        /// once. Every final failure is wrapped in CefSharpException.
         /// </summary>
         private T KeepGrpcAlive<T>(Func<T> code)
         {
