@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Engine.Navigator.SelneTro.SDK.Rendering;
@@ -29,13 +28,36 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
         private static byte[] Render(AbstractMashup mashup)
             => mashup.Render(SelneTroHost.AppId, @"DOM\user", "barchart", "ch1", 40, 30, 96, ImageType.Png, 1000, out _, out _);
 
-        // Fails its first snapshot stream after reading a request; later streams answer each request.
-        private class FailingFirstStream : ScreenShooter.ScreenShooterBase
+        // A renderer of one test on 127.0.0.1:50052: it hands out worker pools, and its snapshot
+        // streams do what the test needs.
+        private abstract class Renderer : ScreenShooter.ScreenShooterBase
         {
-            private int _chats;
-
             public override Task<CreateWorkerPoolReply> CreateWorkerPool(CreateWorkerPoolRequest request, ServerCallContext context)
                 => Task.FromResult(new CreateWorkerPoolReply { WorkerPoolGuid = Guid.NewGuid().ToString() });
+        }
+
+        private static void WithRenderer(Renderer renderer, Action<AbstractMashup> test)
+        {
+            var server = new Server { Services = { ScreenShooter.BindService(renderer) }, Ports = { new ServerPort("127.0.0.1", 50052, ServerCredentials.Insecure) } };
+            server.Start();
+            var channel = new Channel("127.0.0.1:50052", ChannelCredentials.Insecure);
+            var mashup = Mashup(SelneTroHost.ConnectionString, channel);
+            try
+            {
+                test(mashup);
+            }
+            finally
+            {
+                mashup.Dispose();
+                channel.ShutdownAsync().Wait();
+                server.ShutdownAsync().Wait();
+            }
+        }
+
+        // Fails its first snapshot stream after reading a request; later streams answer each request.
+        private class FailingFirstStream : Renderer
+        {
+            private int _chats;
 
             public override async Task SnapshotChat(IAsyncStreamReader<SnapshotRequest> requestStream, IServerStreamWriter<SnapshotReply> responseStream, ServerCallContext context)
             {
@@ -52,30 +74,17 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
         [Fact]
         public void A_failed_snapshot_stream_is_restarted_and_the_waiting_render_answered_on_the_new_one()
         {
-            var server = new Server { Services = { ScreenShooter.BindService(new FailingFirstStream()) }, Ports = { new ServerPort("127.0.0.1", 50052, ServerCredentials.Insecure) } };
-            server.Start();
-            var channel = new Channel("127.0.0.1:50052", ChannelCredentials.Insecure);
-            var mashup = Mashup(SelneTroHost.ConnectionString, channel);
-            try
+            WithRenderer(new FailingFirstStream(), mashup =>
             {
                 var render = Task.Run(() => Render(mashup));
                 Assert.True(render.Wait(TimeSpan.FromSeconds(30)), "the render still waits on the failed stream");
                 Assert.Equal(new byte[] { 1, 2, 3 }, render.Result);
-            }
-            finally
-            {
-                mashup.Dispose();
-                channel.ShutdownAsync().Wait();
-                server.ShutdownAsync().Wait();
-            }
+            });
         }
 
         // Answers the first request of each stream and then fails the stream.
-        private class FailingAfterAnAnswer : ScreenShooter.ScreenShooterBase
+        private class FailingAfterAnAnswer : Renderer
         {
-            public override Task<CreateWorkerPoolReply> CreateWorkerPool(CreateWorkerPoolRequest request, ServerCallContext context)
-                => Task.FromResult(new CreateWorkerPoolReply { WorkerPoolGuid = Guid.NewGuid().ToString() });
-
             public override async Task SnapshotChat(IAsyncStreamReader<SnapshotRequest> requestStream, IServerStreamWriter<SnapshotReply> responseStream, ServerCallContext context)
             {
                 await requestStream.MoveNext();
@@ -87,31 +96,18 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
         [Fact]
         public void A_render_after_the_stream_failed_while_idle_runs_on_a_new_stream()
         {
-            var server = new Server { Services = { ScreenShooter.BindService(new FailingAfterAnAnswer()) }, Ports = { new ServerPort("127.0.0.1", 50052, ServerCredentials.Insecure) } };
-            server.Start();
-            var channel = new Channel("127.0.0.1:50052", ChannelCredentials.Insecure);
-            var mashup = Mashup(SelneTroHost.ConnectionString, channel);
-            try
+            WithRenderer(new FailingAfterAnAnswer(), mashup =>
             {
                 Assert.Equal(new byte[] { 1 }, Render(mashup));
                 Thread.Sleep(1000);
                 Assert.Equal(new byte[] { 1 }, Render(mashup));
-            }
-            finally
-            {
-                mashup.Dispose();
-                channel.ShutdownAsync().Wait();
-                server.ShutdownAsync().Wait();
-            }
+            });
         }
 
         // Reads requests and answers none.
-        private class Silent : ScreenShooter.ScreenShooterBase
+        private class Silent : Renderer
         {
             public readonly ManualResetEventSlim Received = new ManualResetEventSlim();
-
-            public override Task<CreateWorkerPoolReply> CreateWorkerPool(CreateWorkerPoolRequest request, ServerCallContext context)
-                => Task.FromResult(new CreateWorkerPoolReply { WorkerPoolGuid = Guid.NewGuid().ToString() });
 
             public override async Task SnapshotChat(IAsyncStreamReader<SnapshotRequest> requestStream, IServerStreamWriter<SnapshotReply> responseStream, ServerCallContext context)
             {
@@ -124,23 +120,14 @@ namespace Engine.Navigator.SelneTro.SDK.Tests
         public void Renders_waiting_on_a_stream_that_is_closed_fail_at_once()
         {
             var renderer = new Silent();
-            var server = new Server { Services = { ScreenShooter.BindService(renderer) }, Ports = { new ServerPort("127.0.0.1", 50052, ServerCredentials.Insecure) } };
-            server.Start();
-            var channel = new Channel("127.0.0.1:50052", ChannelCredentials.Insecure);
-            var mashup = Mashup(SelneTroHost.ConnectionString, channel);
-            try
+            WithRenderer(renderer, mashup =>
             {
                 var render = Task.Run(() => Render(mashup));
                 Assert.True(renderer.Received.Wait(TimeSpan.FromSeconds(30)));
                 mashup.Dispose();
                 Assert.True(((IAsyncResult)render).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(30)), "the render still waits on the closed stream");
                 Assert.True(render.IsFaulted);
-            }
-            finally
-            {
-                channel.ShutdownAsync().Wait();
-                server.ShutdownAsync().Wait();
-            }
+            });
         }
 
         [Fact]
